@@ -1,0 +1,11 @@
+namespace Brateria.DossierManager.Contracts.V1.Document.Enums;
+
+/// <summary>
+/// SameOrigin is 0, so an unset Source reads as SameOrigin.
+/// </summary>
+public enum Source
+{
+    SameOrigin = 0,
+    Child = 1,
+    ActiveDocument = 2
+}

@@ -1,0 +1,16 @@
+using Brateria.AskReply.Application.Abstractions;
+
+namespace Brateria.AskReply.Application.V1.SearchQuery.Models.Results;
+
+/// <summary>
+///     Represents the scroll search initiate result.
+/// </summary>
+/// <typeparam name="T">The type of result.</typeparam>
+/// <param name="ScrollId">The scroll id.</param>
+/// <param name="TotalDocuments">The total documents number.</param>
+/// <param name="Documents">The documents.</param>
+public sealed record ScrollSearchInitiateResult<T>(
+    string ScrollId,
+    long TotalDocuments,
+    IReadOnlyList<T> Documents
+) : IScrollSearchResult<T> where T : class;

@@ -1,0 +1,5 @@
+namespace Brateria.DossierManager.Configuration;
+public sealed class DossierManagerSettings
+{
+    public required string BaseUrl { get; set; }
+}

@@ -1,0 +1,12 @@
+namespace Brateria.DossierManager.Portal.Core.Documents.ViewModels;
+
+/// <summary>
+/// The numbers are explicit and 3 is not used. Any new member must not reuse an existing number.
+/// </summary>
+public enum FileType
+{
+    OriginalFile = 1,
+    ActiveProcessFile = 2,
+    IntermediateAnonymized = 4,
+    FinalAnonymized = 5
+}

@@ -1,0 +1,10 @@
+namespace Brateria.DossierManager.Portal.Core.Enums;
+
+/// <summary>
+/// Explicit values start at 1, so zero is not a member.
+/// </summary>
+public enum AuthenticationProtocol
+{
+    Oidc = 1,
+    Saml = 2
+}

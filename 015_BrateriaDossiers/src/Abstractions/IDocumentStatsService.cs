@@ -1,0 +1,11 @@
+using Brateria.Dossiers.Domain.Entities;
+
+namespace Brateria.Dossiers.Abstractions;
+
+public interface IDocumentStatsService
+{
+    /// <summary>
+    /// Works on a whole dossier at once, found by its id.
+    /// </summary>
+    Task MoveDossierDocuments(int dossierId);
+}

@@ -1,0 +1,23 @@
+using FluentValidation;
+using Microsoft.Extensions.Logging;
+
+using Brateria.Dossiers.Contracts.V1.Document.Command;
+using Brateria.Dossiers.Domain.Abstractions;
+
+namespace Brateria.Dossiers.V1.Document.Features.UpdateDocumentComment;
+
+/// <summary>
+/// Validates the nested request only when it is present; a null Document is left for the handler to
+/// reject.
+/// </summary>
+internal sealed class UpdateDocumentCommentCommandValidator : AbstractValidator<UpdateDocumentCommentCommand>
+{
+    public UpdateDocumentCommentCommandValidator(IDocumentRepository documentRepository)
+    {
+        When(command => command.Document is not null, () =>
+        {
+            RuleFor(command => command.Document)
+                .SetValidator(new UpdateDocumentCommentRequestDtoValidator(documentRepository));
+        });
+    }
+}

@@ -1,0 +1,13 @@
+namespace Brateria.Dossiers.Contracts.V1.Document.Enums;
+
+/// <summary>
+/// Members have no explicit values, so each takes its declaration position from 0; inserting or
+/// reordering one changes the numbers of those after it.
+/// </summary>
+public enum ActionType
+{
+    ValidationReady,
+    Finalized,
+    CreateChild,
+    General
+}

@@ -1,0 +1,8 @@
+namespace Brateria.Dossiers.Contracts.V1.Dossier.Dto;
+
+/// <summary>
+/// Has no members, so it serializes as an empty JSON object.
+/// </summary>
+public record UnpackDocumentResponseDto
+{
+}

@@ -1,0 +1,16 @@
+using System.ComponentModel.DataAnnotations;
+using System.Text.Json.Serialization;
+using MediatR;
+using Brateria.Dossiers.Contracts.V1.Subset.Dto;
+
+namespace Brateria.Dossiers.Contracts.V1.Subset.Command;
+
+/// <summary>
+/// No response value; the body must carry the payload under "subset".
+/// </summary>
+public record UpdateSubsetTagsCommand : IRequest
+{
+    [Required]
+    [JsonPropertyName("subset")]
+    public UpdateSubsetTagsRequestDto Subset { get; set; } = null!;
+}

@@ -1,0 +1,32 @@
+using System.ComponentModel.DataAnnotations;
+using MediatR;
+using Microsoft.AspNetCore.Mvc;
+using Brateria.Files.Contracts.V1.File.Dto;
+
+namespace Brateria.Files.Contracts.V1.File.Query;
+
+/// <summary>
+/// Query om een export-download genereren
+/// </summary>
+public record GetExportDownloadQuery : IRequest<GetExportDownloadResponseDto>
+{
+    /// <summary>
+    /// Identificatie van het dossier
+    /// </summary>
+    [Required]
+    [FromQuery(Name = "dossierId")]
+    public int DossierId { get; set; }
+    
+    /// <summary>
+    /// Bestansdaam
+    /// </summary>
+    [Required]
+    [FromQuery(Name = "fileName")]
+    public string FileName { get; set; } = null!;
+    
+    /// <summary>
+    /// Virtual tenant id
+    /// </summary>  
+    [FromQuery(Name = "virtualTenantId")]
+    public Guid? VirtualTenantId { get; set; }
+}

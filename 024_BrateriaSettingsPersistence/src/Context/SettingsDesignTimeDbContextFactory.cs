@@ -1,0 +1,23 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Design;
+
+namespace Brateria.Settings.Persistence.Context;
+
+internal sealed class SettingsDesignTimeDbContextFactory : IDesignTimeDbContextFactory<SettingsDbContext>
+{
+    /// <summary>
+    /// Used only by the migration tooling; args are ignored.
+    /// </summary>
+    public SettingsDbContext CreateDbContext(string[] args)
+    {
+        var optionsBuilder = new DbContextOptionsBuilder<SettingsDbContext>();
+        optionsBuilder.UseSqlServer("Server=.\\SQLEXPRESS; Database=DossierManager; Integrated Security=SSPI;TrustServerCertificate=True;", sqlOptions =>
+        {
+            // Sends each element of a collection as its own SQL parameter, so the shape of
+            // generated queries matches at design time.
+            sqlOptions.UseParameterizedCollectionMode(ParameterTranslationMode.MultipleParameters);
+        });
+
+        return new(optionsBuilder.Options);
+    }
+}

@@ -1,0 +1,24 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Design;
+
+namespace Brateria.Users.Context;
+
+internal sealed class UsersDesignTimeDbContextFactory : IDesignTimeDbContextFactory<UsersDbContext>
+{
+    public UsersDbContext CreateDbContext(string[] args)
+    {
+        var optionsBuilder = new DbContextOptionsBuilder<UsersDbContext>();
+        // Design-time migration tooling only. The connection string is fixed here, so runtime
+        // configuration never reaches this factory.
+        optionsBuilder.UseSqlServer("Server=.\\SQLEXPRESS; Database=DossierManager; Integrated Security=SSPI;TrustServerCertificate=True",
+        sqlOptions =>
+        {
+            // Collection parameters are translated as multiple SQL parameters rather than as a
+            // single value.
+            sqlOptions.UseParameterizedCollectionMode(ParameterTranslationMode.MultipleParameters);
+        });
+
+
+        return new UsersDbContext(optionsBuilder.Options);
+    }
+}

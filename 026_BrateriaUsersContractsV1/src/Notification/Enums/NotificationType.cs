@@ -1,0 +1,12 @@
+namespace Brateria.Users.Contracts.V1.Notification.Enums;
+
+/// <summary>
+/// Numbering starts at 1, so the default 0 matches no named kind. Values serialize as numbers by
+/// default, so keep existing ones unchanged.
+/// </summary>
+public enum NotificationType
+{
+  AddedToDossier = 1,
+  DeadlineExpired = 2,
+  StateExpired = 3
+}
