@@ -98,9 +98,10 @@ public sealed class FileSecretStore : ISecretStore
             return Path.GetFullPath(configured);
         }
 
-        // Empty when the user has no profile folder (e.g. a service account without HOME); the
-        // store is then unavailable unless a path is configured.
-        String applicationData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+        // Not verified, so a profile whose application-data folder does not exist yet still gets
+        // the store (created on the first write). Empty when the user has no profile at all (e.g.
+        // a service account without HOME); the store is then unavailable unless a path is set.
+        String applicationData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify);
         return applicationData.Length == 0
             ? String.Empty
             : Path.Combine(applicationData, "Brateria", "CredentialStore");
