@@ -4,7 +4,7 @@ namespace Brateria.Common.Crosscutting.Interfaces;
 /// Creates a <typeparamref name="TOutput"/> from a <typeparamref name="TSource"/>: the mapping
 /// between entities, contracts and view models.
 /// </summary>
-public interface ICreator<in TSource, TOutput>
+public interface ICreator<TSource, TOutput>
 {
     ValueTask<TOutput> CreateAsync(TSource source);
 }
