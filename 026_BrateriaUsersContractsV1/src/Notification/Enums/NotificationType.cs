@@ -8,5 +8,14 @@ public enum NotificationType
 {
   AddedToDossier = 1,
   DeadlineExpired = 2,
-  StateExpired = 3
+  StateExpired = 3,
+
+  // The portal and the dossier messages name the same three kinds differently; these are the
+  // same values under those names.
+  UserAddedToDossier = AddedToDossier,
+  User = AddedToDossier,
+  DossierDeadlineExpired = DeadlineExpired,
+  DossierExpired = DeadlineExpired,
+  DossierStateExpired = StateExpired,
+  DossierStatusChanged = StateExpired
 }

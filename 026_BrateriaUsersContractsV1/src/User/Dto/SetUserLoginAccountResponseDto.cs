@@ -1,0 +1,3 @@
+namespace Brateria.Users.Contracts.V1.User.Dto;
+
+public record SetUserLoginAccountResponseDto;

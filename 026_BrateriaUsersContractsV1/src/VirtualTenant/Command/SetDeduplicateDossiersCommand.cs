@@ -1,0 +1,13 @@
+using System.ComponentModel.DataAnnotations;
+using System.Text.Json.Serialization;
+using Brateria.Users.Contracts.V1.VirtualTenant.Dto;
+using MediatR;
+
+namespace Brateria.Users.Contracts.V1.VirtualTenant.Command;
+
+public record SetDeduplicateDossiersCommand : IRequest
+{
+    [Required]
+    [JsonPropertyName("virtualTenant")]
+    public SetDeduplicateDossiersRequestDto? VirtualTenant { get; set; }
+}

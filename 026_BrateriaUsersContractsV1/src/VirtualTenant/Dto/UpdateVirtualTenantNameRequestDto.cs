@@ -1,0 +1,19 @@
+using System.ComponentModel.DataAnnotations;
+using System.Text.Json.Serialization;
+
+namespace Brateria.Users.Contracts.V1.VirtualTenant.Dto;
+
+public record UpdateVirtualTenantNameRequestDto
+{
+    [Required]
+    [JsonPropertyName("virtualTenantId")]
+    public Guid? VirtualTenantId { get; set; }
+
+    [Required]
+    [JsonPropertyName("idpTenantId")]
+    public Guid? IdpTenantId { get; set; }
+
+    [Required]
+    [JsonPropertyName("name")]
+    public string? Name { get; set; }
+}

@@ -1,0 +1,3 @@
+namespace Brateria.Users.Contracts.V1.VirtualTenant.Dto;
+
+public record UpdateVirtualTenantNameResponseDto;
