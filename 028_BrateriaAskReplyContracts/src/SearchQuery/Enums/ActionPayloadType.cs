@@ -1,0 +1,8 @@
+namespace Brateria.AskReply.Contracts.V1.SearchQuery.Enums;
+
+public enum ActionPayloadType
+{
+    SetMetaData = 1,
+    RemoveMetaData = 2,
+    Call = 3
+}
