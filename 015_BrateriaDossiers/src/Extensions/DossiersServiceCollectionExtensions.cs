@@ -23,7 +23,7 @@ public static class DossiersServiceCollectionExtensions
     }
 
     /// <summary>
-    /// Registers the SQL Server context for production use.
+    /// Registers the PostgreSQL context for production use.
     /// </summary>
     public static IServiceCollection AddDataAccessDossiers(
         this IServiceCollection services,
@@ -34,11 +34,11 @@ public static class DossiersServiceCollectionExtensions
         // up to 3 times, waiting at most 5 seconds between tries. With retries on, user
         // transactions must run through the execution strategy.
         services.AddDbContext<DossiersDbContext>(
-            options => options.UseSqlServer(
+            options => options.UseNpgsql(
                 connectionString,
                     o => o.UseParameterizedCollectionMode(Microsoft.EntityFrameworkCore.ParameterTranslationMode.MultipleParameters)
                         .CommandTimeout(600)
-                        .EnableRetryOnFailure(maxRetryCount: 3, maxRetryDelay: TimeSpan.FromSeconds(5), errorNumbersToAdd: null)),
+                        .EnableRetryOnFailure(maxRetryCount: 3, maxRetryDelay: TimeSpan.FromSeconds(5), errorCodesToAdd: null)),
             ServiceLifetime.Scoped,
             ServiceLifetime.Scoped);
 

@@ -1,11 +1,8 @@
-using EntityFrameworkCore.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
-using Brateria.Core.Contracts.Persistence.Context;
 using Brateria.Dossiers.Domain.Entities;
 using Brateria.Dossiers.Domain.ValueObjects;
 using Brateria.Dossiers.Persistence.Comparers;
-using Brateria.Dossiers.Persistence.EntityFrameworkExtensions.Storages;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -121,7 +118,7 @@ internal sealed class DossiersDbContext(DbContextOptions<DossiersDbContext> opti
 
         modelBuilder.Entity<Document>()
             .HasIndex(e => e.TransactionId)
-            .HasFilter("[TransactionId] IS NOT NULL");
+            .HasFilter("\"TransactionId\" IS NOT NULL");
 
         modelBuilder.Entity<Document>()
             .HasIndex(e => new { e.DossierId, e.DocumentHash });

@@ -14,8 +14,8 @@ internal sealed class DossiersDesignTimeDbContextFactory
     {
         var optionsBuilder = new DbContextOptionsBuilder<DossiersDbContext>();
 
-        optionsBuilder.UseSqlServer(
-            "Server=.\\SQLEXPRESS; Database=DossierManager; Integrated Security=SSPI;TrustServerCertificate=True",
+        optionsBuilder.UseNpgsql(
+            "Host=127.0.0.1;Port=5432;Database=DossierManager;Username=postgres",
             sqlOptions =>
             {
                 // Keep in step with the runtime registration so that migrations and queries

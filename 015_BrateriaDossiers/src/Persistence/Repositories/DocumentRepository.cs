@@ -1,7 +1,7 @@
 using System.Globalization;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Brateria.Common.Crosscutting.Attributes;
+using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
 using Brateria.Dossiers.Constants;
 using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Dossiers.Domain.Entities;
@@ -9,8 +9,8 @@ using Brateria.Dossiers.Persistence.Context;
 
 namespace Brateria.Dossiers.Persistence.Repositories;
 
-[ServiceLifetime.ScopedLifetime]
-internal sealed class DocumentRepository(IDossiersDbContext dossierDbContext, ILogger<DocumentRepository> logger) : IDocumentRepository
+[ScopedLifetime]
+internal sealed partial class DocumentRepository(IDossiersDbContext dossierDbContext, ILogger<DocumentRepository> logger) : IDocumentRepository
 {
     private readonly IDossiersDbContext _dossierDbContext = dossierDbContext;
     private readonly ILogger<DocumentRepository> _logger = logger;
@@ -19,14 +19,14 @@ internal sealed class DocumentRepository(IDossiersDbContext dossierDbContext, IL
     {
         var connection = _dossierDbContext.Database.GetDbConnection();
         await using var command = connection.CreateCommand();
-        // The increment and the read of the new value happen in one UPDATE with OUTPUT, so two
+        // The increment and the read of the new value happen in one UPDATE with RETURNING, so two
         // concurrent inserts into the same dossier cannot be handed the same number. Example:
         // NextDocumentNumber 7 becomes 8 and 8 is returned.
         command.CommandText = """
-              UPDATE [Dossiers].[Dossier]
-              SET [NextDocumentNumber] = [NextDocumentNumber] + 1
-              OUTPUT INSERTED.[NextDocumentNumber]
-              WHERE [Id] = @dossierId
+              UPDATE "Dossiers"."Dossier"
+              SET "NextDocumentNumber" = "NextDocumentNumber" + 1
+              WHERE "Id" = @dossierId
+              RETURNING "NextDocumentNumber"
               """;
         var dossierIdParameter = command.CreateParameter();
         dossierIdParameter.ParameterName = "@dossierId";

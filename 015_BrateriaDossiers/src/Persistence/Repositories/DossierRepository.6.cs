@@ -15,7 +15,6 @@ using System.Text.Json;
 
 namespace Brateria.Dossiers.Persistence.Repositories;
 
-[ScopedLifetime]
 internal sealed partial class DossierRepository : IDossierRepository
 {
     /// <summary>

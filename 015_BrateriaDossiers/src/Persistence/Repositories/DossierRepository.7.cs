@@ -14,7 +14,6 @@ using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
 
 namespace Brateria.Dossiers.Persistence.Repositories
 {
-    [ScopedLifetime]
     internal sealed partial class DossierRepository : IDossierRepository
     {
         public async Task<(IReadOnlyCollection<DossierThroughputDetails> items, int totalCount)> GetAllDossiersAsync(

@@ -1,4 +1,4 @@
-using Microsoft.Data.SqlClient;
+using Npgsql;
 using Microsoft.EntityFrameworkCore;
 using Brateria.Dossiers.Contracts.V1.Dossier.Enums;
 using Brateria.Dossiers.Domain.Abstractions;
@@ -13,16 +13,16 @@ internal sealed partial class DossierRepository : IDossierRepository
     public async Task<int> UpdateDossierCountAsync(
         int dossierId)
     {
-        // The OUTPUT clause returns the incremented row in the same statement, so a concurrent
+        // The RETURNING clause returns the incremented row in the same statement, so a concurrent
         // increment cannot slip between the write and the read.
         string sql = @"
-            UPDATE [Dossiers].[Dossier]
-            SET Count = Count + 1
-            OUTPUT INSERTED.*
-            WHERE Id = @dossierId;";
+            UPDATE ""Dossiers"".""Dossier""
+            SET ""Count"" = ""Count"" + 1
+            WHERE ""Id"" = @dossierId
+            RETURNING *;";
 
         List<Domain.Entities.Dossier> results = await _dossierDbContext.Dossiers
-            .FromSqlRaw(sql, new SqlParameter("@dossierId", dossierId))
+            .FromSqlRaw(sql, new NpgsqlParameter("@dossierId", dossierId))
             .ToListAsync();
 
         // No row means no file has that id.

@@ -20,6 +20,8 @@ namespace Brateria.Dossiers.Persistence.Repositories;
 [ScopedLifetime]
 internal sealed partial class DossierRepository(IDossiersDbContext dossierDbContext) : IDossierRepository
 {
+    private readonly IDossiersDbContext _dossierDbContext = dossierDbContext;
+
     public async Task DeleteDossierAsync(int id)
     {
         // ExecuteDeleteAsync runs the delete in the database straight away and bypasses the change
