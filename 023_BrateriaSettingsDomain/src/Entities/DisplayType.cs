@@ -11,5 +11,13 @@ public enum DisplayType
     Success = 4,
     Warning = 5,
     Error = 6,
-    Information = 7
+    Information = 7,
+
+    // Names for the default statuses a new tenant gets; each shows in one of the colours above.
+    New = Primary,
+    InProgress = Warning,
+    ObjectionDeadline = Tertiary,
+    AppealDeadlline = Error,
+    Concept = Secondary,
+    Completed = Success
 }

@@ -11,7 +11,7 @@ internal sealed class SettingsDesignTimeDbContextFactory : IDesignTimeDbContextF
     public SettingsDbContext CreateDbContext(string[] args)
     {
         var optionsBuilder = new DbContextOptionsBuilder<SettingsDbContext>();
-        optionsBuilder.UseSqlServer("Server=.\\SQLEXPRESS; Database=DossierManager; Integrated Security=SSPI;TrustServerCertificate=True;", sqlOptions =>
+        optionsBuilder.UseNpgsql("Host=127.0.0.1;Port=5432;Database=DossierManager;Username=postgres", sqlOptions =>
         {
             // Sends each element of a collection as its own SQL parameter, so the shape of
             // generated queries matches at design time.

@@ -10,7 +10,7 @@ public static class SettingsPersistenceServiceCollectionExtensions
 {
     /// <summary>
     /// Repositories must be registered alongside the context; both entry points share
-    /// SetupRepositories so the SQL Server and in-memory setups resolve the same services.
+    /// SetupRepositories so the PostgreSQL and in-memory setups resolve the same services.
     /// </summary>
     public static IServiceCollection AddSettingsPersistence(this IServiceCollection services, string connectionString)
     {
@@ -18,7 +18,7 @@ public static class SettingsPersistenceServiceCollectionExtensions
 
         services.AddDbContext<SettingsDbContext>(options =>
         {
-            options.UseSqlServer(connectionString, sqlOptions =>
+            options.UseNpgsql(connectionString, sqlOptions =>
             {
                 // Collection parameters in queries are sent as separate SQL parameters, one per
                 // element.
