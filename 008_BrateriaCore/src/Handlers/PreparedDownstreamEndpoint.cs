@@ -1,5 +1,4 @@
 using Microsoft.IdentityModel.Tokens;
-using Brateria.Contracts.Entities;
 
 namespace Brateria.Core.Handlers;
 

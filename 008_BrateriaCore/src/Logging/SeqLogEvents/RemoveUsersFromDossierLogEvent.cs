@@ -1,7 +1,6 @@
 using Brateria.Core.Logging.Abstractions;
 using Seq.Api.Model.Events;
 using Newtonsoft.Json.Linq;
-using Brateria.Core.Dossier;
 
 namespace Brateria.Core.Logging.SeqLogEvents;
 

@@ -1,5 +1,4 @@
 using Brateria.Core.Logging.Abstractions;
-using Brateria.Core.Subsets.Logging;
 using Seq.Api.Model.Events;
 using System.Globalization;
 
