@@ -9,5 +9,14 @@ public enum AnnotationPosition
     TopLeft,
     TopRight,
     BottomLeft,
-    BottomRight
+    BottomRight,
+
+    // The names the Files service uses for the same corners, and for where page numbers go:
+    // the footer (bottom right) unless the annotation is there, then the header (top right).
+    LeftTop = TopLeft,
+    RightTop = TopRight,
+    LeftBottom = BottomLeft,
+    RightBottom = BottomRight,
+    Footer = BottomRight,
+    Header = TopRight
 }

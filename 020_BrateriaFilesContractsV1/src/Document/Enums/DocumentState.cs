@@ -37,5 +37,9 @@ public enum DocumentState
     [Description("Op slot")]
     Locked,
     [Description("Bezig met opslaan")]
-    Saving
+    Saving,
+    [Description("Afgewezen")]
+    Rejected,
+    [Description("Geretourneerd")]
+    Returned
 }
