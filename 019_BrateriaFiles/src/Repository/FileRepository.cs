@@ -124,4 +124,28 @@ internal sealed class FileRepository : IFileRepository
             .Where(f => fileIds.Contains(f.FileExternalId))
             .ToListAsync();
     }
+
+    public async Task<IReadOnlyCollection<DatabaseFile>> GetDatabaseFilesAsync(IEnumerable<Guid> externalIds)
+    {
+        return await _context.DatabaseFiles.Where(f => externalIds.Contains(f.FileExternalId)).ToListAsync();
+    }
+
+    public async Task DeleteFileAsync(DatabaseFile file)
+    {
+        _context.DatabaseFiles.Remove(file);
+
+        await _context.SaveChangesAsync();
+    }
+
+    public async Task DeleteDatabaseFilesByFileIds(IEnumerable<Guid> guids)
+    {
+        _context.DatabaseFiles.RemoveRange(_context.DatabaseFiles.Where(f => guids.Contains(f.FileExternalId)));
+        await _context.SaveChangesAsync();
+    }
+
+    public async Task DeleteDatabaseFilesByDossierId(int dossierId)
+    {
+        _context.DatabaseFiles.RemoveRange(_context.DatabaseFiles.Where(f => f.DossierId == dossierId));
+        await _context.SaveChangesAsync();
+    }
 }

@@ -28,4 +28,12 @@ public interface IFileRepository
     /// Callers pass a List here, not any enumerable as in GetDiskFilesAsync.
     /// </summary>
     Task<IReadOnlyCollection<DiskFile>> GetDiskFilesByExternalIdsAsNoTracking(List<Guid> fileIds);
+    /// <summary>
+    /// The database-stored counterparts of the disk-file lookups and deletes above, used by the
+    /// database file storage.
+    /// </summary>
+    Task<IReadOnlyCollection<DatabaseFile>> GetDatabaseFilesAsync(IEnumerable<Guid> externalIds);
+    Task DeleteFileAsync(DatabaseFile file);
+    Task DeleteDatabaseFilesByFileIds(IEnumerable<Guid> guids);
+    Task DeleteDatabaseFilesByDossierId(int dossierId);
 }

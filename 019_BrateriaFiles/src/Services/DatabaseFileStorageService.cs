@@ -5,6 +5,9 @@ using Brateria.Files.DbModel;
 using Brateria.Files.Repository;
 using Brateria.Common.Crosscutting.Interfaces;
 using Brateria.Common.Crosscutting.Exceptions;
+using Brateria.Files.Configuration;
+using Brateria.Files.Providers;
+using Microsoft.Extensions.Logging;
 
 namespace Brateria.Files.Services;
 
@@ -14,17 +17,30 @@ public partial class DatabaseFileStorageService : IFileStorageService
     private readonly ICreator<CreateOrUpdateFileRequestDto, DatabaseFile> _createFileCreator;
     private readonly ICreator<CreateOrUpdateFileUnauthorizedRequestDto, DatabaseFile> _createFileUnauthorizedCreator;
     private readonly ICreator<DatabaseFile, GetFileResponseDto> _getFileCreator;
+    private readonly ISignedInUserProvider _signedInUserProvider;
+    private readonly ILogger<DatabaseFileStorageService> _logger;
+    private readonly FileSettings? _fileSettings;
 
+    /// <summary>
+    /// FileSettings is registered only with the file-system storage; without it the export
+    /// members have no export folder and throw.
+    /// </summary>
     public DatabaseFileStorageService(
         IFileRepository repository,
         ICreator<CreateOrUpdateFileRequestDto, DatabaseFile> createFileCreator,
         ICreator<CreateOrUpdateFileUnauthorizedRequestDto, DatabaseFile> createFileUnauthorizedCreator,
-        ICreator<DatabaseFile, GetFileResponseDto> getFileCreator)
+        ICreator<DatabaseFile, GetFileResponseDto> getFileCreator,
+        ISignedInUserProvider signedInUserProvider,
+        ILogger<DatabaseFileStorageService> logger,
+        FileSettings? fileSettings = null)
     {
         _repository = repository;
         _createFileCreator = createFileCreator;
         _createFileUnauthorizedCreator = createFileUnauthorizedCreator;
         _getFileCreator = getFileCreator;
+        _signedInUserProvider = signedInUserProvider;
+        _logger = logger;
+        _fileSettings = fileSettings;
     }
 
     public async Task CreateOrUpdateFileAsync(CreateOrUpdateFileCommand command)

@@ -6,5 +6,5 @@ public enum FileStorageServiceType
  /// Explicit values start at one, so a default zero matches neither storage type.
  /// </summary>
  Database = 1,
- Disk = 2
+ InFileSystem = 2
 }

@@ -4,6 +4,7 @@ using System.Reflection;
 using Aspose.Cells;
 using Aspose.Cells.Tables;
 using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
+using Brateria.Core.Extensions;
 using Brateria.Files.Contracts.V1.Document.Enums;
 using Brateria.Files.Contracts.V1.File.Dto;
 using Brateria.Files.Contracts.V1.SystemFile.Dto;

@@ -59,7 +59,7 @@ public class AddIndexAnnotationToFileCommandHandler : IRequestHandler<AddAnnotat
         var exportsFolder = Path.Combine(_fileSettings.FilesRoot, tenantId.ToString(), request.DossierId.Value.ToString(new CultureInfo("nl-NL")), "Exports");
         var destinationFolder = ResolveExportPath(exportsFolder, request.FolderRoot);
 
-        var anonymized_files = request.Inventory.Inventory.Where(f => f.Files.Any(a => a.FileType == FileType.Anonymized));
+        var anonymized_files = request.Inventory.Inventory.Where(f => f.Files.Any(a => a.FileType == FileType.FinalAnonymized));
         int offset = 1;
 
         var errors = new List<string>();
@@ -71,7 +71,7 @@ public class AddIndexAnnotationToFileCommandHandler : IRequestHandler<AddAnnotat
         {
             AnnotationPosition pagenumberPosition = AnnotationPosition.Footer;
 
-            var file = inventoryItem.Files.First(f => f.FileType == FileType.Anonymized);
+            var file = inventoryItem.Files.First(f => f.FileType == FileType.FinalAnonymized);
 
             if (inventoryItem.InventoryListItem == null)
             {

@@ -40,7 +40,7 @@ public sealed class CompressExportCommandHandler : IRequestHandler<CompressExpor
 
         if (tenantId == null)
         {
-            User? signedInUser = await _signedInUserProvider.GetAsync();
+            DbModel.User? signedInUser = await _signedInUserProvider.GetAsync();
 
             if (signedInUser == null)
             {

@@ -56,7 +56,7 @@ public class DownloadDossierExportPartQueryHandler : IRequestHandler<DownloadDos
             throw new RequiredPropertyIsNullException("export");
         }
 
-        if (exportDto.Status != DossierExportStatus.Finalised)
+        if (exportDto.Status != DossierExportStatus.Completed)
         {
             throw new InvalidOperationException("Export is not ready for download.");
         }

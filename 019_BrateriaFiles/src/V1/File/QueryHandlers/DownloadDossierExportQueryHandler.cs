@@ -62,7 +62,7 @@ public class DownloadDossierExportQueryHandler : IRequestHandler<DownloadDossier
             throw new RequiredPropertyIsNullException("export");
         }
 
-        if (exportDto.Status != DossierExportStatus.Finalised)
+        if (exportDto.Status != DossierExportStatus.Completed)
         {
             throw new InvalidOperationException("Export is not ready for download.");
         }
