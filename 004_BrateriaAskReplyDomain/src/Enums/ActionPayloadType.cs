@@ -7,5 +7,8 @@ public enum ActionPayloadType
     /// </summary>
     None = 0,
     CreateSubset = 1,
-    AddToSubset = 2
+    AddToSubset = 2,
+    SetMetaData = 3,
+    RemoveMetaData = 4,
+    Call = 5
 }

@@ -9,5 +9,13 @@ public enum SearchQueryState
     Pending = 2,
     InProgress = 3,
     Completed = 4,
-    Error = 5
+    Error = 5,
+    Throttled = 6,
+
+    // The names the search query run uses: a new query waits as Created (Scheduled) until a
+    // worker claims it (PickedUp) and runs it; a run that breaks ends Failed.
+    Created = New,
+    Scheduled = New,
+    PickedUp = InProgress,
+    Failed = Error
 }
