@@ -7,5 +7,8 @@ public enum Source
 {
     SameOrigin = 0,
     Child = 1,
-    ActiveDocument = 2
+    ActiveDocument = 2,
+
+    // The name the orchestration's switch uses for a child document.
+    ChildDocument = Child
 }

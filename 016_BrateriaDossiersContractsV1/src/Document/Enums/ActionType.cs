@@ -9,5 +9,8 @@ public enum ActionType
     ValidationReady,
     Finalized,
     CreateChild,
-    General
+    General,
+
+    // The name the orchestration uses when it creates a child document.
+    CreateDocument = CreateChild
 }

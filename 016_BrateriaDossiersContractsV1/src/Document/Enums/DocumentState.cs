@@ -46,4 +46,11 @@ public enum DocumentState
 
     [Description("Bezig met opslaan")]
     Saving = 13,
+
+    // The names the unpack steps use for the same states; the same descriptions, whichever name
+    // a lookup by value finds.
+    [Description("Verwerken")]
+    Unpacking = Processing,
+    [Description("Uitval")]
+    Failed = Failure,
 }

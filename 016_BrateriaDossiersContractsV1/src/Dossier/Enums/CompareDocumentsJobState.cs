@@ -9,5 +9,12 @@ public enum CompareDocumentsJobState
     Enqueued,
     Processing,
     Success,
-    Failure
+    Failure,
+
+    // The names the compare handlers and the portal dialog use for the same states.
+    Queued = Enqueued,
+    NotStarted = Enqueued,
+    Pending = Processing,
+    Succeeded = Success,
+    Failed = Failure
 }

@@ -10,6 +10,14 @@ namespace Brateria.Dossiers.Contracts.V1.File.Enums
         ActiveProcessFile,
         ProcessMetadata,
         IntermediateAnonymized,
-        FinalAnonymized
+        FinalAnonymized,
+
+        // The names the orchestration, the export and the files service use for the same files.
+        Document = OriginalFile,
+        OriginalDocument = OriginalFile,
+        Completion = IntermediateAnonymized,
+        AnonymizedDocument = FinalAnonymized,
+        Anonymized = FinalAnonymized,
+        Merged = FinalAnonymized
     }
 }

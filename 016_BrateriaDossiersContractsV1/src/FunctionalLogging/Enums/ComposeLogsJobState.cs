@@ -9,5 +9,10 @@ public enum ComposeLogsJobState
     Created,
     Enqueued,
     Processing,
-    Success
+    Success,
+
+    // The names the functional-logging handler and the portal use for the same states.
+    Scheduled = Enqueued,
+    Queued = Enqueued,
+    Succeeded = Success
 }
