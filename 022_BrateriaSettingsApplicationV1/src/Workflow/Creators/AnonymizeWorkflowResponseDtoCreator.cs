@@ -1,0 +1,20 @@
+using Brateria.Common.Crosscutting.Interfaces;
+using Brateria.Settings.Contracts.V1.Workflow.Dto;
+using Brateria.Settings.Domain.Entities;
+
+namespace Brateria.Settings.Application.V1.Workflow.Creators;
+
+internal sealed class AnonymizeWorkflowResponseDtoCreator : ICreator<AnonymizeWorkflow, GetAnonymizeWorkflowResponseDto>
+{
+    public ValueTask<GetAnonymizeWorkflowResponseDto> CreateAsync(AnonymizeWorkflow source)
+    {
+        return ValueTask.FromResult(new GetAnonymizeWorkflowResponseDto
+        {
+            Id = source.Id,
+            Name = source.Name,
+            ProjectId = source.ProjectId,
+            WorkflowId = source.WorkflowId,
+            AccountId = source.AccountId
+        });
+    }
+}
