@@ -10,7 +10,7 @@ internal sealed class UsersDesignTimeDbContextFactory : IDesignTimeDbContextFact
         var optionsBuilder = new DbContextOptionsBuilder<UsersDbContext>();
         // Design-time migration tooling only. The connection string is fixed here, so runtime
         // configuration never reaches this factory.
-        optionsBuilder.UseSqlServer("Server=.\\SQLEXPRESS; Database=DossierManager; Integrated Security=SSPI;TrustServerCertificate=True",
+        optionsBuilder.UseNpgsql("Host=127.0.0.1;Port=5432;Database=DossierManager;Username=postgres",
         sqlOptions =>
         {
             // Collection parameters are translated as multiple SQL parameters rather than as a

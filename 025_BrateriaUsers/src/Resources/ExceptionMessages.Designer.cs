@@ -49,7 +49,7 @@ namespace Brateria.Users.Resources
         }
         
         /// <summary>
-        /// Looks up a localized string similar to Tenant with id {tenantId} does not exist.
+        /// Looks up a localized string similar to Tenant with id {0} does not exist.
         /// </summary>
         internal static string TenantWithIdDoesNotExist {
             get {

@@ -14,10 +14,10 @@ namespace Brateria.Users.V1.User.Creators;
 [ScopedLifetime]
 internal sealed class UserCreator : ICreator<DbModel.User, UserResponseDto>
 {
-    private readonly ICreator<VirtualTenant, GetVirtualTenantResponseDto> _virtualTenantResponseDtoCreator;
+    private readonly ICreator<DbModel.VirtualTenant, GetVirtualTenantResponseDto> _virtualTenantResponseDtoCreator;
     private readonly INotificationRepository _notificationRepository;
 
-    public UserCreator(ICreator<VirtualTenant, GetVirtualTenantResponseDto> virtualTenantResponseDtoCreator, INotificationRepository notificationRepository)
+    public UserCreator(ICreator<DbModel.VirtualTenant, GetVirtualTenantResponseDto> virtualTenantResponseDtoCreator, INotificationRepository notificationRepository)
     {
         _virtualTenantResponseDtoCreator = virtualTenantResponseDtoCreator;
         _notificationRepository = notificationRepository;
