@@ -142,7 +142,7 @@ public class SeqFunctionalLoggingService: IFunctionalLoggingService, IDisposable
     /// Retrieves the timestamp of the last log of given dossierId where this log was created
     /// Store transformed logs in database
     /// </summary>  
-    [AutoDeleteAfterSuccess(jobDelayHours: 0, jobDelayMinutes: 10, jobDelaySeconds: 0)]
+    [AutoDeleteAfterSuccess(hours: 0, minutes: 10, seconds: 0)]
     public async Task ComposeAndInsert(int dossierId)
     {
         var lastLog = await _dossierLoggingRepository.GetLastLog(dossierId);

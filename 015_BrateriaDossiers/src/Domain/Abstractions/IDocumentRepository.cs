@@ -32,7 +32,7 @@ public interface IDocumentRepository
     /// query. Page is zero-based by default, with ten rows per page; null filters leave that filter
     /// out.
     /// </summary>
-    Task<(IReadOnlyCollection<Document> Documents, int TotalCount)> GetHierarchicalDocumentsByDossierIdAsync(int dossierId, Guid? subsetId = null, string searchTerm = null, List<DocumentState> states = null, List<string> tags = null, List<Guid> subsets = null, bool? sortAscending = null, bool? isRemoved = null, string orderByFieldName = null, int page = 0, int pageSize = 10, bool onlyWithPageComments = false, bool includeSystemNoteSearch = false);
+    Task<(IReadOnlyCollection<Document> Items, int TotalCount)> GetHierarchicalDocumentsByDossierIdAsync(int dossierId, Guid? subsetId = null, string searchTerm = null, List<DocumentState> states = null, List<string> tags = null, List<Guid> subsets = null, bool? sortAscending = null, bool? isRemoved = null, string orderByFieldName = null, int page = 0, int pageSize = 10, bool onlyWithPageComments = false, bool includeSystemNoteSearch = false);
 
     Task<IEnumerable<Document>> GetAllDocumentsFromParentId(Guid parentId);
 
@@ -89,7 +89,7 @@ public interface IDocumentRepository
 
     Task UpdateDocumentSimilarities(Guid docAId, Guid docBId, double similarityScore, int dossierId);
 
-    Task<List<(Guid, double)>> GetSimilaritiesForDocumentAsync(Guid rootDocId, int dossierId);
+    Task<List<(Guid DocumentId, double SimilarityScore)>> GetSimilaritiesForDocumentAsync(Guid rootDocId, int dossierId);
 
     Task UnlockDocumentUserId(Guid documentId, Guid userId);
 

@@ -80,11 +80,11 @@ public interface IDossierRepository
 
     Task UpdateUserStatusAsync(Guid externalTenantId, int dossierId, Guid userStatusKey, DateOnly? userStatusEndDate);
     /// <summary>
-    /// Returns ids that were newly linked apart from ids that were already linked, so repeat calls
-    /// do not add duplicate relations.
+    /// Returns the external ids of the users newly linked and of the users unlinked; users already
+    /// linked are not added twice.
     /// </summary>
-    Task<(List<Guid> successfullyAddedRelations, List<Guid> existingRelations)> AssignToDossier(Guid externalTenantid, List<User> users, int dossierId);
-    Task<(List<Guid> successfullyAddedGroups, List<Guid> existingGroups)> AssignGroupsToDossier(Guid externalTenantid, List<Group> groups, int dossierId);
+    Task<(List<Guid> Added, List<Guid> Removed)> AssignToDossier(Guid externalTenantid, List<User> users, int dossierId);
+    Task<(List<Guid>? GroupsAssigned, List<Guid>? GroupsRemoved)> AssignGroupsToDossier(Guid externalTenantid, List<Group> groups, int dossierId);
     Task ClearAssignedDossiersAsync(Guid userId);
     Task MarkAsRemoved(Guid externalTenantId, int dossierId, bool isRemovedStatus);
 

@@ -101,5 +101,9 @@ namespace Brateria.Dossiers.Domain.Entities
 
         public string? MetadataFields { get; set; }
         public bool IsFileNameInSync { get; set; }
+        /// <summary>
+        /// The identity-provider tenant that originally owned the document, when known.
+        /// </summary>
+        public Guid? OriginalOwnerId { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using Brateria.Dossiers.Contracts.V1.Inventory.Enums;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Brateria.Dossiers.Domain.Entities
@@ -12,7 +13,7 @@ namespace Brateria.Dossiers.Domain.Entities
         public Guid ConfigItemId { get; set; }
         public Guid ConfigId { get; set; }
         public Inventory Config { get; set; }
-        public string FieldKey { get; set; }
+        public InventoryListField FieldKey { get; set; }
         public string HeaderName { get; set; }
         public int SortOrder { get; set; }
     }

@@ -18,4 +18,8 @@ public enum DocumentState
     ImportPending = 11,
     Locked = 12,
     Saving = 13,
+    Unlocked = 14,
+    DupPages = 15,
+    DupPagesRelevant = 16,
+    DupPagesDeleted = 17,
 }

@@ -228,7 +228,7 @@ internal sealed partial class DocumentRepository : IDocumentRepository
     /// </summary>
     public async Task<Guid> CreateTransaction(Guid documentId, int dossierId)
     {
-        var dbDocument = await GetDocumentByIdAsync(documentId) ?? throw new Common.Crosscutting.Exceptions.RequiredPropertyIsNullException(nameof(dbDocument));
+        var dbDocument = await GetDocumentByIdAsync(documentId) ?? throw new Common.Crosscutting.Exceptions.RequiredPropertyIsNullException("dbDocument");
         if (dbDocument.TransactionId != null && dbDocument.ParentDocumentId != null && dbDocument.ErrorState == null)
         {
             throw new InvalidOperationException($"{documentId}-{dossierId} Still has a transactionId this transaction either needs to be restored or the transaction needs to be finished");
@@ -344,11 +344,11 @@ internal sealed partial class DocumentRepository : IDocumentRepository
             // Has State Filter
             (states.Count == 0 || states.Contains(x.State)) &&
             // Has Process State Filter
-            (processStates.Count == 0 || processStates.Intersect(x.ProcessStates).Any()) &&
+            (processStates.Count == 0 || (x.ProcessState.HasValue && processStates.Contains(x.ProcessState.Value))) &&
             // Has Error State Filter
             (errorStates.Count == 0 || !x.ErrorState.HasValue || errorStates.Contains(x.ErrorState.Value)) &&
             // Has Tenant Filter
-            (!virtualTenantIds.Any() || virtualTenantIds.Contains(x.TenantId)) &&
+            (!virtualTenantIds.Any() || virtualTenantIds.Contains(x.Dossier.Tenant.ExternalId)) &&
             (!idpTenantIds.Any() || x.OriginalOwnerId == null || idpTenantIds.Contains(x.OriginalOwnerId.Value)) &&
             // Has FileName or Tags or Comment
             (string.IsNullOrEmpty(searchTerm) ||

@@ -260,7 +260,7 @@ internal sealed partial class DocumentRepository : IDocumentRepository
     public async Task<Dictionary<int, Guid?>> GetVirtualTenantIdsByDossierIdsAsync(IEnumerable<int> dossierIds)
     {
         return await _dossierDbContext.Dossiers
-            .Where(d => dossierIds.Contains(d.Id) && d.TenantId.HasValue)
+            .Where(d => dossierIds.Contains(d.Id) && d.Tenant != null)
             .Select(d => new { DossierId = d.Id, VirtualTenantId = d.Tenant!.ExternalId })
             .ToDictionaryAsync(x => x.DossierId, x => (Guid?)x.VirtualTenantId);
     }

@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using Brateria.Common.Extensions;
 using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Dossiers.Domain.Entities;
 using Brateria.Dossiers.Domain.Enums;

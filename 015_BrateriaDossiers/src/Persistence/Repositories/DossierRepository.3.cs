@@ -1,14 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
-using Brateria.Dossiers.Contracts.Attributes;
-using Brateria.Dossiers.Contracts.V1.Dossier.AssignDossierToUser;
 using Brateria.Dossiers.Contracts.V1.Dossier.Enums;
-using Brateria.Dossiers.Contracts.V1.Dossier.GetDossierByDossierId;
-using Brateria.Dossiers.Contracts.V1.Dossier.GetDossierMovements;
-using Brateria.Dossiers.Contracts.V1.Dossier.GetDossierOcrLayers;
-using Brateria.Dossiers.Contracts.V1.Dossier.GetDossiersForSelect;
-using Brateria.Dossiers.Contracts.V1.Dossier.GetDossiersForTenant;
-using Brateria.Dossiers.Contracts.V1.Enums;
 using Brateria.Dossiers.Contracts.V1.Inventory.Dto;
 using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Dossiers.Domain.Entities;
@@ -67,13 +59,13 @@ internal sealed partial class DossierRepository : IDossierRepository
 
 	public async Task<int> GetNextOrderIndexAsync(int dossierId)
 	{
-		var maxSortOrder = await _dossierDbContext.DossierFiles
+		var maxSortOrder = await _dossierDbContext.Dossiers
 			.AsNoTracking()
-			.Where(df => df.DossierId == dossierId)
-			.MaxAsync(df => (int?)df.DossierFileNumber);
+			.Where(df => df.Id == dossierId)
+			.MaxAsync(df => (int?)df.Count);
 
-		// The next number is the current maximum plus one: files 1, 2 and 5 give 6, and a dossier
-		// with no files gives 1.
+		// The next number is the index last stored by SetOrderIndexAsync plus one: a stored 5
+		// gives 6, and an unknown dossier gives 1.
 		return (maxSortOrder ?? 0) + 1;
 	}
 
@@ -157,10 +149,10 @@ internal sealed partial class DossierRepository : IDossierRepository
 			.WhereDossierStatusMatches(statusIds)
 			.WhereDeadlineMatches(selectedDeadlines, today, nearExpiryThreshold)
 			.Where(d => (d.Name != null && EF.Functions.Like(d.Name, $"%{searchWithoutPrefix}%")) ||
-			            (d.CreatedBy != null && EF.Functions.Like(d.CreatedBy.Name, $"%{searchWithoutPrefix}%")) ||
-			            (d.UserReceivedDate >= startDateTime &&
-			             d.UserReceivedDate <= endDateTime) // Directly comparing DateTime — no SQL conversion needed
-			            || (isNumeric && _dossierDbContext.DossierFiles.AsNoTracking().Any(df => df.DossierId == d.Id && df.DossierFileNumber.Equals(dossierId))))
+			            (d.ApplicantName != null && EF.Functions.Like(d.ApplicantName, $"%{searchWithoutPrefix}%")) ||
+			            (d.CreatedAt >= startDateTime &&
+			             d.CreatedAt <= endDateTime) // Directly comparing DateTime — no SQL conversion needed
+			            || (isNumeric && d.Id == dossierId))
 			.CountAsync();
 	}
 

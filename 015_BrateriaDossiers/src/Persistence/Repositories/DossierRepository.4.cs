@@ -5,7 +5,6 @@ using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Dossiers.Domain.Entities;
 using Brateria.Dossiers.Domain.Enums;
 using Brateria.Dossiers.Domain.Models;
-using Brateria.Dossiers.Persistence.Database;
 
 namespace Brateria.Dossiers.Persistence.Repositories;
 

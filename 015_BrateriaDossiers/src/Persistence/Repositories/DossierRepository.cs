@@ -8,7 +8,6 @@ using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
 using Brateria.Common.Crosscutting.Exceptions;
 using Brateria.Common.Crosscutting.Extensions;
 using Brateria.Dossiers.Contracts.V1.Dossier.Enums;
-using Brateria.Dossiers.Contracts.V2.Case.Enums;
 using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Dossiers.Domain.Entities;
 using Brateria.Dossiers.Domain.Enums;
