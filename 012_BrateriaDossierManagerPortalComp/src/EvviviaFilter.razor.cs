@@ -17,20 +17,20 @@ namespace Brateria.DossierManager.Portal.ComponentLibrary
         public RenderFragment<TItem>? ItemTemplate { get; set; }
 
         [Parameter]
-        public string DropdownTitle { get; set; } = "Filters";
+        public string Title { get; set; } = "Filters";
 
         [Parameter]
-        public EventCallback ClearFilters { get; set; }
+        public EventCallback OnClear { get; set; }
 
         [Parameter]
         public string? Icon { get; set; }
 
         /// <summary>
-        /// Completes immediately when no ClearFilters handler is bound.
+        /// Completes immediately when no OnClear handler is bound.
         /// </summary>
         private Task ClearAllAsync()
         {
-            return ClearFilters.InvokeAsync();
+            return OnClear.InvokeAsync();
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -41,7 +41,7 @@ namespace Brateria.DossierManager.Portal.ComponentLibrary
             builder.AddAttribute(3, "DropDownButtonContent", (RenderFragment)(content =>
             {
                 // Added as text, so the title is HTML-encoded.
-                content.AddContent(4, DropdownTitle);
+                content.AddContent(4, Title);
             }));
             builder.AddAttribute(5, "DropDownButtonItems", (RenderFragment)(menu =>
             {

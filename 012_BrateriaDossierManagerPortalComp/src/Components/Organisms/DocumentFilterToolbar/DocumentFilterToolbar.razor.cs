@@ -3,8 +3,6 @@ namespace Brateria.DossierManager.Portal.ComponentLibrary.Components.Organisms.D
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using Brateria.DossierManager.Portal.ComponentLibrary.Components.BadgeComponent;
-using Brateria.DossierManager.Portal.ComponentLibrary.Components.EvviviaFilter;
 
 /// <summary>
 /// Sticky row of three filter dropdowns for statuses, subsets and tags. It keeps no selection state

@@ -1,0 +1,7 @@
+namespace Brateria.DossierManager.Portal.ComponentLibrary.Styles;
+
+public enum Size
+{
+    Small,
+    Medium
+}
