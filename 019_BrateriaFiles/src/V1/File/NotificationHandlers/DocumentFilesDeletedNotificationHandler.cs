@@ -24,8 +24,8 @@ public sealed class DocumentFilesDeletedNotificationHandler : INotificationHandl
 
     public async Task Handle(DocumentFilesDeletedNotification notification, CancellationToken cancellationToken)
     {
-        await _fileRepository.DeleteByDossiersFileIds(notification.DeletedFileIds);
         await _fileStorageService.DeleteFilesByFileIds(notification.DeletedFileIds);
+        await _fileRepository.DeleteByDossiersFileIds(notification.DeletedFileIds);
 
         if (_logger.IsEnabled(LogLevel.Information))
         {
