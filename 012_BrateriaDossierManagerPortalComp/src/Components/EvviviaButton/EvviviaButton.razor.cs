@@ -88,7 +88,7 @@ public class EvviviaButton : ComponentBase
         else if (!string.IsNullOrWhiteSpace(Icon))
         {
             builder.OpenElement(10, "i");
-            builder.AddAttribute(11, "class", "bi " + Icon);
+            builder.AddAttribute(11, "class", Icon.StartsWith("bi ", StringComparison.Ordinal) ? Icon : "bi " + Icon);
             builder.AddAttribute(12, "aria-hidden", "true");
             builder.CloseElement();
         }

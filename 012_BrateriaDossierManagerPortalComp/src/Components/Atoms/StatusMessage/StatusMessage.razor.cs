@@ -22,6 +22,11 @@ public class StatusMessage : ComponentBase
         _ => "alert-info"
     };
 
+    /// <summary>
+    /// Callers pass either "bi-name" or "bi bi-name"; both give "bi bi-name".
+    /// </summary>
+    private static string IconClasses(string icon) => icon.StartsWith("bi ", StringComparison.Ordinal) ? icon : "bi " + icon;
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "div");
@@ -32,7 +37,7 @@ public class StatusMessage : ComponentBase
         if (!string.IsNullOrWhiteSpace(IconClass))
         {
             builder.OpenElement(3, "i");
-            builder.AddAttribute(4, "class", "status-message__icon bi " + IconClass + " me-2");
+            builder.AddAttribute(4, "class", "status-message__icon " + IconClasses(IconClass) + " me-2");
             builder.AddAttribute(5, "aria-hidden", "true");
             builder.CloseElement();
         }
