@@ -1,6 +1,7 @@
 using Brateria.Dossiers.Domain.Entities;
 using Brateria.Dossiers.Domain.Enums;
 using System.Linq.Expressions;
+using File = Brateria.Dossiers.Domain.Entities.File;
 
 namespace Brateria.Dossiers.Domain.Abstractions;
 

@@ -15,5 +15,7 @@ namespace Brateria.Dossiers.Domain.Entities
         public Document Document { get; set; }
         public FileType FileType { get; set; }
         public string Extension { get; set; }
+        public DateTime? LastAccessedDate { get; set; }
+        public bool IsCompressed { get; set; }
     }
 }

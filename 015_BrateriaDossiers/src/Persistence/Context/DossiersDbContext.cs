@@ -9,6 +9,7 @@ using System.Data.Common;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using File = Brateria.Dossiers.Domain.Entities.File;
 
 namespace Brateria.Dossiers.Persistence.Context;
 
