@@ -115,7 +115,7 @@ internal sealed class GroupRepository: IGroupRepository
                     .Include(x => x.IdPUsers)
                         .ThenInclude(x => x.Users
                             .Where(x => x.VirtualTenantId == virtualTenantId))
-                    .SelectMany(x => x.IdPUsers.SelectMany(x => x.Users))
+                    .SelectMany(x => x.IdPUsers.SelectMany(x => x.Users.Where(u => u.VirtualTenantId == virtualTenantId)))
                     .ToListAsync();
     }
     
