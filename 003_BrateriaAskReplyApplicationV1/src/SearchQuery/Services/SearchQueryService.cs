@@ -16,6 +16,8 @@ using System.Threading.Tasks;
 
 namespace Brateria.AskReply.Application.V1.SearchQuery.Services
 {
+	using SearchResult = Brateria.AskReply.Domain.Entities.SearchResult;
+
 	public class SearchQueryService : ISearchQueryService
 	{
 		private readonly IActionFactory _actionFactory;

@@ -36,7 +36,7 @@ public class CreateSearchQueryCommandHandler : ICommandHandler<CreateSearchQuery
         var searchQueryCreationResult = Domain.Entities.SearchQuery.Create(
             query: request.SearchQuery.Query,
             dossierId: request.SearchQuery.DossierId,
-            createdByUserId: request.SearchQuery.UserId,
+            userId: request.SearchQuery.UserId,
             jsonData: request.SearchQuery.JsonData ?? "{}"
         );
 
@@ -56,7 +56,7 @@ public class CreateSearchQueryCommandHandler : ICommandHandler<CreateSearchQuery
             return Result<CreateSearchQueryResponseDto>.Failure(onStartResult.Error);
         }
 
-        var onBatchCompletedResult = await SetupActionPayloads(request.SearchQuery.OnBatchCompletedActions, ActionPhase.OnBatchCompleted, searchQuery);
+        var onBatchCompletedResult = await SetupActionPayloads(request.SearchQuery.OnBatchCompletedActions, ActionPhase.OnCompleteBatch, searchQuery);
         if (!onBatchCompletedResult.IsSuccess)
         {
             return Result<CreateSearchQueryResponseDto>.Failure(onBatchCompletedResult.Error);

@@ -10,4 +10,9 @@ public interface IScrollSearchResult<T> where T : class
     ///     Gets the documents found in the search.
     /// </summary>
     public IReadOnlyList<T> Documents { get; }
+
+    /// <summary>
+    ///     Gets the scroll id that asks for the next page.
+    /// </summary>
+    public string ScrollId { get; }
 }
