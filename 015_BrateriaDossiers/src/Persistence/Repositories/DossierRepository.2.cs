@@ -202,13 +202,13 @@ internal sealed partial class DossierRepository : IDossierRepository
         IReadOnlyDictionary<int, MetricDossier> latestMetricsByDossierId)
     {
         var query = _dossierDbContext.Dossiers
-            .Where(dossiersDossier => dossiersDossier.Record!.Tenant!.ExternalId == externalTenantId)
-            .Where(dossiersDossier => includeRemovedDossiers || !_dossierDbContext.RemovedDossierIds.Contains(dossiersDossier.Id))
-            .Where(dossiersDossier => dossiersDossier.Record!.ApplicationUsers.Any(applicationUser => applicationUser.Id == externalUserId));
+            .Where(dossiersDossier => dossiersDossier.Tenant.ExternalId == externalTenantId)
+            .Where(dossiersDossier => includeRemovedDossiers || !dossiersDossier.IsRemoved)
+            .Where(dossiersDossier => dossiersDossier.AssignedUsers.Any(applicationUser => applicationUser.ExternalId == externalUserId));
 
         if (statusIds is { Count: > 0 })
         {
-            query = query.Where(dossiersDossier => dossiersDossier.Status != null && statusIds.Contains((Guid)dossiersDossier.Status.Value!));
+            query = query.Where(dossiersDossier => statusIds.Contains(dossiersDossier.UserStatusKey));
         }
 
         // Only the first deadline state found in the order All, WithDeadline, NoDeadline,
@@ -239,11 +239,10 @@ internal sealed partial class DossierRepository : IDossierRepository
         {
             dossier.Id,
             dossier.Name,
-            dossier.CreatedAtUtc,
-            dossier.RegisteredAtUtc,
-            dossier.DecisionDate,
+            dossier.CreatedAt,
+            dossier.PlannedRemovalDate,
             dossier.Deadline,
-            dossier.Status!.Value
+            dossier.UserStatusKey
         }).ToListAsync();
 
         // The search runs after loading. The number is matched against the raw, untrimmed term and
@@ -271,10 +270,10 @@ internal sealed partial class DossierRepository : IDossierRepository
             {
                 DossierNumber = dossier.Id,
                 DossierName = dossier.Name,
-                CreatedAtUtc = dossier.CreatedAtUtc ?? dossier.RegisteredAtUtc,
-                DecisionDate = dossier.DecisionDate,
+                CreatedAtUtc = dossier.CreatedAt,
+                PlannedRemovalDate = dossier.PlannedRemovalDate,
                 Deadline = dossier.Deadline,
-                CurrentStatusKey = dossier.Value,
+                CurrentStatusKey = dossier.UserStatusKey,
                 IsRemoved = false,
                 StatusRows = statusRowsByDossierId.GetValueOrDefault(dossier.Id) ?? [],
                 MetricSnapshot = latestMetricsByDossierId[dossier.Id],
@@ -301,16 +300,18 @@ internal sealed partial class DossierRepository : IDossierRepository
         var dossierIds = latestMetricsByDossierId.Keys.ToList();
         // Stats rows without a tenant are included for every tenant. A null user ID disables the
         // user filter here, unlike the live query.
-        var statsRows = await _dossierDbContext.StatsDossier
+        var statsRows = await _dossierDbContext.DossierStats
             .Where(dossier => dossierIds.Contains(dossier.DossierId))
-            .Where(dossier => dossier.ExternalTenantId == externalTenantId || dossier.ExternalTenantId == null)
-            .Where(dossier => externalUserId == null || dossier.ExternalUserIds!.Contains((Guid)externalUserId))
+            .Where(dossier => dossier.Tenant.ExternalId == externalTenantId)
+            .Where(dossier => externalUserId == null || dossier.CreatedByUser.ExternalId == externalUserId
+                || (dossier.RemovedByUser != null && dossier.RemovedByUser.ExternalId == externalUserId))
             .AsNoTracking()
             .ToListAsync();
 
         if (statusIds is { Count: > 0 })
         {
-            statsRows = statsRows.Where(dossier => dossier.Value.HasValue && statusIds.Contains(dossier.Value.Value)).ToList();
+            var statusKeys = await GetCurrentStatusKeysAsync(statsRows.Select(dossier => dossier.DossierId));
+            statsRows = statsRows.Where(dossier => statusKeys.GetValueOrDefault(dossier.DossierId) is Guid statusKey && statusIds.Contains(statusKey)).ToList();
         }
 
         statsRows = selectedDeadlines.Contains(DeadlineStatus.All)
@@ -353,16 +354,18 @@ internal sealed partial class DossierRepository : IDossierRepository
         DateOnly today,
         DateOnly nearExpiryThreshold)
     {
-        var statsRows = await _dossierDbContext.StatsDossier
-            .Where(dossier => dossier.ExternalTenantId == externalTenantId || dossier.ExternalTenantId == null)
-            .Where(dossier => externalUserId == null || dossier.ExternalUserIds!.Contains((Guid)externalUserId))
+        var statsRows = await _dossierDbContext.DossierStats
+            .Where(dossier => dossier.Tenant.ExternalId == externalTenantId)
+            .Where(dossier => externalUserId == null || dossier.CreatedByUser.ExternalId == externalUserId
+                || (dossier.RemovedByUser != null && dossier.RemovedByUser.ExternalId == externalUserId))
             .AsNoTracking()
             .ToListAsync();
 
+        var currentStatusKeys = await GetCurrentStatusKeysAsync(statsRows.Select(dossier => dossier.DossierId));
         statsRows = statsRows
-            .Where(dossier => statusIds is not { Count: > 0 } || (dossier.Value.HasValue && statusIds.Contains(dossier.Value.Value)))
+            .Where(dossier => statusIds is not { Count: > 0 } || (currentStatusKeys.GetValueOrDefault(dossier.DossierId) is Guid statusKey && statusIds.Contains(statusKey)))
             .Where(dossier => !startDate.HasValue && !endDate.HasValue
-                || ((dossier.UpdatedAtUtc ?? dossier.CreatedAtUtc)?.Date is { } currentDate
+                || ((dossier.RemovedAtUtc ?? dossier.CreatedAtUtc)?.Date is { } currentDate
                     && (!startDate.HasValue || DateOnly.FromDateTime(currentDate) >= startDate.Value)
                     && (!endDate.HasValue || DateOnly.FromDateTime(currentDate) <= endDate.Value)))
             .ToList();
@@ -427,6 +430,7 @@ internal sealed partial class DossierRepository : IDossierRepository
             DossierName = dossier.Name,
             CreatedAtUtc = dossier.CreatedAtUtc ?? orderedStatusRows.FirstOrDefault()?.Start,
             Deadline = dossier.Deadline,
+            PlannedRemovalDate = null,
             CurrentStatusKey = orderedStatusRows.LastOrDefault()?.StatusKey,
             IsRemoved = true,
             MetricSnapshot = orderedMetricSnapshots.LastOrDefault(),
@@ -528,32 +532,20 @@ internal sealed partial class DossierRepository : IDossierRepository
     private async Task<IReadOnlyDictionary<int, IReadOnlyCollection<DossierThroughputStatusHistoryRow>>> GetStatusRowsByDossierIdsAsync(
         IEnumerable<int> dossierIds)
     {
-        var ids = dossierIds.Distinct().ToList();
+        // The rows come from the status history, each dossier's rows in ascending start time.
+        return await GetStatusHistoryRowsForDossierIdsAsync(dossierIds);
+    }
 
-        if (ids.Count == 0)
-        {
-            return new Dictionary<int, IReadOnlyCollection<DossierThroughputStatusHistoryRow>>();
-        }
-
-        // A missing set yields empty histories rather than throwing.
-        if (_dossierDbContext.MetricsDossier is null)
-        {
-            return new Dictionary<int, IReadOnlyCollection<DossierThroughputStatusHistoryRow>>();
-        }
-
-        var metrics = await _dossierDbContext.MetricsDossier
-            .Where(metric => ids.Contains(metric.DossierId))
-            .OrderBy(metric => metric.DossierId)
-            .AsNoTracking()
-            .ToListAsync();
-
-        // Every dossier with at least one metric row maps to an empty history; dossiers without
-        // metric rows get no key, and callers fall back to an empty collection.
-        return metrics
-            .GroupBy(metric => metric.DossierId)
-            .ToDictionary(
-                group => group.Key,
-                group => (IReadOnlyCollection<DossierThroughputStatusHistoryRow>)[]);
+    /// <summary>
+    /// The status key of each dossier's latest status history row; dossiers without history are
+    /// absent.
+    /// </summary>
+    private async Task<IReadOnlyDictionary<int, Guid>> GetCurrentStatusKeysAsync(IEnumerable<int> dossierIds)
+    {
+        var statusRows = await GetStatusRowsByDossierIdsAsync(dossierIds);
+        return statusRows
+            .Where(pair => pair.Value.Count > 0)
+            .ToDictionary(pair => pair.Key, pair => pair.Value.Last().StatusKey);
     }
 
     private async Task<IReadOnlyDictionary<int, IReadOnlyCollection<MetricDossier>>> GetMetricSnapshotsByDossierIdsAsync(
