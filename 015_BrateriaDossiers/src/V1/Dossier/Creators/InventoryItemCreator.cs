@@ -9,7 +9,7 @@ using Brateria.Dossiers.Domain.Enums;
 namespace Brateria.Dossiers.V1.Dossier.Creators;
 
 [ScopedLifetime]
-public class InventoryItemCreator : ICreator<Document, InventoryItemDto>
+public class InventoryItemCreator : ICreator<Domain.Entities.Document, InventoryItemDto>
 {
     private readonly ICreator<Domain.Entities.File, GetFileResponseDto> _fileResponseDtoCreator;
     private readonly ICreator<DocumentState, Contracts.V1.Document.Enums.DocumentState> _documentStateCreator;
@@ -24,7 +24,7 @@ public class InventoryItemCreator : ICreator<Document, InventoryItemDto>
     /// Builds one inventory row and picks which of the document's files to expose, based on whether
     /// the document is removed and what state it is in.
     /// </summary>
-    public async ValueTask<InventoryItemDto> CreateAsync(Document source)
+    public async ValueTask<InventoryItemDto> CreateAsync(Domain.Entities.Document source)
     {
         // A document counts as an attachment only if it has a parent and its hierarchy string has
         // at least two dot-separated parts. For example, "3.1" gives 2 parts, while "3" gives 1

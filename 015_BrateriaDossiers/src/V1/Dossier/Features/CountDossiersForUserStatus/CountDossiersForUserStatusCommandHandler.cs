@@ -31,7 +31,7 @@ internal sealed class CountDossiersForUserStatusCommandHandler
     {
         if (request.UserStatus == null)
         {
-            throw new RequiredPropertyIsNullException(nameof(request.Dossier));
+            throw new RequiredPropertyIsNullException(nameof(request.UserStatus));
         }
 
         return await _dossierRepository.CountNumberOfDossiersForUserStatus(request.UserStatus.UserStatusKey);

@@ -11,7 +11,6 @@ using Brateria.Dossiers.Contracts.V1.Dossier.Dto;
 using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Dossiers.Domain.Entities;
 using Brateria.Dossiers.Domain.Enums;
-using Brateria.Dossiers.Domain.Extensions;
 using Brateria.Settings.Contracts.V1.Masterdata.DossierUserStatus.Query;
 using System.Net.Mail;
 

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using MediatR;
-using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Brateria.Common.Crosscutting.Interfaces;
@@ -12,7 +11,6 @@ using Brateria.Dossiers.Contracts.V1.Dossier.Dto;
 using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Dossiers.Domain.Entities;
 using Brateria.Dossiers.Domain.Enums;
-using Brateria.Dossiers.Domain.Extensions;
 using Brateria.Dossiers.Providers;
 
 namespace Brateria.Dossiers.V1.Dossier.Features.CreateInventory;
@@ -20,13 +18,13 @@ namespace Brateria.Dossiers.V1.Dossier.Features.CreateInventory;
 internal sealed class CreateInventoryCommandHandler(
 	IDocumentRepository documentRepository,
     IEmailRepository emailRepository,
-    ICreator<Document, InventoryItemDto> inventoryItemCreator,
+    ICreator<Domain.Entities.Document, InventoryItemDto> inventoryItemCreator,
 	ILogger<CreateInventoryCommandHandler> logger,
     ISignedInUserProvider userProvider,
     IDossierRepository dossierRepository)
 	: IRequestHandler<CreateInventoryCommand, CreateInventoryResponseDto>
 {
-	private readonly ICreator<Document, InventoryItemDto> _inventoryItemCreator = inventoryItemCreator;
+	private readonly ICreator<Domain.Entities.Document, InventoryItemDto> _inventoryItemCreator = inventoryItemCreator;
 	private readonly IDocumentRepository _documentRepository = documentRepository;
 	private readonly IDossierRepository _dossierRepository = dossierRepository;
     private readonly IEmailRepository _emailRepository = emailRepository;
@@ -89,7 +87,7 @@ internal sealed class CreateInventoryCommandHandler(
 			throw new RequiredPropertyIsNullException(nameof(dossier));
 		}
 
-		IReadOnlyCollection<Document> dbDocumentsWithFiles = new List<Document>().AsReadOnly();
+		IReadOnlyCollection<Domain.Entities.Document> dbDocumentsWithFiles = new List<Domain.Entities.Document>().AsReadOnly();
 
 		if (request.Inventory.IncludeInventoryList == true) {
 			await _documentRepository.SetDuplicateCountOfDossier(request.Inventory.DossierId);
