@@ -16,7 +16,7 @@ namespace Brateria.Tests.Files;
 /// <summary>
 /// The Files module as the API wires it: the in-memory data access, MediatR over the Files
 /// assembly, the lifetime-attributed classes under their interfaces, and the file-system storage
-/// over a temp folder.
+/// over a temp folder (or the database storage).
 /// </summary>
 internal sealed class FilesHost : IDisposable
 {
@@ -25,7 +25,7 @@ internal sealed class FilesHost : IDisposable
     public string Root { get; }
     public FileSettings Settings { get; }
 
-    public FilesHost(ClaimsPrincipal? user = null, IDictionary<string, string?>? configuration = null)
+    public FilesHost(ClaimsPrincipal? user = null, IDictionary<string, string?>? configuration = null, bool databaseStorage = false)
     {
         Root = Directory.CreateTempSubdirectory("brateria-files-").FullName;
         Settings = new FileSettings { FilesRoot = Path.Combine(Root, "files"), SystemFilesRoot = Path.Combine(Root, "system") };
@@ -46,7 +46,10 @@ internal sealed class FilesHost : IDisposable
             foreach (var contract in type.GetInterfaces().Where(i => i != typeof(IDisposable)))
                 services.Add(new ServiceDescriptor(contract, type, lifetime.Value));
         }
-        services.AddScoped<IFileStorageService, DiskFileStorageService>();
+        if (databaseStorage)
+            services.AddScoped<IFileStorageService, DatabaseFileStorageService>();
+        else
+            services.AddScoped<IFileStorageService, DiskFileStorageService>();
         services.AddSingleton(Settings);
 
         var accessor = new HttpContextAccessor { HttpContext = new DefaultHttpContext { User = user ?? new ClaimsPrincipal() } };
