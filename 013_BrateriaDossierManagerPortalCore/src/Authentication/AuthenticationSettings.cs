@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Configuration;
 using System.Security.Claims;
 using Brateria.Common.Crosscutting.Exceptions;
 using Brateria.DossierManager.Portal.Core.Enums;

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Http;
 using System.IO;
 using System.Security.Claims;
 using Microsoft.Extensions.Caching.Memory;

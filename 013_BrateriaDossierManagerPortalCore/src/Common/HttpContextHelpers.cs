@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Http;
 using System.Security.Claims;
 
 namespace Brateria.DossierManager.Portal.Core.Common;
@@ -8,7 +9,7 @@ public static class HttpContextHelpers
     /// Prefers proxy headers over the socket address; returns null for a null context or when no
     /// source gives a value.
     /// </summary>
-    public static string? GetClientIpAddress(HttpContext? context)
+    public static string? GetClientIpAddress(this HttpContext? context)
     {
         if (context is null)
         {
@@ -38,7 +39,7 @@ public static class HttpContextHelpers
     /// Reads the internal claim name produced by claims mapping, not the identity provider's raw
     /// claim.
     /// </summary>
-    public static string? GetCurrentUserId(HttpContext? context)
+    public static string? GetCurrentUserId(this HttpContext? context)
     {
         if (context is null)
         {

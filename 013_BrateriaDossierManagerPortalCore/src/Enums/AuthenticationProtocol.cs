@@ -6,5 +6,10 @@ namespace Brateria.DossierManager.Portal.Core.Enums;
 public enum AuthenticationProtocol
 {
     Oidc = 1,
-    Saml = 2
+    Saml = 2,
+
+    // The names the portal's start and controllers use for the same protocols.
+    OpenIdConnect = Oidc,
+    Saml2 = Saml,
+    SAML2 = Saml
 }

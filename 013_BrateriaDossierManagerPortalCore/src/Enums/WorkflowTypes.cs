@@ -15,4 +15,14 @@ public enum WorkflowTypes
 
     [Description("Export")]
     Export = 3,
+
+    // The names the workflow dialog uses for the same types, with the same descriptions.
+    [Description("Anonymize")]
+    AnonymizeWorkflow = Anonymize,
+
+    [Description("Unpack")]
+    UnpackWorkflow = Unpack,
+
+    [Description("Export")]
+    ExportWorkflow = Export,
 }

@@ -10,7 +10,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Brateria.Common.Crosscutting.Exceptions;
 using Brateria.DossierManager.Contracts.V1.Document.Query;
-using Brateria.DossierManager.Portal.Contracts.Services;
 using Brateria.DossierManager.Portal.Core.Authentication;
 using Brateria.DossierManager.Portal.Core.Exceptions;
 using Brateria.DossierManager.Portal.Core.Files.Download;

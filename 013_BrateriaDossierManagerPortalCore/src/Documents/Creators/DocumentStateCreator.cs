@@ -1,26 +1,11 @@
-using File = Brateria.DossierManager.Portal.Core.Documents.ViewModels.File;
 using DossierState = Brateria.DossierManager.Portal.Core.Dossiers.ViewModels.DossierState;
-using DossierType = Brateria.DossierManager.Portal.Core.Dossiers.ViewModels.DossierType;
-using SearchResultViewMode = Brateria.DossierManager.Portal.Core.Dossiers.ViewModels.SearchResultViewMode;
 using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
 using Brateria.Common.Crosscutting.Interfaces;
 using Brateria.Common.Crosscutting.Utils;
 using Brateria.DossierManager.Portal.Core.Constants;
-using Brateria.DossierManager.Portal.Core.Dossiers.Base;
 using Brateria.DossierManager.Portal.Core.Dossiers.ViewModels;
-using Brateria.DossierManager.Portal.Core.Dossiers.ViewModels.Dashboard;
-using Brateria.DossierManager.Portal.Core.Services.Realm;
-using Brateria.DossierManager.Security.Realm.UserRoles;
-using Brateria.DossierManager.Security.UserContext.Contracts.AccessToken;
-using Brateria.DossierManager.Security.UserContext.Contracts.ApiClient;
 using Brateria.Dossiers.Contracts.V1.Document;
 using Brateria.Dossiers.Contracts.V1.Document.Dto;
-using Brateria.Dossiers.Contracts.V1.Document.Filters;
-using Brateria.Dossiers.Contracts.V1.DocumentOperationHistory;
-using Brateria.Dossiers.Contracts.V1.DocumentOperationHistory.Dto;
-using Brateria.Dossiers.Contracts.V1.SecureUploadAuthorization;
-using Brateria.Dossiers.Contracts.V1.SecureUploadAuthorization.Dto;
-using Brateria.Dossiers.Contracts.V1.SecureUploadAuthorization.Enums;
 using Brateria.Files.Contracts.V1.File;
 using Brateria.Files.Contracts.V1.File.Dto;
 using Brateria.Users.Contracts.V1.Group;
@@ -28,7 +13,6 @@ using Microsoft.AspNetCore.Http;
 using System.Security.Claims;
 using DocumentActivityType = Brateria.DossierManager.Portal.Core.Documents.ViewModels.DocumentActivityType;
 using DocumentState = Brateria.Dossiers.Contracts.V1.Document.Enums.DocumentState;
-using FileValidationState = Brateria.DossierManager.Portal.Core.Documents.ViewModels.FileValidationState;
 
 namespace Brateria.DossierManager.Portal.Core.Documents.Creators;
 

@@ -7,9 +7,7 @@ using Brateria.DossierManager.Contracts.V1.Document.Command;
 using Brateria.DossierManager.Contracts.V1.Document.Dto;
 using Brateria.DossierManager.Contracts.V1.Document.Enums;
 using Brateria.DossierManager.Contracts.V1.Document.Query;
-using Brateria.DossierManager.Portal.Contracts.Document;
 using Brateria.DossierManager.Portal.Core.Documents.Dto;
-using Brateria.DossierManager.Portal.Core.Documents.Profiles;
 using Brateria.DossierManager.Portal.Core.Documents.ViewModels;
 using Brateria.DossierManager.Portal.Core.Files.Download;
 using Brateria.DossierManager.Portal.Core.Files.Upload;
@@ -25,7 +23,11 @@ using Brateria.Dossiers.Contracts.V1.Dossier.Dto;
 using Brateria.Dossiers.Contracts.V1.Dossier.Enums;
 using Brateria.Dossiers.Contracts.V1.Dossier.Query;
 
+using CreateDocumentResponseDto = Brateria.DossierManager.Contracts.V1.Document.Dto.CreateDocumentResponseDto;
+
 namespace Brateria.DossierManager.Portal.Core.Documents.Services;
+
+using Dossiers = Brateria.Dossiers;
 
 [ScopedLifetime]
 internal sealed class DocumentService : IDocumentService

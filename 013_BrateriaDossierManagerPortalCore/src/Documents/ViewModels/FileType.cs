@@ -8,5 +8,10 @@ public enum FileType
     OriginalFile = 1,
     ActiveProcessFile = 2,
     IntermediateAnonymized = 4,
-    FinalAnonymized = 5
+    FinalAnonymized = 5,
+
+    // The names the portal's download buttons use for the same files.
+    Original = OriginalFile,
+    Intermediate = IntermediateAnonymized,
+    Anonymized = FinalAnonymized
 }

@@ -1,3 +1,4 @@
+using GetDossierManagementInformationMetricResponseDto = Brateria.Dossiers.Contracts.V1.Dossier.Dto.GetDossierManagementInformationMetricResponseDto;
 using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
 using Brateria.Common.Crosscutting.Interfaces;
 using Brateria.DossierManager.Portal.Core.Dossiers.Dto;

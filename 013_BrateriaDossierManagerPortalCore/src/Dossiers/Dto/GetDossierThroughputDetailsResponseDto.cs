@@ -1,3 +1,4 @@
+using GetDossierManagementInformationMetricResponseDto = Brateria.Dossiers.Contracts.V1.Dossier.Dto.GetDossierManagementInformationMetricResponseDto;
 using System.Text.Json.Serialization;
 
 namespace Brateria.DossierManager.Portal.Core.Dossiers.Dto;

@@ -11,5 +11,9 @@ public enum TrackedDossierExportStatusViewModel
     Queued,
     InProgress,
     Completed,
-    Failed
+    Failed,
+    PartiallyCompleted,
+
+    // The name the export dialog uses for a queued export.
+    Pending = Queued
 }

@@ -9,5 +9,10 @@ public enum UploadFileStates
     Uploading,
     Completed,
     Warning,
-    Failed
+    Failed,
+
+    // The names the upload wizard and table use for the same states.
+    Uploaded = Completed,
+    Success = Completed,
+    Error = Failed
 }

@@ -3,7 +3,6 @@ using System.Web;
 using Microsoft.Extensions.Logging;
 using Brateria.Common.Crosscutting.Interfaces;
 using Brateria.DossierManager.Portal.Core.Documents.ViewModels;
-using Brateria.DossierManager.Portal.Core.Helpers;
 using Brateria.DossierManager.Portal.Core.PageComments.ViewModels;
 using Brateria.DossierManager.Portal.Core.Handlers;
 using Brateria.Dossiers.Contracts.V1.Document.Dto;

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Http;
 using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
 using Brateria.Common.Crosscutting.Interfaces;
 using Brateria.DossierManager.Contracts.V1.Settings.Query;
-using Brateria.DossierManager.Portal.Contracts.Settings.Services;
 using Brateria.DossierManager.Portal.Core.Dossiers.ViewModels;
 using Brateria.DossierManager.Portal.Core.Handlers;
 using Brateria.DossierManager.Portal.Core.Settings.ViewModels;

@@ -9,6 +9,13 @@ using Brateria.Users.Contracts.V1.Group.Command;
 using Brateria.Users.Contracts.V1.Group.Dto;
 using Brateria.Users.Contracts.V1.Group.Query;
 
+using CreateGroupCommand = Brateria.DossierManager.Contracts.V1.User.Command.CreateGroupCommand;
+using CreateGroupRequestDto = Brateria.DossierManager.Contracts.V1.User.Dto.CreateGroupRequestDto;
+using CreateGroupResponseDto = Brateria.DossierManager.Contracts.V1.User.Dto.CreateGroupResponseDto;
+using DeleteGroupCommand = Brateria.DossierManager.Contracts.V1.User.Command.DeleteGroupCommand;
+using DeleteGroupRequestDto = Brateria.DossierManager.Contracts.V1.User.Dto.DeleteGroupRequestDto;
+using DeleteGroupResponseDto = Brateria.DossierManager.Contracts.V1.User.Dto.DeleteGroupResponseDto;
+
 namespace Brateria.DossierManager.Portal.Core.Users.Services;
 
 /// <summary>

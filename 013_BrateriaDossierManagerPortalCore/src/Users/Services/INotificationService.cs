@@ -8,7 +8,7 @@ public interface INotificationService
     /// <summary>
     /// The int in the tuple is the total count for paging, not the size of the page returned.
     /// </summary>
-    Task<(IReadOnlyCollection<NotificationViewModel>, int)> GetNotificationsForUserPaged(Guid userId, int pageNumber, int pageSize);
+    Task<(IReadOnlyCollection<NotificationViewModel> Notifications, int Total)> GetNotificationsForUserPaged(Guid userId, int pageNumber, int pageSize);
     Task<int> GetNumberOfNewNotificationsForUser(Guid userId);
     /// <summary>
     /// Removes the given notifications for this user only.

@@ -1,7 +1,6 @@
 using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
 using Brateria.Common.Crosscutting.Interfaces;
 using Brateria.DossierManager.Portal.Core.Handlers;
-using Brateria.DossierManager.Portal.Core.Users.Interfaces;
 using Brateria.DossierManager.Portal.Core.Users.ViewModels;
 using Brateria.Users.Contracts.V1.Notification.Command;
 using Brateria.Users.Contracts.V1.Notification.Dto;

@@ -1,5 +1,4 @@
 using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
-using Brateria.DossierManager.Portal.Core.Users.Interfaces;
 
 namespace Brateria.DossierManager.Portal.Core.Users.Services;
 

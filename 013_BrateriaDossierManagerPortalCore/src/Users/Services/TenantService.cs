@@ -4,7 +4,6 @@ using Brateria.Common.Crosscutting.Interfaces;
 using Brateria.DossierManager.Contracts.V1.Tenant.Command;
 using Brateria.DossierManager.Contracts.V1.Tenant.Dto;
 using Brateria.DossierManager.Portal.Core.Handlers;
-using Brateria.DossierManager.Portal.Core.Users.Interfaces;
 using Brateria.DossierManager.Portal.Core.Users.ViewModels;
 using Brateria.Users.Contracts.V1.User.Dto;
 using Brateria.Users.Contracts.V1.VirtualTenant.Command;

@@ -5,11 +5,14 @@ using Brateria.DossierManager.Contracts.V1.User.Command;
 using Brateria.DossierManager.Contracts.V1.User.Dto;
 using Brateria.DossierManager.Portal.Core.Authentication;
 using Brateria.DossierManager.Portal.Core.Handlers;
-using Brateria.DossierManager.Portal.Core.Users.Interfaces;
 using Brateria.DossierManager.Portal.Core.Users.ViewModels;
 using Brateria.Users.Contracts.V1.User.Command;
 using Brateria.Users.Contracts.V1.User.Dto;
 using Brateria.Users.Contracts.V1.User.Query;
+
+using CreateUserCommand = Brateria.DossierManager.Contracts.V1.User.Command.CreateUserCommand;
+using CreateUserRequestDto = Brateria.DossierManager.Contracts.V1.User.Dto.CreateUserRequestDto;
+using CreateUserResponseDto = Brateria.DossierManager.Contracts.V1.User.Dto.CreateUserResponseDto;
 
 namespace Brateria.DossierManager.Portal.Core.Users.Services;
 

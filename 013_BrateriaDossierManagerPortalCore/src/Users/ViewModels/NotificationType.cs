@@ -8,5 +8,8 @@ public enum NotificationType
 {
     UserAddedToDossier = 1,
     DossierDeadlineExpired = 2,
-    DossierStateExpired = 3
+    DossierStateExpired = 3,
+    CollaboratorInvited = 4,
+    SignatureRequestAccepted = 5,
+    SignatureRequestDeclined = 6
 }

@@ -7,6 +7,10 @@ namespace Brateria.Dossiers.Contracts.V1.Dossier.Enums
     {
         Expired,
         NearExpiry,
-        WithinTerm
+        WithinTerm,
+
+        // The names the portal's dossier view model uses for the same states.
+        CloseToDeadline = NearExpiry,
+        OnTrack = WithinTerm
     }
 }

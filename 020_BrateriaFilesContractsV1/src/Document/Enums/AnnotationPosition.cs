@@ -18,5 +18,12 @@ public enum AnnotationPosition
     LeftBottom = BottomLeft,
     RightBottom = BottomRight,
     Footer = BottomRight,
-    Header = TopRight
+    Header = TopRight,
+
+    // The names the portal uses for the same corners; Right is its default (bottom right).
+    UpperLeft = TopLeft,
+    UpperRight = TopRight,
+    LowerLeft = BottomLeft,
+    LowerRight = BottomRight,
+    Right = BottomRight
 }
