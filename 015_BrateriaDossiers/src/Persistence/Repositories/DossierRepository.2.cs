@@ -211,21 +211,14 @@ internal sealed partial class DossierRepository : IDossierRepository
             query = query.Where(dossiersDossier => statusIds.Contains(dossiersDossier.UserStatusKey));
         }
 
-        // Only the first deadline state found in the order All, WithDeadline, NoDeadline,
-        // CurrentlyActive, NearExpiry, DeadlinePassed takes effect; other selected states are
-        // ignored. A deadline equal to today counts as neither active nor passed. An empty list
-        // applies no filter.
-        query = selectedDeadlines.Contains(DeadlineStatus.All)
-            ? query
-            : selectedDeadlines.Contains(DeadlineStatus.WithDeadline)
-                ? query.Where(dossiersDossier => dossiersDossier.Deadline != null)
-                : selectedDeadlines.Contains(DeadlineStatus.NoDeadline)
-                    ? query.Where(dossiersDossier => dossiersDossier.Deadline == null)
-                    : selectedDeadlines.Contains(DeadlineStatus.CurrentlyActive)
+        // Only the first deadline state found in the order WithinTerm, NearExpiry, Expired takes
+        // effect; other selected states are ignored. A deadline equal to today counts as neither
+        // within term nor expired. An empty list applies no filter.
+        query = selectedDeadlines.Contains(DeadlineStatus.WithinTerm)
                         ? query.Where(dossiersDossier => dossiersDossier.Deadline != null && dossiersDossier.Deadline > today)
                         : selectedDeadlines.Contains(DeadlineStatus.NearExpiry)
                             ? query.Where(dossiersDossier => dossiersDossier.Deadline != null && dossiersDossier.Deadline > today && dossiersDossier.Deadline <= nearExpiryThreshold)
-                            : selectedDeadlines.Contains(DeadlineStatus.DeadlinePassed)
+                            : selectedDeadlines.Contains(DeadlineStatus.Expired)
                                 ? query.Where(dossiersDossier => dossiersDossier.Deadline != null && dossiersDossier.Deadline < today)
                                 : query;
 
@@ -314,17 +307,11 @@ internal sealed partial class DossierRepository : IDossierRepository
             statsRows = statsRows.Where(dossier => statusKeys.GetValueOrDefault(dossier.DossierId) is Guid statusKey && statusIds.Contains(statusKey)).ToList();
         }
 
-        statsRows = selectedDeadlines.Contains(DeadlineStatus.All)
-            ? statsRows
-            : selectedDeadlines.Contains(DeadlineStatus.WithDeadline)
-                ? statsRows.Where(dossier => dossier.Deadline != null).ToList()
-                : selectedDeadlines.Contains(DeadlineStatus.NoDeadline)
-                    ? statsRows.Where(dossier => dossier.Deadline == null).ToList()
-                    : selectedDeadlines.Contains(DeadlineStatus.CurrentlyActive)
+        statsRows = selectedDeadlines.Contains(DeadlineStatus.WithinTerm)
                         ? statsRows.Where(dossier => dossier.Deadline != null && dossier.Deadline > today).ToList()
                         : selectedDeadlines.Contains(DeadlineStatus.NearExpiry)
                             ? statsRows.Where(dossier => dossier.Deadline != null && dossier.Deadline > today && dossier.Deadline <= nearExpiryThreshold).ToList()
-                            : selectedDeadlines.Contains(DeadlineStatus.DeadlinePassed)
+                            : selectedDeadlines.Contains(DeadlineStatus.Expired)
                                 ? statsRows.Where(dossier => dossier.Deadline != null && dossier.Deadline < today).ToList()
                                 : statsRows;
 
@@ -370,17 +357,11 @@ internal sealed partial class DossierRepository : IDossierRepository
                     && (!endDate.HasValue || DateOnly.FromDateTime(currentDate) <= endDate.Value)))
             .ToList();
 
-        statsRows = selectedDeadlines.Contains(DeadlineStatus.All)
-            ? statsRows
-            : selectedDeadlines.Contains(DeadlineStatus.WithDeadline)
-                ? statsRows.Where(dossier => dossier.Deadline != null).ToList()
-                : selectedDeadlines.Contains(DeadlineStatus.NoDeadline)
-                    ? statsRows.Where(dossier => dossier.Deadline == null).ToList()
-                    : selectedDeadlines.Contains(DeadlineStatus.CurrentlyActive)
+        statsRows = selectedDeadlines.Contains(DeadlineStatus.WithinTerm)
                         ? statsRows.Where(dossier => dossier.Deadline != null && dossier.Deadline > today).ToList()
                         : selectedDeadlines.Contains(DeadlineStatus.NearExpiry)
                             ? statsRows.Where(dossier => dossier.Deadline != null && dossier.Deadline > today && dossier.Deadline <= nearExpiryThreshold).ToList()
-                            : selectedDeadlines.Contains(DeadlineStatus.DeadlinePassed)
+                            : selectedDeadlines.Contains(DeadlineStatus.Expired)
                                 ? statsRows.Where(dossier => dossier.Deadline != null && dossier.Deadline < today).ToList()
                                 : statsRows;
 

@@ -137,12 +137,12 @@ internal sealed class UserRepository : IUserRepository
         if (selectedDeadlines?.Count > 0)
         {
             // Buckets for today = 1st: a deadline before the 1st is Expired, 1st to 15th inclusive
-            // is NearExpiry, and after the 15th is ActiveSoon. A dossier with no deadline falls in
+            // is NearExpiry, and after the 15th is WithinTerm. A dossier with no deadline falls in
             // none of these.
             dossiers = dossiers.Where(d =>
                 (d.Deadline < today && selectedDeadlines.Contains(DeadlineStatus.Expired)) ||
                 (d.Deadline >= today && d.Deadline <= nearExpiryThreshold && selectedDeadlines.Contains(DeadlineStatus.NearExpiry)) ||
-                (d.Deadline > nearExpiryThreshold && selectedDeadlines.Contains(DeadlineStatus.ActiveSoon))
+                (d.Deadline > nearExpiryThreshold && selectedDeadlines.Contains(DeadlineStatus.WithinTerm))
             );
         }
 
@@ -304,7 +304,7 @@ internal sealed class UserRepository : IUserRepository
             dossiers = dossiers.Where(d =>
                 (d.Deadline < today && selectedDeadlines.Contains(DeadlineStatus.Expired)) ||
                 (d.Deadline >= today && d.Deadline <= nearExpiryThreshold && selectedDeadlines.Contains(DeadlineStatus.NearExpiry)) ||
-                (d.Deadline > nearExpiryThreshold && selectedDeadlines.Contains(DeadlineStatus.ActiveSoon))
+                (d.Deadline > nearExpiryThreshold && selectedDeadlines.Contains(DeadlineStatus.WithinTerm))
             );
         }
 
