@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 using System.Text.Json;
 using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
 using Brateria.Common.Crosscutting.Exceptions;

@@ -89,7 +89,7 @@ public sealed class DocumentCreator
             HasSimilars = source.HasSimilars,
             SimilarityScore = source.SimilarityScore,
             SimilarityGroupId = source.SimilarityGroupId,
-            CanMove = new Nullable<bool>(source.OrderIndex != -1),
+            CanMove = source.OrderIndex != -1,
             CanRecoverAndProcess = CanRecoverAndProcess(source),
             ProcessId = source.ProcessId,
             ManualValidationUrl = source.ManualValidationUrl,

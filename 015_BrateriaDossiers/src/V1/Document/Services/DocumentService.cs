@@ -114,4 +114,9 @@ public class DocumentService : IDocumentService
         return $"<|>{joinedTags}<|>";
     }
 
+    public string[] ConvertTags(string tags)
+    {
+        return tags?.Split("<|>", StringSplitOptions.RemoveEmptyEntries) ?? [];
+    }
+
 }

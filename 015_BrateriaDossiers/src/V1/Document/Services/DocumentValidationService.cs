@@ -47,7 +47,7 @@ internal sealed class DocumentValidationService(
         // A signed-in user is required because the locks are taken on that user's behalf and the
         // tenant's external id is passed on.
         var signedInUser = await signedInUserProvider.GetAsync() ??
-                           throw new RequiredPropertyIsNullException(nameof(signedInUser));
+                           throw new RequiredPropertyIsNullException("signedInUser");
 
         var documents =
             await documentRepository.GetDocumentsByIdsIncludingFilesIncludingRemoved(dto.DocumentIds, dto.DossierId, dto.OrderByFieldName, dto.OrderAscending);

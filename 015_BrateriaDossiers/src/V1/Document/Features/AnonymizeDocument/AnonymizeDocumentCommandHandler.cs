@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 using MediatR;
 using Brateria.Common.Crosscutting.Exceptions;
 using Brateria.Connectors.Enterprise.Models;

@@ -11,8 +11,6 @@ using Brateria.Dossiers.Domain.Abstractions;
 using Database = Brateria.Dossiers.Domain.Enums;
 using Contract = Brateria.Dossiers.Contracts.V1.Document.Enums;
 using Brateria.Dossiers.Domain.Entities;
-using Brateria.Dossiers.Domain.Settings;
-using Brateria.Enterprise.DossierManager.Contracts.V1.Subset.Query;
 
 namespace Brateria.Dossiers.V1.Document.Features.GetDocumentsByDossierId;
 

@@ -5,9 +5,7 @@ using Brateria.Common.Crosscutting.Interfaces;
 using Brateria.Dossiers.Contracts.V1.Document.Dto;
 using Brateria.Dossiers.Contracts.V1.Document.Query;
 using Brateria.Dossiers.Domain.Abstractions;
-using Brateria.Dossiers.Domain.Contracts.Entities.Connectors;
 using Brateria.Dossiers.Domain.Entities;
-using Brateria.Dossiers.Domain.Exceptions;
 
 namespace Brateria.Dossiers.V1.Document.Features.GetDuplicateDocuments
 {
@@ -55,7 +53,7 @@ namespace Brateria.Dossiers.V1.Document.Features.GetDuplicateDocuments
             }
 
             IEnumerable<GetDocumentResponseDto> items = await (
-                    await _documentRepository.GetDuplicateDocumentsAsync(document.Id, (Guid)request.DossierId))
+                    await _documentRepository.GetDuplicateDocumentsAsync(document.Id, (int)request.DossierId))
                 .SelectAsync(d => _documentCreator.CreateAsync(d));
 
             return new GetDuplicateDocumentsResponseDto()

@@ -11,7 +11,6 @@ using Brateria.Dossiers.Domain.Activities.Document.Payloads.V1;
 using Brateria.Dossiers.Domain.Constants;
 using Brateria.Dossiers.Domain.Entities;
 using Brateria.Dossiers.Domain.Enums;
-using Brateria.Dossiers.V1.Document.Features.RemoveDocument;
 using DocumentState = Brateria.Dossiers.Domain.Enums.DocumentState;
 using DossierDocumentState = Brateria.Dossiers.Contracts.V1.Document.Enums.DocumentState;
 
@@ -397,7 +396,7 @@ public partial class UpdateDocumentMetadataCommandHandler : IRequestHandler<Upda
             DossierId = document.DossierId,
             DocumentId = document.Id,
             TimeStamp = DateTime.UtcNow,
-            Type = DocumentActivityType.MetadataUpdated
+            Type = Domain.Enums.DocumentActivityType.MetadataUpdated
         };
 
         var payload = new MetadataUpdatedPayload(changes);

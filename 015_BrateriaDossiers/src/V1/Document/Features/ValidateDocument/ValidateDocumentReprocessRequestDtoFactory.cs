@@ -4,7 +4,6 @@ using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
 using Brateria.Common.Crosscutting.Interfaces;
 using Brateria.Dossiers.Contracts.V1.Document.Enums;
 using Brateria.Dossiers.Domain.Abstractions;
-using Brateria.Dossiers.V1.Document.Features.ValidateDocument.Interfaces;
 using Brateria.Enterprise.DossierManager.Contracts.V1.Process.Dto;
 
 namespace Brateria.Dossiers.V1.Document.Features.ValidateDocument;
@@ -24,7 +23,7 @@ internal sealed class ValidateDocumentReprocessRequestDtoFactory : IValidateDocu
     /// Documents starts empty and is filled by the caller with CreateDocumentAsync results.
     /// </summary>
     public ValueTask<CreateProcessReprocessBulkRequestDto> CreateRequestAsync(
-        Dossier dossier,
+        Domain.Entities.Dossier dossier,
         Guid? groupId,
         Guid? externalTenantId,
         bool skipValidationWhenValid = false)

@@ -4,8 +4,6 @@ using Brateria.Dossiers.Contracts.V1.Document.Command;
 using Brateria.Dossiers.Contracts.V1.Document.Dto;
 using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Common.Crosscutting.Exceptions;
-using Brateria.Dossiers.Domain.Entities.Validations;
-using Brateria.Dossiers.V1.Document.Features.ValidateDocument.Interfaces;
 
 namespace Brateria.Dossiers.V1.Document.Features.ValidateDocument;
 
