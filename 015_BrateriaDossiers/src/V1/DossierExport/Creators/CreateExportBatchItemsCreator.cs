@@ -2,7 +2,6 @@ using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
 using Brateria.Common.Crosscutting.Exceptions;
 using Brateria.Common.Crosscutting.Interfaces;
 using Brateria.Dossiers.Contracts.V1.Document.Enums;
-using Brateria.Dossiers.Contracts.V1.Dossier.Constants;
 using Brateria.Dossiers.Contracts.V1.Dossier.Dto;
 using Brateria.Dossiers.Contracts.V1.File.Dto;
 using Brateria.Dossiers.Contracts.V1.File.Enums;
@@ -54,11 +53,11 @@ public class CreateExportBatchItemsCreator : ICreator<CreateInventoryResponseDto
             {
                 if (batchItem.item.InventoryListItem == null) continue;
 
-                // Anonymized files are only exported for Checked or Provisionary documents;
+                // Anonymized files are only exported for Anonymized or Locked documents;
                 // originals and completions pass in any state.
                 if (batchItem.file.FileType == FileType.AnonymizedDocument &&
-                    batchItem.item.InventoryListItem.DocumentState != DocumentState.Checked &&
-                    batchItem.item.InventoryListItem.DocumentState != DocumentState.Provisionary)
+                    batchItem.item.InventoryListItem.DocumentState != DocumentState.Anonymized &&
+                    batchItem.item.InventoryListItem.DocumentState != DocumentState.Locked)
                 {
                     continue;
                 }

@@ -19,19 +19,19 @@ public class FileDocumentStateCreator : ICreator<DocumentState, Files.Contracts.
         // names on both sides must match the arms exactly.
         var target = source switch
         {
-            DocumentState.AnalysisFailed => Files.Contracts.V1.Document.Enums.DocumentState.AnalysisFailed,
-            DocumentState.ExportFailed => Files.Contracts.V1.Document.Enums.DocumentState.ExportFailed,
-            DocumentState.ImportFailed => Files.Contracts.V1.Document.Enums.DocumentState.ImportFailed,
-            DocumentState.PropertyDerivingFailed => Files.Contracts.V1.Document.Enums.DocumentState.PropertyDerivingFailed,
-            DocumentState.SubsetDerivingFailed => Files.Contracts.V1.Document.Enums.DocumentState.SubsetDerivingFailed,
-            DocumentState.AlreadyExists => Files.Contracts.V1.Document.Enums.DocumentState.AlreadyExists,
-            DocumentState.Removed => Files.Contracts.V1.Document.Enums.DocumentState.Removed,
-            DocumentState.Resolved => Files.Contracts.V1.Document.Enums.DocumentState.Resolved,
-            DocumentState.BatchDownloadFailed => Files.Contracts.V1.Document.Enums.DocumentState.BatchDownloadFailed,
-            DocumentState.UnpackFailed => Files.Contracts.V1.Document.Enums.DocumentState.UnpackFailed,
-            DocumentState.SharePointContentyRetrievalFailed => Files.Contracts.V1.Document.Enums.DocumentState.SharePointContentyRetrievalFailed,
-            DocumentState.SharePointManagementFailed => Files.Contracts.V1.Document.Enums.DocumentState.SharePointManagementFailed,
-            DocumentState.SharePointUploadFailed => Files.Contracts.V1.Document.Enums.DocumentState.SharePointUploadFailed,
+            DocumentState.New => Files.Contracts.V1.Document.Enums.DocumentState.New,
+            DocumentState.Processing => Files.Contracts.V1.Document.Enums.DocumentState.Processing,
+            DocumentState.ValidationReady => Files.Contracts.V1.Document.Enums.DocumentState.ValidationReady,
+            DocumentState.Validating => Files.Contracts.V1.Document.Enums.DocumentState.Validating,
+            DocumentState.Saved => Files.Contracts.V1.Document.Enums.DocumentState.Saved,
+            DocumentState.Finalizing => Files.Contracts.V1.Document.Enums.DocumentState.Finalizing,
+            DocumentState.Anonymized => Files.Contracts.V1.Document.Enums.DocumentState.Anonymized,
+            DocumentState.Error => Files.Contracts.V1.Document.Enums.DocumentState.Error,
+            DocumentState.Failure => Files.Contracts.V1.Document.Enums.DocumentState.Failure,
+            DocumentState.Queued => Files.Contracts.V1.Document.Enums.DocumentState.Queued,
+            DocumentState.ImportPending => Files.Contracts.V1.Document.Enums.DocumentState.ImportPending,
+            DocumentState.Locked => Files.Contracts.V1.Document.Enums.DocumentState.Locked,
+            DocumentState.Saving => Files.Contracts.V1.Document.Enums.DocumentState.Saving,
             _ => throw new NotSupportedException($"DocumentState {source} is unknown")
         };
         return new ValueTask<Files.Contracts.V1.Document.Enums.DocumentState>(target);

@@ -34,10 +34,9 @@ public class FilesInventoryItemDtoCreator : ICreator<InventoryItemDto, Files.Con
             throw new RequiredPropertyIsNullException(nameof(source.InventoryListItem));
         }
 
-        // Only AnalysisFailed and ImportFailed count as failures; the other failed states leave
-        // IsFailure false.
+        // Only Error and Failure count as failures.
         var isFailure =
-            source.InventoryListItem.DocumentState is DocumentState.AnalysisFailed or DocumentState.ImportFailed;
+            source.InventoryListItem.DocumentState is DocumentState.Error or DocumentState.Failure;
 
         var inventoryItem = new Files.Contracts.V1.File.Dto.InventoryItemDto
         {
@@ -63,7 +62,7 @@ public class FilesInventoryItemDtoCreator : ICreator<InventoryItemDto, Files.Con
                 DuplicateCount = source.InventoryListItem.DuplicateCount,
                 IsFailure = isFailure,
                 DocumentState = source.InventoryListItem.IsRemoved
-                    ? Files.Contracts.V1.Document.Enums.DocumentState.Removed
+                    ? Files.Contracts.V1.Document.Enums.DocumentState.IsRemoved
                     : await _filesDocumentStateCreator.CreateAsync(source.InventoryListItem.DocumentState.Value),
                 IsDeduplicated = source.InventoryListItem.IsDeduplicated,
                 IsRemoved = source.InventoryListItem.IsRemoved,

@@ -16,7 +16,7 @@ public class FilesInventoryListColumnDefDtoCreator : ICreator<DossierExportColum
         return new ValueTask<InventoryListColumnDefDto>(new InventoryListColumnDefDto()
         {
             HeaderName = source.HeaderName,
-            PropertyName = source.PropertyName
+            PropertyName = (Files.Contracts.V1.Document.Enums.InventoryListField)source.PropertyName
         });
     }
 }

@@ -58,7 +58,7 @@ internal sealed class GetDossierExportFileAccessQueryHandler : IRequestHandler<G
     /// Without a virtual tenant claim there is no tenant to scope by, so this returns null instead
     /// of querying unscoped.
     /// </summary>
-    private async Task<DossierExport> GetForCurrentTenant(Guid exportId)
+    private async Task<Domain.Entities.DossierExport> GetForCurrentTenant(Guid exportId)
     {
         var claims = _authenticatedCustomClaimsProvider.GetUserClaims();
 
