@@ -53,4 +53,8 @@ public enum DocumentState
     Unpacking = Processing,
     [Description("Uitval")]
     Failed = Failure,
+
+    // The e-mail list leaves out documents in this state.
+    [Description("Duplicaat behouden")]
+    DuplicateRetained = 14,
 }
