@@ -21,7 +21,7 @@ public interface IDossierService
     /// paging arguments are left to the implementation.
     /// </summary>
     Task<(List<DossierViewModel> Dossiers, int itemsCount, int pageCount)> GetDossiers(string searchTerm, List<Guid> statusIds, List<DeadlineStatus> selectedDeadlines = null, int? pageNumber = null, int? pageSize = null);
-    Task<DossierThroughputSelectionResult> GetDossiersForThroughputSelectionPage(string searchTerm, List<Guid> statusIds, List<DeadlineStatus> selectedDeadlines, DateOnly? startDate, DateOnly? endDate, bool includeRemovedDossiers, int pageNumber, int pageSize);
+    Task<DossierThroughputSelectionResult> GetDossiersForThroughputSelectionPage(string searchTerm, List<Guid> statusIds, List<DeadlineStatus> deadlines, DateOnly? createdFrom, DateOnly? createdTo, bool includeRemovedDossiers, int pageNumber, int pageSize);
     Task<DossierViewModel> GetDossierById(int dossierId);
     Task<Guid?> GetDossierOwner(int createdById);
     Task UpdateDossierName(int dossierId, string dossierName);
