@@ -31,7 +31,7 @@ public class ElasticService : IElasticService
         var dossierIdAsInt = int.Parse(dossierId, CultureInfo.InvariantCulture);
 
         var response = await _elasticClient.SearchAsync<T>(s => s
-            .Index(UnifiedIndexPattern)
+            .Indices(UnifiedIndexPattern)
             .Routing(dossierId)
             .Scroll(scrollDuration)
             .Query(q => q
