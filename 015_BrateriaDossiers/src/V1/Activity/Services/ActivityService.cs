@@ -141,7 +141,7 @@ public class ActivityService : IActivityService
     /// A task that represents the asynchronous operation of publishing the activities.
     /// </returns>
     public async Task PublishActivities<TPayload>(
-        IEnumerable<(DocumentActivity Activity, TPayload Payload)> items)
+        IEnumerable<(DocumentActivity, TPayload)> items)
         where TPayload : IPayload
     {
         var timeZoneInfo =
@@ -173,7 +173,7 @@ public class ActivityService : IActivityService
 
         // Only the activities are saved; payloads reach storage through the serialized fields set
         // above.
-        await _activityRepository.SaveManyAsync(itemList.Select(t => t.Activity));
+        await _activityRepository.SaveManyAsync(itemList.Select(t => t.Item1));
     }
 
     
