@@ -6,10 +6,11 @@ using Brateria.Dossiers.Contracts.V1.File.Command;
 using Brateria.Dossiers.Contracts.V1.File.Dto;
 using Brateria.Dossiers.Contracts.V1.File.Enums;
 using Brateria.Dossiers.Domain.Abstractions;
-using Domain = Brateria.Dossiers.Domain.Entities;
 using DomainEnums = Brateria.Dossiers.Domain.Enums;
 
 namespace Brateria.Dossiers.V1.File.Commands;
+
+using Domain = Brateria.Dossiers.Domain.Entities;
 
 /// <summary>
 /// Handles the <see cref="CreateFileIfNotExistsCommand"/> by creating a file entity if it was not present already.

@@ -8,10 +8,10 @@ using Domain = Brateria.Dossiers.Domain.Entities;
 namespace Brateria.Dossiers.V1.File.Creators;
 
 /// <summary>
-/// Creates a <see cref="Domain.File"/> from a <see cref="CreateFileIfNotExistsRequestDto"/>.
+/// Creates a <see cref="Domain.Entities.File"/> from a <see cref="CreateFileIfNotExistsRequestDto"/>.
 /// </summary>
 [ScopedLifetime]
-internal sealed class CreateFileCreator : ICreator<CreateFileIfNotExistsRequestDto, Domain.File>
+internal sealed class CreateFileCreator : ICreator<CreateFileIfNotExistsRequestDto, Domain.Entities.File>
 {
     private readonly ICreator<FileType, Domain.Enums.FileType> _fileTypeCreator;
 
@@ -25,7 +25,7 @@ internal sealed class CreateFileCreator : ICreator<CreateFileIfNotExistsRequestD
     }
 
     /// <inheritdoc />
-    public async ValueTask<Domain.File> CreateAsync(CreateFileIfNotExistsRequestDto source)
+    public async ValueTask<Domain.Entities.File> CreateAsync(CreateFileIfNotExistsRequestDto source)
     {
         if (source.FileType == null)
         {
@@ -47,7 +47,7 @@ internal sealed class CreateFileCreator : ICreator<CreateFileIfNotExistsRequestD
         var fileType = await _fileTypeCreator.CreateAsync(source.FileType.Value);
 
         // Id is left unset here; the repository assigns it when the entity is stored.
-        return new Domain.File
+        return new Domain.Entities.File
         {
             DocumentId = source.DocumentId.Value,
             FileType = fileType,

@@ -7,10 +7,10 @@ using Domain = Brateria.Dossiers.Domain.Entities;
 namespace Brateria.Dossiers.V1.File.Creators;
 
 /// <summary>
-/// Creates a <see cref="GetFileResponseDto"/> from a <see cref="Domain.File"/>.
+/// Creates a <see cref="GetFileResponseDto"/> from a <see cref="Domain.Entities.File"/>.
 /// </summary>
 [ScopedLifetime]
-internal sealed class FileCreator : ICreator<Domain.File, GetFileResponseDto>
+internal sealed class FileCreator : ICreator<Domain.Entities.File, GetFileResponseDto>
 {
     private readonly ICreator<Domain.Enums.FileType, FileType> _fileTypeCreator;
 
@@ -24,7 +24,7 @@ internal sealed class FileCreator : ICreator<Domain.File, GetFileResponseDto>
     }
 
     /// <inheritdoc />
-    public async ValueTask<GetFileResponseDto> CreateAsync(Domain.File source)
+    public async ValueTask<GetFileResponseDto> CreateAsync(Domain.Entities.File source)
     {
         var fileId = source.Id;
         var fileType = await _fileTypeCreator.CreateAsync(source.FileType);

@@ -1,9 +1,10 @@
 using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
 using Brateria.Common.Crosscutting.Interfaces;
 using Dto = Brateria.Dossiers.Contracts.V1.File.Enums;
-using Domain = Brateria.Dossiers.Domain.Enums;
 
 namespace Brateria.Dossiers.V1.File.Creators;
+
+using Domain = Brateria.Dossiers.Domain.Enums;
 
 /// <summary>
 /// Creates a <see cref="Dto.FileType"/> from a <see cref="Domain.FileType"/>.
