@@ -13,6 +13,8 @@ using Brateria.Dossiers.Contracts.V1.Emails.Dto;
 using Brateria.Dossiers.Contracts.V1.File.Enums;
 using Brateria.Files.Contracts.V1.File.Command;
 using Brateria.Files.Contracts.V1.File.Dto;
+using CreateChildDocumentCommand = Brateria.DossierManager.Contracts.V1.Document.Command.CreateChildDocumentCommand;
+using CreateChildDocumentResponseDto = Brateria.DossierManager.Contracts.V1.Document.Dto.CreateChildDocumentResponseDto;
 
 namespace Brateria.DossierManager.V1.Document.CommandHandlers
 {
@@ -119,7 +121,7 @@ namespace Brateria.DossierManager.V1.Document.CommandHandlers
 
             await _sender.Send(createFileCommand, cancellationToken);
 
-            // Only packed documents move to Filing; an unpacked or null IsUnpacked leaves the
+            // Only packed documents move to New; an unpacked or null IsUnpacked leaves the
             // state as created.
             if (request.Document.IsUnpacked == false)
             {
@@ -128,7 +130,7 @@ namespace Brateria.DossierManager.V1.Document.CommandHandlers
                     Document = new UpdateDocumentStateRequestDto
                     {
                         DocumentId = documentResult.DocumentId,
-                        State = Dossiers.Contracts.V1.Document.Enums.DocumentState.Filing,
+                        State = Dossiers.Contracts.V1.Document.Enums.DocumentState.New,
                         SystemNote = request.Document.SystemNote
                     }
                 };
@@ -255,7 +257,7 @@ namespace Brateria.DossierManager.V1.Document.CommandHandlers
 
             // The new version is written after the email steps, so a failure there leaves no new
             // file.
-            await _fileService.CreateFile(request.Document.ParentId.Value, request.Document.VirtualTenantId.Value, request.Document.DossierId.Value, request.Document.FormFile, FileType.NewVersion);
+            await _fileService.CreateFile(request.Document.ParentId.Value, request.Document.VirtualTenantId.Value, request.Document.DossierId.Value, request.Document.FormFile, Dossiers.Contracts.V1.File.Enums.FileType.ActiveProcessFile);
 
             var updateDocumentFileNameCommand = new UpdateDocumentFileNameCommand()
             {

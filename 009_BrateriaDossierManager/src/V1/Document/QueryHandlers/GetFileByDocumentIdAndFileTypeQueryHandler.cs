@@ -83,7 +83,7 @@ internal sealed class GetFileByDocumentIdAndFileTypeQueryHandler : IRequestHandl
             DossierId = dossierId,
             DocumentId = documentId,
             TimeStamp = DateTime.UtcNow,
-            Type = DocumentActivityType.DocumentDownloaded,
+            Type = DocumentActivityType.Preview,
         };
         await _activityService.PublishActivity(activity);
     }
