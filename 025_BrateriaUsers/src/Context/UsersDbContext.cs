@@ -119,8 +119,10 @@ internal sealed class UsersDbContext(DbContextOptions<UsersDbContext> options) :
 
     private static void PreventDatabaseCascadeDeletes(ModelBuilder modelBuilder)
     {
-        // Ownership links are skipped because owned data must go with its owner.
+        // Ownership links are skipped because owned data must go with its owner, and link tables
+        // because their rows must go with either side, as the database deletes them.
         var foreignKeys = modelBuilder.Model.GetEntityTypes()
+            .Where(t => !t.IsPropertyBag)
             .SelectMany(t => t.GetForeignKeys())
             .Where(fk => !fk.IsOwnership && fk.DeleteBehavior == DeleteBehavior.Cascade);
 
