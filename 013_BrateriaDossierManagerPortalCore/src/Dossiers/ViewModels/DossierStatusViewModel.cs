@@ -1,3 +1,4 @@
+using Brateria.DossierManager.Portal.Core.Extensions;
 using Brateria.Settings.Contracts.V1.Masterdata.Enums;
 
 namespace Brateria.DossierManager.Portal.Core.Dossiers.ViewModels;
@@ -25,4 +26,12 @@ public class DossierStatusViewModel
 	public required bool WithDate { get; init; }
 
 	public required bool IsRemovable { get; init; }
+
+	/// <summary>
+	/// The status as its badge shows it: the text is Value, the colour is that of the display type
+	/// read as a DossierStateDisplayTypes member, as the status dialog picks it.
+	/// </summary>
+	public string Name => Value;
+
+	public string Colour => ((DossierStateDisplayTypes)(int)DisplayType).GetColorAttribute();
 }
