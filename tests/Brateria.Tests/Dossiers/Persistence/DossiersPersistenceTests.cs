@@ -1,0 +1,155 @@
+using System.Reflection;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
+using Brateria.Dossiers.Domain.Abstractions;
+using Brateria.Dossiers.Domain.Entities;
+using Brateria.Dossiers.Domain.Enums;
+using Brateria.Dossiers.Extensions;
+using DocumentEntity = Brateria.Dossiers.Domain.Entities.Document;
+using DossierEntity = Brateria.Dossiers.Domain.Entities.Dossier;
+
+namespace Brateria.Tests.Dossiers.Persistence;
+
+/// <summary>
+/// The Dossiers repositories' own SQL against PostgreSQL with the shipped schema: the document
+/// number allocation and the duplicate counts.
+/// </summary>
+public sealed class DossiersPersistenceTests(PostgresServer server) : IClassFixture<PostgresServer>, IDisposable
+{
+    private readonly ServiceProvider _provider = BuildProvider(server.ConnectionString);
+
+    public void Dispose() => _provider.Dispose();
+
+    [Fact]
+    public async Task ConcurrentDocumentsOfOneDossierGetDistinctConsecutiveNumbers()
+    {
+        var (dossierId, userId) = await CreateDossierAsync();
+
+        var numbers = await Task.WhenAll(Enumerable.Range(0, 8).Select(async _ =>
+        {
+            var document = NewDocument(dossierId, userId, "hash");
+            await Use<IDocumentRepository>(r => r.CreateDocumentAsync(document));
+            return document.DocumentId;
+        }));
+
+        Assert.Equal(Enumerable.Range(1, 8), numbers.OrderBy(n => n));
+    }
+
+    [Fact]
+    public async Task ADocumentForAnUnknownDossierIsRefusedAndNotStored()
+    {
+        var (_, userId) = await CreateDossierAsync();
+        var document = NewDocument(dossierId: int.MaxValue, userId, "hash");
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => Use<IDocumentRepository>(r => r.CreateDocumentAsync(document)));
+
+        Assert.Equal(0, await Use<IDocumentRepository, int>(r => r.GetDocumentCountByDossierId(int.MaxValue)));
+    }
+
+    [Fact]
+    public async Task DuplicateCountsCountTheOtherKeptDocumentsWithTheSameHash()
+    {
+        var (dossierId, userId) = await CreateDossierAsync();
+        var first = NewDocument(dossierId, userId, "same");
+        var second = NewDocument(dossierId, userId, "same");
+        var deleted = NewDocument(dossierId, userId, "same");
+        deleted.IsDeleted = true;
+        var single = NewDocument(dossierId, userId, "other");
+        foreach (var document in new[] { first, second, deleted, single })
+        {
+            await Use<IDocumentRepository>(r => r.CreateDocumentAsync(document));
+        }
+
+        await Use<IDocumentRepository>(r => r.SetDuplicateCountOfDossier(dossierId));
+
+        var counts = await Use<IDocumentRepository, IReadOnlyCollection<DocumentEntity>>(r => r.GetDocumentsByDossierIdBatchedAsNoTracking(dossierId, 0, 10));
+        Assert.Equal(1, counts.Single(d => d.Id == first.Id).DuplicateCount);
+        Assert.Equal(1, counts.Single(d => d.Id == second.Id).DuplicateCount);
+        Assert.Equal(0, counts.Single(d => d.Id == single.Id).DuplicateCount);
+    }
+
+    [Fact]
+    public async Task TheShippedSchemaScriptIsTheOneTheModelGives()
+    {
+        var shipped = (await System.IO.File.ReadAllLinesAsync(PostgresServer.SchemaScriptPath()))
+            .SkipWhile(line => line.StartsWith("--"));
+
+        using var scope = _provider.CreateScope();
+        var context = (DbContext)scope.ServiceProvider.GetRequiredService(ContextType);
+        var generated = context.Database.GenerateCreateScript().Split('\n').Select(line => line.TrimEnd('\r'));
+
+        Assert.Equal(generated.ToArray(), shipped.ToArray());
+    }
+
+    private static readonly Type ContextType = typeof(DossiersServiceCollectionExtensions).Assembly
+        .GetType("Brateria.Dossiers.Persistence.Context.DossiersDbContext", true)!;
+
+    private static ServiceProvider BuildProvider(string connectionString)
+    {
+        IServiceCollection services = new ServiceCollection();
+        services.AddLogging();
+        services.AddDataAccessDossiers(connectionString);
+        foreach (var type in typeof(DossiersServiceCollectionExtensions).Assembly.GetTypes()
+                     .Where(t => t is { IsClass: true, IsAbstract: false, Namespace: "Brateria.Dossiers.Persistence.Repositories" }
+                                 && t.GetCustomAttribute<ScopedLifetimeAttribute>() != null))
+        {
+            foreach (var contract in type.GetInterfaces())
+            {
+                services.AddScoped(contract, type);
+            }
+        }
+
+        return services.BuildServiceProvider();
+    }
+
+    private async Task<(int DossierId, int UserId)> CreateDossierAsync()
+    {
+        var tenantId = await Use<ITenantRepository, int>(r => r.CreateTenantAsync(new Tenant { ExternalId = Guid.NewGuid() }));
+        var userId = await Use<IUserRepository, int>(r => r.CreateUserAsync(new User { ExternalId = Guid.NewGuid(), TenantId = tenantId }));
+        var dossierId = await Use<IDossierRepository, int>(r => r.CreateDossierAsync(new DossierEntity
+        {
+            Id = 0,
+            TenantId = tenantId,
+            Name = "Dossier",
+            ApplicantName = "Applicant",
+            Deadline = DateOnly.FromDateTime(DateTime.UtcNow).AddDays(30),
+            CreatedByUserId = userId,
+            CreatedAt = DateTime.UtcNow,
+            UserStatusKey = Guid.NewGuid(),
+            IsRemoved = false,
+            ProjectId = 1,
+            WorkflowId = 1,
+            AccountId = 1
+        }));
+        return (dossierId, userId);
+    }
+
+    private static DocumentEntity NewDocument(int dossierId, int userId, string hash) => new()
+    {
+        DossierId = dossierId,
+        UploadedAt = DateTime.UtcNow,
+        UploadedByUserId = userId,
+        State = DocumentState.New,
+        FileName = "file",
+        OriginalFileName = "file.pdf",
+        OriginalFileExtension = ".pdf",
+        OriginalFileCreatedBy = "author",
+        DocumentHash = hash,
+        RefusalGroundsFromRemoving = "",
+        SystemNote = "",
+        HierarchyString = ""
+    };
+
+    private async Task Use<TService>(Func<TService, Task> action) where TService : notnull
+    {
+        using var scope = _provider.CreateScope();
+        await action(scope.ServiceProvider.GetRequiredService<TService>());
+    }
+
+    private async Task<TResult> Use<TService, TResult>(Func<TService, Task<TResult>> action) where TService : notnull
+    {
+        using var scope = _provider.CreateScope();
+        return await action(scope.ServiceProvider.GetRequiredService<TService>());
+    }
+}
