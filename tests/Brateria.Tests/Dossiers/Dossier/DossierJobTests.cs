@@ -69,7 +69,7 @@ public sealed class DossierJobTests
     }
 
     [Fact]
-    public async Task A_handler_sees_only_the_dossiers_assigned_to_them_and_an_assignment_leaves_a_notification()
+    public async Task A_handler_sees_only_the_dossiers_assigned_to_them_and_is_told_of_the_assignment()
     {
         using var host = await DossierHost.StartAsync(Administrator);
         var colleague = Guid.NewGuid();
@@ -89,6 +89,11 @@ public sealed class DossierJobTests
         var added = Assert.Single(pending, p => p.Type == NotificationType.AddedToDossier);
         Assert.Equal([colleague], added.UserIds);
         Assert.Equal(assigned, added.DossierId);
+
+        // The queue hands it to its message handler, which tells the added user and drops it.
+        await host.Use<IMessageHandlerFactory<PendingNotification>>(f => f.Resolve(added).HandlePublish());
+        Assert.Equal(colleague, Assert.Single(host.Notifications).UserId);
+        Assert.DoesNotContain(await host.Use<IPendingNotificationRepository, List<PendingNotification>>(r => r.GetPendingNotifications(null)), p => p.Type == NotificationType.AddedToDossier);
     }
 
     [Fact]
