@@ -43,12 +43,12 @@ namespace Brateria.Dossiers.Domain.Entities
         public bool? IsPublic { get; set; }
         public int? PageCountStart { get; set; }
         public int? PageCountEnd { get; set; }
-        public string OriginalFileCreatedBy { get; set; }
+        public string? OriginalFileCreatedBy { get; set; }
         public string DocumentHash { get; set; }
         public DateTime? OriginalFileCreationDate { get; set; }
         public DateTime? OriginalFileLastModifiedDate { get; set; }
         public string[]? RefusalGrounds { get; set; }
-        public string RefusalGroundsFromRemoving { get; set; }
+        public string? RefusalGroundsFromRemoving { get; set; }
         public Guid? ParentDocumentId { get; set; }
         public Document ParentDocument { get; set; }
         public IReadOnlyCollection<Document> ChildDocuments { get; set; }
@@ -58,7 +58,7 @@ namespace Brateria.Dossiers.Domain.Entities
         public bool IsRoot => RootDocumentId == Id;
         public bool IsRemoved { get; set; }
         public Guid? TransactionId { get; set; }
-        public string SystemNote { get; set; }
+        public string? SystemNote { get; set; }
         public int OrderIndex { get; set; }
         [StringLength(255)]
         public string HierarchyString { get; set; }

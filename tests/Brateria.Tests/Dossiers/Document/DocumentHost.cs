@@ -127,10 +127,7 @@ internal sealed class DocumentHost : IDisposable
             UploadedByUserId = UserId,
             State = state,
             Tags = tags ?? [],
-            DocumentHash = Convert.ToHexString(Guid.NewGuid().ToByteArray()),
-            OriginalFileCreatedBy = "behandelaar",
-            SystemNote = "",
-            RefusalGroundsFromRemoving = ""
+            DocumentHash = Convert.ToHexString(Guid.NewGuid().ToByteArray())
         };
         change?.Invoke(document);
         await WithContext(async context =>
