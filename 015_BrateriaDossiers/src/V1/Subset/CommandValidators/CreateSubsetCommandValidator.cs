@@ -1,6 +1,7 @@
 namespace Brateria.Dossiers.V1.Subset.CommandValidators;
 
 using Common.Crosscutting.Exceptions;
+using Common.Crosscutting.Extensions;
 using Contracts.V1.Subset.Command;
 using Contracts.V1.Subset.Dto;
 using Domain.Abstractions;
@@ -54,7 +55,7 @@ internal sealed class CreateSubsetRequestDtoValidator : AbstractValidator<Create
                     // Case is ignored, so "Draft" and "draft" count as the same name.
                     if (dossierNamesInTenant.Contains(dto.SubsetName, StringComparer.OrdinalIgnoreCase)) 
                     {
-                        context.AddFailure(ExceptionMessages.SubsetNameMustBeUniqueWithinDossier);
+                        context.AddFailure(ExceptionMessages.SubsetNameMustBeUniqueWithinDossier.FormatWith(dto.SubsetName));
                     }
                 });
         });

@@ -49,7 +49,7 @@ internal sealed class UpdateSubsetNameRequestDtoValidator : AbstractValidator<Up
 
                     if (otherNames.Contains(dto.SubsetName, StringComparer.OrdinalIgnoreCase))
                     {
-                        context.AddFailure(ExceptionMessages.SubsetNameMustBeUniqueWithinDossier);
+                        context.AddFailure(ExceptionMessages.SubsetNameMustBeUniqueWithinDossier.FormatWith(dto.SubsetName));
                     }
                 });
         });
