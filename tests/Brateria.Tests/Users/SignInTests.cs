@@ -2,6 +2,7 @@ using System.IdentityModel.Tokens.Jwt;
 using Brateria.Users.Contracts.V1.User.Command;
 using Brateria.Users.Contracts.V1.User.Dto;
 using Brateria.Users.Contracts.V1.User.Query;
+using Brateria.Users.Contracts.V1.VirtualTenant.Query;
 using Brateria.Users.DbModel;
 
 namespace Brateria.Tests.Users;
@@ -95,6 +96,26 @@ public class SignInTests
         Assert.True(user.IsTenantAdministrator);
         Assert.False(user.IsTenantHandler);
         Assert.True(user.IsCurrentUserForLoginAccount);
+    }
+
+    [Fact]
+    public async Task Removing_the_current_account_deactivates_it_and_makes_another_account_of_the_login_current()
+    {
+        using var host = new UsersHost();
+        var (idp, alpha, beta) = await SeedTenants(host);
+        var login = new IdPUser { Id = Guid.NewGuid(), IdPTenantId = idp.Id, UserName = "anna", UserUniqueIdentifier = "uid-anna" };
+        var inAlpha = new User { Id = Guid.NewGuid(), IdPUserId = login.Id, VirtualTenantId = alpha.Id, IsActive = true, IsCurrentUserForLoginAccount = true, IsTenantHandler = true };
+        var inBeta = new User { Id = Guid.NewGuid(), IdPUserId = login.Id, VirtualTenantId = beta.Id, IsActive = true, IsTenantHandler = true };
+        await host.Seed(c => { c.IdPUsers.Add(login); c.Users.AddRange(inAlpha, inBeta); });
+        host.SignIn(UsersHost.Principal(IdPTenantId, "uid-admin", "admin", alpha.Id, Guid.NewGuid()));
+
+        await host.Send(new RemoveUserFromTenantCommand { User = new RemoveUserFromTenantRequestDto { UserId = inAlpha.Id } });
+
+        var users = await host.Read(c => c.Users.ToDictionary(u => u.Id));
+        Assert.False(users[inAlpha.Id].IsActive);
+        Assert.False(users[inAlpha.Id].IsCurrentUserForLoginAccount);
+        Assert.True(users[inBeta.Id].IsCurrentUserForLoginAccount);
+        Assert.Empty(await host.Send(new GetUsersFromVirtualTenantQuery { TenantId = alpha.Id }));
     }
 
     [Fact]

@@ -8,6 +8,8 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
 using Brateria.Core.Providers;
 using Brateria.Core.Settings;
+using Brateria.Dossiers.Domain.Abstractions;
+using Brateria.Dossiers.Extensions;
 using Brateria.Users.Context;
 using Brateria.Users.Extensions;
 
@@ -32,6 +34,11 @@ internal sealed class UsersHost : IDisposable
         services.AddLogging();
         services.AddDataAccessInMemoryUsers(Guid.NewGuid().ToString());
         services.AddIdPIdProviders();
+        // Removing a user from a tenant also unassigns them in the Dossiers store.
+        services.AddDataAccessInMemoryDossiers(Guid.NewGuid().ToString());
+        services.AddScoped(typeof(IDossierRepository),
+            typeof(DossiersServiceCollectionExtensions).Assembly.GetType("Brateria.Dossiers.Persistence.Repositories.DossierRepository", true)!);
+        services.AddScoped<ICorrelationIdProvider, TestCorrelationIdProvider>();
         services.AddMediatR(c => c.RegisterServicesFromAssembly(assembly));
         foreach (var type in assembly.GetTypes().Where(t => t is { IsClass: true, IsAbstract: false }))
         {
@@ -115,4 +122,15 @@ internal sealed class UsersHost : IDisposable
     }
 
     public void Dispose() => _provider.Dispose();
+}
+
+/// <summary>
+/// One correlation id per scope, as the API's provider keeps it per request.
+/// </summary>
+internal sealed class TestCorrelationIdProvider : ICorrelationIdProvider
+{
+    private string _correlationId = Guid.NewGuid().ToString();
+    public string GetOrCreateCorrelationId() => _correlationId;
+    public string GetCorrelationId() => _correlationId;
+    public void SetCorrelationId(string correlationId) => _correlationId = correlationId;
 }

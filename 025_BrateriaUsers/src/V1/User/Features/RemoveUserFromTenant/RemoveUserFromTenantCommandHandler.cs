@@ -5,6 +5,7 @@ using Brateria.Users.Contracts.V1.User.Command;
 using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Common.Crosscutting.Exceptions;
 using Brateria.Core.Providers;
+using IUserRepository = Brateria.Users.Repository.IUserRepository;
 
 namespace Brateria.Users.V1.User.Features.RemoveUserFromTenant;
 
