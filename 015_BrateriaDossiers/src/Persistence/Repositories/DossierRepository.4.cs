@@ -38,13 +38,13 @@ internal sealed partial class DossierRepository: IDossierRepository {
 
     if (selectedDeadlines != null && selectedDeadlines.Count > 0) {
       // The buckets do not overlap. Expired is before today, NearExpiry runs from today through
-      // today plus 14 days inclusive, and Valid is later than that. A dossier with a null deadline
+      // today plus 14 days inclusive, and WithinTerm is later than that. A dossier with a null deadline
       // matches none of them.
       query = query.Where(d =>
         (d.Deadline < today && selectedDeadlines.Contains(DeadlineStatus.Expired)) ||
         (d.Deadline >= today && d.Deadline <= nearExpiryThreshold &&
          selectedDeadlines.Contains(DeadlineStatus.NearExpiry)) ||
-        (d.Deadline > nearExpiryThreshold && selectedDeadlines.Contains(DeadlineStatus.Valid)));
+        (d.Deadline > nearExpiryThreshold && selectedDeadlines.Contains(DeadlineStatus.WithinTerm)));
     }
 
     return await query.CountAsync();
@@ -89,7 +89,7 @@ internal sealed partial class DossierRepository: IDossierRepository {
         (d.Deadline < today && selectedDeadlines.Contains(DeadlineStatus.Expired)) ||
         (d.Deadline >= today && d.Deadline <= nearExpiryThreshold &&
          selectedDeadlines.Contains(DeadlineStatus.NearExpiry)) ||
-        (d.Deadline > nearExpiryThreshold && selectedDeadlines.Contains(DeadlineStatus.Valid)));
+        (d.Deadline > nearExpiryThreshold && selectedDeadlines.Contains(DeadlineStatus.WithinTerm)));
     }
 
     // Paging needs a stable order, so this runs before Skip and Take, newest Id first.
@@ -130,8 +130,9 @@ internal sealed partial class DossierRepository: IDossierRepository {
       })
       .ToList();
 
-    // Status history is attached after paging, so it is loaded only for the returned dossiers.
-    await PopulateStatusHistoryAsync(dossiers, loadCurrentState: true);
+    // Status history is attached after paging, so it is loaded only for the returned dossiers;
+    // the dossiers are untracked, so it is loaded untracked as well.
+    await PopulateStatusHistoryAsync(dossiers, asNoTracking: true);
 
     return dossiers;
 

@@ -85,7 +85,7 @@ namespace Brateria.Dossiers.Persistence.Repositories
                 // is on track. Several buckets can be selected at once.
                 query = query.Where(d =>
                     // Overdue
-                    (d.Deadline < today && selectedDeadlines.Contains(DeadlineStatus.Overdue)) ||
+                    (d.Deadline < today && selectedDeadlines.Contains(DeadlineStatus.Expired)) ||
                     // Near Expiry
                     (d.Deadline >= today &&
                      d.Deadline <= nearExpiryThreshold &&
@@ -124,13 +124,16 @@ namespace Brateria.Dossiers.Persistence.Repositories
                     PlannedRemovalDate = d.PlannedRemovalDate,
                     CurrentStatusKey = d.UserStatusKey,
                     IsRemoved = d.IsRemoved,
+                    MetricSnapshot = null,
+                    MetricSnapshots = Array.Empty<MetricDossier>(),
+                    StatusRows = Array.Empty<DossierThroughputStatusHistoryRow>()
                 })
                 .AsNoTracking()
                 .ToListAsync();
 
             // Status rows are attached after the projection because the projection carries only
             // the current status key.
-            await AttachStatusRowsAsync(dossiers);
+            dossiers = await AttachStatusRowsAsync(dossiers);
 
             if (includeRemovedDossiers)
             {
@@ -164,7 +167,7 @@ namespace Brateria.Dossiers.Persistence.Repositories
                     includeRemovedDossiers,
                     today,
                     nearExpiryThreshold,
-                    excludeDossierNumbers: dossiers.Select(dossier => dossier.DossierNumber).ToHashSet());
+                    existingDossierNumbers: dossiers.Select(dossier => dossier.DossierNumber).ToHashSet());
 
                 dossiers.AddRange(metricOnlyDossiers);
             }
