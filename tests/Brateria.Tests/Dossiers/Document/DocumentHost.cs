@@ -44,6 +44,7 @@ internal sealed class DocumentHost : IDisposable
         var assembly = typeof(DossiersServiceCollectionExtensions).Assembly;
         services.AddLogging();
         services.AddDataAccessInMemoryDossiers(Guid.NewGuid().ToString());
+        services.AddDossiersServices();
         services.AddMediatR(c => c.RegisterServicesFromAssembly(assembly));
         foreach (var type in assembly.GetTypes().Where(t => t is { IsClass: true, IsAbstract: false }))
         {
@@ -60,8 +61,15 @@ internal sealed class DocumentHost : IDisposable
         // The functional log reader is built by the document list handler; it is never asked here.
         services.AddSingleton(new SeqSettings { Uri = "http://127.0.0.1:5341", ApiKeyToken = "x" });
         services.AddSingleton<IConfiguration>(new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string?> { ["Application:Name"] = "dossier-manager-api" })
+            .AddInMemoryCollection(new Dictionary<string, string?>
+            {
+                ["Application:Name"] = "dossier-manager-api",
+                ["SeqSettings:Uri"] = "http://127.0.0.1:5341",
+                ["SeqSettings:ApiKeyToken"] = "x"
+            })
             .Build());
+        // The API's own provider lives in the API project; the test request keeps one id.
+        services.AddScoped<ICorrelationIdProvider, RequestCorrelation>();
         services.AddSingleton<IHttpContextAccessor>(_accessor);
         // Logging is off, so the correlation id is never asked for.
         services.AddScoped<IAuthenticatedCustomClaimsProvider>(_ =>
@@ -173,5 +181,13 @@ internal sealed class DocumentHost : IDisposable
     private sealed class CallerAccessor : IHttpContextAccessor
     {
         public HttpContext? HttpContext { get; set; }
+    }
+
+    private sealed class RequestCorrelation : ICorrelationIdProvider
+    {
+        private string? _id;
+        public string GetOrCreateCorrelationId() => _id ??= Guid.NewGuid().ToString();
+        public string GetCorrelationId() => _id ?? string.Empty;
+        public void SetCorrelationId(string correlationId) => _id = correlationId;
     }
 }

@@ -141,6 +141,104 @@ public sealed class DocumentJobTests
         Assert.Equal(2, wholeDossier.Total);
     }
 
+    [Fact]
+    public async Task Removing_takes_the_children_along_and_only_a_restore_from_the_top_brings_them_back_as_saved()
+    {
+        var (host, dossierId) = await DocumentHost.StartAsync("IsTenantHandler");
+        using var _ = host;
+        var parent = await host.AddDocumentAsync(dossierId, "bijlagen.zip");
+        var child = await host.AddDocumentAsync(dossierId, "brief.pdf", change: d =>
+        {
+            d.ParentDocumentId = parent.Id;
+            d.RootDocumentId = parent.Id;
+            d.HierarchyString = "1.2";
+        });
+
+        await host.Send(new MarkDocumentsRemovedCommand
+        {
+            Documents = new MarkDocumentsRemovedRequestDto
+            {
+                DossierId = dossierId, DocumentIds = [parent.Id], Comment = "Buiten verzoek", RefusalGround = "5.1.2e"
+            }
+        });
+        var removedChild = await host.GetDocumentAsync(child.Id);
+        var childAlone = await Assert.ThrowsAsync<AggregateException>(() => host.Send(new RestoreDocumentsCommand
+        {
+            Documents = new RestoreDocumentsRequestDto { DossierId = dossierId, DocumentIds = [child.Id] }
+        }));
+        await host.Send(new RestoreDocumentsCommand
+        {
+            Documents = new RestoreDocumentsRequestDto { DossierId = dossierId, DocumentIds = [parent.Id] }
+        });
+        var restoredParent = await host.GetDocumentAsync(parent.Id);
+        var restoredChild = await host.GetDocumentAsync(child.Id);
+
+        Assert.True(removedChild!.IsRemoved);
+        Assert.Contains(child.Id.ToString(), childAlone.Message);
+        Assert.False(restoredParent!.IsRemoved);
+        Assert.False(restoredChild!.IsRemoved);
+        Assert.Null(restoredParent.CommentFromRemoving);
+        Assert.Equal(DocumentState.Saved, restoredParent.State);
+    }
+
+    [Fact]
+    public async Task A_general_update_from_the_processing_system_applies_name_comment_and_tags_and_removes_when_asked()
+    {
+        var (host, dossierId) = await DocumentHost.StartAsync();
+        using var _ = host;
+        var document = await host.AddDocumentAsync(dossierId, "scan.pdf", ["Oud"]);
+
+        await host.Send(new UpdateDocumentMetadataCommand
+        {
+            DocumentMetadata = new UpdateDocumentMetadataRequestDto
+            {
+                DocumentId = document.Id, DossierId = dossierId, ExternalTenantId = host.TenantExternalId,
+                CalleeAction = Brateria.Dossiers.Contracts.V1.Document.Enums.ActionType.General,
+                FileName = "besluit.pdf", Comment = "Gelakt", DocumentTags = "Besluit|Openbaar",
+                IsRemoved = true, CommentFromRemoving = "Niet openbaar"
+            }
+        });
+
+        var updated = await host.GetDocumentAsync(document.Id);
+        Assert.Equal("besluit.pdf", updated!.FileName);
+        Assert.Equal("Gelakt", updated.Comment);
+        Assert.Equal(["Besluit", "Openbaar"], updated.Tags);
+        Assert.True(updated.IsRemoved);
+        Assert.Equal("Niet openbaar", updated.CommentFromRemoving);
+        // The state stays as it was: a general update is no processing step.
+        Assert.Equal(DocumentState.Anonymized, updated.State);
+    }
+
+    [Fact]
+    public async Task Recovery_clears_an_error_but_a_late_processing_step_needs_a_global_administrator()
+    {
+        var (host, dossierId) = await DocumentHost.StartAsync("IsIdpTenantAdmin");
+        using var _ = host;
+        var failed = await host.AddDocumentAsync(dossierId, "kapot.pdf", change: d =>
+        {
+            d.ErrorState = DocumentState.Failure;
+            d.IsUnpacked = true;
+            d.SystemNote = "Conversion failed";
+        });
+        var finalizing = await host.AddDocumentAsync(dossierId, "bezig.pdf", change: d =>
+        {
+            d.ProcessState = DocumentState.Finalizing;
+            d.IsUnpacked = true;
+        });
+
+        await host.Send(new RecoverFaultyDocumentsCommand
+        {
+            RequestData = new RecoverFaultyDocumentsRequestDto { DossierId = dossierId, DocumentIds = [failed.Id, finalizing.Id] }
+        });
+
+        var recovered = await host.GetDocumentAsync(failed.Id);
+        var stillFinalizing = await host.GetDocumentAsync(finalizing.Id);
+        Assert.Null(recovered!.ErrorState);
+        Assert.Equal(DocumentState.Saved, recovered.State);
+        Assert.Equal("", recovered.SystemNote);
+        Assert.Equal(DocumentState.Finalizing, stillFinalizing!.ProcessState);
+    }
+
     private static Task<ValidationResult> Validate<T>(DocumentHost host, T dto) =>
         host.Use<IValidator<T>, ValidationResult>(v => v.ValidateAsync(dto));
 
