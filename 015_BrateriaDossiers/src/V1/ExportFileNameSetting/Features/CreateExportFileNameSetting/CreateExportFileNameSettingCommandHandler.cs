@@ -78,9 +78,12 @@ public class CreateExportFileNameSettingCommandHandler : IRequestHandler<CreateE
 
         // On create the id is Guid.Empty and is expected to be set by the repository; on update it
         // reuses the existing setting's id so the same row is overwritten.
+        // The dossier lookup does not load its setting, so the stored one is read by dossier id.
+        var existingSetting = await _exportFileNameRepository.GetByDossierId(dossier.Id);
+
         var result = new Domain.Entities.ExportFileNameSetting
         {
-            Id = dossier.ExportFileNameSetting?.Id ?? Guid.Empty,
+            Id = existingSetting?.Id ?? Guid.Empty,
             Separator = restorType,
             TemplateMappingJson = templateMapping,
             DossierId = request.ExportFileNameSetting.DossierId,
@@ -91,7 +94,7 @@ public class CreateExportFileNameSettingCommandHandler : IRequestHandler<CreateE
 
         Guid? performResult;
 
-        if (dossier.ExportFileNameSetting == null)
+        if (existingSetting == null)
         {
             performResult = await _exportFileNameRepository.Create(result);
         }
