@@ -25,6 +25,7 @@ internal sealed class CreateEmailCreator : ICreator<CreateEmailRequestDto, Email
             TimeStamp = source.TimeStamp,
             From = source.From,
             To = source.To,
+            CC = source.CC,
             DossierId = source.DossierId,
         });
     }
