@@ -4,7 +4,7 @@ using Brateria.Dossiers.Contracts.V1.File.Enums;
 using Brateria.Dossiers.Contracts.V1.File.Query;
 using Brateria.Tests.Dossiers.Document;
 
-namespace Brateria.Tests.Dossiers.Files;
+namespace Brateria.Tests.Dossiers.DocumentFiles;
 
 /// <summary>
 /// The files of a document on the dossier side: stored once per type, found by document and type,
