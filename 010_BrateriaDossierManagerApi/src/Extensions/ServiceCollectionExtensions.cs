@@ -17,7 +17,7 @@ using Brateria.Users.Extensions;
 using Scrutor;
 using Swashbuckle.AspNetCore.SwaggerGen;
 using Hangfire;
-using Hangfire.SqlServer;
+using Hangfire.PostgreSql;
 using Brateria.AskReply.Application.Extensions;
 using Brateria.AskReply.Infrastructure.Extensions;
 using Brateria.AskReply.Persistence.Extensions;
@@ -38,7 +38,7 @@ public static class ServiceCollectionExtensions
     /// Registration is order-sensitive only where noted; most lines here add independent services
     /// for the API host.
     /// </summary>
-    public static void ConfigureServices(WebApplicationBuilder builder)
+    public static void ConfigureServices(this WebApplicationBuilder builder)
     {
         builder.Services.AddControllers(options =>
         {
@@ -134,15 +134,15 @@ public static class ServiceCollectionExtensions
         services.Scan(scan =>
         {
             scan.FromAssemblies(assembly)
-                .AddClasses(classes => classes.WithAttribute<SingletonLifetimeAttribute>())
+                .AddClasses(classes => classes.WithAttribute<SingletonLifetimeAttribute>(), publicOnly: false)
                 .AsImplementedInterfaces()
                 .WithSingletonLifetime()
 
-                .AddClasses(classes => classes.WithAttribute<ScopedLifetimeAttribute>())
+                .AddClasses(classes => classes.WithAttribute<ScopedLifetimeAttribute>(), publicOnly: false)
                 .AsImplementedInterfaces()
                 .WithScopedLifetime()
 
-                .AddClasses(classes => classes.WithAttribute<TransientLifetimeAttribute>())
+                .AddClasses(classes => classes.WithAttribute<TransientLifetimeAttribute>(), publicOnly: false)
                 .AsImplementedInterfaces()
                 .WithTransientLifetime();
         });
@@ -183,7 +183,7 @@ public static class ServiceCollectionExtensions
         {
             // Hangfire tables live in the "Hangfire" schema; expired job records are looked for
             // every five minutes.
-            options.UseSqlServerStorage(connectionString, new SqlServerStorageOptions
+            options.UsePostgreSqlStorage(storage => storage.UseNpgsqlConnection(connectionString), new PostgreSqlStorageOptions
             {
                 SchemaName = "Hangfire",
                 JobExpirationCheckInterval = TimeSpan.FromMinutes(5)

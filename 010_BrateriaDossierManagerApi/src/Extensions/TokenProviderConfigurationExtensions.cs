@@ -11,6 +11,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Identity.Web;
 using Brateria.Common.Crosscutting.Exceptions;
+using Brateria.Core.Enums;
 using Brateria.Core.Handlers;
 using Brateria.Core.Settings;
 using Brateria.DossierManager.Api.Authentication;
@@ -20,6 +21,26 @@ namespace Brateria.DossierManager.Api.Extensions;
 
 public static class TokenProviderConfigurationExtensions
 {
+    /// <summary>
+    /// Reads the "Authentication" section and sets up token validation for the configured
+    /// Authentication:TokenProvider. The settings are registered for the downstream API handlers.
+    /// </summary>
+    public static void ConfigureAuthentication(this WebApplicationBuilder builder)
+    {
+        var authenticationSettings = builder.Configuration.GetSection("Authentication").Get<AuthenticationSettings>();
+        builder.Services.AddSingleton(authenticationSettings!);
+
+        switch (authenticationSettings!.TokenProvider)
+        {
+            case TokenProvider.EntraId:
+                ConfigureEntraIdTokenHandlingForOpenId(builder, authenticationSettings);
+                break;
+            case TokenProvider.Internal:
+                ConfigureInternalTokenHandlingForOpenId(builder, authenticationSettings);
+                break;
+        }
+    }
+
     public static void ConfigureEntraIdTokenHandlingForOpenId(WebApplicationBuilder builder,
         AuthenticationSettings settings)
     {

@@ -7,6 +7,10 @@ using Brateria.DossierManager.Api.Attributes;
 using Brateria.Dossiers.Contracts.V1.Document.Command;
 using Brateria.Dossiers.Contracts.V1.Document.Dto;
 using Brateria.Dossiers.Contracts.V1.Document.Query;
+using CreateDocumentCommand = Brateria.DossierManager.Contracts.V1.Document.Command.CreateDocumentCommand;
+using CreateDocumentResponseDto = Brateria.DossierManager.Contracts.V1.Document.Dto.CreateDocumentResponseDto;
+using CreateDocumentRequestDto = Brateria.DossierManager.Contracts.V1.Document.Dto.CreateDocumentRequestDto;
+using CreateChildDocumentCommand = Brateria.DossierManager.Contracts.V1.Document.Command.CreateChildDocumentCommand;
 
 namespace Brateria.DossierManager.Api.Controllers.DossierManager.V1.Document
 {

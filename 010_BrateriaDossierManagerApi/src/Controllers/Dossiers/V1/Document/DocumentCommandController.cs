@@ -5,6 +5,8 @@ using Brateria.DossierManager.Contracts.V1.Document.Command;
 using Brateria.DossierManager.Contracts.V1.Document.Dto;
 using Brateria.Dossiers.Contracts.V1.Document.Command;
 using Brateria.Dossiers.Contracts.V1.Document.Dto;
+using CreateDocumentCommand = Brateria.Dossiers.Contracts.V1.Document.Command.CreateDocumentCommand;
+using CreateDocumentResponseDto = Brateria.Dossiers.Contracts.V1.Document.Dto.CreateDocumentResponseDto;
 
 namespace Brateria.DossierManager.Api.Controllers.Dossiers.V1.Document;
 

@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Mvc;
 using Brateria.Dossiers.Contracts.V1.Dossier.Command;
 using Brateria.Dossiers.Contracts.V1.Dossier.Dto;
 using Brateria.Dossiers.Contracts.V1.Inventory.Command;
+using Brateria.DossierManager.Api.Security;
 
 namespace Brateria.DossierManager.Api.Controllers.Dossiers.V1.Dossier;
 

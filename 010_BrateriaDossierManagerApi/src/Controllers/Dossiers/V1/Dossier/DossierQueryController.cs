@@ -5,6 +5,7 @@ using Brateria.Dossiers.Contracts.V1.Dossier.Dto;
 using Brateria.Dossiers.Contracts.V1.Dossier.Query;
 using Brateria.Dossiers.Contracts.V1.Dossier.Command;
 using Brateria.Dossiers.Contracts.V1.Inventory.Query;
+using Brateria.DossierManager.Api.Security;
 
 namespace Brateria.DossierManager.Api.Controllers.Dossiers.V1.Dossier;
 

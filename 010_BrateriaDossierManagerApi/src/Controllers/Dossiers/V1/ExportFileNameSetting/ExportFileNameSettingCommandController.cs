@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Brateria.Dossiers.Contracts.V1.ExportFileNameSetting.Command;
 using Brateria.Dossiers.Contracts.V1.ExportFileNameSetting.Dto;
+using Brateria.DossierManager.Api.Security;
 
 namespace Brateria.DossierManager.Api.Controllers.Dossiers.V1.ExportFileNameSetting;
 

@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Brateria.Dossiers.Contracts.V1.ExportFileNameSetting.Dto;
 using Brateria.Dossiers.Contracts.V1.ExportFileNameSetting.Query;
+using Brateria.DossierManager.Api.Security;
 
 namespace Brateria.DossierManager.Api.Controllers.Dossiers.V1.ExportFileNameSetting;
 

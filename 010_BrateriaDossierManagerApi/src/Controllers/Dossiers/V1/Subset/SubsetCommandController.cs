@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Mvc;
 using Brateria.DossierManager.Api.Providers;
 using Brateria.Dossiers.Contracts.V1.Subset.Command;
 using Brateria.Dossiers.Contracts.V1.Subset.Dto;
+using Brateria.DossierManager.Api.Security;
 
 namespace Brateria.DossierManager.Api.Controllers.Dossiers.V1.Subset;
 

@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Brateria.Dossiers.Contracts.V1.Subset.Dto;
 using Brateria.Dossiers.Contracts.V1.Subset.Query;
+using Brateria.DossierManager.Api.Security;
 
 namespace Brateria.DossierManager.Api.Controllers.Dossiers.V1.Subset;
 

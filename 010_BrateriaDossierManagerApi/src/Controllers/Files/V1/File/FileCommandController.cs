@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Brateria.DossierManager.Api.Attributes;
 using Brateria.Files.Contracts.V1.File.Command;
+using Brateria.DossierManager.Api.Security;
 
 namespace Brateria.DossierManager.Api.Controllers.Files.V1.File;
 

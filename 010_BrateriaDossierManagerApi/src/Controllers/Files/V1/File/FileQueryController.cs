@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Mvc;
 using Brateria.Files.Contracts.V1.File.Dto;
 using Brateria.Files.Contracts.V1.File.Query;
 using Brateria.DossierManager.Api.Attributes;
+using Brateria.DossierManager.Api.Security;
 
 namespace Brateria.DossierManager.Api.Controllers.Files.V1.File;
 

@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Brateria.Files.Contracts.V1.User.Command;
 using Brateria.Files.Contracts.V1.User.Dto;
+using Brateria.DossierManager.Api.Security;
 
 namespace Brateria.DossierManager.Api.Controllers.Files.V1.User;
 

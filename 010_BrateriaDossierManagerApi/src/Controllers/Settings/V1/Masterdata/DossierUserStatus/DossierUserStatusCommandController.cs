@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Brateria.Settings.Contracts.V1.Masterdata.DossierUserStatus.Command;
 using Brateria.Settings.Contracts.V1.Masterdata.Dto;
+using Brateria.DossierManager.Api.Security;
 
 namespace Brateria.DossierManager.Api.Controllers.Settings.V1.Masterdata.DossierUserStatus;
 
