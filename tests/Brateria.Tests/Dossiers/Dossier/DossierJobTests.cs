@@ -97,7 +97,7 @@ public sealed class DossierJobTests
     }
 
     [Fact]
-    public async Task Edits_change_name_applicant_and_deadline()
+    public async Task Edits_change_name_applicant_deadline_and_deduplication()
     {
         using var host = await DossierHost.StartAsync();
         var dossierId = await host.CreateDossierAsync();
@@ -105,8 +105,10 @@ public sealed class DossierJobTests
         await host.Send(new UpdateDossierNameCommand { Dossier = new UpdateDossierNameRequestDto { DossierId = dossierId, DossierName = "Nieuwe naam" } });
         await host.Send(new UpdateApplicantNameCommand { Dossier = new UpdateApplicantNameRequestDto { DossierId = dossierId, ApplicantName = "Andere aanvrager" } });
         await host.Send(new UpdateDeadlineCommand { Dossier = new UpdateDeadlineRequestDto { DossierId = dossierId, Deadline = Today.AddDays(60) } });
+        await host.Send(new UpdateDossierDeduplicateCommand { Dossier = new UpdateDossierDeduplicateRequestDto { DossierId = dossierId, VirtualTenantId = host.TenantExternalId, Deduplicate = true } });
 
         var dossier = await host.GetDossierAsync(dossierId);
+        Assert.True(dossier.Deduplicate);
         Assert.Equal("Nieuwe naam", dossier.Name);
         Assert.Equal("Andere aanvrager", dossier.ApplicantName);
         Assert.Equal(Today.AddDays(60), dossier.Deadline);
