@@ -61,6 +61,46 @@ public class NotificationTests
     }
 
     [Fact]
+    public async Task A_group_notification_reaches_members_whose_own_or_group_roles_match()
+    {
+        var (host, handler, other, caller) = await Setup();
+        using var _ = host;
+        host.SignIn(caller);
+        // The group grants coordinator; anna (handler) and bob (administrator) are both members.
+        var groupId = Guid.NewGuid();
+        await host.Seed(c =>
+        {
+            var tenantId = c.Users.Single(u => u.Id == handler.Id).VirtualTenantId;
+            var group = new Group { Id = groupId, Name = "Coordinators", ExternalId = "coordinators", IdpTenantId = Guid.NewGuid(), VirtualTenantId = tenantId, IsTenantCoordinator = true };
+            c.Groups.Add(group);
+            foreach (var login in c.IdPUsers.ToList()) login.Groups.Add(group);
+        });
+
+        await host.Send(new CreateNotificationForGroupCommand
+        {
+            Notification = new CreateNotificationForGroupRequestDto
+            {
+                GroupId = groupId, Message = "deadline", Type = NotificationType.DeadlineExpired, TimeStamp = DateTime.UtcNow,
+                Roles = ["IsTenantCoordinator"]
+            }
+        });
+        await host.Send(new CreateNotificationForGroupCommand
+        {
+            Notification = new CreateNotificationForGroupRequestDto
+            {
+                GroupId = groupId, Message = "for handlers", Type = NotificationType.StateExpired, TimeStamp = DateTime.UtcNow,
+                Roles = ["IsTenantHandler"]
+            }
+        });
+
+        var received = await host.Read(c => c.Notifications.Select(n => new { n.UserId, n.Message }).ToList());
+        Assert.Equal(3, received.Count);
+        Assert.Contains(received, n => n.UserId == handler.Id && n.Message == "deadline");
+        Assert.Contains(received, n => n.UserId == other.Id && n.Message == "deadline");
+        Assert.Contains(received, n => n.UserId == handler.Id && n.Message == "for handlers");
+    }
+
+    [Fact]
     public async Task A_user_reads_and_deletes_only_their_own_notifications()
     {
         var (host, handler, other, caller) = await Setup();
