@@ -207,6 +207,8 @@ public sealed class DossierJobTests
         var result = await host.Send(new GetDossierManagementInformationDetailsQuery { PageSize = 10 });
         var dossier = Assert.Single(result.Dossiers!);
         Assert.Equal("Nieuw", dossier.CurrentStatus);
+        // Nothing is stored for it yet, so today's live figures stand in.
+        Assert.Equal(Today, Assert.Single(dossier.Snapshots!).Date);
     }
 
     [Fact]
