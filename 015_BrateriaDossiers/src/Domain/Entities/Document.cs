@@ -105,5 +105,12 @@ namespace Brateria.Dossiers.Domain.Entities
         /// The identity-provider tenant that originally owned the document, when known.
         /// </summary>
         public Guid? OriginalOwnerId { get; set; }
+        /// <summary>
+        /// The preferred copy among the documents of the dossier with the same hash, set when
+        /// duplicates are linked; null for a document whose hash occurs once.
+        /// </summary>
+        public Guid? DuplicateDocumentId { get; set; }
+        public double? Accuracy { get; set; }
+        public DeclarationStatus? DeclarationStatus { get; set; }
     }
 }

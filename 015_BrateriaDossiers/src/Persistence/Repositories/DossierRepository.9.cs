@@ -79,14 +79,14 @@ internal sealed partial class DossierRepository : IDossierRepository
 
         if (selectedDeadlines?.Count > 0)
         {
-            // Each selected status adds its own range. Deadlines before today are NotOnTime, today
-            // through the threshold inclusive are Critical, and later ones are OnTime. Files with
+            // Each selected status adds its own range. Deadlines before today are Expired, today
+            // through the threshold inclusive are NearExpiry, and later ones are WithinTerm. Files with
             // no deadline never match.
             dossierQuery = dossierQuery.Where(d =>
                 d.Deadline.HasValue &&
-                ((d.Deadline < today && selectedDeadlines.Contains(DeadlineStatus.NotOnTime)) ||
-                 (d.Deadline >= today && d.Deadline <= nearExpiryThreshold && selectedDeadlines.Contains(DeadlineStatus.Critical)) ||
-                 (d.Deadline > nearExpiryThreshold && selectedDeadlines.Contains(DeadlineStatus.OnTime))));
+                ((d.Deadline < today && selectedDeadlines.Contains(DeadlineStatus.Expired)) ||
+                 (d.Deadline >= today && d.Deadline <= nearExpiryThreshold && selectedDeadlines.Contains(DeadlineStatus.NearExpiry)) ||
+                 (d.Deadline > nearExpiryThreshold && selectedDeadlines.Contains(DeadlineStatus.WithinTerm))));
         }
 
         List<DossierStats> dossierRows = await dossierQuery
@@ -104,9 +104,8 @@ internal sealed partial class DossierRepository : IDossierRepository
                 statusRowsByDossierId))
             .Where(details =>
                 statusIds == null ||
-                (details.CurrentStatus != null &&
-                 details.CurrentStatus.Id != null &&
-                 statusIds.Contains(details.CurrentStatus.Id.Value)))
+                (details.CurrentStatusKey != null &&
+                 statusIds.Contains(details.CurrentStatusKey.Value)))
             .ToList();
 
         return rows;
