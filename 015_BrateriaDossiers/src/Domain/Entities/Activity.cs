@@ -1,4 +1,5 @@
 using Brateria.Dossiers.Domain.Enums;
+using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Brateria.Dossiers.Domain.Entities
 {
@@ -10,6 +11,9 @@ namespace Brateria.Dossiers.Domain.Entities
     public class Activity
     {
         public Guid Id { get; set; }
+        // Written as Western European wall-clock time (as SQL Server's datetime2 held it), so the
+        // column carries no time zone.
+        [Column(TypeName = "timestamp without time zone")]
         public DateTime TimeStamp { get; set; }
         public string UserName { get; set; }
         public string? IpAddress { get; set; }

@@ -38,12 +38,15 @@ internal sealed class DocumentHost : IDisposable
     public int TenantId { get; private set; }
     public int UserId { get; private set; }
 
-    private DocumentHost()
+    private DocumentHost(string? connectionString)
     {
         IServiceCollection services = new ServiceCollection();
         var assembly = typeof(DossiersServiceCollectionExtensions).Assembly;
         services.AddLogging();
-        services.AddDataAccessInMemoryDossiers(Guid.NewGuid().ToString());
+        if (connectionString is null)
+            services.AddDataAccessInMemoryDossiers(Guid.NewGuid().ToString());
+        else
+            services.AddDataAccessDossiers(connectionString);
         services.AddDossiersServices();
         services.AddMediatR(c => c.RegisterServicesFromAssembly(assembly));
         foreach (var type in assembly.GetTypes().Where(t => t is { IsClass: true, IsAbstract: false }))
@@ -81,9 +84,14 @@ internal sealed class DocumentHost : IDisposable
     /// <summary>
     /// A host with one tenant, one user in it signed in with the given roles, and one dossier.
     /// </summary>
-    public static async Task<(DocumentHost Host, int DossierId)> StartAsync(params string[] roles)
+    public static Task<(DocumentHost Host, int DossierId)> StartAsync(params string[] roles) => StartOnAsync(null, roles);
+
+    /// <summary>
+    /// The same on the PostgreSQL database given (the relational store the API runs on).
+    /// </summary>
+    public static async Task<(DocumentHost Host, int DossierId)> StartOnAsync(string? connectionString, params string[] roles)
     {
-        var host = new DocumentHost();
+        var host = new DocumentHost(connectionString);
         host.TenantId = await host.Use<ITenantRepository, int>(r => r.CreateTenantAsync(new Tenant { ExternalId = host.TenantExternalId }));
         var userExternalId = Guid.NewGuid();
         host.UserId = await host.Use<IUserRepository, int>(r => r.CreateUserAsync(new User { ExternalId = userExternalId, TenantId = host.TenantId }));
