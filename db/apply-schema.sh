@@ -47,7 +47,7 @@ for script in \
   019_BrateriaFiles/src/Context/FilesSchema.sql \
   024_BrateriaSettingsPersistence/src/Context/SettingsSchema.sql \
   005_BrateriaAskReplyPersistence/src/Context/AskReplySchema.sql \
-  db/Users.sql; do
+  025_BrateriaUsers/src/Context/UsersSchema.sql; do
   echo "Applying $script"
   PGPASSWORD="$DB_PASSWORD" psql -X -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U "$DB_USER" -d "$DB_NAME" -f "$script" >/dev/null
 done
