@@ -38,7 +38,7 @@ internal sealed class DocumentHost : IDisposable
     public int TenantId { get; private set; }
     public int UserId { get; private set; }
 
-    private DocumentHost(string? connectionString)
+    private DocumentHost(string? connectionString, Action<IServiceCollection>? outside)
     {
         IServiceCollection services = new ServiceCollection();
         var assembly = typeof(DossiersServiceCollectionExtensions).Assembly;
@@ -78,20 +78,32 @@ internal sealed class DocumentHost : IDisposable
         services.AddScoped<IAuthenticatedCustomClaimsProvider>(_ =>
             new AuthenticatedCustomClaimsProvider(_accessor, NullLogger<AuthenticatedCustomClaimsProvider>.Instance, null!));
 
+        outside?.Invoke(services);
+
         _provider = services.BuildServiceProvider();
     }
 
     /// <summary>
     /// A host with one tenant, one user in it signed in with the given roles, and one dossier.
     /// </summary>
-    public static Task<(DocumentHost Host, int DossierId)> StartAsync(params string[] roles) => StartOnAsync(null, roles);
+    public static Task<(DocumentHost Host, int DossierId)> StartAsync(params string[] roles) => StartOnAsync(null, null, roles);
+
+    /// <summary>
+    /// The same with the other modules and outside systems the test wires in.
+    /// </summary>
+    public static Task<(DocumentHost Host, int DossierId)> StartWithAsync(Action<IServiceCollection> outside, params string[] roles) =>
+        StartOnAsync(null, outside, roles);
 
     /// <summary>
     /// The same on the PostgreSQL database given (the relational store the API runs on).
     /// </summary>
-    public static async Task<(DocumentHost Host, int DossierId)> StartOnAsync(string? connectionString, params string[] roles)
+    public static Task<(DocumentHost Host, int DossierId)> StartOnAsync(string connectionString, params string[] roles) =>
+        StartOnAsync(connectionString, null, roles);
+
+    private static async Task<(DocumentHost Host, int DossierId)> StartOnAsync(string? connectionString,
+        Action<IServiceCollection>? outside, string[] roles)
     {
-        var host = new DocumentHost(connectionString);
+        var host = new DocumentHost(connectionString, outside);
         host.TenantId = await host.Use<ITenantRepository, int>(r => r.CreateTenantAsync(new Tenant { ExternalId = host.TenantExternalId }));
         var userExternalId = Guid.NewGuid();
         host.UserId = await host.Use<IUserRepository, int>(r => r.CreateUserAsync(new User { ExternalId = userExternalId, TenantId = host.TenantId }));

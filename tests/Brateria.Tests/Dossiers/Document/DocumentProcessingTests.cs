@@ -1,0 +1,97 @@
+using MediatR;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Brateria.Connectors.Enterprise.Services.Process;
+using Brateria.Connectors.Enterprise.Settings;
+using Brateria.Core.Exceptions;
+using Brateria.Dossiers.Contracts.V1.Document.Command;
+using Brateria.Dossiers.Contracts.V1.Document.Dto;
+using Brateria.Dossiers.Domain.Enums;
+using Brateria.Files.Contracts.V1.File.Query;
+using Brateria.Stubs.ProcessingServer;
+using Brateria.Users.Contracts.V1.IdPTenant.Dto;
+using Brateria.Users.Contracts.V1.IdPTenant.Query;
+using FileEntity = Brateria.Dossiers.Domain.Entities.File;
+
+namespace Brateria.Tests.Dossiers.Document;
+
+/// <summary>
+/// Anonymizing through its handler, with the processing-system stand-in on a loopback port; the
+/// Files and Users modules answer the file path and identity-provider id.
+/// </summary>
+public sealed class DocumentProcessingTests : IAsyncLifetime
+{
+    private WebApplication _server = null!;
+    private Uri _baseUrl = null!;
+
+    public async Task InitializeAsync()
+    {
+        _server = ProcessingServerApp.Build(["--urls", "http://127.0.0.1:0"]);
+        await _server.StartAsync();
+        _baseUrl = new Uri(_server.Urls.First());
+    }
+
+    public async Task DisposeAsync()
+    {
+        await _server.StopAsync();
+        await _server.DisposeAsync();
+    }
+
+    private void Outside(IServiceCollection services)
+    {
+        services.AddHttpClient();
+        services.Configure<ProcessReprocessOptions>(o => o.BaseUrl = _baseUrl.ToString());
+        services.AddScoped<IProcessService, ProcessService>();
+        services.AddTransient<IRequestHandler<GetFilePathByExternalIdQuery, string>, FilePaths>();
+        services.AddTransient<IRequestHandler<GetIdPIdQuery, GetIdPIdResponseDto>, IdentityProvider>();
+    }
+
+    [Fact]
+    public async Task Anonymizing_queues_the_document_and_stores_the_process_id_the_processing_system_gives()
+    {
+        var (host, dossierId) = await DocumentHost.StartWithAsync(Outside, "IsTenantHandler");
+        using var _ = host;
+        var document = await host.AddDocumentAsync(dossierId, "besluit.pdf", ["Openbaar"], DocumentState.New,
+            d => d.Files.Add(new FileEntity { Id = Guid.NewGuid(), DocumentId = d.Id, FileType = FileType.OriginalFile, Extension = ".pdf" }));
+
+        var response = await host.Send(new AnonymizeDocumentCommand
+        {
+            Document = new AnonymizeDocumentRequestDto { DocumentId = document.Id, DossierId = dossierId }
+        });
+
+        var queued = await host.GetDocumentAsync(document.Id);
+        Assert.NotNull(response.ProcessId);
+        Assert.Equal(response.ProcessId, queued!.ProcessId);
+        Assert.Equal(DocumentState.Queued, queued.ProcessState);
+    }
+
+    [Fact]
+    public async Task A_document_without_a_processable_file_is_put_in_error_with_the_reason()
+    {
+        var (host, dossierId) = await DocumentHost.StartWithAsync(Outside, "IsTenantHandler");
+        using var _ = host;
+        var document = await host.AddDocumentAsync(dossierId, "leeg.pdf", state: DocumentState.New);
+
+        await Assert.ThrowsAsync<ValidationException>(() => host.Send(new AnonymizeDocumentCommand
+        {
+            Document = new AnonymizeDocumentRequestDto { DocumentId = document.Id, DossierId = dossierId }
+        }));
+
+        var failed = await host.GetDocumentAsync(document.Id);
+        Assert.Equal(DocumentState.Error, failed!.ErrorState);
+        Assert.Equal("No processable file on document.", failed.SystemNote);
+        Assert.Null(failed.ProcessId);
+    }
+
+    private sealed class FilePaths : IRequestHandler<GetFilePathByExternalIdQuery, string>
+    {
+        public Task<string> Handle(GetFilePathByExternalIdQuery request, CancellationToken cancellationToken) =>
+            Task.FromResult($"/storage/files/{request.ExternalId}");
+    }
+
+    private sealed class IdentityProvider : IRequestHandler<GetIdPIdQuery, GetIdPIdResponseDto>
+    {
+        public Task<GetIdPIdResponseDto> Handle(GetIdPIdQuery request, CancellationToken cancellationToken) =>
+            Task.FromResult(new GetIdPIdResponseDto { Id = "idp-1" });
+    }
+}
