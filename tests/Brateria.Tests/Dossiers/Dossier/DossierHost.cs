@@ -18,6 +18,7 @@ using Brateria.Settings.Contracts.V1.Masterdata.DossierUserStatus.Dto;
 using Brateria.Settings.Contracts.V1.Masterdata.DossierUserStatus.Query;
 using Brateria.Users.Contracts.V1.Notification.Command;
 using Brateria.Users.Contracts.V1.Notification.Dto;
+using Brateria.Users.Contracts.V1.User.Dto;
 using Brateria.Users.Contracts.V1.User.Query;
 
 namespace Brateria.Tests.Dossiers.Dossier;
@@ -50,6 +51,9 @@ internal sealed class DossierHost : IDisposable
     /// <summary>The notifications sent to the Users module.</summary>
     public List<CreateNotificationRequestDto> Notifications { get; } = [];
 
+    /// <summary>The users the Users module reports as global administrators.</summary>
+    public HashSet<Guid> GlobalAdmins { get; } = [];
+
     /// <summary>The members of each group, as the Users module answers them.</summary>
     public Dictionary<Guid, List<Guid>> GroupMembers { get; } = [];
 
@@ -77,6 +81,7 @@ internal sealed class DossierHost : IDisposable
         services.AddTransient<IRequestHandler<CreateNotificationCommand, CreateNotificationResponseDto>, NotificationHandler>();
         services.AddTransient<IRequestHandler<GetUsersForGroupQuery, IEnumerable<Guid>>, GroupMembersHandler>();
         services.AddTransient<IRequestHandler<GetUserNamesByIdsQuery, IEnumerable<string>>, UserNamesHandler>();
+        services.AddTransient<IRequestHandler<GetUsersByIdsQuery, GetUsersByIdsResponseDto>, UsersHandler>();
 
         services.AddSingleton<IHttpContextAccessor>(_accessor);
         // Logging is off, so the correlation id is never asked for.
@@ -193,6 +198,20 @@ internal sealed class DossierHost : IDisposable
     {
         public Task<IEnumerable<Guid>> Handle(GetUsersForGroupQuery request, CancellationToken cancellationToken) =>
             Task.FromResult<IEnumerable<Guid>>(host.GroupMembers.GetValueOrDefault(request.ExternalGroupId) ?? []);
+    }
+
+    private sealed class UsersHandler(DossierHost host) : IRequestHandler<GetUsersByIdsQuery, GetUsersByIdsResponseDto>
+    {
+        public Task<GetUsersByIdsResponseDto> Handle(GetUsersByIdsQuery request, CancellationToken cancellationToken) =>
+            Task.FromResult(new GetUsersByIdsResponseDto
+            {
+                Users = request.Ids!.Select(id => new Brateria.Users.Contracts.V1.User.Dto.UserResponseDto
+                {
+                    UserLoginAccountId = id,
+                    ExternalUserId = id,
+                    IsGlobalAdmin = host.GlobalAdmins.Contains(id)
+                }).ToList()
+            });
     }
 
     private sealed class UserNamesHandler : IRequestHandler<GetUserNamesByIdsQuery, IEnumerable<string>>

@@ -97,6 +97,28 @@ public sealed class DossierJobTests
     }
 
     [Fact]
+    public async Task A_handler_views_a_dossier_only_when_assigned_and_global_administrators_are_left_out_of_its_users()
+    {
+        using var host = await DossierHost.StartAsync(Administrator);
+        var colleague = Guid.NewGuid();
+        var globalAdmin = Guid.NewGuid();
+        var outsider = Guid.NewGuid();
+        foreach (var user in new[] { colleague, globalAdmin, outsider })
+            await host.AddUserAsync(user);
+        host.GlobalAdmins.Add(globalAdmin);
+        var dossierId = await host.CreateDossierAsync();
+        await host.Send(new AssignUsersToDossierCommand { Dossier = new AssignUsersToDossierRequestDto { DossierId = dossierId, UserExternalIds = [colleague, globalAdmin] } });
+
+        host.SignIn(colleague, "IsTenantHandler");
+        var seen = await host.Send(new GetDossierByIdQuery { DossierId = dossierId });
+        host.SignIn(outsider, "IsTenantHandler");
+        var hidden = await host.Send(new GetDossierByIdQuery { DossierId = dossierId });
+
+        Assert.Equal(colleague, Assert.Single(seen.AssignedUsers!).ExternalId);
+        Assert.Null(hidden);
+    }
+
+    [Fact]
     public async Task Edits_change_name_applicant_deadline_and_deduplication()
     {
         using var host = await DossierHost.StartAsync();
