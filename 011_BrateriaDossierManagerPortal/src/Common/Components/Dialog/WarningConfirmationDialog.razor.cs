@@ -10,7 +10,7 @@ namespace Brateria.DossierManager.Portal.Common.Components.Dialog;
 /// </summary>
 public class WarningConfirmationDialog : ComponentBase
 {
-    private ComponentLibrary.Components.Dialog? _dialog;
+    private Dialog? _dialog;
 
     [Parameter, EditorRequired] public bool? IsVisible { get; set; }
     [Parameter, EditorRequired] public EventCallback<bool> OnResult { get; set; }
@@ -43,7 +43,7 @@ public class WarningConfirmationDialog : ComponentBase
         // Null counts as hidden, so nothing renders until IsVisible is set to true.
         if (!IsVisible.GetValueOrDefault()) return;
 
-        __builder.OpenComponent<ComponentLibrary.Components.Dialog>(0);
+        __builder.OpenComponent<Dialog>(0);
         __builder.AddComponentParameter(1, "Title", Title);
         __builder.AddComponentParameter(2, "DialogConfirmButtonText", ConfirmButtonText);
         __builder.AddComponentParameter(3, "DialogCancelButtonText", CancelButtonText);
@@ -79,7 +79,7 @@ public class WarningConfirmationDialog : ComponentBase
             body.CloseElement();
             body.CloseElement();
         }));
-        __builder.AddComponentReferenceCapture(20, value => _dialog = (ComponentLibrary.Components.Dialog)value);
+        __builder.AddComponentReferenceCapture(20, value => _dialog = (Dialog)value);
         __builder.CloseComponent();
     }
 }

@@ -5,18 +5,11 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using Brateria.DossierManager.Portal.Common.Components.Button;
 using Brateria.DossierManager.Portal.Common.Components.Dialog;
-using Brateria.DossierManager.Portal.Common.Components.Notification;
-using Brateria.DossierManager.Portal.Common.Components.Schematable;
 using Brateria.DossierManager.Portal.Common.Components.Table;
-using Brateria.DossierManager.Portal.Common.Components.Tooltip;
 using Brateria.DossierManager.Portal.Core.Dossiers.ViewModels;
 using Brateria.DossierManager.Portal.Core.Users.Services;
 using Brateria.DossierManager.Portal.Core.Users.ViewModels;
-using Brateria.Files.Contracts.Enums;
-using Brateria.Users.Contracts.Enums;
-using Brateria.DossierManager.Security.Constants;
 using Telerik.Blazor.Components;
 
 namespace Brateria.DossierManager.Portal.Common.Components.Table;
