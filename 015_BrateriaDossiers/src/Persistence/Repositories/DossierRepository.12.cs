@@ -60,7 +60,8 @@ internal sealed partial class DossierRepository : IDossierRepository
 
         if (endDate.HasValue)
         {
-            var endOfRange = endDate.Value.ToDateTime(TimeOnly.MaxValue);
+            // Creation times are stored in UTC, so the end of the range is taken in UTC as well.
+            var endOfRange = DateTime.SpecifyKind(endDate.Value.ToDateTime(TimeOnly.MaxValue), DateTimeKind.Utc);
             query = query.Where(d => d.CreatedAt <= endOfRange);
         }
 

@@ -5,6 +5,7 @@ using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
 using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Dossiers.Domain.Entities;
 using Brateria.Dossiers.Domain.Enums;
+using Brateria.Dossiers.Domain.Models;
 using Brateria.Dossiers.Extensions;
 using DocumentEntity = Brateria.Dossiers.Domain.Entities.Document;
 using DossierEntity = Brateria.Dossiers.Domain.Entities.Dossier;
@@ -13,7 +14,7 @@ namespace Brateria.Tests.Dossiers.Persistence;
 
 /// <summary>
 /// The Dossiers repositories' own SQL against PostgreSQL with the shipped schema: the document
-/// number allocation and the duplicate counts.
+/// number allocation, the duplicate counts and the throughput list.
 /// </summary>
 public sealed class DossiersPersistenceTests(PostgresServer server) : IClassFixture<PostgresServer>, IDisposable
 {
@@ -70,6 +71,35 @@ public sealed class DossiersPersistenceTests(PostgresServer server) : IClassFixt
     }
 
     [Fact]
+    public async Task ThroughputListsTheTenantsMatchingDossiersActiveInTheRangeWithTheirStatusHistory()
+    {
+        var (dossierId, userId, tenantExternalId) = await CreateDossierInTenantAsync("Harbour permits");
+        var statusKey = Guid.NewGuid();
+        await Use<IDossierStatusHistoryRepository>(async r =>
+        {
+            await r.AddStatusHistoryAsync(new DossierStatusHistory
+            {
+                DossierId = dossierId,
+                DossierStatusKey = statusKey,
+                StatusValueSnapshot = "In progress",
+                StartDateUtc = DateTime.UtcNow,
+                CreatedByUserId = userId
+            });
+            await r.UpdateDossierStatusHistory();
+        });
+        await CreateDossierAsync();
+
+        var (dossiers, total) = await Use<IDossierRepository, (IReadOnlyCollection<DossierThroughputDetails>, int)>(r =>
+            r.GetFilteredDossierThroughputDetailsAsync(tenantExternalId, null, Array.Empty<Guid>(), "harbour", null, new(),
+                null, DateOnly.FromDateTime(DateTime.UtcNow).AddDays(1), false, null, null));
+
+        Assert.Equal(1, total);
+        var dossier = Assert.Single(dossiers);
+        Assert.Equal(dossierId, dossier.DossierNumber);
+        Assert.Equal(statusKey, Assert.Single(dossier.StatusRows).StatusKey);
+    }
+
+    [Fact]
     public async Task TheShippedSchemaScriptIsTheOneTheModelGives()
     {
         var shipped = (await System.IO.File.ReadAllLinesAsync(PostgresServer.SchemaScriptPath()))
@@ -105,13 +135,20 @@ public sealed class DossiersPersistenceTests(PostgresServer server) : IClassFixt
 
     private async Task<(int DossierId, int UserId)> CreateDossierAsync()
     {
-        var tenantId = await Use<ITenantRepository, int>(r => r.CreateTenantAsync(new Tenant { ExternalId = Guid.NewGuid() }));
+        var (dossierId, userId, _) = await CreateDossierInTenantAsync("Dossier");
+        return (dossierId, userId);
+    }
+
+    private async Task<(int DossierId, int UserId, Guid TenantExternalId)> CreateDossierInTenantAsync(string name)
+    {
+        var tenantExternalId = Guid.NewGuid();
+        var tenantId = await Use<ITenantRepository, int>(r => r.CreateTenantAsync(new Tenant { ExternalId = tenantExternalId }));
         var userId = await Use<IUserRepository, int>(r => r.CreateUserAsync(new User { ExternalId = Guid.NewGuid(), TenantId = tenantId }));
         var dossierId = await Use<IDossierRepository, int>(r => r.CreateDossierAsync(new DossierEntity
         {
             Id = 0,
             TenantId = tenantId,
-            Name = "Dossier",
+            Name = name,
             ApplicantName = "Applicant",
             Deadline = DateOnly.FromDateTime(DateTime.UtcNow).AddDays(30),
             CreatedByUserId = userId,
@@ -122,7 +159,7 @@ public sealed class DossiersPersistenceTests(PostgresServer server) : IClassFixt
             WorkflowId = 1,
             AccountId = 1
         }));
-        return (dossierId, userId);
+        return (dossierId, userId, tenantExternalId);
     }
 
     private static DocumentEntity NewDocument(int dossierId, int userId, string hash) => new()
