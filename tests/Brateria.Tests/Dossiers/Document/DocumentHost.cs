@@ -88,11 +88,6 @@ internal sealed class DocumentHost : IDisposable
     /// </summary>
     public static Task<(DocumentHost Host, int DossierId)> StartAsync(params string[] roles) => StartOnAsync(null, null, roles);
 
-    /// <summary>
-    /// The same with the other modules and outside systems the test wires in.
-    /// </summary>
-    public static Task<(DocumentHost Host, int DossierId)> StartWithAsync(Action<IServiceCollection> outside, params string[] roles) =>
-        StartOnAsync(null, outside, roles);
 
     /// <summary>
     /// The same on the PostgreSQL database given (the relational store the API runs on).
@@ -100,8 +95,11 @@ internal sealed class DocumentHost : IDisposable
     public static Task<(DocumentHost Host, int DossierId)> StartOnAsync(string connectionString, params string[] roles) =>
         StartOnAsync(connectionString, null, roles);
 
-    private static async Task<(DocumentHost Host, int DossierId)> StartOnAsync(string? connectionString,
-        Action<IServiceCollection>? outside, string[] roles)
+    /// <summary>
+    /// The same with the other modules and outside systems the test wires in.
+    /// </summary>
+    public static async Task<(DocumentHost Host, int DossierId)> StartOnAsync(string? connectionString,
+        Action<IServiceCollection>? outside, params string[] roles)
     {
         var host = new DocumentHost(connectionString, outside);
         host.TenantId = await host.Use<ITenantRepository, int>(r => r.CreateTenantAsync(new Tenant { ExternalId = host.TenantExternalId }));

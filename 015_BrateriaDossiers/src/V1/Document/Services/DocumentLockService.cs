@@ -207,12 +207,12 @@ public class DocumentLockService(
     }
 
     /// <summary>
-    /// Every document is asked to move to Processing while being locked. Only the ones that locked
+    /// Every document is asked to move to Validating while being locked. Only the ones that locked
     /// are returned, in the order of the results dictionary.
     /// </summary>
     private async Task<ICollection<Domain.Entities.Document>> AcquireLocks(ICollection<Domain.Entities.Document> documents, User user)
     {
-        DocumentState newState = DocumentState.Processing;
+        DocumentState newState = DocumentState.Validating;
         var stateDictionary = documents.ToDictionary(d => d.Id, _ => (DocumentState?) newState);
         var results = await LockDocuments(documents, stateDictionary, user);
         var lockedDocuments = new List<Domain.Entities.Document>();
