@@ -1,0 +1,143 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Configuration;
+using Brateria.Dossiers.Extensions;
+using Brateria.DossierManager.Api.Extensions;
+using Brateria.DossierManager.Api.HealthChecks;
+
+namespace Brateria.Tests.Api;
+
+/// <summary>
+/// The API host as StartupHelper.SetupBuilder builds it, every step but its two licence lines (which
+/// always refuse), then StartupHelper.BuildApp and SeedTenants, served by Kestrel on a free loopback
+/// port. Settings are the API's appsettings.json, against the PostgreSQL database .ci/run prepares
+/// (db/apply-schema.sh); file storage goes to temporary folders, and the Seq and Elasticsearch
+/// addresses point at unused loopback ports (no test here reaches them).
+/// </summary>
+public sealed class ApiHost : IAsyncLifetime
+{
+    private readonly string _filesFolder = Path.Combine(Path.GetTempPath(), "api-files-" + Guid.NewGuid().ToString("N"));
+    private WebApplication? _app;
+
+    public HttpClient Client { get; private set; } = null!;
+
+    public IConfiguration Configuration => _app!.Configuration;
+
+    public string SeededTenantId => Configuration["Authentication:Configuration:AllowedTenantIds"]!.Split(';')[0];
+
+    public string SeededTenantName => Configuration["Authentication:Configuration:AllowedTenantNames"]!.Split(';')[0];
+
+    public async Task InitializeAsync()
+    {
+        var url = $"http://127.0.0.1:{FreePort()}";
+        var builder = CreateBuilder(url, _filesFolder);
+        builder.WebHost.UseUrls(url);
+
+        StartupHelper.ConfigureSecrets(builder);
+
+        // StartupHelper.SetupBuilder, step by step, without the two Aspose licence lines.
+        builder.Services.AddDossiersServices();
+        Step("SetupLogging", builder);
+        Step("ConfigureLogicProjectServices", builder.Services);
+        Step("ConfigureElasticSearch", builder, builder.Services);
+        Step("SetupDatabaseAccess", builder);
+        Step("ConfigureSwaggerOpenApi", builder);
+        builder.ConfigureAuthentication();
+        builder.ConfigureServices();
+        Step("SetupFileStorage", builder);
+        Step("ConfigureSeqForAccess", builder);
+        builder.Services.AddApplicationHealthChecks();
+
+        _app = StartupHelper.BuildApp(builder);
+        StartupHelper.SeedTenants(_app, builder);
+        await _app.StartAsync();
+
+        Client = new HttpClient { BaseAddress = new Uri(url) };
+    }
+
+    public async Task DisposeAsync()
+    {
+        Client?.Dispose();
+        if (_app != null)
+        {
+            await _app.StopAsync();
+            await _app.DisposeAsync();
+        }
+
+        if (Directory.Exists(_filesFolder))
+        {
+            Directory.Delete(_filesFolder, recursive: true);
+        }
+    }
+
+    /// <summary>
+    /// A builder with the API's content root and settings, and this machine's test overrides.
+    /// </summary>
+    public static WebApplicationBuilder CreateBuilder(string url, string filesFolder)
+    {
+        var builder = WebApplication.CreateBuilder(new WebApplicationOptions
+        {
+            ApplicationName = typeof(StartupHelper).Assembly.GetName().Name,
+            ContentRootPath = ApiFolder(),
+            EnvironmentName = "Development"
+        });
+
+        var files = Path.Combine(filesFolder, "files");
+        var systemFiles = Path.Combine(filesFolder, "systemfiles");
+        Directory.CreateDirectory(files);
+        Directory.CreateDirectory(systemFiles);
+        var unused = $"http://127.0.0.1:{FreePort()}";
+        builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["Kestrel:Endpoints:Http:Url"] = url,
+            ["Authentication:DownstreamApi:BaseUrl"] = url,
+            ["FileStorageFilesRoot"] = files,
+            ["FileStorageSystemFilesRoot"] = systemFiles,
+            ["SeqSettings:Uri"] = unused,
+            ["Serilog:WriteTo:1:Args:serverUrl"] = unused,
+            ["ElasticSearchSettings:Uris"] = unused,
+            ["Enterprise:ProcessReprocessing:BaseUrl"] = unused
+        });
+        return builder;
+    }
+
+    private static void Step(string name, params object[] arguments)
+    {
+        var method = typeof(StartupHelper).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)
+                     ?? throw new MissingMethodException(nameof(StartupHelper), name);
+        try
+        {
+            method.Invoke(null, arguments);
+        }
+        catch (TargetInvocationException exception) when (exception.InnerException != null)
+        {
+            throw exception.InnerException;
+        }
+    }
+
+    private static string ApiFolder()
+    {
+        for (var folder = new DirectoryInfo(AppContext.BaseDirectory); folder != null; folder = folder.Parent)
+        {
+            var candidate = Path.Combine(folder.FullName, "010_BrateriaDossierManagerApi");
+            if (File.Exists(Path.Combine(candidate, "appsettings.json")))
+            {
+                return candidate;
+            }
+        }
+
+        throw new DirectoryNotFoundException("010_BrateriaDossierManagerApi not found above the test output.");
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+}

@@ -1,0 +1,110 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Npgsql;
+using Brateria.DossierManager.Api.Extensions;
+
+namespace Brateria.Tests.Api;
+
+public sealed class ApiStartTests(ApiHost host) : IClassFixture<ApiHost>
+{
+    [Fact]
+    public async Task Health_then_token_by_api_key_then_authorised_read_of_the_seeded_tenant()
+    {
+        var health = await host.Client.GetAsync("/health");
+        Assert.True(health.StatusCode == HttpStatusCode.OK, await health.Content.ReadAsStringAsync());
+
+        var userId = Guid.NewGuid().ToString();
+        var userName = "api-test-" + userId[..8];
+        var token = await AcquireToken(userId, userName, host.Configuration["ApiKey"]!);
+
+        // The first call with the token creates the signed-in user's login account.
+        var create = new HttpRequestMessage(HttpMethod.Post, "api/users/v1/user/CreateSignedInUserLoginAccount")
+        {
+            Content = JsonContent.Create(new { })
+        };
+        create.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        var created = await host.Client.SendAsync(create);
+        Assert.True(created.IsSuccessStatusCode, await created.Content.ReadAsStringAsync());
+
+        // The tenant list is for global administrators only; there is no endpoint that makes one,
+        // so the account is marked in the database as an operator would.
+        await MarkGlobalAdmin(userId);
+
+        var read = new HttpRequestMessage(HttpMethod.Get, "api/users/v1/idPTenant/GetAll");
+        read.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        var tenants = await host.Client.SendAsync(read);
+        var body = await tenants.Content.ReadAsStringAsync();
+        Assert.Equal(HttpStatusCode.OK, tenants.StatusCode);
+        Assert.Contains(host.SeededTenantName, body);
+        Assert.Contains(host.SeededTenantId, body, StringComparison.OrdinalIgnoreCase);
+    }
+
+    [Fact]
+    public async Task AcquireToken_without_the_api_key_is_refused()
+    {
+        var response = await host.Client.PostAsJsonAsync("api/users/v1/user/AcquireToken", TokenRequest(Guid.NewGuid().ToString(), "nobody"));
+        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task A_controller_route_without_a_token_is_refused()
+    {
+        var response = await host.Client.GetAsync("api/users/v1/idPTenant/GetAll");
+        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+    }
+
+    [Fact]
+    public void The_real_SetupBuilder_stops_at_the_licence_check()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "api-licence-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            var builder = ApiHost.CreateBuilder("http://127.0.0.1:1", folder);
+            StartupHelper.ConfigureSecrets(builder);
+            var refusal = Assert.Throws<InvalidOperationException>(() => StartupHelper.SetupBuilder(builder));
+            Assert.Contains("Aspose.Cells.License.SetLicense", refusal.StackTrace);
+        }
+        finally
+        {
+            Directory.Delete(folder, recursive: true);
+        }
+    }
+
+    private async Task<string> AcquireToken(string userId, string userName, string apiKey)
+    {
+        var request = new HttpRequestMessage(HttpMethod.Post, "api/users/v1/user/AcquireToken")
+        {
+            Content = JsonContent.Create(TokenRequest(userId, userName))
+        };
+        request.Headers.Add("X-API-key", apiKey);
+        var response = await host.Client.SendAsync(request);
+        var body = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, body);
+        using var json = JsonDocument.Parse(body);
+        var token = json.RootElement.EnumerateObject().First(p => p.Name.Equals("bearerToken", StringComparison.OrdinalIgnoreCase)).Value.GetString();
+        Assert.False(string.IsNullOrEmpty(token));
+        return token!;
+    }
+
+    private object TokenRequest(string userId, string userName) => new
+    {
+        Request = new
+        {
+            IdentityProviderTenantId = host.SeededTenantId,
+            UserUniqueIdentifier = userId,
+            UserName = userName,
+            Groups = Array.Empty<string>()
+        }
+    };
+
+    private async Task MarkGlobalAdmin(string userId)
+    {
+        await using var connection = new NpgsqlConnection(host.Configuration["ConnectionStrings:DossierManager"]);
+        await connection.OpenAsync();
+        await using var command = new NpgsqlCommand("UPDATE \"Users\".\"IdPUser\" SET \"IsGlobalAdmin\" = true WHERE \"UserUniqueIdentifier\" = @id", connection);
+        command.Parameters.AddWithValue("id", userId);
+        Assert.Equal(1, await command.ExecuteNonQueryAsync());
+    }
+}
