@@ -3,7 +3,6 @@ using Brateria.DossierManager.Portal.Common.Components.Dialog;
 using Brateria.DossierManager.Portal.ComponentLibrary.Components.RenviRo;
 using Brateria.DossierManager.Portal.Core.Enums;
 using Brateria.DossierManager.Portal.Core.Extensions;
-using Brateria.DossierManager.Portal.Core.Models;
 using Brateria.DossierManager.Portal.Core.Settings.Services;
 
 namespace Brateria.DossierManager.Portal.GlobalAdmin.Components;

@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Brateria.DossierManager.Portal.Core.Monitor.ViewModels;
-using Brateria.DossierManager.Portal.GlobalAdmin.Components.Pages.MonitorTableActionBars;
 using ButtonColour = Brateria.DossierManager.Portal.ComponentLibrary.Styles.Colour;
 using ButtonRadius = Brateria.DossierManager.Portal.ComponentLibrary.Styles.Radius;
 using ButtonType = Brateria.DossierManager.Portal.ComponentLibrary.Styles.Type;
@@ -16,15 +15,6 @@ namespace Brateria.DossierManager.Portal.GlobalAdmin.Components;
 /// </summary>
 public class MonitorDocumentsTableActionBar : MonitorTableActionBarBase
 {
-    [Parameter]
-    public bool PageSelected { get; set; }
-
-    [Parameter]
-    public List<MonitorDocumentViewModel> Documents { get; set; } = new List<MonitorDocumentViewModel>();
-
-    [Parameter]
-    public List<MonitorDocumentViewModel> SelectedDocuments { get; set; } = new List<MonitorDocumentViewModel>();
-
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "td");

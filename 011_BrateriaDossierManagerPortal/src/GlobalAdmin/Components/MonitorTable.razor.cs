@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Brateria.DossierManager.Portal.ComponentLibrary;
 using Brateria.DossierManager.Portal.ComponentLibrary.Components.RenviRo;
+using Brateria.DossierManager.Portal.Common.Components.Table;
 using Brateria.DossierManager.Portal.Core.Constants;
 using Brateria.DossierManager.Portal.Core.Documents.Services;
 using Brateria.DossierManager.Portal.Core.Documents.ViewModels;
@@ -218,7 +219,7 @@ public class MonitorTable<TActionBar> : ComponentBase where TActionBar : Monitor
                 if (existingUser is null && currentUser is not null)
                 {
                     //We maken een virtuele tenult user voor de huidige gebruiker omdat deze nog niet bestaat voor ons am te handelen als gewone gebruiker in de gegeven tenant context
-                    var newTenantUserId = await UserService.CreateUser(currentUser.UserLoginAccountId, doc.VirtualTenantId!.Value, forceSuccessMessageInMessageNotification:true);
+                    var newTenantUserId = await UserService.CreateUser(currentUser.UserLoginAccountId, doc.VirtualTenantId!.Value, isTenantAdministrator: true, isTenantCoordinator: true, isTenantHandler: true, isTenantReadOnly: false);
                     
                     //Refreshen van de users lijst met de zojuist aangemaakte virtuele gebruiker
                     users = await UserService.GetUsersBySignedInUser();
@@ -337,7 +338,7 @@ public class MonitorTable<TActionBar> : ComponentBase where TActionBar : Monitor
     /// A single-document call; the offered count is compared with the requested count.
     /// </summary>
     private void ShowRecoverAndProcessResult(
-        Dossiers.Contracts.V1.Document.Dto.ValidateDocumentsResponseDto result,
+        Brateria.Dossiers.Contracts.V1.Document.Dto.ValidateDocumentsResponseDto result,
         int requestedDocumentCount)
     {
         var offeredDocumentCount = result.DocumentProcessIds?.Values.Count(processId => processId.HasValue) ?? 0;
@@ -418,13 +419,13 @@ public class MonitorTable<TActionBar> : ComponentBase where TActionBar : Monitor
 
     /// <summary>
     /// Reprocessing is only offered for documents that have an error state, are in the Finalizing
-    /// process state, and are Saved, Finalized or Processed. The row menu and the bulk action share
+    /// process state, and are Saved, Anonymized or ValidationReady (the API's rule). The row menu and the bulk action share
     /// this test.
     /// </summary>
     private static bool CanRecoverAndProcess(MonitorDocumentViewModel document) =>
         document.ErrorState.HasValue
         && document.ProcessState == DocumentState.Finalizing
-        && document.State is DocumentState.Saved or DocumentState.Finalized or DocumentState.Processed;
+        && document.State is DocumentState.Saved or DocumentState.Anonymized or DocumentState.ValidationReady;
 
     /// <summary>
     /// Built anew on every read, so each render passes the bar the current counts and page data.
@@ -533,15 +534,13 @@ public class MonitorTable<TActionBar> : ComponentBase where TActionBar : Monitor
 
         builder.OpenComponent<Table<MonitorDocumentViewModel>>(6);
         builder.AddComponentParameter(7, "Items", Documents);
-        builder.AddComponentParameter(8, "EmptyText", "Geen foutieve documenten gevonden...");
+        builder.AddComponentParameter(8, "NoDataMessage", "Geen foutieve documenten gevonden...");
         builder.AddComponentParameter(9, "IsLoading", IsLoading);
-        builder.AddComponentParameter(10, "IsSelectable", true);
-        builder.AddComponentParameter(11, "HasActionBar", true);
         // Passes a read-only view of the selection, so the table cannot change the list.
         builder.AddComponentParameter(12, "SelectedItems", GetSelectedDocumentsForView());
-        builder.AddComponentParameter(13, "HeaderTemplate", header);
-        builder.AddComponentParameter(34, "RowTemplate", rowTemplate);
-        builder.AddComponentParameter(161, "ActionBar", actionBar);
+        builder.AddComponentParameter(13, "TableHeader", header);
+        builder.AddComponentParameter(34, "TableBody", rowTemplate);
+        builder.AddComponentParameter(161, "TableFooter", actionBar);
         builder.CloseComponent();
 
         builder.CloseElement();

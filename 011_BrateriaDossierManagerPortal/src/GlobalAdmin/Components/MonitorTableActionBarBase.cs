@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Brateria.DossierManager.Portal.ComponentLibrary;
+using Brateria.DossierManager.Portal.Core.Monitor.ViewModels;
 
 namespace Brateria.DossierManager.Portal.GlobalAdmin.Components
 {
@@ -68,5 +69,23 @@ namespace Brateria.DossierManager.Portal.GlobalAdmin.Components
         /// </summary>
         [Parameter]
         public int TotalDocuments { get; set; }
+
+        /// <summary>
+        /// Whether every document on the current page is selected.
+        /// </summary>
+        [Parameter]
+        public bool PageSelected { get; set; }
+
+        /// <summary>
+        /// The documents on the current page.
+        /// </summary>
+        [Parameter]
+        public List<MonitorDocumentViewModel> Documents { get; set; } = new List<MonitorDocumentViewModel>();
+
+        /// <summary>
+        /// The documents selected across pages.
+        /// </summary>
+        [Parameter]
+        public List<MonitorDocumentViewModel> SelectedDocuments { get; set; } = new List<MonitorDocumentViewModel>();
     }
 }

@@ -88,7 +88,7 @@ namespace Brateria.DossierManager.Portal.GlobalAdmin.Pages
         // loaded _tenant is required above.
         _dialogService.IdpTenantId = _tenant.IdpTenantId;
 
-        await _dialogService.AssignUserToTenant(show: true);
+        await _dialogService.AssignUserToTenant(value: true);
 
         // Reset after function call
         _dialogService.TenantId = null;
@@ -180,10 +180,10 @@ namespace Brateria.DossierManager.Portal.GlobalAdmin.Pages
                 await _userService.CreateUser(
                     _signedInUser.UserLoginAccountId,
                     TenantId,
-                    isTenantAdmin: true,
-                    isVenueAdmin: true,
-                    hasVenueAccess: true,
-                    hasTenantAccess: false);
+                    isTenantAdministrator: true,
+                    isTenantCoordinator: true,
+                    isTenantHandler: true,
+                    isTenantReadOnly: false);
 
                 _toastService.OpenSuccessToast("De gebruiker met alle rechten is succesvol aan de tenant toegekend!", "Gebruiker toegekend");
             }
