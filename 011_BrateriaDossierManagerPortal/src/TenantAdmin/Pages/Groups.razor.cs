@@ -80,8 +80,8 @@ namespace Brateria.DossierManager.Portal.TenantAdmin.Pages
           if (e.StatusCode == HttpStatusCode.Unauthorized || e.StatusCode == HttpStatusCode.Forbidden)
           {
             _toastService.OpenWarningToast(
-              toastBody: $"U heeft niet de juiste rechten om deze tenant op te halen.",
-              toastHeading: "Onjuiste rechten.");
+              text: $"U heeft niet de juiste rechten om deze tenant op te halen.",
+              title: "Onjuiste rechten.");
             NavigationManager.NavigateTo(NavigationManager.BaseUri + "unauthorized", false);
           }
           else
