@@ -2,7 +2,7 @@ namespace Brateria.DossierManager.Portal.Core.Users.ViewModels;
 
 public record NotificationViewModel
 {
-    public Guid Id { get; set; }
+    public Guid? Id { get; set; }
 
     public string Message { get; set; } = "";
 
