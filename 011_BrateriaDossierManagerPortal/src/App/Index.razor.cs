@@ -611,6 +611,12 @@ namespace Brateria.DossierManager.Portal.App
 			_throughputStateIcon = BuildStateIcon(_throughputSelectedStateKeys);
 		}
 
+		private static string BuildStateIcon(IReadOnlyCollection<Guid>? selectedStateKeys)
+		{
+			// No selected state gives the plain funnel, any selection the filled funnel.
+			return selectedStateKeys is { Count: > 0 } ? "bi-funnel-fill me-2" : "bi-funnel me-2";
+		}
+
 		private static string BuildDeadlineIcon(IEnumerable<DeadlineStatus>? selectedDeadlines)
 		{
 			// null or empty gives the plain icon, one selection the single-event icon, two or more

@@ -216,7 +216,7 @@ namespace Brateria.DossierManager.Portal.Controllers
         private static ClaimsPrincipal Transform(ClaimsPrincipal incomingPrincipal)
         {
             if (incomingPrincipal.Identity == null)
-                throw new Common.Crosscutting.Exceptions.RequiredPropertyIsNullException("ClaimsIdentity");
+                throw new global::Brateria.Common.Crosscutting.Exceptions.RequiredPropertyIsNullException("ClaimsIdentity");
             
             if (!incomingPrincipal.Identity.IsAuthenticated)
                 return incomingPrincipal!;
@@ -230,7 +230,7 @@ namespace Brateria.DossierManager.Portal.Controllers
             claimList.AddRange(incomingPrincipal.Claims);
             
             if (incomingPrincipal.Identity == null)
-                throw new Common.Crosscutting.Exceptions.RequiredPropertyIsNullException("ClaimsIdentity");
+                throw new global::Brateria.Common.Crosscutting.Exceptions.RequiredPropertyIsNullException("ClaimsIdentity");
 
             // Keeps every incoming claim and the authentication type. Name now reads the
             // NameIdentifier claim, and roles come from ClaimTypes.Role, which the role checks on

@@ -10,11 +10,11 @@ public record GroupViewModel
 
     public Guid ExternalTenantId { get; set; }
 
-    public bool IsTenantAdministrator { get; set; }
+    public bool? IsTenantAdministrator { get; set; }
 
-    public bool IsTenantCoordinator { get; set; }
+    public bool? IsTenantCoordinator { get; set; }
 
-    public bool IsTenantHandler { get; set; }
+    public bool? IsTenantHandler { get; set; }
 
-    public bool IsReadOnly { get; set; }
+    public bool? IsReadOnly { get; set; }
 }

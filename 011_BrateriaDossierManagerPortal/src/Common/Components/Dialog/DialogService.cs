@@ -38,6 +38,7 @@ public class DialogService
     public CompareDocumentsDialog? CompareDocumentsDialog { get; set; }
     public DocumentActivitiesDialog? DocumentActivitiesDialog { get; set; }
     public AskReplyDialog? AskReplyDialog { get; set; }
+    public AlertDialog? AlertDialog { get; set; }
 
     /// <summary>
     /// Opens or closes the deadline dialog. On open, the dossier is loaded first, so the dialog
@@ -314,7 +315,7 @@ public class DialogService
         if (value && _userNotificatieIds is not null)
         {
             var itemsFound =
-                ConfirmDeleteNotificationsDialog!.SetData(_userNotificatieIds);
+                ConfirmDeleteNotificationsDialog!.SetData(_userNotificatieIds.Value);
             loadDossierIsSuccess = itemsFound;
         }
 
