@@ -6,7 +6,8 @@ using Brateria.Tests.Dossiers.Persistence;
 namespace Brateria.Tests.Dossiers.Document;
 
 /// <summary>
-/// The upload through its handler on PostgreSQL, where the document number is allocated by SQL.
+/// The upload and the end of an unpack transaction through their handlers on PostgreSQL, where the
+/// document number is allocated by SQL.
 /// </summary>
 public sealed class DocumentUploadTests(PostgresServer server) : IClassFixture<PostgresServer>
 {
@@ -33,5 +34,43 @@ public sealed class DocumentUploadTests(PostgresServer server) : IClassFixture<P
         Assert.Equal(DocumentState.Failure, failed!.ErrorState);
         Assert.Equal(".err", failed.OriginalFileExtension);
         Assert.Equal("File extension not supported", failed.SystemNote);
+    }
+
+    [Fact]
+    public async Task Finalizing_an_unpack_makes_its_documents_new_and_fails_a_child_whose_name_is_too_long()
+    {
+        var (host, dossierId) = await DocumentHost.StartOnAsync(server.ConnectionString, "IsTenantHandler");
+        using var _ = host;
+        var transactionId = Guid.NewGuid();
+        var zip = await host.AddDocumentAsync(dossierId, "bijlagen.zip", state: DocumentState.New, change: d =>
+        {
+            d.ProcessState = DocumentState.Processing;
+            d.TransactionId = transactionId;
+            d.OriginalFileCreatedBy = "behandelaar";
+        });
+        var child = await host.AddDocumentAsync(dossierId, new string('b', 147) + ".pdf", state: DocumentState.New, change: d =>
+        {
+            d.ProcessState = DocumentState.ImportPending;
+            d.TransactionId = transactionId;
+            d.IsUnpacked = true;
+            d.ParentDocumentId = zip.Id;
+            d.RootDocumentId = zip.Id;
+            d.OriginalFileCreatedBy = "afzender";
+        });
+
+        await host.Send(new FinalizeTransactionCommand
+        {
+            Transaction = new FinalizeTransactionRequestDto { DocumentId = zip.Id, TransactionId = transactionId }
+        });
+
+        var unpacked = await host.GetDocumentAsync(zip.Id);
+        var tooLong = await host.GetDocumentAsync(child.Id);
+        Assert.True(unpacked!.IsUnpacked);
+        Assert.Null(unpacked.TransactionId);
+        Assert.Null(unpacked.ProcessState);
+        Assert.Equal(DocumentState.New, unpacked.State);
+        Assert.Null(tooLong!.TransactionId);
+        Assert.Equal(DocumentState.Failure, tooLong.ErrorState);
+        Assert.Equal("The file name is longer than 150 characters.", tooLong.SystemNote);
     }
 }
