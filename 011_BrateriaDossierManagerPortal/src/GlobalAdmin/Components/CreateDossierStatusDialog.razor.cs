@@ -216,9 +216,8 @@ public class CreateDossierStatusDialog : ComponentBase
             }
 
             body.OpenComponent<SelectControl<int>>(26);
-            body.AddComponentParameter(27, "Id", "UserStatusKey");
-            body.AddComponentParameter(28, "IsRequired", (bool?)true);
-            body.AddComponentParameter(29, "Options", _possibleColours);
+            body.AddComponentParameter(27, "IdName", "UserStatusKey");
+            body.AddComponentParameter(29, "PossibleOptions", _possibleColours);
             body.AddComponentParameter(30, "SelectedOption", _displayType);
             body.AddComponentParameter(31, "SelectedOptionChanged",
                 EventCallback.Factory.Create<SelectedOption<int>>(this, value => _displayType = value));
