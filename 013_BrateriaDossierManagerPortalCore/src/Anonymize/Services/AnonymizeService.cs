@@ -21,7 +21,7 @@ internal sealed class AnonymizeService : IAnonymizeService
     /// Asks for a single document in ascending order with no sort field, and treats a response
     /// without process ids as a failure.
     /// </summary>
-    public async Task<ValidateDocumentsResponseDto> GetDocumentManualValidationUrlAsync(int dossierId, Guid documentId, Guid? groupId)
+    public async Task<ValidateDocumentsResponseDto> GetDocumentManualValidationUrlAsync(int dossierId, Guid documentId, Guid? groupId = null)
     {
         var docs = await GetDocumentsManualValidationUrlAsync(dossierId, new[] {documentId}, groupId, true, null);
         

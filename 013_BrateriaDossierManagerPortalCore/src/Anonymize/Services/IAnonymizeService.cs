@@ -8,7 +8,7 @@ namespace Brateria.DossierManager.Portal.Core.Anonymize.Services;
 /// </summary>
 public interface IAnonymizeService
 {
-    Task<ValidateDocumentsResponseDto> GetDocumentManualValidationUrlAsync(int dossierId, Guid documentId, Guid? groupId);
+    Task<ValidateDocumentsResponseDto> GetDocumentManualValidationUrlAsync(int dossierId, Guid documentId, Guid? groupId = null);
     /// <summary>
     /// A null orderByFieldName leaves the ordering field to the implementation; orderAscending
     /// defaults to true.
