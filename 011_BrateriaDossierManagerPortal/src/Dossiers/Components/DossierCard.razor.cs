@@ -9,7 +9,7 @@ namespace Brateria.DossierManager.Portal.Dossiers.Components;
 /// <summary>
 /// Card for one case file: opens it on click and colours its due-date status.
 /// </summary>
-public class DossierCard : ComponentBase
+public partial class DossierCard : ComponentBase
 {
     [Parameter, EditorRequired]
     public DossierViewModel Dossier { get; set; } = default!;
@@ -54,12 +54,12 @@ public class DossierCard : ComponentBase
 
     public string GetDeadlineColor()
     {
-        // Overdue is red and due today is orange. Every other status, including any added later,
+        // Expired is red and near expiry is orange. Every other status, including any added later,
         // is black.
         return Dossier.DeadlineStatus switch
         {
-            Brateria.Dossiers.Contracts.V1.Dossier.Enums.DeadlineStatus.Overdue => "red",
-            Brateria.Dossiers.Contracts.V1.Dossier.Enums.DeadlineStatus.Today => "orange",
+            Brateria.Dossiers.Contracts.V1.Dossier.Enums.DeadlineStatus.Expired => "red",
+            Brateria.Dossiers.Contracts.V1.Dossier.Enums.DeadlineStatus.NearExpiry => "orange",
             _ => "black"
         };
     }

@@ -310,6 +310,30 @@ namespace Brateria.DossierManager.Portal.Dossiers.Components
             builder.CloseElement();
         }
 
+        private void RenderUserStatusEditable(RenderTreeBuilder inner)
+        {
+            inner.OpenElement(42, "div");
+            inner.AddAttribute(43, "class", "user-status text-center");
+            inner.AddAttribute(44, "role", "button");
+            inner.AddAttribute(45, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ShowEditUserStatusDialog));
+            AddTooltip(inner, 46, "Wijzig de status");
+            inner.AddAttribute(49, CssScope);
+            inner.OpenElement(50, "span");
+            inner.AddAttribute(51, CssScope);
+            inner.AddContent(52, _dossier.UserStatus.Value);
+            inner.CloseElement();
+            inner.AddMarkupContent(53, " <i class=\"bi bi-pencil\" b-t5788r30jv></i>");
+            inner.CloseElement();
+        }
+
+        private void RenderUserStatusReadOnly(RenderTreeBuilder inner)
+        {
+            inner.OpenElement(55, "div");
+            inner.AddAttribute(56, "class", "user-status text-center");
+            inner.AddContent(57, _dossier.UserStatus.Value);
+            inner.CloseElement();
+        }
+
         private void RenderDetails(RenderTreeBuilder builder)
         {
             builder.OpenElement(73, "div");

@@ -32,9 +32,9 @@ public partial class DossierOptions : ComponentBase
     private static readonly FileNameParts[] _partOrder =
     {
 	    FileNameParts.Prefix,
-	    FileNameParts.DocumentNumber,
-	    FileNameParts.DocumentId,
-	    FileNameParts.ExportFileName,
+	    FileNameParts.DocNumber,
+	    FileNameParts.Id,
+	    FileNameParts.FileName,
 	    FileNameParts.Suffix
     };
 
@@ -62,7 +62,7 @@ public partial class DossierOptions : ComponentBase
 
     private bool _deduplicateSettingsChanged;
     private bool _inventoryConfigSettingsChanged;
-    private FileNameParts _parts = FileNameParts.DocumentNumber | FileNameParts.DocumentId | FileNameParts.ExportFileName;
+    private FileNameParts _parts = FileNameParts.DocNumber | FileNameParts.Id | FileNameParts.FileName;
     private FileNameSeparator _separator = FileNameSeparator.Underscore;
     private string _prefix = "";
     private string _suffix = "";
@@ -97,9 +97,9 @@ public partial class DossierOptions : ComponentBase
         // The getter builds a new dictionary on every access.
         get { return new Dictionary<FileNameParts, string>{
 		    { FileNameParts.Prefix, "Prefix" },
-		    { FileNameParts.DocumentNumber, "Document nummer" },
-		    { FileNameParts.DocumentId, "Document ID" },
-		    { FileNameParts.ExportFileName, "Bestandsnaam export" },
+		    { FileNameParts.DocNumber, "Document nummer" },
+		    { FileNameParts.Id, "Document ID" },
+		    { FileNameParts.FileName, "Bestandsnaam export" },
 		    { FileNameParts.Suffix, "Suffix" }
 	    }; }
     }
@@ -143,9 +143,9 @@ public partial class DossierOptions : ComponentBase
 		var partMap = new Dictionary<FileNameParts, string>
 		{
 			[FileNameParts.Prefix]        = _prefix,
-			[FileNameParts.DocumentNumber] = "1334",
-			[FileNameParts.DocumentId]    = "ID2",
-			[FileNameParts.ExportFileName] = "foobar",
+			[FileNameParts.DocNumber] = "1334",
+			[FileNameParts.Id]    = "ID2",
+			[FileNameParts.FileName] = "foobar",
 			[FileNameParts.Suffix]        = _suffix
 		};
 
@@ -244,7 +244,7 @@ public partial class DossierOptions : ComponentBase
                 // Load export filename settings
                 var setting = await _exportFileNameSettingService.GetByDossierId(dossierId);
                 // Same default as the field initializer; keep the two in sync.
-                _parts = setting?.FileNameParts ?? (FileNameParts.DocumentNumber | FileNameParts.DocumentId | FileNameParts.ExportFileName);
+                _parts = setting?.FileNameParts ?? (FileNameParts.DocNumber | FileNameParts.Id | FileNameParts.FileName);
                 _separator = setting?.Separator ?? FileNameSeparator.Underscore;
                 _suffix = setting?.Suffix ?? "";
                 _prefix = setting?.Prefix ?? "";
