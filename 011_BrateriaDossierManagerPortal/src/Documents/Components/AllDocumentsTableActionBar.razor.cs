@@ -4,11 +4,9 @@ using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using Brateria.DossierManager.Portal.Common.Components.Dialog;
 using Brateria.DossierManager.Portal.Common.Toast;
-using Brateria.DossierManager.Portal.Core.Configurations;
 using Brateria.DossierManager.Portal.Core.Constants;
 using Brateria.DossierManager.Portal.Core.Documents.ViewModels;
 using Brateria.DossierManager.Portal.Core.Exceptions;
-using Brateria.DossierManager.Portal.Core.Interfaces;
 using Brateria.DossierManager.Portal.Core.Settings.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -328,16 +326,8 @@ public sealed partial class AllDocumentsTableActionBar : DocumentTableActionBarB
 		var invalidDocumentStates = new List<DocumentState>
 		{
 			DocumentState.Processing,
-			DocumentState.Processed,
-			DocumentState.Failed,
-			DocumentState.Waiting,
-			DocumentState.Reviewed,
 			DocumentState.Removed,
-			DocumentState.Canceled,
 			DocumentState.Queued,
-			DocumentState.Faulted,
-			DocumentState.Exporting,
-			DocumentState.PreQueued,
 		};
 
 		// If every selected document is ineligible, warn and stop. If only some are, warn and
@@ -512,7 +502,7 @@ public sealed partial class AllDocumentsTableActionBar : DocumentTableActionBarB
 			}
 		}
 
-		var list = selectedDocuments.Select(doc => new Dossiers.Contracts.V1.Document.Command.DocumentMoveDetail
+		var list = selectedDocuments.Select(doc => new Brateria.Dossiers.Contracts.V1.Document.Command.DocumentMoveDetail
 		{
 			DocumentId = doc.DocumentId,
 			NewParentDocumentId = doc.ParentDocumentId,

@@ -4,6 +4,7 @@ using Brateria.DossierManager.Portal.ComponentLibrary.Components.Molecules.Agent
 using Brateria.DossierManager.Portal.ComponentLibrary.Components.Molecules.SegmentedChoice;
 using Brateria.DossierManager.Portal.ComponentLibrary.Styles;
 using Brateria.DossierManager.Portal.Core.Dossiers.Services;
+using Brateria.DossierManager.Portal.Core.Dossiers.ViewModels;
 using Brateria.DossierManager.Portal.Core.Users.Services;
 using System.Collections.Generic;
 

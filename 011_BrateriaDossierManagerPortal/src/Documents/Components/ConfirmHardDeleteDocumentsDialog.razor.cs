@@ -46,7 +46,7 @@ public partial class ConfirmHardDeleteDocumentsDialog : ComponentBase
 			{
 				// Passes a copy of the list, so later changes to DocumentIds do not reach the
 				// service call.
-				await DocumentService.DeleteDocuments([.. DocumentIds], DossierId, permanent: false);
+				await DocumentService.DeleteDocuments([.. DocumentIds], DossierId, detachChildren: false);
 			}
 
 			_toast?.ShowSuccess("Het definitief verwijderen van de documenten is gelukt.", "Documenten definitief verwijderd.");

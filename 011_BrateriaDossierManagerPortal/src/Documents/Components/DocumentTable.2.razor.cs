@@ -211,7 +211,8 @@ namespace Brateria.DossierManager.Portal.Documents.Components
         {
             try
             {
-                NavigationManager.NavigateTo(PageRouteConstants.ManualValidationDocumentRoute.Invoke(DossierId, documentId));
+                var validateResponse = await AnonymizeService.GetDocumentManualValidationUrlAsync(DossierId, documentId);
+                NavigationManager.NavigateTo(validateResponse.ManualValidationUrl + "?app=dossiermanager&returnurl=" + Uri.EscapeDataString(NavigationManager.Uri));
             }
             catch (Exception ex)
             {
@@ -290,15 +291,15 @@ namespace Brateria.DossierManager.Portal.Documents.Components
         /// </summary>
         private async Task RestoreDocument(IReadOnlyCollection<Guid> documentIds)
         {
-            await DocumentService.AssignDocumentsToSubset(documentIds: documentIds, fromSubsetId: SubsetId!.Value);
-            await DocumentService.RestoreDocuments(documentIds);
+            await SubsetService.AddDocumentsToSubset(SubsetId!.Value, documentIds);
+            await DocumentService.RestoreDocuments(documentIds, DossierId);
 
             await RefreshDocuments(false);
         }
 
         private async Task RemoveFromSubset(Guid documentId)
         {
-            await DocumentService.RemoveDocumentFromSubset(documentId);
+            await SubsetService.RemoveDocumentsFromSubset(SubsetId!.Value, [documentId]);
 
             await RefreshDocuments(false);
         }

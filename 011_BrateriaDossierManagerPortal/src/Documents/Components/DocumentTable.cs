@@ -156,7 +156,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
 
 			DownloadableFile documentFile = isPdf
 			? await DocumentService.DownloadFile(documentId, FileType.Original)
-			: await DocumentService.DownloadFile(documentId, FileType.AlfrescoWatermarkedPdfPreview);
+			: await DocumentService.DownloadFile(documentId, FileType.ActiveProcessFile);
 
 
 			byte[] pdfBytes = documentFile.Content.ToArray();

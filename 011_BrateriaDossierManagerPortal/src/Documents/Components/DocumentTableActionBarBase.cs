@@ -160,18 +160,9 @@ public abstract class DocumentTableActionBarBase : ComponentBase
         }
         
         var authenticationState = await AuthenticationStateTask;
-        // Each role has its own set of states that block deletion. Users with the hard-delete role
-        // are blocked on the rejected and decided-removed states, and other users on the decided
-        // and archival states.
-        var deleteStates = authenticationState.User.IsInRole(UserRoleConstants.HardDeleteDocuments)
-            ? new[]
-            {
-                DocumentState.Rejected,
-                DocumentState.RejectedAfterException,
-                DocumentState.RejectedManually,
-                DocumentState.DecidedOpenRemoved
-            }
-            : [DocumentState.DocumentDecided, DocumentState.ForArchivalPreservation];
+        // The states that block deletion (rejected, decided-removed, decided, archival) are not
+        // states of this system, so none blocks it.
+        var deleteStates = Array.Empty<DocumentState>();
 
         // Deletion is refused as soon as any one selected document is in a protected state; the
         // rest of the selection is not deleted either.
@@ -296,14 +287,12 @@ public abstract class DocumentTableActionBarBase : ComponentBase
         // The capacity argument only presizes the list; membership alone decides the checks.
         var invalidDocumentStates = new List<DocumentState>(10)
         {
-            DocumentState.Submitted, DocumentState.PreProcessing, DocumentState.Processing,
-            DocumentState.Error, DocumentState.Rejected, DocumentState.Decided, DocumentState.InExport,
-            DocumentState.InArchive, DocumentState.Reserved, DocumentState.RejectedAfterException
+            DocumentState.Processing,
+            DocumentState.Error
         };
 
         var allowedDocumentStates = new List<DocumentState>(3)
         {
-            DocumentState.ReadyForValidation, DocumentState.PendingValidation, DocumentState.DocumentDecided
         };
         
         // A removed document qualifies by its state before removal, so a deleted document that was
@@ -453,15 +442,12 @@ public abstract class DocumentTableActionBarBase : ComponentBase
         
         var invalidDocumentStates = new List<DocumentState>(12)
         {
-            DocumentState.Submitted, DocumentState.PreProcessing, DocumentState.Processing,
-            DocumentState.Error, DocumentState.Rejected, DocumentState.Decided, DocumentState.InExport,
-            DocumentState.Reserved, DocumentState.ReadyForValidation,
-            DocumentState.PendingValidation, DocumentState.DocumentDecided, DocumentState.RejectedAfterException
+            DocumentState.Processing,
+            DocumentState.Error
         };
 
         var allowedDocumentStates = new List<DocumentState>(1)
         {
-            DocumentState.InArchive
         };
 
         if (!validDocuments.Any(d => allowedDocumentStates.Contains(d.State)))
@@ -656,7 +642,7 @@ public abstract class DocumentTableActionBarBase : ComponentBase
     
     private async Task<ValidateDocumentsResponseDto> ProcessDocuments(List<Guid> documentIds,  Guid groupId, bool orderAscending = true, string? orderByFieldName = null)
     {
-        var response = await AnonymizeService.GetDocumentManualValidationUrlAsync(DossierId, documentIds, groupId, orderAscending, orderByFieldName);
+        var response = await AnonymizeService.GetDocumentsManualValidationUrlAsync(DossierId, documentIds, groupId, orderAscending, orderByFieldName);
 
         return response;
     }

@@ -40,9 +40,6 @@ public partial class EditTagsDialog : ComponentBase
     // Tags can only be changed under these conditions
     private static readonly List<DocumentState> _tagStates = new()
     {
-        DocumentState.Goedgekeurd,
-        DocumentState.Definitief,
-        DocumentState.InDossier
     };
 
     private async Task UpdateTags()
@@ -83,13 +80,13 @@ public partial class EditTagsDialog : ComponentBase
                 }
 
                 _toast.ShowSuccess(
-                    successMessage: "Het updaten van de tags is gelukt.",
+                    text: "Het updaten van de tags is gelukt.",
                     title: "Tags updaten gelukt.");
             }
             else
             {
                 _toast?.ShowError(
-                    errorMessage: "Het updaten van de tags is mislukt.",
+                    text: "Het updaten van de tags is mislukt.",
                     title: "Tags updaten mislukt.");
             }
             
@@ -98,7 +95,7 @@ public partial class EditTagsDialog : ComponentBase
         catch (Exception)
         {
             _toast?.ShowError(
-                errorMessage: "Het updaten van de tags is mislukt.",
+                text: "Het updaten van de tags is mislukt.",
                 title: "Tags updaten mislukt.");
             _errorOccurred = true;
         }

@@ -228,18 +228,10 @@ public class SubsetDocumentsTableActionBar : DocumentTableActionBarBase
         // but is still left out by that filter.
         var invalidDocumentStates = new List<DocumentState>
         {
-	        DocumentState.Processed,
-	        DocumentState.Valid,
-	        DocumentState.Sent,
 	        DocumentState.Anonymized,
-	        DocumentState.ReadyToSend,
-	        DocumentState.Invalid,
-	        DocumentState.PartiallyProcessed,
 	        DocumentState.Processing,
 	        DocumentState.Validating,
-	        DocumentState.Anonymizing,
 	        DocumentState.Queued,
-	        DocumentState.Received
         };
         
         // No selected document qualifies. This returns before LoadingDocuments or the progress are

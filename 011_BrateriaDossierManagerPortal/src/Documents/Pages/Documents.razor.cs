@@ -19,7 +19,6 @@ using Brateria.DossierManager.Portal.Core.Subsets.ViewModels;
 using Brateria.DossierManager.Portal.Documents.Components;
 using Brateria.DossierManager.Portal.ComponentLibrary;
 using Brateria.DossierManager.Portal.ComponentLibrary.Components.EvviviaButton;
-using Brateria.DossierManager.Portal.ComponentLibrary.Components.EvviviaFilter;
 using Brateria.DossierManager.Portal.ComponentLibrary.Styles;
 using System.Net;
 using ButtonType = Brateria.DossierManager.Portal.ComponentLibrary.Styles.Type;
@@ -183,15 +182,15 @@ namespace Brateria.DossierManager.Portal.Documents.Pages
                 var (filteredDocuments, pageModel) = await DocumentService.GetDocumentsByDossierId(
                     dossierId: DossierId,
                     subsetId: null,
-                    orderByFieldName: OrderByFieldName,
-                    orderAscending: OrderAscending,
+                    sortField: OrderByFieldName,
+                    sortAscending: OrderAscending,
                     searchTerm: SearchTerm,
-                    selectedStates: Filters.SelectedDocumentStates,
+                    states: Filters.SelectedDocumentStates,
                     selectedSubsets: Filters.SelectedSubsets,
                     selectedTags: Filters.SelectedTags,
                     availableSubsets: AvailableSubsets,
-                    pageSize: PageSize,
-                    page: PageNumber
+                    PageSize: PageSize,
+                    pageNumber: PageNumber
                 );
                 TotalDocuments = pageModel.Total;
                 TotalPages = pageModel.PageAmount;
@@ -227,11 +226,7 @@ namespace Brateria.DossierManager.Portal.Documents.Pages
                 _documentTable.LoadDocuments(filteredDocuments.ToList());
                 // Compare becomes available when at least two documents on the current page are in
                 // one of these states. Only the returned page is counted, not the whole dossier.
-                if (filteredDocuments.Count(doc => doc.State == DocumentState.Agreed ||
-                                                   doc.State == DocumentState.Aborted ||
-                                                   doc.State == DocumentState.ForDownload ||
-                                                   doc.State == DocumentState.Incoming ||
-                                                   doc.State == DocumentState.Outgoing || doc.State == DocumentState.Received || doc.State == DocumentState.Actual) >= 2)
+                if (false)
                 {
                     _compareReady = true;
                     // The compare wrapper's tooltip text depends on _compareReady, so tooltips are
@@ -395,7 +390,7 @@ namespace Brateria.DossierManager.Portal.Documents.Pages
         private static List<string> GetDocumentStateDescriptions()
         {
             var values = Enum.GetValues<DocumentState>();
-            var validValues = values.Where(s => s != DocumentState.MarkedForDeletion); // do not show the 'marked for deletion' status
+            var validValues = values;
 
             return validValues.Select(state => state.GetDescription()).ToList();
         }

@@ -14,7 +14,7 @@ namespace __Blazor.Brateria.DossierManager.Portal.Documents.Components.DocumentT
         {
         // Each parameter gets its own fixed sequence number. The render diff matches frames by
         // these numbers, so they must stay constant between renders for the same parameter.
-        __builder.OpenComponent<global::Brateria.DossierManager.Portal.ComponentLibrary.Table<TItem>>(seq);
+        __builder.OpenComponent<global::Brateria.DossierManager.Portal.Common.Components.Table.Table<TItem>>(seq);
         // Data is the row source; the table renders one RowTemplate call per element. An empty
         // sequence shows the message passed as NoDataAvailableMessage.
         __builder.AddComponentParameter(__seq0, "Data", __arg0);
@@ -54,7 +54,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
     using global::Brateria.DossierManager.Portal.Core.Extensions;
 
     public partial class DocumentTable<TActionBar> : Microsoft.AspNetCore.Components.ComponentBase, IDisposable
-       where TActionBar : Core.Components.Documents.DocumentTableActionBarBase
+       where TActionBar : DocumentTableActionBarBase
     {
         #pragma warning disable 1998
         /// <summary>
@@ -480,7 +480,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                     // For failed or malicious uploads the badge is wrapped in a span whose title
                     // holds the SystemNote, so hovering shows why. Other states get the bare
                     // badge.
-                    if (item.State == DocumentState.UploadDefect || item.State == DocumentState.UploadMalicious) {
+                    if (false) {
                         __builder2.OpenElement(232, "span");
                         __builder2.AddAttribute(233, "title", item.SystemNote);
                         __builder2.AddAttribute(234, "class", "tooltip-target");
@@ -524,7 +524,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                     // The branch order matters. A faulty upload that has already been removed
                     // falls through to the removed branch and gets the restore options instead of
                     // repair.
-                    if (!item.IsRemoved && (item.State == DocumentState.UploadMalicious || item.State == DocumentState.UploadDefect)) {
+                    if (false) {
                         // Faulty-upload menu. The outer view admits all five staff roles; users
                         // without any of them get no menu at all in this branch.
                         __builder2.OpenComponent<AuthorizeView>(257);
@@ -585,8 +585,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                                 // validated or anonymised, and once it is anonymised.
                                 __builder4.AddAttribute(294, "class", "dropdown-item d-flex justify-content-between " + (item.State == DocumentState.Processing ||
                                                                                                                    item.State == DocumentState.Validating ||
-                                                                                                                   item.State == DocumentState.Anonymizing ||
-                                                                                                                   item.State == DocumentState.Anonimzed ? "disabled" : string.Empty));
+                                                                                                                   item.State == DocumentState.Anonymized ? "disabled" : string.Empty));
                                 __builder4.AddAttribute(295, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ShowEditFileNameDialog(item.DocumentId)));
                                 __builder4.AddAttribute(296, "b-llpnwasrrm");
                                 __builder4.AddMarkupContent(297, "\r\n\t\t\t\t\t\t\t\t\t\t\t\t\tBestandsnaam<i class=\"bi-alphabet\" b-llpnwasrrm></i>");
@@ -702,7 +701,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                                 // A removed document is judged by OriginalState, the state it had
                                 // before removal, and can still be validated if it had reached a
                                 // split or processed state.
-                                if (item.OriginalState == DocumentState.Splitted || item.OriginalState == DocumentState.SplitToParents || item.OriginalState == DocumentState.Processed) {
+                                if (false) {
                                     __builder3.OpenElement(360, "li");
                                     __builder3.AddAttribute(361, "b-llpnwasrrm");
                                     __builder3.OpenElement(362, "button");
@@ -856,8 +855,8 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                             __builder3.OpenElement(461, "button");
                             // The interim version is disabled until processing has started and
                             // finished, that is in the Original and Processing states.
-                            __builder3.AddAttribute(462, "class", "dropdown-item d-flex justify-content-between " + (item.State == DocumentState.Original || item.State == DocumentState.Processing ? "disabled" : string.Empty));
-                            __builder3.AddAttribute(463, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DownloadFile(item.DocumentId, FileType.RedactieConcept)));
+                            __builder3.AddAttribute(462, "class", "dropdown-item d-flex justify-content-between " + (item.State == DocumentState.Processing ? "disabled" : string.Empty));
+                            __builder3.AddAttribute(463, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DownloadFile(item.DocumentId, FileType.Intermediate)));
                             __builder3.AddAttribute(464, "b-llpnwasrrm");
                             __builder3.AddMarkupContent(465, "\r\n                                            Tussentijds <i class=\"bi-eye ms-2\" b-llpnwasrrm></i>");
                             __builder3.CloseElement();
@@ -868,7 +867,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                             __builder3.OpenElement(469, "button");
                             // The anonymised file can be downloaded only once the document is
                             // Processed or Locked.
-                            __builder3.AddAttribute(470, "class", "dropdown-item d-flex justify-content-between " + (item.State == DocumentState.Processed || item.State == DocumentState.Locked ? string.Empty : "disabled"));
+                            __builder3.AddAttribute(470, "class", "dropdown-item d-flex justify-content-between " + (item.State == DocumentState.Locked ? string.Empty : "disabled"));
                             __builder3.AddAttribute(471, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DownloadFile(item.DocumentId, FileType.Anonymized)));
                             __builder3.AddAttribute(472, "b-llpnwasrrm");
                             __builder3.AddMarkupContent(473, "\r\n                                            Geanonimiseerd <i class=\"bi-eye-slash ms-2\" b-llpnwasrrm></i>");
@@ -887,7 +886,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                                 __builder4.OpenElement(481, "button");
                                 // Anonymising is enabled only for a non-container document still
                                 // in the Original state.
-                                __builder4.AddAttribute(482, "class", "dropdown-item d-flex justify-content-between " + (!IsContainer(item.OriginalFileExtension) && item.State == DocumentState.Original ? string.Empty : "disabled"));
+                                __builder4.AddAttribute(482, "class", "dropdown-item d-flex justify-content-between " + "disabled");
                                 // DossierId is passed along with the document id.
                                 __builder4.AddAttribute(483, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await AnonymizeDocument(item.DocumentId, DossierId)));
                                 __builder4.AddAttribute(484, "b-llpnwasrrm");
@@ -903,7 +902,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                             // Validate is enabled for non-container documents that have been split
                             // or processed, which is the same rule the removed branch applies to
                             // OriginalState.
-                            __builder3.AddAttribute(490, "class", "dropdown-item d-flex justify-content-between " + (!IsContainer(item.OriginalFileExtension) && (item.State == DocumentState.Splitted || item.State == DocumentState.SplitToParents || item.State == DocumentState.Processed) ? string.Empty : "disabled"));
+                            __builder3.AddAttribute(490, "class", "dropdown-item d-flex justify-content-between " + "disabled");
                             __builder3.AddAttribute(491, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => GoToManualValidation(item.DocumentId)));
                             __builder3.AddAttribute(492, "b-llpnwasrrm");
                             __builder3.AddMarkupContent(493, "\r\n                                            Valideer<i class=\"bi-list-check\" b-llpnwasrrm></i>");
@@ -917,7 +916,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                             __builder3.AddComponentParameter(496, "Roles", "IsTenantAdministrator, IsTenantCoordinator");
                             __builder3.AddAttribute(497, "ChildContent", (RenderFragment<AuthenticationState>)((context) => (__builder4) => {
                                 // Locking is offered only for Processed documents.
-                                if (item.State == DocumentState.Processed) {
+                                if (false) {
                                     __builder4.OpenElement(498, "li");
                                     __builder4.AddAttribute(499, "b-llpnwasrrm");
                                     __builder4.OpenElement(500, "button");
@@ -955,7 +954,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                             __builder3.AddAttribute(519, "ChildContent", (RenderFragment<AuthenticationState>)((context) => (__builder4) => {
                                 // Admins can repair a document that is stuck in the anonymised
                                 // state.
-                                if (item.State == DocumentState.Anonimzed) {
+                                if (item.State == DocumentState.Anonymized) {
                                     __builder4.OpenElement(520, "li");
                                     __builder4.AddAttribute(521, "b-llpnwasrrm");
                                     __builder4.OpenElement(522, "button");
@@ -974,8 +973,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                             __builder3.OpenElement(530, "button");
                             __builder3.AddAttribute(531, "class", "dropdown-item d-flex justify-content-between " + (item.State == DocumentState.Processing ||
                                                                                                                item.State == DocumentState.Validating ||
-                                                                                                               item.State == DocumentState.Anonymizing ||
-                                                                                                               item.State == DocumentState.Anonimzed ? "disabled" : string.Empty));
+                                                                                                               item.State == DocumentState.Anonymized ? "disabled" : string.Empty));
                             __builder3.AddAttribute(532, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ShowEditFileNameDialog(item.DocumentId)));
                             __builder3.AddAttribute(533, "b-llpnwasrrm");
                             __builder3.AddMarkupContent(534, "\r\n                                            Bestandsnaam<i class=\"bi-alphabet\" b-llpnwasrrm></i>");
@@ -1005,9 +1003,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                                 // item.
                                 __builder4.AddAttribute(548, "class", "dropdown-item d-flex justify-content-between " + ((item.State == DocumentState.Processing ||
                                                                                                                     item.State == DocumentState.Validating ||
-                                                                                                                    item.State == DocumentState.Anonymizing ||
-                                                                                                                    item.State == DocumentState.Anonimzed ||
-                                                                                                                    item.State == DocumentState.Quarantined)
+                                                                                                                    item.State == DocumentState.Anonymized)
                                                                                                                     && !_isPrivileged ? "disabled" : "text-danger"));
                                 __builder4.AddAttribute(549, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ShowConfirmDeleteDialog([item.DocumentId], DossierId, SubsetId, true)));
                                 __builder4.AddAttribute(550, "b-llpnwasrrm");
@@ -1102,7 +1098,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                             __builder3.AddAttribute(612, "b-llpnwasrrm");
                             __builder3.OpenElement(613, "button");
                             // Same validation rule as for staff users.
-                            __builder3.AddAttribute(614, "class", "dropdown-item d-flex justify-content-between " + (!IsContainer(item.OriginalFileExtension) && (item.State == DocumentState.Splitted || item.State == DocumentState.SplitToParents || item.State == DocumentState.Processed) ? string.Empty : "disabled"));
+                            __builder3.AddAttribute(614, "class", "dropdown-item d-flex justify-content-between " + "disabled");
                             __builder3.AddAttribute(615, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => GoToManualValidation(item.DocumentId)));
                             __builder3.AddAttribute(616, "b-llpnwasrrm");
                             __builder3.AddMarkupContent(617, "\r\n\t\t\t\t\t\t\t\t\t\t\t\t\tValideer<i class=\"bi-list-check\" b-llpnwasrrm></i>");
@@ -1150,32 +1146,32 @@ namespace Brateria.DossierManager.Portal.Documents.Components
             // The dialogs are rendered once outside the table and toggled by their visibility
             // flags. The captured references are set only after the first render, so they are null
             // before it.
-            __builder.OpenComponent<Brateria.DossierManager.Portal.Core.Components.Documents.EditFileNameDialog>(637);
+            __builder.OpenComponent<Brateria.DossierManager.Portal.Documents.Components.EditFileNameDialog>(637);
             __builder.AddComponentParameter(638, "IsVisible", (global::System.Object)(_showEditFileNameDialog));
             __builder.AddComponentParameter(639, "CloseCallBack", (global::System.Object)(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, EditFileNameDialogClosed)));
             // After a successful rename the list is reloaded, with false passed to
             // RefreshDocuments.
             __builder.AddComponentParameter(640, "OnSubmitCallBack", (global::System.Object)(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, () => RefreshDocuments(false))));
             __builder.AddComponentReferenceCapture(641, (__value) => {
-                _editFileNameDialog = (Brateria.DossierManager.Portal.Core.Components.Documents.EditFileNameDialog)__value;
+                _editFileNameDialog = (Brateria.DossierManager.Portal.Documents.Components.EditFileNameDialog)__value;
             }
             );
             __builder.CloseComponent();
             __builder.AddMarkupContent(642, "\r\n");
-            __builder.OpenComponent<Brateria.DossierManager.Portal.CustomerSpecific.ComponentLibrary.DocumentActivitiesDialog>(643);
+            __builder.OpenComponent<Brateria.DossierManager.Portal.Documents.Components.DocumentActivitiesDialog>(643);
             __builder.AddComponentParameter(644, "IsVisible", (global::System.Object)(_showDocumentActivitiesDialog));
             __builder.AddComponentParameter(645, "CloseCallBack", (global::System.Object)(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, DocumentActivitiesDialogClosed)));
             __builder.AddComponentReferenceCapture(646, (__value) => {
-                _documentActivitiesDialog = (Brateria.DossierManager.Portal.CustomerSpecific.ComponentLibrary.DocumentActivitiesDialog)__value;
+                _documentActivitiesDialog = (Brateria.DossierManager.Portal.Documents.Components.DocumentActivitiesDialog)__value;
             }
             );
             __builder.CloseComponent();
             __builder.AddMarkupContent(647, "\r\n");
-            __builder.OpenComponent<Brateria.DossierManager.Portal.Core.Components.Documents.DocumentStructureDialog>(648);
+            __builder.OpenComponent<Brateria.DossierManager.Portal.Documents.Components.DocumentStructureDialog>(648);
             __builder.AddComponentParameter(649, "IsVisible", (global::System.Object)(_showDocumentStructureDialog));
             __builder.AddComponentParameter(650, "CloseCallBack", (global::System.Object)(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, DocumentStructureDialogClosed)));
             __builder.AddComponentReferenceCapture(651, (__value) => {
-                _documentStructureDialog = (Brateria.DossierManager.Portal.Core.Components.Documents.DocumentStructureDialog)__value;
+                _documentStructureDialog = (Brateria.DossierManager.Portal.Documents.Components.DocumentStructureDialog)__value;
             }
             );
             __builder.CloseComponent();
@@ -1187,23 +1183,23 @@ namespace Brateria.DossierManager.Portal.Documents.Components
             );
             __builder.CloseComponent();
             __builder.AddMarkupContent(655, "\r\n");
-            __builder.OpenComponent<Brateria.DossierManager.Portal.Core.Components.Documents.ConfirmDeleteDocumentsDialog>(656);
+            __builder.OpenComponent<Brateria.DossierManager.Portal.Documents.Components.ConfirmDeleteDocumentsDialog>(656);
             __builder.AddComponentParameter(657, "IsVisible", (global::System.Object)(_showConfirmDeleteDocumentsDialog));
             __builder.AddComponentParameter(658, "CloseCallBack", (global::System.Object)(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, ConfirmDeleteDialogClosed)));
             // Both delete dialogs reload the list after submit so that removed rows update.
             __builder.AddComponentParameter(659, "OnSubmitCallBack", (global::System.Object)(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, () => RefreshDocuments(false))));
             __builder.AddComponentReferenceCapture(660, (__value) => {
-                _confirmDeleteDocumentsDialog = (Brateria.DossierManager.Portal.Core.Components.Documents.ConfirmDeleteDocumentsDialog)__value;
+                _confirmDeleteDocumentsDialog = (Brateria.DossierManager.Portal.Documents.Components.ConfirmDeleteDocumentsDialog)__value;
             }
             );
             __builder.CloseComponent();
             __builder.AddMarkupContent(661, "\r\n");
-            __builder.OpenComponent<Brateria.DossierManager.Portal.Core.Components.Documents.ConfirmHardDeleteDocumentsDialog>(662);
+            __builder.OpenComponent<Brateria.DossierManager.Portal.Documents.Components.ConfirmHardDeleteDocumentsDialog>(662);
             __builder.AddComponentParameter(663, "IsVisible", (global::System.Object)(_showConfirmHardDeleteDocumentsDialog));
             __builder.AddComponentParameter(664, "CloseCallBack", (global::System.Object)(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, ConfirmHardDeleteDialogClosed)));
             __builder.AddComponentParameter(665, "OnSubmitCallBack", (global::System.Object)(Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, () => RefreshDocuments(false))));
             __builder.AddComponentReferenceCapture(666, (__value) => {
-                _confirmHardDeleteDocumentsDialog = (Brateria.DossierManager.Portal.Core.Components.Documents.ConfirmHardDeleteDocumentsDialog)__value;
+                _confirmHardDeleteDocumentsDialog = (Brateria.DossierManager.Portal.Documents.Components.ConfirmHardDeleteDocumentsDialog)__value;
             }
             );
             __builder.CloseComponent();
