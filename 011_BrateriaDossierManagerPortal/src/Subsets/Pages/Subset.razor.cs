@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Brateria.DossierManager.Portal.ComponentLibrary;
 using Brateria.DossierManager.Portal.ComponentLibrary.Components.EvviviaButton;
-using Brateria.DossierManager.Portal.ComponentLibrary.Components.EvviviaFilter;
 using Brateria.DossierManager.Portal.Core.Constants;
 using Brateria.DossierManager.Portal.Core.Documents.Services;
 using Brateria.DossierManager.Portal.Core.Documents.ViewModels;
@@ -464,9 +463,7 @@ namespace Brateria.DossierManager.Portal.Subsets.Pages
         }
         private static List<string> GetDocumentStateDescriptions()
         {
-            // Finalized is never offered as a status filter option.
-            var states = Enum.GetValues<DocumentState>()
-                .Where(s => s != DocumentState.Finalized);
+            var states = Enum.GetValues<DocumentState>();
 
             return states.Select(state => state.GetDescription())
                          .ToList();
