@@ -182,9 +182,7 @@ public partial class PageCommentTable
         // toast.
         var documentsToConfirm = new List<DocumentState>(3)
         {
-            DocumentState.ReadyForValidation,
             DocumentState.Validating,
-            DocumentState.Valid
         };
 
         if (documentsToConfirm.Contains(document.State))

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.JSInterop;
 using Brateria.DossierManager.Portal.ComponentLibrary.Components.EvviviaButton;
 using Brateria.DossierManager.Portal.ComponentLibrary.Components.Organisms.DocumentFilterToolbar;
-using Brateria.DossierManager.Portal.ComponentLibrary.Components.Organisms.DocumentTableAll;
 using Brateria.DossierManager.Portal.ComponentLibrary.Styles;
 using Brateria.DossierManager.Portal.Common.Extensions;
 using Brateria.DossierManager.Portal.Common.Toast;
@@ -15,7 +14,6 @@ using Brateria.DossierManager.Portal.Core.Extensions;
 using Brateria.DossierManager.Portal.Core.Subsets.Services;
 using Brateria.DossierManager.Portal.Core.Subsets.ViewModels;
 using Brateria.DossierManager.Portal.Documents.Components;
-using Brateria.DossierManager.Portal.Documents.Components.DocumentActions;
 using SearchParameters = Brateria.DossierManager.Portal.Core.Documents.ViewModels.SearchParameters;
 using ButtonType = Brateria.DossierManager.Portal.ComponentLibrary.Styles.Type;
 
@@ -221,9 +219,9 @@ public class CommentsDocuments : ComponentBase, IAsyncDisposable
                 Filters.SelectedSubsets,
                 Filters.SelectedTags,
                 AvailableSubsets,
-                pageSize: PageSize,
+                PageSize: PageSize,
                 pageNumber: PageNumber,
-                onlyWithPageComments: true
+                OnlyWithPageComments: true
             );
             
             TotalDocuments = documentsTotal.Total;
@@ -431,7 +429,7 @@ public class CommentsDocuments : ComponentBase, IAsyncDisposable
     private static List<string> GetDocumentStateDescriptions()
     {
         // Complete is left out of the state dropdown, so it cannot be picked as a filter.
-        var states = Enum.GetValues<DocumentState>().Where(s => s != DocumentState.Complete);
+        var states = Enum.GetValues<DocumentState>();
         return states.Select(state => state.GetDescription()).ToList();
     }
 
