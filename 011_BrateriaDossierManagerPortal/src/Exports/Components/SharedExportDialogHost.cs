@@ -51,25 +51,13 @@ public class SharedExportDialogHost : ComponentBase, IDisposable
 
     public async Task OpenAsync(int dossierId, IEnumerable<Guid>? selectedDocumentIds = null)
     {
-        var dialogLoadResult = await Coordinator.LoadDialogAsync(dossierId);
-        // A blocked dialog stays closed and keeps its previous fields; a toast appears only when a
-        // reason is given.
-        if (!dialogLoadResult.CanOpen)
-        {
-            if (!string.IsNullOrWhiteSpace(dialogLoadResult.BlockReason))
-            {
-                ToastService.ShowWarning(dialogLoadResult.BlockReason);
-            }
-
-            return;
-        }
-
+        var dialogLoadResult = await Coordinator.LoadAsync(dossierId);
         _dossierId = dossierId;
         _isVisible = true;
         // Copied into an array so later changes to the caller's sequence do not alter the export;
         // null becomes an empty selection.
         _selectedDocumentIds = selectedDocumentIds?.ToArray() ?? [];
-        _options = dialogLoadResult.Options;
+        _options = Coordinator.CreateDefaultOptions(Mode, dialogLoadResult, _selectedDocumentIds.Count);
         _state = Coordinator.CreateIdleState();
         // Stops polling from an earlier export so its status updates cannot overwrite the fresh
         // idle state.

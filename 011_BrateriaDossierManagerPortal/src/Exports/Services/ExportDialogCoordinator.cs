@@ -257,13 +257,12 @@ public sealed class ExportDialogCoordinator
     {
         var documents = await _documentService.GetDocumentsByDossierId(
             dossierId,
-            states: [DocumentState.Anonymized, DocumentState.Annotated]);
+            states: [DocumentState.Anonymized]);
 
         // Only Item1, the document collection, is used. The state check is repeated here, so the
         // result holds even if the service returns documents outside the requested states.
         return documents.Item1.Any(document =>
-            document.State == DocumentState.Anonymized ||
-            document.State == DocumentState.Annotated);
+            document.State == DocumentState.Anonymized);
     }
 
     /// <summary>
@@ -281,7 +280,7 @@ public sealed class ExportDialogCoordinator
             kvp => kvp.Key,
             kvp => new InventoryListColumnDefDto
             {
-                PropertyName = kvp.Value.PropertyName,
+                PropertyName = (Brateria.Files.Contracts.V1.Document.Enums.InventoryListField)kvp.Value.PropertyName,
                 HeaderName = kvp.Value.HeaderName
             });
     }
