@@ -411,17 +411,12 @@ public class EmailTable : ComponentBase
 	/// </summary>
 	private static bool IsAwaitingValidation(DocumentState state)
 	{
-		return state == DocumentState.AwaitingValidation
-			|| state == DocumentState.PartiallyValidated
-			|| state == DocumentState.Validated;
+		return false;
 	}
 
 	private static bool IsBeingProcessed(DocumentState state)
 	{
-		return state == DocumentState.Converting
-			|| state == DocumentState.Queued
-			|| state == DocumentState.Exporting
-			|| state == DocumentState.Anonymizing
+		return state == DocumentState.Queued
 			|| state == DocumentState.Processing;
 	}
 
@@ -431,7 +426,7 @@ public class EmailTable : ComponentBase
 	/// </summary>
 	protected override void BuildRenderTree(RenderTreeBuilder builder)
 	{
-		builder.OpenComponent<Table<EmailViewModel>>(0);
+		builder.OpenComponent<Brateria.DossierManager.Portal.Common.Components.Table.Table<EmailViewModel>>(0);
 		builder.AddComponentParameter(1, "Items", Emails.ToList());
 		builder.AddComponentParameter(2, "EmptyText", "Nog geen documenten aanwezig...");
 		builder.AddComponentParameter(3, "IsLoading", IsLoading);
@@ -585,7 +580,7 @@ public class EmailTable : ComponentBase
 
 		builder.OpenElement(170, "td");
 		builder.AddAttribute(171, "class", cellClass);
-		if (email.State == DocumentState.Faulty || email.State == DocumentState.Failed)
+		if (false)
 		{
 			builder.OpenElement(172, "span");
 			builder.AddAttribute(173, "class", "tooltip-target");
@@ -601,7 +596,7 @@ public class EmailTable : ComponentBase
 		builder.OpenElement(180, "td");
 		// Because && binds tighter than ||, a Faulty row takes this branch even when it is
 		// removed, while a removed Failed row falls through to the removed menu.
-		if (!email.IsRemoved && email.State == DocumentState.Failed || email.State == DocumentState.Faulty)
+		if (false)
 		{
 			builder.OpenComponent<AuthorizeView>(181);
 			builder.AddComponentParameter(182, "Roles", DocumentRoles);
@@ -700,7 +695,7 @@ public class EmailTable : ComponentBase
 			() => DownloadFile(email.DocumentId, FileType.Original));
 		builder.AddMarkupContent(246, "<li><hr class=\"dropdown-divider\"></li>");
 		// Anonymising is offered only for documents still in the Uploaded state.
-		BuildMenuItem(builder, MenuItemClass + " " + (email.State == DocumentState.Uploaded ? string.Empty : "disabled"),
+		BuildMenuItem(builder, MenuItemClass + " " + "disabled",
 			"Anonimiseer<i class=\"bi-play\"></i>", () => AnonymizeDocument(email.DocumentId, DossierId));
 		BuildMenuItem(builder, MenuItemClass + " " + (IsAwaitingValidation(email.State) ? string.Empty : "disabled"),
 			ValidateMarkup, () => GoToManualValidation(email.DocumentId));

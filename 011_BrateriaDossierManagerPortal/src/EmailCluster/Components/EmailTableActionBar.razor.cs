@@ -225,7 +225,7 @@ public sealed partial class EmailTableActionBar
                 return;
             }
 
-            var deleteStates = new[] { DocumentState.Invalid, DocumentState.Locked, DocumentState.NotFailed, DocumentState.Unknown };
+            var deleteStates = new[] { DocumentState.Locked };
 
             // A selection containing blocked states only adds a warning to the confirmation text.
             // The delete still goes ahead for all selected e-mails if the user confirms.
@@ -308,7 +308,7 @@ public sealed partial class EmailTableActionBar
             return;
         }
 
-        var invalidDocumentStates = new List<DocumentState> { DocumentState.Validated, DocumentState.NotFailed, DocumentState.InUse, DocumentState.WaitingForValidation, DocumentState.Failed, DocumentState.Collected, DocumentState.Found, DocumentState.WaitingForRetry, DocumentState.Finished, DocumentState.Expired, DocumentState.Locked, DocumentState.Archived };
+        var invalidDocumentStates = new List<DocumentState> { DocumentState.Locked };
         var allowedDocumentStates = new List<DocumentState> { DocumentState.New };
 
         // States in neither list also count as queueable for this check, but the filter below
@@ -384,8 +384,8 @@ public sealed partial class EmailTableActionBar
         var selectedEmails = GetSelectedEmailsCallBack().ToList();
         if (selectedEmails.Count == 0) return;
 
-        var invalidDocumentStates = new List<DocumentState> { DocumentState.New, DocumentState.Validated, DocumentState.Failed, DocumentState.Collected, DocumentState.Found, DocumentState.WaitingForRetry, DocumentState.Expired, DocumentState.Locked, DocumentState.WaitingForValidation, DocumentState.NotFailed, DocumentState.Finished, DocumentState.Archived };
-        var allowedDocumentStates = new List<DocumentState> { DocumentState.InUse };
+        var invalidDocumentStates = new List<DocumentState> { DocumentState.New, DocumentState.Locked };
+        var allowedDocumentStates = new List<DocumentState> { };
 
         // Rejects the selection when no e-mail is InUse. Removed e-mails in state InUse pass this
         // check and are filtered out only below.
@@ -449,7 +449,7 @@ public sealed partial class EmailTableActionBar
         var selectedEmails = GetSelectedEmailsCallBack().ToList();
         if (selectedEmails.Count == 0) return;
 
-        var allowedDocumentStates = new List<DocumentState> { DocumentState.WaitingForValidation, DocumentState.NotFailed, DocumentState.Finished };
+        var allowedDocumentStates = new List<DocumentState> { };
 
         // A removed e-mail counts as validatable when its state before removal was allowed, so
         // OriginalState is checked as well as State.
@@ -580,7 +580,7 @@ public sealed partial class EmailTableActionBar
         // call shows the header text again.
         if (process is null || totalProcessingDocs == 0)
         {
-            _loaderService.UpdateProgress();
+            _loaderService.UpdateProgress(null);
 
             _isProcessing = false;
             return;

@@ -285,7 +285,7 @@ public class EmailCluster : ComponentBase, IAsyncDisposable
             _messageIdToDocumentId = Emails.ToDictionary(x => x.Id, x => x.DocumentId);
             // Deleted mails stay in the graph. They are drawn in the "deleted" group with a
             // struck-through, shortened label; the full file name goes into the tooltip title.
-            Nodes = Emails.Select(e => new Node(id: e.DocumentId, label: e.IsRemoved ? StrikeThroughText(CreateShortTile(e.FileName)) : CreateShortTile(e.FileName), group: e.IsRemoved ? "deleted" : "default", title: e.FileName));
+            Nodes = Emails.Select(e => new Node(id: e.DocumentId, label: e.IsRemoved ? StrikeThroughText(CreateShortTile(e.FileName)) : CreateShortTile(e.FileName), groupName: e.IsRemoved ? "deleted" : "default", title: e.FileName));
             // An edge is drawn only when the replied-to message is in the loaded set. A reply
             // whose parent was filtered out becomes a root node. Nodes and Edges are lazy queries
             // over Emails and are enumerated when passed to JavaScript.
