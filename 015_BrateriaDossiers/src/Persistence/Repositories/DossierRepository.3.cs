@@ -51,8 +51,9 @@ internal sealed partial class DossierRepository : IDossierRepository
 
 	private static DateTime? ParseDate(string maybeDate)
 	{
+		// The date is compared with creation times stored in UTC, so it is taken as a UTC date.
 		if (DateTime.TryParse(maybeDate, out var parsed))
-			return parsed;
+			return DateTime.SpecifyKind(parsed, DateTimeKind.Utc);
 
 		return null;
 	}

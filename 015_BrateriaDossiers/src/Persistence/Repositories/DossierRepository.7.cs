@@ -33,12 +33,12 @@ namespace Brateria.Dossiers.Persistence.Repositories
             // sources bucket deadlines the same way.
             var nearExpiryThreshold = today.AddDays(14);
             DateTime? startDateTime = startDate.HasValue 
-                ? startDate.Value.ToDateTime(TimeOnly.MinValue) 
+                ? DateTime.SpecifyKind(startDate.Value.ToDateTime(TimeOnly.MinValue), DateTimeKind.Utc) 
                 : null;
             // The end date is widened to the last moment of that day so that history rows stamped
             // during the end day still count.
             DateTime? endDateTime = endDate.HasValue 
-                ? endDate.Value.ToDateTime(TimeOnly.MaxValue) 
+                ? DateTime.SpecifyKind(endDate.Value.ToDateTime(TimeOnly.MaxValue), DateTimeKind.Utc) 
                 : null;
 
             // The tenant filter comes first so that every later condition stays inside one tenant.

@@ -228,8 +228,9 @@ internal sealed class UserRepository : IUserRepository
     /// </summary>
     private static DateTime? ParseDate(string? maybeDate)
     {
+        // The date is compared with creation times stored in UTC, so it is taken as a UTC date.
         if (DateTime.TryParse(maybeDate, out var val))
-            return val;
+            return DateTime.SpecifyKind(val, DateTimeKind.Utc);
 
         return null;
     }

@@ -14,7 +14,7 @@ namespace Brateria.Tests.Dossiers.Persistence;
 
 /// <summary>
 /// The Dossiers repositories' own SQL against PostgreSQL with the shipped schema: the document
-/// number allocation, the duplicate counts and the throughput list.
+/// number allocation, the duplicate counts, the throughput list and the search by date.
 /// </summary>
 public sealed class DossiersPersistenceTests(PostgresServer server) : IClassFixture<PostgresServer>, IDisposable
 {
@@ -100,6 +100,20 @@ public sealed class DossiersPersistenceTests(PostgresServer server) : IClassFixt
     }
 
     [Fact]
+    public async Task AUsersDossiersAreFoundByTheirCreationDate()
+    {
+        var userExternalId = Guid.NewGuid();
+        var (_, _, tenantExternalId) = await CreateDossierInTenantAsync("Dossier", userExternalId);
+        var today = DateTime.UtcNow.ToString("yyyy-MM-dd");
+        var yesterday = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd");
+
+        var found = await Use<IUserRepository, int>(r => r.CountUserFilteredDossiers(tenantExternalId, userExternalId, today, null!, null!));
+        var notFound = await Use<IUserRepository, int>(r => r.CountUserFilteredDossiers(tenantExternalId, userExternalId, yesterday, null!, null!));
+
+        Assert.Equal((1, 0), (found, notFound));
+    }
+
+    [Fact]
     public async Task TheShippedSchemaScriptIsTheOneTheModelGives()
     {
         var shipped = (await System.IO.File.ReadAllLinesAsync(PostgresServer.SchemaScriptPath()))
@@ -139,11 +153,11 @@ public sealed class DossiersPersistenceTests(PostgresServer server) : IClassFixt
         return (dossierId, userId);
     }
 
-    private async Task<(int DossierId, int UserId, Guid TenantExternalId)> CreateDossierInTenantAsync(string name)
+    private async Task<(int DossierId, int UserId, Guid TenantExternalId)> CreateDossierInTenantAsync(string name, Guid? userExternalId = null)
     {
         var tenantExternalId = Guid.NewGuid();
         var tenantId = await Use<ITenantRepository, int>(r => r.CreateTenantAsync(new Tenant { ExternalId = tenantExternalId }));
-        var userId = await Use<IUserRepository, int>(r => r.CreateUserAsync(new User { ExternalId = Guid.NewGuid(), TenantId = tenantId }));
+        var userId = await Use<IUserRepository, int>(r => r.CreateUserAsync(new User { ExternalId = userExternalId ?? Guid.NewGuid(), TenantId = tenantId }));
         var dossierId = await Use<IDossierRepository, int>(r => r.CreateDossierAsync(new DossierEntity
         {
             Id = 0,
