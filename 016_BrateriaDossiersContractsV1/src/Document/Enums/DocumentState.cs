@@ -49,8 +49,8 @@ public enum DocumentState
 
     // The names the unpack steps use for the same states; the same descriptions, whichever name
     // a lookup by value finds.
-    [Description("Verwerken")]
-    Unpacking = Processing,
+    [Description("Wachtrij")]
+    Unpacking = Queued,
     [Description("Uitval")]
     Failed = Failure,
 
