@@ -392,9 +392,9 @@ public class CreateDossierDialog : ComponentBase
         builder.CloseElement();
 
         builder.OpenComponent<SelectControl<Guid>>(51);
-        builder.AddComponentParameter(52, "Id", "Workflow");
+        builder.AddComponentParameter(52, "IdName", "Workflow");
         builder.AddComponentParameter(53, "IsValid", _inputIsValidWorkflow);
-        builder.AddComponentParameter(54, "Options", _possibleWorkflows);
+        builder.AddComponentParameter(54, "PossibleOptions", _possibleWorkflows);
         builder.AddComponentParameter(55, "SelectedOption", _selectedWorkflow);
         builder.CloseComponent();
 
@@ -430,9 +430,9 @@ public class CreateDossierDialog : ComponentBase
         {
             builder.AddMarkupContent(76, "<label for=\"UserStatusKey\">Selecteer workflow:</label>");
             builder.OpenComponent<SelectControl<Guid>>(77);
-            builder.AddComponentParameter(78, "Id", "Workflow");
+            builder.AddComponentParameter(78, "IdName", "Workflow");
             builder.AddComponentParameter(79, "IsValid", _inputIsValidExportWorkflow);
-            builder.AddComponentParameter(80, "Options", _possibleExportWorkflows);
+            builder.AddComponentParameter(80, "PossibleOptions", _possibleExportWorkflows);
             builder.AddComponentParameter(81, "SelectedOption", _selectedExportWorkflow);
             builder.CloseComponent();
         }

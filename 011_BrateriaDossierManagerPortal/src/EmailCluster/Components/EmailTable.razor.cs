@@ -428,15 +428,13 @@ public class EmailTable : ComponentBase
 	{
 		builder.OpenComponent<Brateria.DossierManager.Portal.Common.Components.Table.Table<EmailViewModel>>(0);
 		builder.AddComponentParameter(1, "Items", Emails.ToList());
-		builder.AddComponentParameter(2, "EmptyText", "Nog geen documenten aanwezig...");
+		builder.AddComponentParameter(2, "NoDataMessage", "Nog geen documenten aanwezig...");
 		builder.AddComponentParameter(3, "IsLoading", IsLoading);
-		builder.AddComponentParameter(4, "Selectable", true);
-		builder.AddComponentParameter(5, "ShowActionBar", true);
 		builder.AddComponentParameter(6, "SelectedItems", GetSelectedEmails());
 		builder.AddComponentParameter(7, "TableHeader", (RenderFragment)BuildTableHeader);
-		builder.AddComponentParameter(8, "RowTemplate",
+		builder.AddComponentParameter(8, "TableBody",
 			(RenderFragment<Tuple<int, EmailViewModel>>)(rowContext => rowBuilder => BuildRow(rowBuilder, rowContext.Item1, rowContext.Item2)));
-		builder.AddComponentParameter(9, "ActionBar", (RenderFragment)BuildActionBar);
+		builder.AddComponentParameter(9, "TableFooter", (RenderFragment)BuildActionBar);
 		builder.CloseComponent();
 
 		builder.OpenComponent<RenviRo>(10);

@@ -598,7 +598,7 @@ namespace Brateria.DossierManager.Portal.Subsets.Pages
             builder.AddAttribute(65, "data-bs-title", "Filter op statussen");
             builder.OpenComponent<EvviviaFilter<string>>(66);
             builder.AddComponentParameter(67, "Items", DropDownStates);
-            builder.AddComponentParameter(68, "OnClearFilters", EventCallback.Factory.Create(this, ClearStateFilters));
+            builder.AddComponentParameter(68, "OnClear", EventCallback.Factory.Create(this, ClearStateFilters));
             builder.AddComponentParameter(69, "Title", "Statussen");
             builder.AddComponentParameter(70, "Icon", _stateIcon);
             builder.AddComponentParameter(71, "ItemTemplate", (RenderFragment<string>)(context => stateBuilder =>
@@ -639,7 +639,7 @@ namespace Brateria.DossierManager.Portal.Subsets.Pages
             builder.AddAttribute(87, "data-bs-title", "Filter op subsets");
             builder.OpenComponent<EvviviaFilter<string>>(88);
             builder.AddComponentParameter(89, "Items", DropDownSubsets);
-            builder.AddComponentParameter(90, "OnClearFilters", EventCallback.Factory.Create(this, ClearSubsetFilters));
+            builder.AddComponentParameter(90, "OnClear", EventCallback.Factory.Create(this, ClearSubsetFilters));
             builder.AddComponentParameter(91, "Title", "Subsets");
             builder.AddComponentParameter(92, "Icon", _subsetIcon);
             builder.AddComponentParameter(93, "ItemTemplate", (RenderFragment<string>)(context => subsetBuilder =>
@@ -668,7 +668,7 @@ namespace Brateria.DossierManager.Portal.Subsets.Pages
             builder.AddAttribute(106, "data-bs-title", "Filter op tags");
             builder.OpenComponent<EvviviaFilter<string>>(107);
             builder.AddComponentParameter(108, "Items", AvailableTags);
-            builder.AddComponentParameter(109, "OnClearFilters", EventCallback.Factory.Create(this, ClearTagFilters));
+            builder.AddComponentParameter(109, "OnClear", EventCallback.Factory.Create(this, ClearTagFilters));
             builder.AddComponentParameter(110, "Title", "Tags");
             builder.AddComponentParameter(111, "Icon", _tagIcon);
             builder.AddComponentParameter(112, "ItemTemplate", (RenderFragment<string>)(context => tagBuilder =>

@@ -17,22 +17,20 @@ namespace __Blazor.Brateria.DossierManager.Portal.Documents.Components.DocumentT
         __builder.OpenComponent<global::Brateria.DossierManager.Portal.Common.Components.Table.Table<TItem>>(seq);
         // Data is the row source; the table renders one RowTemplate call per element. An empty
         // sequence shows the message passed as NoDataAvailableMessage.
-        __builder.AddComponentParameter(__seq0, "Data", __arg0);
-        __builder.AddComponentParameter(__seq1, "NoDataAvailableMessage", __arg1);
+        __builder.AddComponentParameter(__seq0, "Items", __arg0);
+        __builder.AddComponentParameter(__seq1, "NoDataMessage", __arg1);
         __builder.AddComponentParameter(__seq2, "IsLoading", __arg2);
-        __builder.AddComponentParameter(__seq3, "Sortable", __arg3);
-        __builder.AddComponentParameter(__seq4, "Selectable", __arg4);
-        __builder.AddComponentParameter(__seq5, "IsDisabled", __arg5);
+        __builder.AddComponentParameter(__seq5, "CutMode", __arg5);
         // Tells the table which rows count as selected. It is a list of view models, so selection
         // is matched against the same item instances as Data.
-        __builder.AddComponentParameter(__seq6, "SelectedTableItems", __arg6);
+        __builder.AddComponentParameter(__seq6, "SelectedItems", __arg6);
         // Receives the row index of the clicked row, not a document id.
-        __builder.AddComponentParameter(__seq7, "OnUserSelectedRow", __arg7);
-        __builder.AddComponentParameter(__seq8, "TableHeaderTemplate", __arg8);
+        __builder.AddComponentParameter(__seq7, "OnRowClicked", __arg7);
+        __builder.AddComponentParameter(__seq8, "TableHeader", __arg8);
         // The RowTemplate context is a tuple: Item1 is the zero-based row index and Item2 is the
         // item for that row.
-        __builder.AddComponentParameter(__seq9, "RowTemplate", __arg9);
-        __builder.AddComponentParameter(__seq10, "ActionBarTemplate", __arg10);
+        __builder.AddComponentParameter(__seq9, "TableBody", __arg9);
+        __builder.AddComponentParameter(__seq10, "TableFooter", __arg10);
         __builder.CloseComponent();
         }
     }
@@ -73,8 +71,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
             __builder.OpenElement(3, "div");
             __builder.AddAttribute(4, "class", "table-overlay-container collapse_seperate");
             __builder.AddAttribute(5, "b-llpnwasrrm");
-            // Sortable and Selectable are always on here. IsDisabled follows CutMode, so the whole
-            // table goes inert while cutting.
+            // CutMode is passed on, so the table greys out the rows that are not being cut.
             __Blazor.Brateria.DossierManager.Portal.Documents.Components.DocumentTable.TypeInference.CreateTable_0<DocumentListItemViewModel>(__builder, 6, 7,
                 _documents, 8,
                 "Nog geen documenten aanwezig...", 9,
