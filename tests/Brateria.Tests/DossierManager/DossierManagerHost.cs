@@ -218,6 +218,23 @@ internal sealed class DossierManagerHost : IDisposable
             .Include(d => d.Files).Where(d => d.DossierId == dossierId).ToListAsync();
     }
 
+    public async Task MarkRemovedAsync(int dossierId, DateOnly plannedRemovalDate)
+    {
+        using var scope = _provider.CreateScope();
+        var context = (DbContext)scope.ServiceProvider.GetRequiredService(ContextType);
+        var dossier = await context.Set<Brateria.Dossiers.Domain.Entities.Dossier>().SingleAsync(d => d.Id == dossierId);
+        dossier.IsRemoved = true;
+        dossier.PlannedRemovalDate = plannedRemovalDate;
+        await context.SaveChangesAsync();
+    }
+
+    public async Task<Brateria.Dossiers.Domain.Entities.Dossier?> FindDossierAsync(int dossierId)
+    {
+        using var scope = _provider.CreateScope();
+        var context = (DbContext)scope.ServiceProvider.GetRequiredService(ContextType);
+        return await context.Set<Brateria.Dossiers.Domain.Entities.Dossier>().AsNoTracking().SingleOrDefaultAsync(d => d.Id == dossierId);
+    }
+
     public void Dispose()
     {
         _provider.Dispose();

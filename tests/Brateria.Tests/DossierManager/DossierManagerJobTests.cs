@@ -6,6 +6,7 @@ using Brateria.DossierManager.BackgroundJobs;
 using Brateria.DossierManager.Contracts.V1.Document.Command;
 using Brateria.DossierManager.Contracts.V1.Document.Dto;
 using Brateria.DossierManager.Contracts.V1.Document.Enums;
+using Brateria.DossierManager.Contracts.V1.Document.Query;
 using Brateria.DossierManager.Contracts.V1.Dossier.Command;
 using Brateria.DossierManager.Contracts.V1.Dossier.Dto;
 using Brateria.Dossiers.Domain.Abstractions;
@@ -23,9 +24,11 @@ namespace Brateria.Tests.DossierManager;
 /// </summary>
 public sealed class DossierManagerJobTests(DossierManagerServers servers) : IClassFixture<DossierManagerServers>
 {
-    private async Task<(DossierManagerHost Host, int DossierId)> StartWithDossierAsync()
+    private async Task<(DossierManagerHost Host, int DossierId)> StartWithDossierAsync() =>
+        await CreateDossierAsync(await DossierManagerHost.StartAsync(servers));
+
+    private static async Task<(DossierManagerHost Host, int DossierId)> CreateDossierAsync(DossierManagerHost host)
     {
-        var host = await DossierManagerHost.StartAsync(servers);
         var workflowId = Guid.NewGuid();
         host.AnonymizeWorkflows[workflowId] = new GetAnonymizeWorkflowResponseDto { Id = workflowId, ProjectId = 1, WorkflowId = 2, AccountId = 3 };
         var created = await host.Send(new CreateDossierCommand
@@ -194,6 +197,41 @@ public sealed class DossierManagerJobTests(DossierManagerServers servers) : ICla
         Assert.Equal(("abc@gemeente.nl", "Re onderwerp"), (document.DocumentHash, document.FileName));
         var processFile = document.Files.Single(f => f.FileType == DomainFileType.ActiveProcessFile);
         Assert.Equal("omgezet bericht", host.Files[processFile.Id].Content);
+    }
+
+    [Fact]
+    public async Task Download_gives_the_stored_file_under_the_documents_name()
+    {
+        var (host, dossierId) = await StartWithDossierAsync();
+        using var _ = host;
+        var documentId = await UploadAsync(host, dossierId, "besluit.pdf", "inhoud van het besluit");
+
+        var file = await host.Send(new GetDocumentFileQuery { DocumentId = documentId, FileType = Brateria.DossierManager.Contracts.V1.Document.Enums.FileType.OriginalFile });
+
+        Assert.Equal("besluit.pdf", file.FileName);
+        using var reader = new StreamReader(file.FileContent);
+        Assert.Equal("inhoud van het besluit", await reader.ReadToEndAsync());
+    }
+
+    [Fact]
+    public async Task The_nightly_deletion_job_deletes_the_removed_dossiers_whose_removal_date_has_come_and_keeps_the_others()
+    {
+        var (host, due) = await StartWithDossierAsync();
+        using var _ = host;
+        var (_, later) = await CreateDossierAsync(host);
+        await host.MarkRemovedAsync(due, DateOnly.FromDateTime(DateTime.Today).AddDays(-1));
+        await host.MarkRemovedAsync(later, DateOnly.FromDateTime(DateTime.Today).AddDays(7));
+
+        await host.With(async p =>
+        {
+            await Microsoft.Extensions.DependencyInjection.ActivatorUtilities.CreateInstance<DailyDossierDeletionJob>(p).DoWork();
+            return true;
+        });
+
+        var left = await host.Use<IDossierRepository, IReadOnlyCollection<Brateria.Dossiers.Domain.Entities.Dossier>>(r => r.GetDossiersToDeleteToday());
+        Assert.DoesNotContain(left, d => d.Id == due);
+        Assert.NotNull(await host.FindDossierAsync(later));
+        Assert.Null(await host.FindDossierAsync(due));
     }
 
     [Fact]
