@@ -132,7 +132,9 @@ public class Program
 
         app.MapControllers();
         app.MapRazorPages();
-        app.MapBlazorHub();
+        // The layout asks the API for the signed-in user, so the pages are for signed-in users
+        // only (the host page carries [Authorize]): anyone else is sent to the sign-in endpoint.
+        app.MapBlazorHub().RequireAuthorization();
         app.MapFallbackToPage("/_Host");
 
         return app;

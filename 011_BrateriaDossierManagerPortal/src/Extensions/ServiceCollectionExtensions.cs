@@ -24,13 +24,13 @@ public static class ServiceCollectionExtensions
         services.Scan(scan => scan
             .FromAssemblies(assembly)
             .AddClasses(classes => classes
-                .WithAttribute<SingletonLifetimeAttribute>()
+                .WithAttribute<SingletonLifetimeAttribute>(), publicOnly: false
             ).AsImplementedInterfaces().WithSingletonLifetime()
             .AddClasses(classes => classes
-                .WithAttribute<ScopedLifetimeAttribute>()
+                .WithAttribute<ScopedLifetimeAttribute>(), publicOnly: false
             ).AsImplementedInterfaces().WithScopedLifetime()
             .AddClasses(classes => classes
-                .WithAttribute<TransientLifetimeAttribute>()
+                .WithAttribute<TransientLifetimeAttribute>(), publicOnly: false
             ).AsImplementedInterfaces().WithTransientLifetime());
     }
 }
