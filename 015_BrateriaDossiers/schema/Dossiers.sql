@@ -8,6 +8,9 @@ BEGIN
 END $EF$;
 
 
+CREATE EXTENSION IF NOT EXISTS unaccent;
+
+
 CREATE TABLE "Dossiers"."DocumentActivity" (
     "Id" uuid NOT NULL,
     "DossierId" integer NOT NULL,

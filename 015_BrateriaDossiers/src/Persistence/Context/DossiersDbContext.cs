@@ -47,6 +47,9 @@ internal sealed class DossiersDbContext(DbContextOptions<DossiersDbContext> opti
     {
         base.OnModelCreating(modelBuilder);
 
+        // The faulty-document search compares file names and comments without accents.
+        modelBuilder.HasPostgresExtension("unaccent");
+
         // This must run before the relation steps below. Their explicit delete behaviors are set
         // later and are kept.
         PreventDatabaseCascadeDeletes(modelBuilder);

@@ -71,13 +71,13 @@ internal sealed partial class DocumentRepository : IDocumentRepository
         baseQuery = sortAscending
                 ? orderByFieldName switch
                 {
-                    "OriginalFileCreationDate" => baseQuery.OrderBy(x => x.RootDocument != null ? x.RootDocument.OriginalFileCreationDate : DateTime.Now)
+                    "OriginalFileCreationDate" => baseQuery.OrderBy(x => x.RootDocument != null ? x.RootDocument.OriginalFileCreationDate : DateTime.UtcNow)
                                                         .ThenBy(d => d.HierarchyString),
                     "FileName" => baseQuery.OrderBy(x => x.RootDocument != null ? x.RootDocument.FileName : "")
                                         .ThenBy(d => d.HierarchyString),
                     "PageCountEnd" => baseQuery.OrderBy(x => x.RootDocument != null ? x.RootDocument.PageCountEnd : 0)
                                             .ThenBy(d => d.HierarchyString),
-                    "UploadedAt" => baseQuery.OrderBy(x => x.RootDocument != null ? x.RootDocument.UploadedAt : DateTime.Now)
+                    "UploadedAt" => baseQuery.OrderBy(x => x.RootDocument != null ? x.RootDocument.UploadedAt : DateTime.UtcNow)
                                             .ThenBy(d => d.HierarchyString),
                     "DocumentId" => baseQuery.OrderBy(x => x.RootDocument != null ? x.RootDocument.DocumentId : 0)
                                             .ThenBy(d => d.HierarchyString),
@@ -89,13 +89,13 @@ internal sealed partial class DocumentRepository : IDocumentRepository
                 }
                 : orderByFieldName switch
                 {
-                    "OriginalFileCreationDate" => baseQuery.OrderByDescending(x => x.RootDocument != null ? x.RootDocument.OriginalFileCreationDate : DateTime.Now)
+                    "OriginalFileCreationDate" => baseQuery.OrderByDescending(x => x.RootDocument != null ? x.RootDocument.OriginalFileCreationDate : DateTime.UtcNow)
                                                         .ThenBy(d => d.HierarchyString),
                     "FileName" => baseQuery.OrderByDescending(x => x.RootDocument != null ? x.RootDocument.FileName : "")
                                         .ThenBy(d => d.HierarchyString),
                     "PageCountEnd" => baseQuery.OrderByDescending(x => x.RootDocument != null ? x.RootDocument.PageCountEnd : 0)
                                             .ThenBy(d => d.HierarchyString),
-                    "UploadedAt" => baseQuery.OrderByDescending(x => x.RootDocument != null ? x.RootDocument.UploadedAt : DateTime.Now)
+                    "UploadedAt" => baseQuery.OrderByDescending(x => x.RootDocument != null ? x.RootDocument.UploadedAt : DateTime.UtcNow)
                                             .ThenBy(d => d.HierarchyString),
                     "DocumentId" => baseQuery.OrderByDescending(x => x.RootDocument != null ? x.RootDocument.DocumentId : 0)
                                             .ThenBy(d => d.HierarchyString),
