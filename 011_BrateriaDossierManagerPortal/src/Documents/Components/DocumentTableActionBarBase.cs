@@ -293,6 +293,7 @@ public abstract class DocumentTableActionBarBase : ComponentBase
 
         var allowedDocumentStates = new List<DocumentState>(3)
         {
+            DocumentState.ValidationReady
         };
         
         // A removed document qualifies by its state before removal, so a deleted document that was
@@ -443,7 +444,8 @@ public abstract class DocumentTableActionBarBase : ComponentBase
         var invalidDocumentStates = new List<DocumentState>(12)
         {
             DocumentState.Processing,
-            DocumentState.Error
+            DocumentState.Error,
+            DocumentState.ValidationReady
         };
 
         var allowedDocumentStates = new List<DocumentState>(1)

@@ -406,12 +406,9 @@ public class EmailTable : ComponentBase
 		}
 	}
 
-	/// <summary>
-	/// Validated is included, so the validate action stays enabled after validation is complete.
-	/// </summary>
 	private static bool IsAwaitingValidation(DocumentState state)
 	{
-		return false;
+		return state == DocumentState.ValidationReady;
 	}
 
 	private static bool IsBeingProcessed(DocumentState state)

@@ -308,7 +308,7 @@ public sealed partial class EmailTableActionBar
             return;
         }
 
-        var invalidDocumentStates = new List<DocumentState> { DocumentState.Locked };
+        var invalidDocumentStates = new List<DocumentState> { DocumentState.Validating, DocumentState.ValidationReady, DocumentState.Locked };
         var allowedDocumentStates = new List<DocumentState> { DocumentState.New };
 
         // States in neither list also count as queueable for this check, but the filter below
@@ -384,8 +384,8 @@ public sealed partial class EmailTableActionBar
         var selectedEmails = GetSelectedEmailsCallBack().ToList();
         if (selectedEmails.Count == 0) return;
 
-        var invalidDocumentStates = new List<DocumentState> { DocumentState.New, DocumentState.Locked };
-        var allowedDocumentStates = new List<DocumentState> { };
+        var invalidDocumentStates = new List<DocumentState> { DocumentState.New, DocumentState.Locked, DocumentState.ValidationReady };
+        var allowedDocumentStates = new List<DocumentState> { DocumentState.Validating };
 
         // Rejects the selection when no e-mail is InUse. Removed e-mails in state InUse pass this
         // check and are filtered out only below.
@@ -449,7 +449,7 @@ public sealed partial class EmailTableActionBar
         var selectedEmails = GetSelectedEmailsCallBack().ToList();
         if (selectedEmails.Count == 0) return;
 
-        var allowedDocumentStates = new List<DocumentState> { };
+        var allowedDocumentStates = new List<DocumentState> { DocumentState.ValidationReady };
 
         // A removed e-mail counts as validatable when its state before removal was allowed, so
         // OriginalState is checked as well as State.

@@ -182,6 +182,7 @@ public partial class PageCommentTable
         // toast.
         var documentsToConfirm = new List<DocumentState>(3)
         {
+            DocumentState.ValidationReady,
             DocumentState.Validating,
         };
 
