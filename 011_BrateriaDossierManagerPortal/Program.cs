@@ -11,6 +11,7 @@ using Brateria.DossierManager.Portal.Authentication;
 using Brateria.DossierManager.Portal.Common.Components.Dialog;
 using Brateria.DossierManager.Portal.Common.Components.Loader;
 using Brateria.DossierManager.Portal.Common.Toast;
+using Brateria.DossierManager.Portal.Core.Documents.ViewModels;
 using Brateria.DossierManager.Portal.Core.Dossiers.Settings;
 using Brateria.DossierManager.Portal.Core.Exports.Services;
 using Brateria.DossierManager.Portal.Core.Exports.Settings;
@@ -79,6 +80,7 @@ public class Program
         builder.Services.AddScoped<ToastService>();
         builder.Services.AddScoped<LoaderService>();
         builder.Services.AddScoped<SessionStorageService>();
+        builder.Services.AddScoped<SortingService>();
         builder.Services.AddScoped<ExportDialogCoordinator>();
         builder.Services.AddScoped<IThroughputExportService, ThroughputExportService>();
 
