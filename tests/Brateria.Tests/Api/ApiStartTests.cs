@@ -14,6 +14,8 @@ public sealed class ApiStartTests(ApiHost host) : IClassFixture<ApiHost>
     {
         var health = await host.Client.GetAsync("/health");
         Assert.True(health.StatusCode == HttpStatusCode.OK, await health.Content.ReadAsStringAsync());
+        var swagger = await host.Client.GetAsync("/swagger/v1/swagger.json");
+        Assert.Contains("api/users/v1/user/AcquireToken", await swagger.Content.ReadAsStringAsync());
 
         var userId = Guid.NewGuid().ToString();
         var userName = "api-test-" + userId[..8];
@@ -37,8 +39,16 @@ public sealed class ApiStartTests(ApiHost host) : IClassFixture<ApiHost>
         var tenants = await host.Client.SendAsync(read);
         var body = await tenants.Content.ReadAsStringAsync();
         Assert.Equal(HttpStatusCode.OK, tenants.StatusCode);
-        Assert.Contains(host.SeededTenantName, body);
-        Assert.Contains(host.SeededTenantId, body, StringComparison.OrdinalIgnoreCase);
+        using var list = JsonDocument.Parse(body);
+        var seeded = list.RootElement.EnumerateArray().Single(t => t.GetProperty("idPTenantName").GetString() == host.SeededTenantName);
+
+        // The portal sends a GET's query object as a query string.
+        var one = new HttpRequestMessage(HttpMethod.Get, "api/users/v1/idPTenant/GetById?idPTenantId=" + seeded.GetProperty("id").GetString());
+        one.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        var tenant = await host.Client.SendAsync(one);
+        var tenantBody = await tenant.Content.ReadAsStringAsync();
+        Assert.True(tenant.StatusCode == HttpStatusCode.OK, tenantBody);
+        Assert.Contains(host.SeededTenantName, tenantBody);
     }
 
     [Fact]
