@@ -575,7 +575,7 @@ public class EmailTable : ComponentBase
 
 		builder.OpenElement(170, "td");
 		builder.AddAttribute(171, "class", cellClass);
-		if (false)
+		if (email.State == DocumentState.Error || email.State == DocumentState.Failure)
 		{
 			builder.OpenElement(172, "span");
 			builder.AddAttribute(173, "class", "tooltip-target");
@@ -589,9 +589,9 @@ public class EmailTable : ComponentBase
 		builder.CloseElement();
 
 		builder.OpenElement(180, "td");
-		// Because && binds tighter than ||, a Faulty row takes this branch even when it is
-		// removed, while a removed Failed row falls through to the removed menu.
-		if (false)
+		// Because && binds tighter than ||, an Error row takes this branch even when it is
+		// removed, while a removed Failure row falls through to the removed menu.
+		if (!email.IsRemoved && email.State == DocumentState.Failure || email.State == DocumentState.Error)
 		{
 			builder.OpenComponent<AuthorizeView>(181);
 			builder.AddComponentParameter(182, "Roles", DocumentRoles);

@@ -477,7 +477,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                     // For failed or malicious uploads the badge is wrapped in a span whose title
                     // holds the SystemNote, so hovering shows why. Other states get the bare
                     // badge.
-                    if (false) {
+                    if (item.State == DocumentState.Error || item.State == DocumentState.Failure) {
                         __builder2.OpenElement(232, "span");
                         __builder2.AddAttribute(233, "title", item.SystemNote);
                         __builder2.AddAttribute(234, "class", "tooltip-target");
@@ -521,7 +521,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                     // The branch order matters. A faulty upload that has already been removed
                     // falls through to the removed branch and gets the restore options instead of
                     // repair.
-                    if (false) {
+                    if (!item.IsRemoved && (item.State == DocumentState.Failure || item.State == DocumentState.Error)) {
                         // Faulty-upload menu. The outer view admits all five staff roles; users
                         // without any of them get no menu at all in this branch.
                         __builder2.OpenComponent<AuthorizeView>(257);
