@@ -139,6 +139,7 @@ internal sealed class DossierManagerHost : IDisposable
         services.AddTransient<IRequestHandler<CreateOrUpdateFileUnauthorizedCommand>, FilesHandler>();
         services.AddTransient<IRequestHandler<GetFilePathByExternalIdQuery, string>, FilesHandler>();
         services.AddTransient<IRequestHandler<GetFileByExternalIdQuery, GetFileResponseDto>, FilesHandler>();
+        services.AddTransient<Brateria.Files.Services.IFileStorageService, FileStorage>();
         services.AddSingleton<IHttpContextAccessor>(_accessor);
         services.AddScoped<IAuthenticatedCustomClaimsProvider>(p =>
             new AuthenticatedCustomClaimsProvider(_accessor, NullLogger<AuthenticatedCustomClaimsProvider>.Instance, p.GetRequiredService<ICorrelationIdProvider>()));
@@ -296,6 +297,23 @@ internal sealed class DossierManagerHost : IDisposable
 
         public Task<GetUnpackDocumentsWorkflowResponseDto> Handle(GetUnpackDocumentsWorkflowQuery request, CancellationToken cancellationToken) =>
             Task.FromResult(host.UnpackWorkflow);
+    }
+
+    /// <summary>The Files module's storage, for the background job that reads it directly.</summary>
+    private sealed class FileStorage(DossierManagerHost host) : Brateria.Files.Services.IFileStorageService
+    {
+        public Task<GetFileResponseDto> GetFileAsync(GetFileByExternalIdQuery query) =>
+            new FilesHandler(host).Handle(query, CancellationToken.None);
+
+        public Task CreateOrUpdateFileAsync(CreateOrUpdateFileCommand command) => throw new NotSupportedException();
+        public Task CreateOrUpdateFileUnauthorizedAsync(CreateOrUpdateFileUnauthorizedCommand command) => throw new NotSupportedException();
+        public Task<string> GetFilePathAsync(Guid fileId, bool shouldExtract = false) => throw new NotSupportedException();
+        public Task<CreateExportBatchResponseDto> CreateExportBatchAsync(CreateExportBatchCommand command) => throw new NotSupportedException();
+        public Task<CreateJsonBatchResponseDto> CreateExportBatchAsync(CreateJsonBatchCommand command) => throw new NotSupportedException();
+        public Task DeleteFileAsync(Guid fileId) => throw new NotSupportedException();
+        public Task DeleteFilesByFileIds(IEnumerable<Guid> fileIds) => throw new NotSupportedException();
+        public Task DeleteFilesByDossierId(int dossierId) => throw new NotSupportedException();
+        public void Compress(Brateria.Files.DbModel.DiskFile file) => throw new NotSupportedException();
     }
 
     private sealed class FilesHandler(DossierManagerHost host) :

@@ -235,6 +235,33 @@ public sealed class DossierManagerJobTests(DossierManagerServers servers) : ICla
     }
 
     [Fact]
+    public async Task The_rehash_job_gives_each_document_the_sha256_of_its_stored_file_and_leaves_e_mails_as_they_are()
+    {
+        var (host, dossierId) = await StartWithDossierAsync();
+        using var _ = host;
+        var pdf = await UploadAsync(host, dossierId, "besluit.pdf", "inhoud van het besluit");
+        var mail = await UploadAsync(host, dossierId, "bericht.msg", "bericht");
+        foreach (var id in new[] { pdf, mail })
+        {
+            await host.Use<IDocumentRepository, bool>(async r =>
+            {
+                await r.UpdateDocumentHash(id, "oude-hash", dossierId);
+                return true;
+            });
+        }
+
+        await host.With(async p =>
+        {
+            await Microsoft.Extensions.DependencyInjection.ActivatorUtilities.CreateInstance<ShaConverterJob>(p).ExecuteAsync(dossierId, CancellationToken.None);
+            return true;
+        });
+
+        Assert.Equal(Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes("inhoud van het besluit"))),
+            (await host.GetDocumentAsync(pdf)).DocumentHash, ignoreCase: true);
+        Assert.Equal("oude-hash", (await host.GetDocumentAsync(mail)).DocumentHash);
+    }
+
+    [Fact]
     public async Task Rehash_schedules_one_background_job_for_a_dossier_and_none_once_it_is_marked_rehashed()
     {
         var (host, dossierId) = await StartWithDossierAsync();
