@@ -24,7 +24,8 @@ public sealed class CqrsTests
     public async Task A_command_sent_through_MediatR_reaches_its_handler_and_answers_with_a_Result()
     {
         await using var provider = new ServiceCollection()
-            .AddMediatR(configuration => configuration.RegisterServicesFromAssemblyContaining<CqrsTests>())
+            .AddMediatR(configuration => configuration.RegisterServicesFromAssemblyContaining<Error>())
+            .AddTransient<IRequestHandler<RenameCommand, Result<string>>, RenameCommandHandler>()
             .BuildServiceProvider();
         var sender = provider.GetRequiredService<ISender>();
 
