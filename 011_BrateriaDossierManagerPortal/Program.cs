@@ -44,6 +44,9 @@ public class Program
     public static WebApplicationBuilder CreateBuilder(string[] args)
     {
         var builder = WebApplication.CreateBuilder(args);
+        // The framework's and the libraries' static files (blazor.server.js, scoped styles) from
+        // the build output, in every environment.
+        builder.WebHost.UseStaticWebAssets();
 
         // Secrets as in the API: the provider only when SecretProvider:Mode is set.
         var instanceName = builder.Configuration["InstanceName"] ?? DefaultApplicationPrefix;
@@ -132,6 +135,7 @@ public class Program
         app.UseSaml2();
         app.UseAuthorization();
 
+        app.MapStaticAssets();
         app.MapControllers();
         app.MapRazorPages();
         // The layout asks the API for the signed-in user, so the pages are for signed-in users
