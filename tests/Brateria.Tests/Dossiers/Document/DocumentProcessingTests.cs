@@ -100,7 +100,7 @@ public sealed class DocumentProcessingTests(PostgresServer database) : IClassFix
         });
 
         var validated = await host.GetDocumentAsync(first.Id);
-        Assert.Equal([first.Id, second.Id], response.DocumentProcessIds.Keys.Order());
+        Assert.Equal(new[] { first.Id, second.Id }.Order(), response.DocumentProcessIds.Keys.Order());
         Assert.Equal(response.DocumentProcessIds[first.Id], validated!.ProcessId);
         Assert.Equal(response.ManualValidationUrl, validated.ManualValidationUrl);
         Assert.Null(validated.LockedByUserId);
