@@ -75,8 +75,8 @@ public sealed class PortalCoreRuleTests
 
     [Theory]
     [InlineData(-1, DeadlineStatus.Expired)]
-    [InlineData(14, DeadlineStatus.CloseToDeadline)]
-    [InlineData(15, DeadlineStatus.OnTrack)]
+    [InlineData(14, DeadlineStatus.NearExpiry)]
+    [InlineData(15, DeadlineStatus.WithinTerm)]
     public void Dossier_deadline_status_follows_the_days_left(int daysLeft, DeadlineStatus status)
     {
         var dossier = new DossierViewModel

@@ -48,10 +48,10 @@ public record DossierViewModel
             // Inclusive: a deadline today (0) or 14 days out counts as close; 15 days is on track.
             if (daysUntilDeadline <= 14)
             {
-                return DeadlineStatus.CloseToDeadline;
+                return DeadlineStatus.NearExpiry;
             }
             
-            return DeadlineStatus.OnTrack;
+            return DeadlineStatus.WithinTerm;
         }
     }
 }

@@ -92,7 +92,7 @@ namespace Brateria.Dossiers.Persistence.Repositories
                      selectedDeadlines.Contains(DeadlineStatus.NearExpiry)) ||
                     // On Track
                     (d.Deadline > nearExpiryThreshold &&
-                     selectedDeadlines.Contains(DeadlineStatus.OnTrack))
+                     selectedDeadlines.Contains(DeadlineStatus.WithinTerm))
                     );
             }
 

@@ -7,10 +7,6 @@ namespace Brateria.Dossiers.Contracts.V1.Dossier.Enums
     {
         Expired,
         NearExpiry,
-        WithinTerm,
-
-        // The names the portal's dossier view model uses for the same states.
-        CloseToDeadline = NearExpiry,
-        OnTrack = WithinTerm
+        WithinTerm
     }
 }
