@@ -7,6 +7,8 @@ using Brateria.DossierManager.Api.Extensions;
 
 namespace Brateria.Tests.Api;
 
+// Hangfire keeps one job storage for the process; the API host sets it, so tests that read it don't run beside these.
+[Collection("Hangfire job storage")]
 public sealed class ApiStartTests(ApiHost host) : IClassFixture<ApiHost>
 {
     [Fact]

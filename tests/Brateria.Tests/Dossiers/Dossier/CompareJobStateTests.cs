@@ -10,6 +10,7 @@ namespace Brateria.Tests.Dossiers.Dossier;
 /// The compare job of a dossier as the background job storage holds it: found by the dossier id
 /// the compare stored on the job, and reported by the state it is in.
 /// </summary>
+[Collection("Hangfire job storage")]
 public sealed class CompareJobStateTests
 {
     [Fact]
