@@ -100,7 +100,7 @@ public partial class DatabaseFileStorageService
         var exportsFolder = Path.Combine(fileSettings.FilesRoot, virtualTenantId.ToString(), command.Batch.DossierId.Value.ToString(new CultureInfo("nl-NL")), "Exports");
         var batchFolder = Path.Combine(exportsFolder, command.Batch.FolderRoot);
         var folderRoot = Path.Combine(batchFolder, command.Batch.FileFolderName);
-        if (!IsWithinFolder(exportsFolder, batchFolder) || !IsWithinFolder(batchFolder, folderRoot))
+        if (!DiskFileStorageService.IsWithinFolder(exportsFolder, batchFolder) || !DiskFileStorageService.IsWithinFolder(batchFolder, folderRoot))
         {
             throw new ValidationException(new List<string> { "Er is een fout opgetreden tijdens het exporteren. De exportmap is ongeldig." });
         }
@@ -110,13 +110,13 @@ public partial class DatabaseFileStorageService
         {
             if (batchItem.FileName == null)
             {
-                AddError(errors, "Er is een fout opgetreden tijdens het exporteren. Een bestandsnaam ontbreekt.");
+                DiskFileStorageService.AddError(errors, "Er is een fout opgetreden tijdens het exporteren. Een bestandsnaam ontbreekt.");
                 continue;
             }
 
             if (!filesByExternalId.TryGetValue(fileExternalId, out var sourceFile))
             {
-                AddError(errors, "Er is een fout opgetreden tijdens het exporteren. Het bronbestand kon niet worden gevonden, bestandsnaam: " + batchItem.FileName);
+                DiskFileStorageService.AddError(errors, "Er is een fout opgetreden tijdens het exporteren. Het bronbestand kon niet worden gevonden, bestandsnaam: " + batchItem.FileName);
                 _logger.LogError("Missing source file while exporting dossier {DossierId}, documentId: {DocumentId}, fileExternalId: {FileExternalId}, filename: {FileName}", command.Batch.DossierId, batchItem.DossierDocumentId, fileExternalId, batchItem.FileName);
                 continue;
             }
@@ -137,9 +137,9 @@ public partial class DatabaseFileStorageService
                 Directory.CreateDirectory(outfallFolder);
                 var outfallPath = Path.Combine(outfallFolder, $"{batchItem.Index}. {batchItem.FileName}");
 
-                if (!IsWithinFolder(outfallFolder, outfallPath))
+                if (!DiskFileStorageService.IsWithinFolder(outfallFolder, outfallPath))
                 {
-                    AddError(errors, "Er is een fout opgetreden tijdens het exporteren. " + IllegalCharacterConstants.IllegalCharactersMessage + " bestandsnaam: " + batchItem.FileName);
+                    DiskFileStorageService.AddError(errors, "Er is een fout opgetreden tijdens het exporteren. " + IllegalCharacterConstants.IllegalCharactersMessage + " bestandsnaam: " + batchItem.FileName);
                     continue;
                 }
 
@@ -149,7 +149,7 @@ public partial class DatabaseFileStorageService
                 }
                 catch (Exception e) when (e is IOException or UnauthorizedAccessException)
                 {
-                    AddError(errors, "Er is een fout opgetreden tijdens het exporteren van het uitvalbestand, bestandsnaam: " + batchItem.FileName);
+                    DiskFileStorageService.AddError(errors, "Er is een fout opgetreden tijdens het exporteren van het uitvalbestand, bestandsnaam: " + batchItem.FileName);
                     _logger.LogError(e, "An error occurred while trying to write an outfall file from an export batch in dossier: {DossierId}, documentId: {DocumentId}, filename: {FileName}, message: {Message}", command.Batch.DossierId, batchItem.DossierDocumentId, batchItem.FileName, e.Message);
                 }
             }
@@ -159,15 +159,15 @@ public partial class DatabaseFileStorageService
             var destination = ExportFileNameBuilder.Build(folderRoot, command.Batch.ExportFileNameSetting, batchItem.Index, batchItem.DossierDocumentId, batchItem.FileName);
             if (batchItem.FileName.IndexOfAny(IllegalCharacterConstants.IllegalFileNameChars) >= 0
                 || Path.GetFileNameWithoutExtension(destination).IndexOfAny(IllegalCharacterConstants.IllegalFileNameChars) >= 0
-                || !IsWithinFolder(folderRoot, destination))
+                || !DiskFileStorageService.IsWithinFolder(folderRoot, destination))
             {
-                AddError(errors, "Er is een fout opgetreden tijdens het exporteren. " + IllegalCharacterConstants.IllegalCharactersMessage + " bestandsnaam: " + batchItem.FileName);
+                DiskFileStorageService.AddError(errors, "Er is een fout opgetreden tijdens het exporteren. " + IllegalCharacterConstants.IllegalCharactersMessage + " bestandsnaam: " + batchItem.FileName);
                 continue;
             }
 
             if (destination.Length > 400)
             {
-                AddError(errors, "Er is een fout opgetreden tijdens het exporteren. de bestandsnaam is te lang: " + batchItem.FileName + ", bestandsnaam export: " + Path.GetFileNameWithoutExtension(destination));
+                DiskFileStorageService.AddError(errors, "Er is een fout opgetreden tijdens het exporteren. de bestandsnaam is te lang: " + batchItem.FileName + ", bestandsnaam export: " + Path.GetFileNameWithoutExtension(destination));
                 continue;
             }
 
@@ -177,12 +177,12 @@ public partial class DatabaseFileStorageService
             }
             catch (IOException e)
             {
-                AddError(errors, "Er is een fout opgetreden tijdens het exporteren van het bestand, bestandsnaam: " + batchItem.FileName);
+                DiskFileStorageService.AddError(errors, "Er is een fout opgetreden tijdens het exporteren van het bestand, bestandsnaam: " + batchItem.FileName);
                 _logger.LogError(e, "An error occurred while trying to write a file from an export batch in dossier: {DossierId}, documentId: {DocumentId}, filename: {FileName}, message: {Message}", command.Batch.DossierId, batchItem.DossierDocumentId, batchItem.FileName, e.Message);
             }
             catch (UnauthorizedAccessException e)
             {
-                AddError(errors, "Er is een fout opgetreden tijdens het exporteren. Onvoldoende rechten om bestand te kopieren, bestandsnaam: " + batchItem.FileName);
+                DiskFileStorageService.AddError(errors, "Er is een fout opgetreden tijdens het exporteren. Onvoldoende rechten om bestand te kopieren, bestandsnaam: " + batchItem.FileName);
                 _logger.LogError(e, "An unauthorized access error occurred while trying to write a file from an export batch in dossier: {DossierId}, documentId: {DocumentId}, filename: {FileName}, message: {Message}", command.Batch.DossierId, batchItem.DossierDocumentId, batchItem.FileName, e.Message);
             }
         }
@@ -229,7 +229,7 @@ public partial class DatabaseFileStorageService
         var virtualTenantId = command.Batch.VirtualTenantId ?? (await _signedInUserProvider.GetAsync()).Tenant.ExternalId;
         var exportsFolder = Path.Combine(fileSettings.FilesRoot, virtualTenantId.ToString(), command.Batch.DossierId.Value.ToString(new CultureInfo("nl-NL")), "Exports");
         var folderRoot = Path.Combine(exportsFolder, command.Batch.FolderRoot);
-        if (!IsWithinFolder(exportsFolder, folderRoot))
+        if (!DiskFileStorageService.IsWithinFolder(exportsFolder, folderRoot))
         {
             throw new ValidationException(new List<string> { "Er is een fout opgetreden tijdens het exporteren. De exportmap is ongeldig." });
         }
@@ -292,22 +292,5 @@ public partial class DatabaseFileStorageService
     {
         await using var stream = new FileStream(path, FileMode.CreateNew, FileAccess.Write);
         await stream.WriteAsync(content);
-    }
-
-    private static bool IsWithinFolder(string baseFolder, string path)
-    {
-        var fullBase = Path.TrimEndingDirectorySeparator(Path.GetFullPath(baseFolder));
-        var fullPath = Path.TrimEndingDirectorySeparator(Path.GetFullPath(path));
-        return string.Equals(fullPath, fullBase, StringComparison.Ordinal)
-            || fullPath.StartsWith(fullBase + Path.DirectorySeparatorChar, StringComparison.Ordinal);
-    }
-
-    private static void AddError(List<string> errors, string errorMessage)
-    {
-        var normalizedErrorMessage = errorMessage.Trim();
-        if (!errors.Contains(normalizedErrorMessage, StringComparer.Ordinal))
-        {
-            errors.Add(normalizedErrorMessage);
-        }
     }
 }

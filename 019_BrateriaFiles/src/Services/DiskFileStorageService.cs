@@ -450,7 +450,7 @@ public class DiskFileStorageService : IFileStorageService
         }
     }
 
-    private static bool IsWithinFolder(string baseFolder, string path)
+    internal static bool IsWithinFolder(string baseFolder, string path)
     {
         var fullBase = Path.TrimEndingDirectorySeparator(Path.GetFullPath(baseFolder));
         var fullPath = Path.TrimEndingDirectorySeparator(Path.GetFullPath(path));
@@ -458,7 +458,7 @@ public class DiskFileStorageService : IFileStorageService
             || fullPath.StartsWith(fullBase + Path.DirectorySeparatorChar, StringComparison.Ordinal);
     }
 
-    private static void AddError(List<string> errors, string errorMessage)
+    internal static void AddError(List<string> errors, string errorMessage)
     {
         if (string.IsNullOrWhiteSpace(errorMessage))
         {
