@@ -4,6 +4,7 @@ using ITfoxtec.Identity.Saml2.MvcCore;
 using ITfoxtec.Identity.Saml2.MvcCore.Configuration;
 using ITfoxtec.Identity.Saml2.Schemas;
 using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Server.Circuits;
 using Microsoft.AspNetCore.RateLimiting;
 using Serilog;
@@ -11,6 +12,7 @@ using Brateria.DossierManager.Portal.Authentication;
 using Brateria.DossierManager.Portal.Common.Components.Dialog;
 using Brateria.DossierManager.Portal.Common.Components.Loader;
 using Brateria.DossierManager.Portal.Common.Toast;
+using Brateria.DossierManager.Portal.Core.Authentication;
 using Brateria.DossierManager.Portal.Core.Documents.ViewModels;
 using Brateria.DossierManager.Portal.Core.Dossiers.Settings;
 using Brateria.DossierManager.Portal.Core.Exports.Services;
@@ -86,6 +88,7 @@ public class Program
         builder.Services.AddScoped<SortingService>();
         builder.Services.AddScoped<ExportDialogCoordinator>();
         builder.Services.AddScoped<IThroughputExportService, ThroughputExportService>();
+        builder.Services.AddScoped<AuthenticationStateProvider, CustomAuthenticationStateProvider>();
 
         builder.Services.AddSingleton<CircuitTracker>();
         builder.Services.AddScoped<CircuitHandler, CircuitTrackingCircuitHandler>();
