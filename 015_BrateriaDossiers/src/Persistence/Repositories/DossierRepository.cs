@@ -418,11 +418,11 @@ internal sealed partial class DossierRepository(IDossiersDbContext dossierDbCont
         // Apply pagination if requested
         if (pageNumber.HasValue && pageSize.HasValue)
         {
-            // Pages are 1-based and the rows are already sorted by descending Id, so the page
-            // boundaries stay stable. For example, pageNumber 3 with pageSize 20 skips 40 rows and
-            // takes 20. Paging applies only when both values are given; if either is null, every
-            // matching row comes back.
-            query = query.Skip((pageNumber.Value - 1) * pageSize.Value).Take(pageSize.Value);
+            // Pages are 0-based, as the portal and the users' query count them, and the rows are
+            // already sorted by descending Id, so the page boundaries stay stable. For example,
+            // pageNumber 2 with pageSize 20 skips 40 rows and takes 20. Paging applies only when
+            // both values are given; if either is null, every matching row comes back.
+            query = query.Skip(pageNumber.Value * pageSize.Value).Take(pageSize.Value);
         }
 
         var dossiers = await query.ToListAsync();
