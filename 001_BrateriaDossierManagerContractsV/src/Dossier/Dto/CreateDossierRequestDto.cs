@@ -31,5 +31,5 @@ public sealed record CreateDossierRequestDto
     public Guid? ExportWorkflowId { get; set; }
 
     [JsonPropertyName("caseId")]
-    public string CaseId { get; set; }
+    public string? CaseId { get; set; }
 }
