@@ -54,6 +54,20 @@ public sealed class ApiStartTests(ApiHost host) : IClassFixture<ApiHost>
     }
 
     [Fact]
+    public async Task The_Swagger_UI_and_the_Hangfire_dashboard_answer_a_local_caller_without_a_token()
+    {
+        var ui = await host.Client.GetStringAsync("/swagger/index.js");
+        Assert.Contains("\"url\":\"v1/swagger.json\"", ui);
+
+        // The dashboard's default authorization lets local requests in; UseHangfireRecurringJobs scheduled these.
+        var recurring = await host.Client.GetAsync("/hangfire/recurring");
+        var page = await recurring.Content.ReadAsStringAsync();
+        Assert.Equal(HttpStatusCode.OK, recurring.StatusCode);
+        Assert.All(new[] { "daily-task-job", "daily-dossier-deletion-job", "daily-export-cleanup-job", "minutely-empty-dossier-pending-notification-queue" },
+            job => Assert.Contains(job, page));
+    }
+
+    [Fact]
     public async Task AcquireToken_without_the_api_key_is_refused()
     {
         var response = await host.Client.PostAsJsonAsync("api/users/v1/user/AcquireToken", TokenRequest(Guid.NewGuid().ToString(), "nobody"));
