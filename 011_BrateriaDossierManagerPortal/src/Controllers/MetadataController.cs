@@ -49,10 +49,10 @@ namespace Brateria.DossierManager.Portal.Controllers
                     {
                         new SingleLogoutService
                         {
-                            // The ResponseLocation must stay in step with AuthController's
-                            // LoggedOut route.
+                            // Location and ResponseLocation must stay in step with AuthController's
+                            // Logout and LoggedOut routes.
                             Binding = ProtocolBindings.HttpPost,
-                            Location = new Uri(baseUrl, "Auth/SingleLogout"),
+                            Location = new Uri(baseUrl, "Auth/Logout"),
                             ResponseLocation = new Uri(baseUrl, "Auth/LoggedOut")
                         }
                     },
