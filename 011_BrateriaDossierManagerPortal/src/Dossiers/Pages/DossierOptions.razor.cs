@@ -557,6 +557,7 @@ public partial class DossierOptions : ComponentBase
             if (HeaderNameInSelected != null)
             {
                 HeaderNameInSelected.HeaderName = newHeaderName;
+                _inventoryConfigSettingsChanged = true;
             }
 
             _itemBeingEdited = null;
