@@ -33,8 +33,9 @@ public static partial class KeyVaultServerApp
     /// their IDENTITY_HEADER), CertificateFile (where the PEM of the certificate made at start is written; default
     /// keyvault.pem in a brateria-keyvault folder under the temp folder), VaultHostName (the host name of the vault
     /// URI the callers use, put in the certificate; default <see cref="DefaultVaultHostName"/>), ProxyUrl (the loopback
-    /// CONNECT proxy that reaches that name, the callers' HTTPS_PROXY; default <see cref="DefaultProxyUrl"/>), TenantId (named in the challenge; a new one
-    /// per start when unset), TokenLifetimeMinutes (default 60).
+    /// CONNECT proxy that reaches that name, the callers' HTTPS_PROXY; its port is used, on 127.0.0.1; default
+    /// <see cref="DefaultProxyUrl"/>), TenantId (named in the challenge; a new one per start when unset),
+    /// TokenLifetimeMinutes (default 60).
     /// </summary>
     public static WebApplication Build(string[] args)
     {
