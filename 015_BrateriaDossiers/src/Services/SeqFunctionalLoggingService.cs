@@ -72,8 +72,9 @@ public class SeqFunctionalLoggingService: IFunctionalLoggingService, IDisposable
             }
             template.Map(seqEvent);
 
-            // Timestamp is assumed present and parseable, and a null or malformed value throws.
-            var timestamp = DateTime.Parse(seqEvent.Timestamp!, System.Globalization.CultureInfo.InvariantCulture);
+            // Timestamp is assumed present and parseable, and a null or malformed value throws. It is
+            // kept in UTC, the kind the database's timestamp column takes.
+            var timestamp = DateTime.Parse(seqEvent.Timestamp!, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal);
             // Events without a UserName property are attributed to "System".
             var userName = seqEvent.Properties?.FirstOrDefault(p => p.Name == "UserName")?.Value?.ToString() ?? "System";
 
