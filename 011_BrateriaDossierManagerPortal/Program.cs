@@ -76,6 +76,10 @@ public class Program
         builder.Services.AddRazorPages(options => options.RootDirectory = "/src/App");
         builder.Services.AddServerSideBlazor();
         builder.Services.AddMemoryCache();
+        // The session SessionStorageService reads and writes (return addresses, the document
+        // tables' paused refresh).
+        builder.Services.AddDistributedMemoryCache();
+        builder.Services.AddSession();
 
         builder.Services.AddClassesWithLifetimeAttribute(typeof(Program).Assembly);
         builder.Services.AddClassesWithLifetimeAttribute(typeof(SessionStorageService).Assembly);
@@ -134,6 +138,7 @@ public class Program
         app.UseMiddleware<ErrorRateLimitingMiddleware>();
         app.UseStaticFiles();
         app.UseRouting();
+        app.UseSession();
         app.UseRateLimiter();
         app.UseSaml2();
         app.UseAuthorization();

@@ -33,7 +33,7 @@ public class ShaConverterJob(IDocumentRepository documentRepository, IFileStorag
             try
             {
                 //Get file from storage
-                var fileDto = await _fileService.GetFile(Dossiers.Contracts.V1.File.Enums.FileType.Document, document.Id);
+                var fileDto = await _fileService.GetFile(Dossiers.Contracts.V1.File.Enums.FileType.OriginalFile, document.Id);
 
                 var query = new GetFileByExternalIdQuery
                 {
