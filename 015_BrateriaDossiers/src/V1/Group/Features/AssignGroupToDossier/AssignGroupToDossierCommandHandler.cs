@@ -76,13 +76,15 @@ namespace Brateria.Dossiers.V1.Group.Features.AssignGroupToDossier
 
         /// <summary>
         /// Builds an AddedToDossier pending notification stamped with the current UTC time and
-        /// stores it.
+        /// stores it; its user list is empty (not null), as the added-to-dossier message handler
+        /// requires a list and notifies the group's members.
         /// </summary>
         private async Task CreatePendingNotifications(Guid groupId, int? dossierId, Guid tenantId)
         {
             var newPendingNotification = new PendingNotification
             {
                 GroupId = groupId,
+                UserIds = [],
                 Type = NotificationType.AddedToDossier,
                 Created = DateTime.UtcNow,
                 DossierId = dossierId,
