@@ -66,7 +66,7 @@ public static class ProcessingServerApp
             return Results.Ok(new CreateProcessReprocessResponseDto
             {
                 ProcessId = id,
-                ManualValidationUrl = ValidationUrl(http, p.DossierId, $"processId={id}")
+                ManualValidationUrl = ValidationUrl(http, p.DossierId, $"process/{id}")
             });
         });
 
@@ -97,7 +97,7 @@ public static class ProcessingServerApp
 
             return Results.Ok(new CreateProcessReprocessBulkResponseDto
             {
-                ManualValidationUrl = ValidationUrl(http, p.DossierId, $"groupId={groupId}"),
+                ManualValidationUrl = ValidationUrl(http, p.DossierId, $"group/{groupId}"),
                 DocumentProcessIds = ids
             });
         });
@@ -127,24 +127,31 @@ public static class ProcessingServerApp
         processes.MapGet(EnterpriseRouteConstants.ProcessesGetAll, (ProcessStore store) =>
             Results.Ok(store.All().Select(p => p.ToDto())));
 
-        // The page a manual-validation URL points at: what was kept for that dossier and process/group.
-        app.MapGet($"{ManualValidationPath}/{{dossierId:int}}", (int dossierId, int? processId, Guid? groupId, ProcessStore store) =>
-        {
-            var kept = store.All()
-                .Where(p => p.DossierId == dossierId)
-                .Where(p => processId is null || p.Id == processId)
-                .Where(p => groupId is null || p.GroupId == groupId)
-                .Select(p => new { process = p.ToDto(), p.GroupId, p.DossierDocumentId, request = p.Request })
-                .ToList();
-            return kept.Count == 0 ? Results.NotFound() : Results.Ok(kept);
-        });
+        // The page a manual-validation URL points at: what was kept for that dossier and process/group. The portal
+        // appends its own query (app, returnurl, groupId, commentid; processids joined with '-' on re-validation);
+        // process ids given there choose the processes instead of the address.
+        app.MapGet($"{ManualValidationPath}/{{dossierId:int}}/process/{{processId:int}}", (int dossierId, int processId, string? processids, ProcessStore store) =>
+            ValidationPage(store, dossierId, processids, p => p.Id == processId));
+        app.MapGet($"{ManualValidationPath}/{{dossierId:int}}/group/{{groupId:guid}}", (int dossierId, Guid groupId, string? processids, ProcessStore store) =>
+            ValidationPage(store, dossierId, processids, p => p.GroupId == groupId));
+    }
+
+    private static IResult ValidationPage(ProcessStore store, int dossierId, string? processIds, Func<StoredProcess, bool> addressed)
+    {
+        var chosen = processIds?.Split('-', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToHashSet();
+        var kept = store.All()
+            .Where(p => p.DossierId == dossierId)
+            .Where(p => chosen is null ? addressed(p) : chosen.Contains(p.Id))
+            .Select(p => new { process = p.ToDto(), p.GroupId, p.DossierDocumentId, request = p.Request })
+            .ToList();
+        return kept.Count == 0 ? Results.NotFound() : Results.Ok(kept);
     }
 
     /// <summary>
     /// The manual-validation address for what was just sent: this server, the dossier and the process or group.
     /// </summary>
-    private static Uri ValidationUrl(HttpRequest http, int? dossierId, string query) =>
-        new($"{http.Scheme}://{http.Host}{http.PathBase}/{ManualValidationPath}/{dossierId}?{query}");
+    private static Uri ValidationUrl(HttpRequest http, int? dossierId, string address) =>
+        new($"{http.Scheme}://{http.Host}{http.PathBase}/{ManualValidationPath}/{dossierId}/{address}");
 
     /// <summary>
     /// The contracts' DataAnnotations: a missing "process" or a failing attribute is a 400.

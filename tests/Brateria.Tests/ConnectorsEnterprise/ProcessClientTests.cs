@@ -100,7 +100,7 @@ public sealed class ProcessClientTests : IAsyncLifetime
         }, skipValidationWhenValid: true);
 
         Assert.Equal(documents.Order(), created!.DocumentProcessIds!.Keys.Order());
-        Assert.Contains("/9?", created.ManualValidationUrl!.ToString());
+        Assert.EndsWith($"/9/group/{groupId}", created.ManualValidationUrl!.ToString());
 
         var deleted = await ProcessService().DeleteProcessesForDocuments(
             new DeleteProcessesByGroupIdCommand { GroupId = groupId }, CancellationToken.None);

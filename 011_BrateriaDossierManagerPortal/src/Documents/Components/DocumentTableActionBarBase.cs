@@ -450,6 +450,7 @@ public abstract class DocumentTableActionBarBase : ComponentBase
 
         var allowedDocumentStates = new List<DocumentState>(1)
         {
+            DocumentState.Validating
         };
 
         if (!validDocuments.Any(d => allowedDocumentStates.Contains(d.State)))
@@ -458,7 +459,7 @@ public abstract class DocumentTableActionBarBase : ComponentBase
             return;
         }
 
-        // Removed documents are excluded even when their state is InArchive.
+        // Removed documents are excluded even when their state is Validating.
         if (validDocuments.Any(d => invalidDocumentStates.Contains(d.State) || d.IsRemoved))
         {
             Toast?.ShowWarning("LET OP! U kunt alleen de toverstaf gebruiken bij documenten met de status 'In Gebruik'. Hierdoor worden niet alle door u geselecteerde documenten naar het validatiescherm gestuurd.", "Foutieve documentselectie");

@@ -76,6 +76,7 @@ internal sealed class FileRepository(IDossiersDbContext dossierDbContext) : IFil
     public async Task<IEnumerable<File>> GetAllFilesByDocumentIdAsync(Guid documentId)
     {
         return await _dossierDbContext.Files
+            .Include(f => f.Document)
             .Where(f => f.DocumentId == documentId)
             .ToListAsync();
     }

@@ -16,7 +16,7 @@ public record GetPageCommentsQuery : IRequest<GetPageCommentsResult>
     public Guid? DocumentId { get; set; }
 
     [FromQuery(Name = "sortByField")]
-    public string SortByField { get; set; } = null!;
+    public string? SortByField { get; set; }
 
     [FromQuery(Name = "pageNumber")]
     public int? PageNumber { get; set; }
