@@ -107,6 +107,26 @@ public sealed class PortalSignInTests : IAsyncLifetime
         Assert.Equal("/", binding.GetRelayStateQuery()["ReturnUrl"]);
     }
 
+    [Fact]
+    public async Task The_single_logout_address_in_the_metadata_signs_the_visitor_out()
+    {
+        using var client = Client();
+        var relayState = HttpUtility.ParseQueryString((await client.GetAsync("/Auth/Login")).Headers.Location!.Query)["RelayState"]!;
+        var answer = await client.PostAsync("/Auth/AssertionConsumerService", SignedResponse(relayState));
+        var session = answer.Headers.GetValues("Set-Cookie").First(cookie => cookie.StartsWith(CookieAuthenticationDefaults.CookiePrefix + ITfoxtec.Identity.Saml2.Schemas.Saml2Constants.AuthenticationScheme + "=", StringComparison.Ordinal)).Split(';')[0];
+
+        var metadata = await client.GetStringAsync("/Metadata");
+        var logout = new Uri(Regex.Match(metadata, "SingleLogoutService [^>]*? Location=\"(?<url>[^\"]+)\"").Groups["url"].Value);
+
+        var request = new HttpRequestMessage(HttpMethod.Post, logout.PathAndQuery);
+        request.Headers.Add("Cookie", session);
+        var signedOut = await client.SendAsync(request);
+
+        Assert.Equal(HttpStatusCode.Redirect, signedOut.StatusCode);
+        Assert.Equal("/", signedOut.Headers.Location!.OriginalString.TrimStart('~'));
+        Assert.Contains(signedOut.Headers.GetValues("Set-Cookie"), cookie => cookie.StartsWith(session.Split('=')[0] + "=;", StringComparison.Ordinal));
+    }
+
     private HttpClient Client() => new(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false }) { BaseAddress = _baseAddress };
 
     private FormUrlEncodedContent SignedResponse(string relayState)
