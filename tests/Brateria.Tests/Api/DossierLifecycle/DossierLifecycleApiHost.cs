@@ -1,0 +1,243 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text.Json;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Configuration;
+using Npgsql;
+using Brateria.Dossiers.Extensions;
+using Brateria.DossierManager.Api.Extensions;
+using Brateria.DossierManager.Api.HealthChecks;
+
+namespace Brateria.Tests.Api.DossierLifecycle;
+
+/// <summary>
+/// The API host behind its licence check (as ApiHost builds it) whose log events go to the Seq
+/// stand-in on a free loopback port, with a virtual tenant made over the API: an administrator (all
+/// tenant roles, global administrator) with an anonymize workflow, and a handler.
+/// </summary>
+public sealed class DossierLifecycleApiHost : IAsyncLifetime
+{
+    private readonly string _filesFolder = Path.Combine(Path.GetTempPath(), "api-lifecycle-" + Guid.NewGuid().ToString("N"));
+    private WebApplication? _app;
+    private Process? _seq;
+
+    public HttpClient Client { get; private set; } = null!;
+    public IServiceProvider Services => _app!.Services;
+    public IConfiguration Configuration => _app!.Configuration;
+    public Guid VirtualTenantId { get; private set; }
+    public Guid WorkflowId { get; private set; }
+    public string SeededTenantId => Configuration["Authentication:Configuration:AllowedTenantIds"]!.Split(';')[0];
+    public Caller Administrator { get; private set; } = null!;
+    public Caller Handler { get; private set; } = null!;
+
+    /// <summary>A signed-in user: the bearer token, the IdP user name and the account id in the tenant.</summary>
+    public sealed record Caller(string Token, string UserName, Guid UserId);
+
+    public async Task InitializeAsync()
+    {
+        var seqUrl = $"http://127.0.0.1:{FreePort()}";
+        var url = $"http://127.0.0.1:{FreePort()}";
+        var builder = ApiHost.CreateBuilder(url, _filesFolder);
+        _seq = await StartStandInAsync("SeqServer.dll", seqUrl, builder.Configuration["SeqSettings:ApiKeyToken"]!);
+        builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["SeqSettings:Uri"] = seqUrl,
+            ["Serilog:WriteTo:1:Args:serverUrl"] = seqUrl
+        });
+        builder.WebHost.UseUrls(url);
+        StartupHelper.ConfigureSecrets(builder);
+
+        // StartupHelper.SetupBuilder, step by step, without the two Aspose licence lines.
+        builder.Services.AddDossiersServices();
+        Step("SetupLogging", builder);
+        Step("ConfigureLogicProjectServices", builder.Services);
+        Step("ConfigureElasticSearch", builder, builder.Services);
+        Step("SetupDatabaseAccess", builder);
+        Step("ConfigureSwaggerOpenApi", builder);
+        builder.ConfigureAuthentication();
+        builder.ConfigureServices();
+        Step("SetupFileStorage", builder);
+        Step("ConfigureSeqForAccess", builder);
+        builder.Services.AddApplicationHealthChecks();
+
+        _app = StartupHelper.BuildApp(builder);
+        StartupHelper.SeedTenants(_app, builder);
+        await _app.StartAsync();
+        Client = new HttpClient { BaseAddress = new Uri(url) };
+
+        var (adminToken, adminName, adminIdPUser) = await SignInAsync("lifecycle-admin-");
+        await MarkGlobalAdminAsync(adminName);
+        var idPTenants = await SendAsync(adminToken, HttpMethod.Get, "api/users/v1/idPTenant/GetAll");
+        var idPTenantId = idPTenants.EnumerateArray().Single(t => t.GetProperty("idPTenantName").GetString() == Configuration["Authentication:Configuration:AllowedTenantNames"]!.Split(';')[0]).GetProperty("id").GetGuid();
+        var tenant = await SendAsync(adminToken, HttpMethod.Post, "api/dossiermanager/v1/tenant", new { tenant = new { idPTenantId, tenantName = "Lifecycle " + adminName[^8..] } });
+        VirtualTenantId = tenant.GetProperty("externalTenantId").GetGuid();
+        Administrator = new Caller(adminToken, adminName, await AddToTenantAsync(adminToken, adminIdPUser, administrator: true));
+
+        var (handlerToken, handlerName, handlerIdPUser) = await SignInAsync("lifecycle-handler-");
+        Handler = new Caller(handlerToken, handlerName, await AddToTenantAsync(adminToken, handlerIdPUser, administrator: false));
+
+        var workflow = await SendAsync(adminToken, HttpMethod.Post, "api/settings/v1/workflow/anonymize", new { workflow = new { name = "Anonimiseren", projectId = 1, workflowId = 2, accountId = 3, tenantId = VirtualTenantId } });
+        WorkflowId = workflow.GetProperty("id").GetGuid();
+    }
+
+    private async Task<(string Token, string UserName, Guid IdPUserId)> SignInAsync(string prefix)
+    {
+        var userId = Guid.NewGuid().ToString();
+        var userName = prefix + userId[..8];
+        var request = new HttpRequestMessage(HttpMethod.Post, "api/users/v1/user/AcquireToken")
+        {
+            Content = JsonContent.Create(new { Request = new { IdentityProviderTenantId = SeededTenantId, UserUniqueIdentifier = userId, UserName = userName, Groups = Array.Empty<string>() } })
+        };
+        request.Headers.Add("X-API-key", Configuration["ApiKey"]);
+        var token = (await ReadAsync(await Client.SendAsync(request))).GetProperty("bearerToken").GetString()!;
+        var account = await SendAsync(token, HttpMethod.Post, "api/users/v1/user/CreateSignedInUserLoginAccount", new { });
+        return (token, userName, account.GetProperty("idPUserId").GetGuid());
+    }
+
+    private async Task<Guid> AddToTenantAsync(string adminToken, Guid idPUserId, bool administrator)
+    {
+        var user = await SendAsync(adminToken, HttpMethod.Post, "api/dossiermanager/v1/user", new
+        {
+            user = new { idPUserId, externalTenantId = VirtualTenantId, isTenantAdministrator = administrator, isTenantCoordinator = administrator, isTenantHandler = true, isReadOnly = false }
+        });
+        return user.GetProperty("externalUserId").GetGuid();
+    }
+
+    /// <summary>Sends a request as the caller and returns the JSON answer (or an empty element).</summary>
+    public Task<JsonElement> SendAsync(Caller caller, HttpMethod method, string path, object? body = null) => SendAsync(caller.Token, method, path, body);
+
+    public async Task<HttpResponseMessage> SendRawAsync(Caller caller, HttpMethod method, string path, object? body = null)
+    {
+        var request = new HttpRequestMessage(method, path) { Content = body == null ? null : JsonContent.Create(body) };
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", caller.Token);
+        return await Client.SendAsync(request);
+    }
+
+    private async Task<JsonElement> SendAsync(string token, HttpMethod method, string path, object? body = null)
+    {
+        var request = new HttpRequestMessage(method, path) { Content = body == null ? null : JsonContent.Create(body) };
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        return await ReadAsync(await Client.SendAsync(request));
+    }
+
+    private static async Task<JsonElement> ReadAsync(HttpResponseMessage response)
+    {
+        var text = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, $"{response.RequestMessage!.Method} {response.RequestMessage.RequestUri}: {(int)response.StatusCode} {text}");
+        return string.IsNullOrWhiteSpace(text) ? default : JsonDocument.Parse(text).RootElement.Clone();
+    }
+
+    private async Task MarkGlobalAdminAsync(string userName)
+    {
+        await using var connection = new NpgsqlConnection(Configuration["ConnectionStrings:DossierManager"]);
+        await connection.OpenAsync();
+        await using var command = new NpgsqlCommand("UPDATE \"Users\".\"IdPUser\" SET \"IsGlobalAdmin\" = true WHERE \"UserName\" = @name", connection);
+        command.Parameters.AddWithValue("name", userName);
+        Assert.Equal(1, await command.ExecuteNonQueryAsync());
+    }
+
+    /// <summary>Runs SQL with parameters on the shared database (operator steps such as letting a date pass).</summary>
+    public async Task ExecuteAsync(string sql, params (string Name, object Value)[] parameters)
+    {
+        await using var connection = new NpgsqlConnection(Configuration["ConnectionStrings:DossierManager"]);
+        await connection.OpenAsync();
+        await using var command = new NpgsqlCommand(sql, connection);
+        foreach (var (name, value) in parameters)
+        {
+            command.Parameters.AddWithValue(name, value);
+        }
+
+        await command.ExecuteNonQueryAsync();
+    }
+
+    /// <summary>Counts rows with SQL taking parameters on the shared database.</summary>
+    public async Task<long> CountAsync(string sql, params (string Name, object Value)[] parameters)
+    {
+        await using var connection = new NpgsqlConnection(Configuration["ConnectionStrings:DossierManager"]);
+        await connection.OpenAsync();
+        await using var command = new NpgsqlCommand(sql, connection);
+        foreach (var (name, value) in parameters)
+        {
+            command.Parameters.AddWithValue(name, value);
+        }
+
+        return (long)(await command.ExecuteScalarAsync())!;
+    }
+
+    public async Task DisposeAsync()
+    {
+        Client?.Dispose();
+        if (_app != null)
+        {
+            await _app.StopAsync();
+            await _app.DisposeAsync();
+        }
+
+        if (_seq is { HasExited: false })
+        {
+            _seq.Kill(entireProcessTree: true);
+            await _seq.WaitForExitAsync();
+        }
+
+        if (Directory.Exists(_filesFolder))
+        {
+            Directory.Delete(_filesFolder, recursive: true);
+        }
+    }
+
+    private static async Task<Process> StartStandInAsync(string assembly, string url, string apiKey)
+    {
+        var process = Process.Start(new ProcessStartInfo("dotnet")
+        {
+            ArgumentList = { Path.Combine(AppContext.BaseDirectory, assembly), "--urls", url, "--ApiKey", apiKey },
+            RedirectStandardOutput = true,
+            RedirectStandardError = true
+        })!;
+        process.OutputDataReceived += (_, _) => { };
+        process.ErrorDataReceived += (_, _) => { };
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+
+        using var http = new HttpClient { BaseAddress = new Uri(url) };
+        for (var attempt = 0; ; attempt++)
+        {
+            try
+            {
+                await http.GetAsync("/");
+                return process;
+            }
+            catch (HttpRequestException) when (attempt < 100)
+            {
+                await Task.Delay(100);
+            }
+        }
+    }
+
+    private static void Step(string name, params object[] arguments)
+    {
+        var method = typeof(StartupHelper).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)
+                     ?? throw new MissingMethodException(nameof(StartupHelper), name);
+        try
+        {
+            method.Invoke(null, arguments);
+        }
+        catch (TargetInvocationException exception) when (exception.InnerException != null)
+        {
+            throw exception.InnerException;
+        }
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+}

@@ -1,0 +1,179 @@
+using System.Globalization;
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Microsoft.Extensions.DependencyInjection;
+using Brateria.Dossiers.Abstractions;
+using Brateria.Dossiers.BackgroundJobs;
+using Brateria.DossierManager.BackgroundJobs;
+
+namespace Brateria.Tests.Api.DossierLifecycle;
+
+/// <summary>
+/// Jobs B–E, R, T and U through the API behind its licence check: dossiers made, edited, assigned
+/// and removed as the portal does, the external create, the notification an assignment gives, the
+/// functional log read back from the Seq stand-in, the metrics, what's new and the manual.
+/// </summary>
+[Collection("Hangfire job storage")]
+public sealed class DossierLifecycleApiTests(DossierLifecycleApiHost host) : IClassFixture<DossierLifecycleApiHost>
+{
+    [Fact]
+    public async Task A_dossier_is_made_listed_and_edited_and_an_empty_name_or_a_past_deadline_is_refused()
+    {
+        var admin = host.Administrator;
+        var refusedName = await host.SendRawAsync(admin, HttpMethod.Post, "api/dossiermanager/v1/dossier", Create("", DateTime.Today.AddMonths(1)));
+        Assert.Equal(HttpStatusCode.BadRequest, refusedName.StatusCode);
+        var refusedDeadline = await host.SendRawAsync(admin, HttpMethod.Post, "api/dossiers/v1/dossier", new
+        {
+            dossier = new { dossierName = "Verleden", applicantName = "Verzoeker", deadline = DateOnly.FromDateTime(DateTime.Today.AddDays(-1)), externalWorkflowId = 2, projectId = 1, accountId = 3 }
+        });
+        Assert.Equal(HttpStatusCode.BadRequest, refusedDeadline.StatusCode);
+
+        var dossierId = await CreateAsync("Wegen " + Guid.NewGuid().ToString("N")[..6]);
+        await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/Name", new { dossier = new { dossierId, dossierName = "Bruggen" } });
+        await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/ApplicantName", new { dossier = new { dossierId, applicantName = "Klaas" } });
+        var deadline = DateOnly.FromDateTime(DateTime.Today.AddMonths(5));
+        await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/Deadline", new { dossier = new { dossierId, deadline } });
+        var pastDeadline = await host.SendRawAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/Deadline", new { dossier = new { dossierId, deadline = DateOnly.FromDateTime(DateTime.Today.AddDays(-3)) } });
+        Assert.Equal(HttpStatusCode.BadRequest, pastDeadline.StatusCode);
+
+        var dossier = await host.SendAsync(admin, HttpMethod.Get, $"api/dossiers/v1/dossier/GetById?dossierId={dossierId}");
+        Assert.Contains("\"Bruggen\"", dossier.ToString());
+        Assert.Contains("\"Klaas\"", dossier.ToString());
+        Assert.Contains(deadline.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), dossier.ToString());
+        var list = await host.SendAsync(admin, HttpMethod.Get, "api/dossiers/v1/dossier/GetAll?pageNumber=0&pageSize=100");
+        Assert.Contains("\"Bruggen\"", list.ToString());
+    }
+
+    [Fact]
+    public async Task An_external_system_makes_a_dossier_with_the_api_key_and_the_user_fields()
+    {
+        var caseId = "ZAAK-" + Guid.NewGuid().ToString("N")[..8];
+        var body = new
+        {
+            dossier = new
+            {
+                dossierName = "Extern " + caseId, applicantName = "Systeem", deadline = DateOnly.FromDateTime(DateTime.Today.AddMonths(2)),
+                workflowId = host.WorkflowId, caseId, EXTSYS_username = host.Administrator.UserName, EXTSYS_idPTenantId = host.SeededTenantId,
+                EXTSYS_virtualTenantId = host.VirtualTenantId, EXTSYS_groups = Array.Empty<string>()
+            }
+        };
+        var refused = new HttpRequestMessage(HttpMethod.Post, "api/dossiermanager/v1/dossier/external") { Content = JsonContent.Create(body) };
+        refused.Headers.Add("X-API-key", "not-the-key");
+        Assert.Equal(HttpStatusCode.Unauthorized, (await host.Client.SendAsync(refused)).StatusCode);
+
+        var request = new HttpRequestMessage(HttpMethod.Post, "api/dossiermanager/v1/dossier/external") { Content = JsonContent.Create(body) };
+        request.Headers.Add("X-API-key", host.Configuration["ApiKey"]);
+        var response = await host.Client.SendAsync(request);
+        var text = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, text);
+        var dossierId = JsonDocument.Parse(text).RootElement.GetProperty("dossierId").GetInt32();
+
+        var dossier = await host.SendAsync(host.Administrator, HttpMethod.Get, $"api/dossiers/v1/dossier/GetById?dossierId={dossierId}");
+        Assert.Contains(caseId, dossier.ToString());
+    }
+
+    [Fact]
+    public async Task Assigning_a_user_gives_them_a_notification_they_count_read_and_delete()
+    {
+        var handler = host.Handler;
+        var name = "Toewijzen " + Guid.NewGuid().ToString("N")[..6];
+        var dossierId = await CreateAsync(name);
+        Assert.DoesNotContain($"#d{{{dossierId}}}", (await Notifications()).ToString());
+
+        await host.SendAsync(host.Administrator, HttpMethod.Patch, "api/dossiers/v1/dossier/AssignTo", new { dossier = new { dossierId, userExternalId = new[] { handler.UserId } } });
+        await host.Services.GetRequiredService<MessagePollingBackgroundJob>().DoWork();
+
+        var unread = await host.SendAsync(handler, HttpMethod.Get, $"api/users/v1/notification/unRead?userId={handler.UserId}");
+        Assert.True(unread.GetProperty("total").GetInt32() >= 1, unread.ToString());
+        var notification = (await Notifications()).GetProperty("notifications").EnumerateArray()
+            .Single(n => n.GetProperty("message").GetString()!.Contains($"#d{{{dossierId}}}", StringComparison.Ordinal));
+        Assert.Contains(name, (await host.SendAsync(handler, HttpMethod.Get, "api/dossiers/v1/dossier/GetAll?pageNumber=0&pageSize=100")).ToString());
+
+        await host.SendAsync(handler, HttpMethod.Delete, "api/users/v1/notification/delete", new { userId = handler.UserId, notificationIds = new[] { notification.GetProperty("id").GetGuid() } });
+        Assert.DoesNotContain($"#d{{{dossierId}}}", (await Notifications()).ToString());
+        Assert.Equal(0, (await host.SendAsync(handler, HttpMethod.Get, $"api/users/v1/notification/unRead?userId={handler.UserId}")).GetProperty("total").GetInt32());
+
+        Task<JsonElement> Notifications() => host.SendAsync(handler, HttpMethod.Get, $"api/users/v1/notification?userId={handler.UserId}&pageNumber=0&pageSize=100");
+    }
+
+    [Fact]
+    public async Task The_functional_log_tells_what_was_done_to_the_dossier()
+    {
+        var admin = host.Administrator;
+        var name = "Logboek " + Guid.NewGuid().ToString("N")[..6];
+        var dossierId = await CreateAsync(name);
+        await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/Name", new { dossier = new { dossierId, dossierName = name + " B" } });
+
+        // The log events reach the Seq stand-in in batches; the compose job is run here as Hangfire would.
+        using var scope = host.Services.CreateScope();
+        var logging = scope.ServiceProvider.GetRequiredService<IFunctionalLoggingService>();
+        for (var attempt = 0; attempt < 40 && (await logging.ComposeLogs(dossierId)).Count < 2; attempt++)
+        {
+            await Task.Delay(500);
+        }
+
+        await logging.ComposeAndInsert(dossierId);
+        var logs = (await host.SendAsync(admin, HttpMethod.Get, $"api/dossiers/v1/logging/getLogs?dossierId={dossierId}")).GetProperty("logs")
+            .EnumerateArray().Select(l => l.GetProperty("message").GetString()).ToList();
+        Assert.Contains($"{{{admin.UserName}}} heeft het dossier aangemaakt.", logs);
+        Assert.Contains($"{{{admin.UserName}}} heeft de naam van het dossier aangepast van {{\"{name}\"}} naar {{\"{name} B\"}}.", logs);
+    }
+
+    [Fact]
+    public async Task The_daily_metrics_job_stores_yesterday_and_the_current_metric_counts_the_involved_users()
+    {
+        var admin = host.Administrator;
+        var dossierId = await CreateAsync("Metriek " + Guid.NewGuid().ToString("N")[..6]);
+        await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/AssignTo", new { dossier = new { dossierId, userExternalId = new[] { host.Handler.UserId } } });
+        var current = await host.SendAsync(admin, HttpMethod.Get, $"api/dossiers/v1/metric/getCurrentMetric?dossierId={dossierId}");
+        Assert.Equal(2, current.GetProperty("totalInvolvedUsers").GetInt32());
+
+        // As if the dossier was made yesterday: the daily job stores rows up to yesterday.
+        await host.ExecuteAsync("UPDATE \"Dossiers\".\"Dossier\" SET \"CreatedAt\" = \"CreatedAt\" - interval '1 day' WHERE \"Id\" = @id", ("id", dossierId));
+        await host.Services.GetRequiredService<DailyMetricsJob>().DoWork();
+
+        var yesterday = DateTime.UtcNow.AddDays(-1).ToString("dd-MM-yyyy", CultureInfo.InvariantCulture);
+        var metrics = await host.SendAsync(admin, HttpMethod.Get, $"api/dossiers/v1/metric/getMetric?dossierId={dossierId}&startDate={yesterday}");
+        var row = Assert.Single(metrics.EnumerateArray());
+        Assert.Equal(2, row.GetProperty("totalInvolvedUsers").GetInt32());
+    }
+
+    [Fact]
+    public async Task A_removed_dossier_is_gone_from_the_list_and_the_daily_deletion_job_deletes_it_once_its_date_has_passed()
+    {
+        var admin = host.Administrator;
+        var name = "Weg " + Guid.NewGuid().ToString("N")[..6];
+        var dossierId = await CreateAsync(name);
+        await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/MarkRemoved", new { dossier = new { dossierId, virtualTenantId = host.VirtualTenantId, isRemoved = true } });
+        Assert.DoesNotContain(name, (await host.SendAsync(admin, HttpMethod.Get, "api/dossiers/v1/dossier/GetAll?pageNumber=0&pageSize=100")).ToString());
+
+        const string Rows = "SELECT count(*) FROM \"Dossiers\".\"Dossier\" WHERE \"Id\" = @id";
+        await host.Services.GetRequiredService<DailyDossierDeletionJob>().DoWork();
+        Assert.Equal(1, await host.CountAsync(Rows, ("id", dossierId)));
+
+        await host.ExecuteAsync("UPDATE \"Dossiers\".\"Dossier\" SET \"PlannedRemovalDate\" = current_date - 1 WHERE \"Id\" = @id", ("id", dossierId));
+        await host.Services.GetRequiredService<DailyDossierDeletionJob>().DoWork();
+        Assert.Equal(0, await host.CountAsync(Rows, ("id", dossierId)));
+        Assert.Equal(1, await host.CountAsync("SELECT count(*) FROM \"Dossiers\".\"DossierStats\" WHERE \"DossierId\" = @id", ("id", dossierId)));
+    }
+
+    [Fact]
+    public async Task Whats_new_and_the_manual_are_served_from_the_files_beside_the_api()
+    {
+        var whatsNew = await host.SendAsync(host.Handler, HttpMethod.Post, "api/dossiermanager/v1/document/whatsnew", new { });
+        Assert.Equal(await File.ReadAllTextAsync(Path.Combine(AppContext.BaseDirectory, "Manuals", "WhatsNew.txt")), whatsNew.GetProperty("content").GetString());
+
+        using var manual = await host.SendRawAsync(host.Handler, HttpMethod.Post, "api/dossiermanager/v1/document/manual", new { });
+        Assert.Equal("application/pdf", manual.Content.Headers.ContentType?.MediaType);
+        Assert.StartsWith("%PDF-", System.Text.Encoding.ASCII.GetString(await manual.Content.ReadAsByteArrayAsync())[..5]);
+    }
+
+    private object Create(string name, DateTime deadline) => new
+    {
+        dossier = new { dossierName = name, applicantName = "Verzoeker", deadline = DateOnly.FromDateTime(deadline), workflowId = host.WorkflowId }
+    };
+
+    private async Task<int> CreateAsync(string name) =>
+        (await host.SendAsync(host.Administrator, HttpMethod.Post, "api/dossiermanager/v1/dossier", Create(name, DateTime.Today.AddMonths(1)))).GetProperty("dossierId").GetInt32();
+}
