@@ -103,6 +103,56 @@ public sealed class DocumentApiTests(DocumentApiHost host) : IClassFixture<Docum
     }
 
     [Fact]
+    public async Task A_version_the_processing_system_delivers_is_downloaded_as_its_kind()
+    {
+        var documentId = await host.UploadAsync("versie.txt", Encoding.UTF8.GetBytes("origineel"));
+        var intermediate = Encoding.UTF8.GetBytes("tussentijdse versie");
+
+        await DocumentApiHost.ReadAsync(await host.SendAsProcessingSystemAsync(HttpMethod.Post, "api/dossiermanager/v1/document/file", new MultipartFormDataContent
+        {
+            { new StringContent("4"), "FileType" }, // IntermediateAnonymized
+            { new StringContent(host.DossierId.ToString(CultureInfo.InvariantCulture)), "DossierId" },
+            { new StringContent(documentId.ToString()), "DocumentId" },
+            { new StringContent(host.VirtualTenantId.ToString()), "ExternalTenantId" },
+            { new ByteArrayContent(intermediate) { Headers = { ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("text/plain") } }, "File", "versie.txt" }
+        }));
+
+        using var original = await host.SendRawAsync(HttpMethod.Get, $"api/dossiermanager/v1/document/GetFile?documentId={documentId}&fileType=1");
+        using var delivered = await host.SendRawAsync(HttpMethod.Get, $"api/dossiermanager/v1/document/GetFile?documentId={documentId}&fileType=4");
+        Assert.Equal("origineel", await original.Content.ReadAsStringAsync());
+        Assert.Equal(intermediate, await delivered.Content.ReadAsByteArrayAsync());
+    }
+
+    [Fact]
+    public async Task The_active_version_of_an_e_mail_files_its_headers_and_takes_the_message_id_as_hash()
+    {
+        var mailId = await host.UploadAsync("bericht.msg", Encoding.UTF8.GetBytes("bericht"));
+        var transactionId = (Guid)(await host.DocumentColumnAsync(mailId, "TransactionId"))!;
+        var messageId = Guid.NewGuid() + "@example.org";
+
+        await DocumentApiHost.ReadAsync(await host.SendAsProcessingSystemAsync(HttpMethod.Post, "api/dossiermanager/v1/document/Child", new MultipartFormDataContent
+        {
+            { new StringContent(host.DossierId.ToString(CultureInfo.InvariantCulture)), "Document.DossierId" },
+            { new StringContent(mailId.ToString()), "Document.ParentId" },
+            { new StringContent(host.VirtualTenantId.ToString()), "Document.VirtualTenantId" },
+            { new StringContent(transactionId.ToString()), "Document.TransactionId" },
+            { new StringContent("2"), "Document.Source" }, // ActiveDocument
+            { new StringContent("<" + messageId + ">"), "Document.EmailHeaders.MessageId" },
+            { new StringContent("Wob-verzoek"), "Document.EmailHeaders.Subject" },
+            { new StringContent("burger@example.org"), "Document.EmailHeaders.From" },
+            { new ByteArrayContent(Encoding.UTF8.GetBytes("Subject: Wob-verzoek")), "Document.FormFile", "bericht.eml" }
+        }));
+
+        Assert.Equal(messageId, await host.DocumentColumnAsync(mailId, "DocumentHash"));
+        await using var connection = new Npgsql.NpgsqlConnection(host.Configuration["ConnectionStrings:DossierManager"]);
+        await connection.OpenAsync();
+        await using var command = new Npgsql.NpgsqlCommand("SELECT \"Subject\" FROM \"Dossiers\".\"Email\" WHERE \"DocumentId\" = @id AND \"MessageId\" = @messageId", connection);
+        command.Parameters.AddWithValue("id", mailId);
+        command.Parameters.AddWithValue("messageId", messageId);
+        Assert.Equal("Wob-verzoek", await command.ExecuteScalarAsync());
+    }
+
+    [Fact]
     public async Task Processing_callbacks_without_the_api_key_are_refused()
     {
         var documentId = Guid.NewGuid();
@@ -174,7 +224,7 @@ public sealed class DocumentApiTests(DocumentApiHost host) : IClassFixture<Docum
     }
 
     [Fact]
-    public async Task Comment_tags_and_file_name_are_edited_a_lock_on_a_new_document_is_refused_and_an_illegal_name_fails_it()
+    public async Task Comment_tags_and_file_name_are_edited_and_a_lock_on_a_new_document_and_an_illegal_name_are_refused()
     {
         var documentId = await host.UploadAsync("bewerken.txt", Encoding.UTF8.GetBytes("bewerken"));
         var renamedId = await host.UploadAsync("hernoemen.txt", Encoding.UTF8.GetBytes("hernoemen"));
@@ -183,7 +233,7 @@ public sealed class DocumentApiTests(DocumentApiHost host) : IClassFixture<Docum
         await host.SendAsync(HttpMethod.Patch, "api/dossiers/v1/document/Tags", new { document = new { documentId, tags = new[] { "wob", "raad" } } });
         await host.SendAsync(HttpMethod.Patch, "api/dossiers/v1/document/FileName", new { document = new { documentId, fileName = "bewerkt stuk" } });
         using var locked = await host.SendRawAsync(HttpMethod.Patch, "api/dossiers/v1/document/Lock", new { document = new { documentId, dossierId = host.DossierId, ToLocked = true } });
-        await host.SendAsync(HttpMethod.Patch, "api/dossiers/v1/document/FileName", new { document = new { documentId = renamedId, fileName = "map/hernoemd" } });
+        using var illegal = await host.SendRawAsync(HttpMethod.Patch, "api/dossiers/v1/document/FileName", new { document = new { documentId = renamedId, fileName = "map/hernoemd" } });
 
         var document = await host.SendAsync(HttpMethod.Get, "api/dossiers/v1/document/GetById?documentId=" + documentId);
         var tags = await host.SendAsync(HttpMethod.Get, "api/dossiers/v1/document/GetUsedTagsByDossierId?dossierId=" + host.DossierId);
@@ -192,9 +242,10 @@ public sealed class DocumentApiTests(DocumentApiHost host) : IClassFixture<Docum
         Assert.Equal(["raad", "wob"], document.GetProperty("tags").EnumerateArray().Select(t => t.GetString()).Order());
         Assert.Contains("wob", tags.GetProperty("tags").EnumerateArray().Select(t => t.GetString()));
         Assert.Equal(HttpStatusCode.Conflict, locked.StatusCode);
-        // The name is kept, the document fails with the reason (the host's invalid file-name characters).
-        Assert.Equal(9, await host.DocumentColumnAsync(renamedId, "ErrorState"));
-        Assert.StartsWith("De bestandsnaam mag de volgende tekens niet bevatten", (string?)await host.DocumentColumnAsync(renamedId, "SystemNote"));
+        // The validator refuses the name (the host's invalid file-name characters); the name stays.
+        Assert.Equal(HttpStatusCode.BadRequest, illegal.StatusCode);
+        Assert.Contains("De bestandsnaam mag de volgende tekens niet bevatten", await illegal.Content.ReadAsStringAsync());
+        Assert.Equal("hernoemen", await host.DocumentColumnAsync(renamedId, "FileName"));
     }
 
     [Fact]
