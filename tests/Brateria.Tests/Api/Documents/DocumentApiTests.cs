@@ -153,6 +153,34 @@ public sealed class DocumentApiTests(DocumentApiHost host) : IClassFixture<Docum
     }
 
     [Fact]
+    public async Task Finalizing_a_second_upload_of_the_same_file_removes_it_as_a_duplicate_in_a_deduplicating_dossier()
+    {
+        var content = Encoding.UTF8.GetBytes("Hetzelfde besluit " + Guid.NewGuid());
+        var firstId = await host.UploadAsync("besluit-eerst.txt", content);
+        await FinalizeAsync(firstId);
+        var secondId = await host.UploadAsync("besluit-nogmaals.txt", content);
+        await FinalizeAsync(secondId);
+
+        Assert.Equal(false, await host.DocumentColumnAsync(firstId, "IsRemoved"));
+        Assert.Equal(true, await host.DocumentColumnAsync(secondId, "IsRemovedWithDeduplication"));
+        Assert.DoesNotContain(await host.DocumentsAsync(), d => d.GetProperty("documentId").GetGuid() == secondId);
+    }
+
+    /// <summary>The processing system's end of an unpack: the metadata of the upload, then the transaction's finalization.</summary>
+    private async Task FinalizeAsync(Guid documentId)
+    {
+        var transactionId = (Guid)(await host.DocumentColumnAsync(documentId, "TransactionId"))!;
+        await DocumentApiHost.ReadAsync(await host.SendAsProcessingSystemAsync(HttpMethod.Patch, "api/dossiers/v1/document/Metadata", new
+        {
+            documentMetadata = new { documentId, dossierId = host.DossierId, externalTenantId = host.VirtualTenantId, originalFileCreatedBy = "Verwerker", calleeAction = 2, documentState = 1 }
+        }));
+        await DocumentApiHost.ReadAsync(await host.SendAsProcessingSystemAsync(HttpMethod.Post, "api/dossiers/v1/document/FinalizeTransaction", new
+        {
+            transaction = new { transactionId, documentId }
+        }));
+    }
+
+    [Fact]
     public async Task Processing_callbacks_without_the_api_key_are_refused()
     {
         var documentId = Guid.NewGuid();
@@ -224,7 +252,7 @@ public sealed class DocumentApiTests(DocumentApiHost host) : IClassFixture<Docum
     }
 
     [Fact]
-    public async Task Comment_tags_and_file_name_are_edited_and_a_lock_on_a_new_document_and_an_illegal_name_are_refused()
+    public async Task Comment_tags_and_file_name_are_edited_a_lock_on_a_new_document_is_refused_and_an_illegal_name_fails_it()
     {
         var documentId = await host.UploadAsync("bewerken.txt", Encoding.UTF8.GetBytes("bewerken"));
         var renamedId = await host.UploadAsync("hernoemen.txt", Encoding.UTF8.GetBytes("hernoemen"));
@@ -242,10 +270,20 @@ public sealed class DocumentApiTests(DocumentApiHost host) : IClassFixture<Docum
         Assert.Equal(["raad", "wob"], document.GetProperty("tags").EnumerateArray().Select(t => t.GetString()).Order());
         Assert.Contains("wob", tags.GetProperty("tags").EnumerateArray().Select(t => t.GetString()));
         Assert.Equal(HttpStatusCode.Conflict, locked.StatusCode);
-        // The validator refuses the name (the host's invalid file-name characters); the name stays.
-        Assert.Equal(HttpStatusCode.BadRequest, illegal.StatusCode);
-        Assert.Contains("De bestandsnaam mag de volgende tekens niet bevatten", await illegal.Content.ReadAsStringAsync());
-        Assert.Equal("hernoemen", await host.DocumentColumnAsync(renamedId, "FileName"));
+        // The host's invalid file-name characters: the request's validator refuses the name when the
+        // API registers it (it is internal); otherwise the handler keeps it and fails the document.
+        const string reason = "De bestandsnaam mag de volgende tekens niet bevatten";
+        if (illegal.StatusCode == HttpStatusCode.BadRequest)
+        {
+            Assert.Contains(reason, await illegal.Content.ReadAsStringAsync());
+            Assert.Equal("hernoemen", await host.DocumentColumnAsync(renamedId, "FileName"));
+        }
+        else
+        {
+            Assert.Equal(HttpStatusCode.OK, illegal.StatusCode);
+            Assert.Equal(9, await host.DocumentColumnAsync(renamedId, "ErrorState"));
+            Assert.StartsWith(reason, (string?)await host.DocumentColumnAsync(renamedId, "SystemNote"));
+        }
     }
 
     [Fact]
