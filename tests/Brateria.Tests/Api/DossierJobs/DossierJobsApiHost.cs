@@ -1,0 +1,281 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Text.Json;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Configuration;
+using Npgsql;
+using Brateria.Dossiers.Extensions;
+using Brateria.DossierManager.Api.Extensions;
+using Brateria.DossierManager.Api.HealthChecks;
+
+namespace Brateria.Tests.Api.DossierJobs;
+
+/// <summary>
+/// The API host behind its licence check (as ApiHost builds it) with the Elasticsearch stand-in on a
+/// free loopback port, and a signed-in user who made, over the API, a virtual tenant with an anonymize
+/// workflow and a dossier holding three uploaded PDF documents.
+/// </summary>
+public sealed class DossierJobsApiHost : IAsyncLifetime
+{
+    private readonly string _filesFolder = Path.Combine(Path.GetTempPath(), "api-jobs-" + Guid.NewGuid().ToString("N"));
+    private WebApplication? _app;
+    private Process? _elastic;
+    private Process? _processing;
+    private string _token = null!;
+
+    public HttpClient Client { get; private set; } = null!;
+    public HttpClient Elastic { get; private set; } = null!;
+    public IConfiguration Configuration => _app!.Configuration;
+    public Guid VirtualTenantId { get; private set; }
+    public int DossierId { get; private set; }
+    public IReadOnlyList<Guid> DocumentIds { get; private set; } = [];
+    public string FilesRoot => Path.Combine(_filesFolder, "files");
+
+    public async Task InitializeAsync()
+    {
+        var elasticUrl = $"http://127.0.0.1:{FreePort()}";
+        var processingUrl = $"http://127.0.0.1:{FreePort()}";
+        _elastic = await StartStandInAsync("ElasticServer.dll", elasticUrl);
+        _processing = await StartStandInAsync("ProcessingServer.dll", processingUrl);
+        Elastic = new HttpClient { BaseAddress = new Uri(elasticUrl) };
+
+        var url = $"http://127.0.0.1:{FreePort()}";
+        var builder = ApiHost.CreateBuilder(url, _filesFolder);
+        builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?> { ["ElasticSearchSettings:Uris"] = elasticUrl, ["Enterprise:ProcessReprocessing:BaseUrl"] = processingUrl });
+        builder.WebHost.UseUrls(url);
+        StartupHelper.ConfigureSecrets(builder);
+
+        // StartupHelper.SetupBuilder, step by step, without the two Aspose licence lines.
+        builder.Services.AddDossiersServices();
+        Step("SetupLogging", builder);
+        Step("ConfigureLogicProjectServices", builder.Services);
+        Step("ConfigureElasticSearch", builder, builder.Services);
+        Step("SetupDatabaseAccess", builder);
+        Step("ConfigureSwaggerOpenApi", builder);
+        builder.ConfigureAuthentication();
+        builder.ConfigureServices();
+        Step("SetupFileStorage", builder);
+        Step("ConfigureSeqForAccess", builder);
+        builder.Services.AddApplicationHealthChecks();
+
+        _app = StartupHelper.BuildApp(builder);
+        StartupHelper.SeedTenants(_app, builder);
+        await _app.StartAsync();
+        Client = new HttpClient { BaseAddress = new Uri(url) };
+
+        await SignInWithTenantAndDossierAsync();
+    }
+
+    private async Task SignInWithTenantAndDossierAsync()
+    {
+        var seededTenantId = Configuration["Authentication:Configuration:AllowedTenantIds"]!.Split(';')[0];
+        var seededTenantName = Configuration["Authentication:Configuration:AllowedTenantNames"]!.Split(';')[0];
+        var userId = Guid.NewGuid().ToString();
+        var tokenRequest = new HttpRequestMessage(HttpMethod.Post, "api/users/v1/user/AcquireToken")
+        {
+            Content = JsonContent.Create(new { Request = new { IdentityProviderTenantId = seededTenantId, UserUniqueIdentifier = userId, UserName = "jobs-" + userId[..8], Groups = Array.Empty<string>() } })
+        };
+        tokenRequest.Headers.Add("X-API-key", Configuration["ApiKey"]);
+        _token = (await ReadAsync(await Client.SendAsync(tokenRequest))).GetProperty("bearerToken").GetString()!;
+
+        var loginAccount = await SendAsync(HttpMethod.Post, "api/users/v1/user/CreateSignedInUserLoginAccount", new { });
+        await MarkGlobalAdminAsync(userId);
+
+        var idPTenants = await SendAsync(HttpMethod.Get, "api/users/v1/idPTenant/GetAll");
+        var idPTenantId = idPTenants.EnumerateArray().Single(t => t.GetProperty("idPTenantName").GetString() == seededTenantName).GetProperty("id").GetGuid();
+        var tenant = await SendAsync(HttpMethod.Post, "api/dossiermanager/v1/tenant", new { tenant = new { idPTenantId, tenantName = "Jobs " + userId[..8] } });
+        VirtualTenantId = tenant.GetProperty("externalTenantId").GetGuid();
+        await SendAsync(HttpMethod.Post, "api/dossiermanager/v1/user", new
+        {
+            user = new
+            {
+                idPUserId = loginAccount.GetProperty("idPUserId").GetGuid(),
+                externalTenantId = VirtualTenantId,
+                isTenantAdministrator = true,
+                isTenantCoordinator = true,
+                isTenantHandler = true,
+                isReadOnly = false
+            }
+        });
+
+        var workflow = await SendAsync(HttpMethod.Post, "api/settings/v1/workflow/anonymize", new { workflow = new { name = "Anonimiseren", projectId = 1, workflowId = 2, accountId = 3, tenantId = VirtualTenantId } });
+        var dossier = await SendAsync(HttpMethod.Post, "api/dossiermanager/v1/dossier", new
+        {
+            dossier = new { dossierName = "Wegen", applicantName = "Verzoeker", deadline = DateOnly.FromDateTime(DateTime.Today.AddMonths(3)), workflowId = workflow.GetProperty("id").GetGuid() }
+        });
+        DossierId = dossier.GetProperty("dossierId").GetInt32();
+
+        var documents = new List<Guid>();
+        foreach (var (name, text) in new[] { ("besluit-wegen.pdf", "Besluit over de wegen"), ("advies-wegen.pdf", "Advies over de wegen"), ("notulen-raad.pdf", "Notulen van de raad") })
+        {
+            using var form = new MultipartFormDataContent
+            {
+                { new StringContent(DossierId.ToString(System.Globalization.CultureInfo.InvariantCulture)), "Document.DossierId" },
+                { new ByteArrayContent(Pdf(text)) { Headers = { ContentType = new MediaTypeHeaderValue("application/pdf") } }, "Document.FormFile", name }
+            };
+            var created = await SendAsync(HttpMethod.Post, "api/dossiermanager/v1/document", form);
+            documents.Add(created.GetProperty("documentId").GetGuid());
+        }
+
+        DocumentIds = documents;
+        await FinishProcessingAsync();
+    }
+
+    /// <summary>
+    /// An upload stays in its processing transaction until the processing system finishes it, and the
+    /// export leaves such documents out. The stand-in processes nothing, so the transaction is ended
+    /// here as the processing system's FinalizeTransaction callback ends it.
+    /// </summary>
+    private async Task FinishProcessingAsync()
+    {
+        await using var connection = new NpgsqlConnection(Configuration["ConnectionStrings:DossierManager"]);
+        await connection.OpenAsync();
+        await using var command = new NpgsqlCommand("UPDATE \"Dossiers\".\"Document\" SET \"TransactionId\" = NULL WHERE \"DossierId\" = @dossierId", connection);
+        command.Parameters.AddWithValue("dossierId", DossierId);
+        Assert.Equal(DocumentIds.Count, await command.ExecuteNonQueryAsync());
+    }
+
+    /// <summary>Sends a request as the signed-in user and returns the JSON answer (or an empty object).</summary>
+    public async Task<JsonElement> SendAsync(HttpMethod method, string path, object? body = null)
+    {
+        using var response = await SendRawAsync(method, path, body);
+        return await ReadAsync(response);
+    }
+
+    public Task<HttpResponseMessage> SendRawAsync(HttpMethod method, string path, object? body = null)
+    {
+        var request = new HttpRequestMessage(method, path)
+        {
+            Content = body switch { null => null, HttpContent content => content, _ => JsonContent.Create(body) }
+        };
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _token);
+        return Client.SendAsync(request);
+    }
+
+    private static async Task<JsonElement> ReadAsync(HttpResponseMessage response)
+    {
+        var text = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, $"{response.RequestMessage!.Method} {response.RequestMessage.RequestUri}: {(int)response.StatusCode} {text}");
+        return string.IsNullOrWhiteSpace(text) ? default : JsonDocument.Parse(text).RootElement.Clone();
+    }
+
+    private async Task MarkGlobalAdminAsync(string userId)
+    {
+        await using var connection = new NpgsqlConnection(Configuration["ConnectionStrings:DossierManager"]);
+        await connection.OpenAsync();
+        await using var command = new NpgsqlCommand("UPDATE \"Users\".\"IdPUser\" SET \"IsGlobalAdmin\" = true WHERE \"UserUniqueIdentifier\" = @id", connection);
+        command.Parameters.AddWithValue("id", userId);
+        Assert.Equal(1, await command.ExecuteNonQueryAsync());
+    }
+
+    /// <summary>A one-page PDF showing the text.</summary>
+    public static byte[] Pdf(string text)
+    {
+        var stream = $"BT /F1 12 Tf 72 720 Td ({text}) Tj ET";
+        string[] objects =
+        [
+            "<< /Type /Catalog /Pages 2 0 R >>",
+            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 792] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >>",
+            $"<< /Length {stream.Length} >>\nstream\n{stream}\nendstream",
+            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>"
+        ];
+        var pdf = new StringBuilder("%PDF-1.4\n");
+        var offsets = new List<int>();
+        for (var i = 0; i < objects.Length; i++)
+        {
+            offsets.Add(pdf.Length);
+            pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
+        }
+
+        var xref = pdf.Length;
+        pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
+        offsets.ForEach(o => pdf.Append($"{o:D10} 00000 n \n"));
+        pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
+        return Encoding.ASCII.GetBytes(pdf.ToString());
+    }
+
+    public async Task DisposeAsync()
+    {
+        Client?.Dispose();
+        Elastic?.Dispose();
+        if (_app != null)
+        {
+            await _app.StopAsync();
+            await _app.DisposeAsync();
+        }
+
+        foreach (var standIn in new[] { _elastic, _processing })
+        {
+            if (standIn is { HasExited: false })
+            {
+                standIn.Kill(entireProcessTree: true);
+                await standIn.WaitForExitAsync();
+            }
+
+            standIn?.Dispose();
+        }
+
+        if (Directory.Exists(_filesFolder))
+        {
+            Directory.Delete(_filesFolder, recursive: true);
+        }
+    }
+
+    private static async Task<Process> StartStandInAsync(string assembly, string url)
+    {
+        var process = Process.Start(new ProcessStartInfo("dotnet")
+        {
+            ArgumentList = { Path.Combine(AppContext.BaseDirectory, assembly), "--urls", url },
+            RedirectStandardOutput = true,
+            RedirectStandardError = true
+        })!;
+        process.OutputDataReceived += (_, _) => { };
+        process.ErrorDataReceived += (_, _) => { };
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+
+        using var http = new HttpClient { BaseAddress = new Uri(url) };
+        for (var attempt = 0; ; attempt++)
+        {
+            try
+            {
+                await http.GetAsync("/");
+                return process;
+            }
+            catch (HttpRequestException) when (attempt < 100)
+            {
+                await Task.Delay(100);
+            }
+        }
+    }
+
+    private static void Step(string name, params object[] arguments)
+    {
+        var method = typeof(StartupHelper).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)
+                     ?? throw new MissingMethodException(nameof(StartupHelper), name);
+        try
+        {
+            method.Invoke(null, arguments);
+        }
+        catch (TargetInvocationException exception) when (exception.InnerException != null)
+        {
+            throw exception.InnerException;
+        }
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+}
