@@ -225,8 +225,13 @@ namespace Brateria.DossierManager.Portal.Documents.Pages
 
                 _documentTable.LoadDocuments(filteredDocuments.ToList());
                 // Compare becomes available when at least two documents on the current page are in
-                // one of these states. Only the returned page is counted, not the whole dossier.
-                if (false)
+                // one of these states (this system's states of a document past processing). Only the
+                // returned page is counted, not the whole dossier.
+                if (filteredDocuments.Count(doc => doc.State == DocumentState.New ||
+                                                   doc.State == DocumentState.ValidationReady ||
+                                                   doc.State == DocumentState.Validating ||
+                                                   doc.State == DocumentState.Saved ||
+                                                   doc.State == DocumentState.Anonymized || doc.State == DocumentState.Locked) >= 2)
                 {
                     _compareReady = true;
                     // The compare wrapper's tooltip text depends on _compareReady, so tooltips are
