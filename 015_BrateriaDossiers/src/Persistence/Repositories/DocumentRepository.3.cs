@@ -103,8 +103,8 @@ internal sealed partial class DocumentRepository : IDocumentRepository
         // integer DocumentId rather than its Guid.
         var childrenCount = await _dossierDbContext.Documents.Where(d => d.DossierId == dossierId).Where(d => d.ParentDocument.DocumentId == parentDocumentId).CountAsync();
 
-        // No children gives 1; otherwise the result is the count minus one, so 3 children give 2.
-        return childrenCount == 0 ? 1 : childrenCount - 1;
+        // The new child is not stored yet, so it comes after the existing ones: none gives 1, 3 give 4.
+        return childrenCount + 1;
     }
 
     public async Task<string[]> GetUsedDocumentTagsByDossierIdAsync(int dossierId)

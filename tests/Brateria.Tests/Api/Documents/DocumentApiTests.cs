@@ -181,6 +181,41 @@ public sealed class DocumentApiTests(DocumentApiHost host) : IClassFixture<Docum
     }
 
     [Fact]
+    public async Task The_attachments_of_a_document_follow_it_in_the_order_they_arrive()
+    {
+        var letterId = await host.UploadAsync("brief-met-bijlagen.pdf", Pdf("Brief met bijlagen"));
+        var transactionId = (Guid)(await host.DocumentColumnAsync(letterId, "TransactionId"))!;
+        var parentPath = (string)(await host.DocumentColumnAsync(letterId, "HierarchyString"))!;
+
+        var attachments = new List<Guid>();
+        foreach (var name in new[] { "bijlage-1.txt", "bijlage-2.txt", "bijlage-3.txt" })
+        {
+            var child = await DocumentApiHost.ReadAsync(await host.SendAsProcessingSystemAsync(HttpMethod.Post, "api/dossiermanager/v1/document/Child", new MultipartFormDataContent
+            {
+                { new StringContent(host.DossierId.ToString(CultureInfo.InvariantCulture)), "Document.DossierId" },
+                { new StringContent(letterId.ToString()), "Document.ParentId" },
+                { new StringContent(host.VirtualTenantId.ToString()), "Document.VirtualTenantId" },
+                { new StringContent(transactionId.ToString()), "Document.TransactionId" },
+                { new StringContent("1"), "Document.Source" },
+                { new StringContent("Verwerker"), "Document.OriginalFileCreatedBy" },
+                { new ByteArrayContent(Encoding.UTF8.GetBytes(name)), "Document.FormFile", name }
+            }));
+            attachments.Add(child.GetProperty("id").GetGuid());
+        }
+
+        var paths = new List<string?>();
+        foreach (var id in attachments)
+        {
+            paths.Add((string?)await host.DocumentColumnAsync(id, "HierarchyString"));
+        }
+
+        Assert.Equal([parentPath + ".1", parentPath + ".2", parentPath + ".3"], paths);
+    }
+
+    private static byte[] Pdf(string text) => Encoding.ASCII.GetBytes(
+        $"%PDF-1.4\n1 0 obj<</Type/Catalog/Pages 2 0 R>>endobj\n2 0 obj<</Type/Pages/Kids[]/Count 0>>endobj\n% {text}\ntrailer<</Root 1 0 R>>\n%%EOF\n");
+
+    [Fact]
     public async Task Processing_callbacks_without_the_api_key_are_refused()
     {
         var documentId = Guid.NewGuid();
