@@ -156,8 +156,8 @@ public static class ServiceCollectionExtensions
         });
 
         // Validators are scoped, so they can take scoped dependencies such as per-request
-        // services.
-        services.AddValidatorsFromAssembly(assembly, ServiceLifetime.Scoped);
+        // services. Most are declared internal beside their handlers, so those are taken too.
+        services.AddValidatorsFromAssembly(assembly, ServiceLifetime.Scoped, includeInternalTypes: true);
 
         AddClassesWithLifetimeAttribute(services, assembly);
     }

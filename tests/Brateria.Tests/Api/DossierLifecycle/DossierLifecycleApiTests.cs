@@ -18,17 +18,24 @@ namespace Brateria.Tests.Api.DossierLifecycle;
 public sealed class DossierLifecycleApiTests(DossierLifecycleApiHost host) : IClassFixture<DossierLifecycleApiHost>
 {
     [Fact]
-    public async Task A_dossier_is_made_listed_and_edited_and_an_empty_name_is_refused()
+    public async Task A_dossier_is_made_listed_and_edited_and_an_empty_name_or_a_past_deadline_is_refused()
     {
         var admin = host.Administrator;
         var refusedName = await host.SendRawAsync(admin, HttpMethod.Post, "api/dossiermanager/v1/dossier", Create("", DateTime.Today.AddMonths(1)));
         Assert.Equal(HttpStatusCode.BadRequest, refusedName.StatusCode);
+        var refusedDeadline = await host.SendRawAsync(admin, HttpMethod.Post, "api/dossiers/v1/dossier", new
+        {
+            dossier = new { dossierName = "Verleden", applicantName = "Verzoeker", deadline = DateOnly.FromDateTime(DateTime.Today.AddDays(-1)), externalWorkflowId = 2, projectId = 1, accountId = 3 }
+        });
+        Assert.Equal(HttpStatusCode.BadRequest, refusedDeadline.StatusCode);
 
         var dossierId = await CreateAsync("Wegen " + Guid.NewGuid().ToString("N")[..6]);
         await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/Name", new { dossier = new { dossierId, dossierName = "Bruggen" } });
         await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/ApplicantName", new { dossier = new { dossierId, applicantName = "Klaas" } });
         var deadline = DateOnly.FromDateTime(DateTime.Today.AddMonths(5));
         await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/Deadline", new { dossier = new { dossierId, deadline } });
+        var pastDeadline = await host.SendRawAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/Deadline", new { dossier = new { dossierId, deadline = DateOnly.FromDateTime(DateTime.Today.AddDays(-3)) } });
+        Assert.Equal(HttpStatusCode.BadRequest, pastDeadline.StatusCode);
 
         var dossier = await host.SendAsync(admin, HttpMethod.Get, $"api/dossiers/v1/dossier/GetById?dossierId={dossierId}");
         Assert.Contains("\"Bruggen\"", dossier.ToString());
