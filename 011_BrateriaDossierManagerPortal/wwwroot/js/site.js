@@ -153,6 +153,22 @@
         window.open(url, "_blank", "noopener");
     };
 
+    // Menus of the markup's data-bs-toggle="dropdown" buttons: a toggle opens or closes its menu,
+    // any other click closes the open ones.
+    document.addEventListener("click", function (event) {
+        const toggle = event.target.closest ? event.target.closest('[data-bs-toggle="dropdown"]') : null;
+        const menu = toggle ? toggle.parentElement.querySelector(":scope > .dropdown-menu") : null;
+        document.querySelectorAll(".dropdown-menu.show").forEach(function (open) {
+            if (open !== menu) {
+                open.classList.remove("show");
+            }
+        });
+        if (menu) {
+            menu.classList.toggle("show");
+            toggle.setAttribute("aria-expanded", menu.classList.contains("show") ? "true" : "false");
+        }
+    });
+
     // While a dropdown in the document table is open the table pauses its refresh.
     window.setupDropdownListeners = function (dotNetRef) {
         document.querySelectorAll(".dropdown, .k-dropdownbutton, details.dropdown").forEach(function (dropdown) {
