@@ -129,16 +129,34 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
 
     /// <summary>
     /// An upload stays in its processing transaction until the processing system finishes it, and the
-    /// export leaves such documents out. The stand-in processes nothing, so the transaction is ended
-    /// here as the processing system's FinalizeTransaction callback ends it.
+    /// export leaves such documents out. The stand-in processes nothing, so its end of the unpack is
+    /// sent here with the API key: the upload's metadata, then the transaction's finalization.
     /// </summary>
     private async Task FinishProcessingAsync()
     {
         await using var connection = new NpgsqlConnection(Configuration["ConnectionStrings:DossierManager"]);
         await connection.OpenAsync();
-        await using var command = new NpgsqlCommand("UPDATE \"Dossiers\".\"Document\" SET \"TransactionId\" = NULL WHERE \"DossierId\" = @dossierId", connection);
-        command.Parameters.AddWithValue("dossierId", DossierId);
-        Assert.Equal(DocumentIds.Count, await command.ExecuteNonQueryAsync());
+        foreach (var documentId in DocumentIds)
+        {
+            await using var command = new NpgsqlCommand("SELECT \"TransactionId\" FROM \"Dossiers\".\"Document\" WHERE \"Id\" = @documentId", connection);
+            command.Parameters.AddWithValue("documentId", documentId);
+            var transactionId = (Guid)(await command.ExecuteScalarAsync())!;
+            await ReadAsync(await SendAsProcessingSystemAsync(HttpMethod.Patch, "api/dossiers/v1/document/Metadata", new
+            {
+                documentMetadata = new { documentId, dossierId = DossierId, externalTenantId = VirtualTenantId, originalFileCreatedBy = "Verwerker", calleeAction = 2, documentState = 1 }
+            }));
+            await ReadAsync(await SendAsProcessingSystemAsync(HttpMethod.Post, "api/dossiers/v1/document/FinalizeTransaction", new
+            {
+                transaction = new { transactionId, documentId }
+            }));
+        }
+    }
+
+    private Task<HttpResponseMessage> SendAsProcessingSystemAsync(HttpMethod method, string path, object body)
+    {
+        var request = new HttpRequestMessage(method, path) { Content = JsonContent.Create(body) };
+        request.Headers.Add("X-API-key", Configuration["ApiKey"]);
+        return Client.SendAsync(request);
     }
 
     /// <summary>Sends a request as the signed-in user and returns the JSON answer (or an empty object).</summary>
