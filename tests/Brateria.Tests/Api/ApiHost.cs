@@ -104,7 +104,7 @@ public sealed class ApiHost : IAsyncLifetime
         return builder;
     }
 
-    private static void Step(string name, params object[] arguments)
+    internal static void Step(string name, params object[] arguments)
     {
         var method = typeof(StartupHelper).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)
                      ?? throw new MissingMethodException(nameof(StartupHelper), name);
@@ -132,7 +132,7 @@ public sealed class ApiHost : IAsyncLifetime
         throw new DirectoryNotFoundException("010_BrateriaDossierManagerApi not found above the test output.");
     }
 
-    private static int FreePort()
+    internal static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

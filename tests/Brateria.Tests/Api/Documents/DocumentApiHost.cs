@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Reflection;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -41,7 +40,7 @@ public sealed class DocumentApiHost : IAsyncLifetime
         _processing = ProcessingServerApp.Build(["--urls", "http://127.0.0.1:0"]);
         await _processing.StartAsync();
 
-        var url = $"http://127.0.0.1:{FreePort()}";
+        var url = $"http://127.0.0.1:{ApiHost.FreePort()}";
         var builder = ApiHost.CreateBuilder(url, _filesFolder);
         builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?> { ["Enterprise:ProcessReprocessing:BaseUrl"] = _processing.Urls.First() });
         builder.WebHost.UseUrls(url);
@@ -49,15 +48,15 @@ public sealed class DocumentApiHost : IAsyncLifetime
 
         // StartupHelper.SetupBuilder, step by step, without the two Aspose licence lines.
         builder.Services.AddDossiersServices();
-        Step("SetupLogging", builder);
-        Step("ConfigureLogicProjectServices", builder.Services);
-        Step("ConfigureElasticSearch", builder, builder.Services);
-        Step("SetupDatabaseAccess", builder);
-        Step("ConfigureSwaggerOpenApi", builder);
+        ApiHost.Step("SetupLogging", builder);
+        ApiHost.Step("ConfigureLogicProjectServices", builder.Services);
+        ApiHost.Step("ConfigureElasticSearch", builder, builder.Services);
+        ApiHost.Step("SetupDatabaseAccess", builder);
+        ApiHost.Step("ConfigureSwaggerOpenApi", builder);
         builder.ConfigureAuthentication();
         builder.ConfigureServices();
-        Step("SetupFileStorage", builder);
-        Step("ConfigureSeqForAccess", builder);
+        ApiHost.Step("SetupFileStorage", builder);
+        ApiHost.Step("ConfigureSeqForAccess", builder);
         builder.Services.AddApplicationHealthChecks();
 
         _app = StartupHelper.BuildApp(builder);
@@ -207,28 +206,5 @@ public sealed class DocumentApiHost : IAsyncLifetime
         {
             Directory.Delete(_filesFolder, recursive: true);
         }
-    }
-
-    private static void Step(string name, params object[] arguments)
-    {
-        var method = typeof(StartupHelper).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)
-                     ?? throw new MissingMethodException(nameof(StartupHelper), name);
-        try
-        {
-            method.Invoke(null, arguments);
-        }
-        catch (TargetInvocationException exception) when (exception.InnerException != null)
-        {
-            throw exception.InnerException;
-        }
-    }
-
-    private static int FreePort()
-    {
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 }

@@ -1,9 +1,6 @@
 using System.Diagnostics;
-using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
@@ -39,13 +36,13 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var elasticUrl = $"http://127.0.0.1:{FreePort()}";
-        var processingUrl = $"http://127.0.0.1:{FreePort()}";
+        var elasticUrl = $"http://127.0.0.1:{ApiHost.FreePort()}";
+        var processingUrl = $"http://127.0.0.1:{ApiHost.FreePort()}";
         _elastic = await StartStandInAsync("ElasticServer.dll", elasticUrl);
         _processing = await StartStandInAsync("ProcessingServer.dll", processingUrl);
         Elastic = new HttpClient { BaseAddress = new Uri(elasticUrl) };
 
-        var url = $"http://127.0.0.1:{FreePort()}";
+        var url = $"http://127.0.0.1:{ApiHost.FreePort()}";
         var builder = ApiHost.CreateBuilder(url, _filesFolder);
         builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?> { ["ElasticSearchSettings:Uris"] = elasticUrl, ["Enterprise:ProcessReprocessing:BaseUrl"] = processingUrl });
         builder.WebHost.UseUrls(url);
@@ -53,15 +50,15 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
 
         // StartupHelper.SetupBuilder, step by step, without the two Aspose licence lines.
         builder.Services.AddDossiersServices();
-        Step("SetupLogging", builder);
-        Step("ConfigureLogicProjectServices", builder.Services);
-        Step("ConfigureElasticSearch", builder, builder.Services);
-        Step("SetupDatabaseAccess", builder);
-        Step("ConfigureSwaggerOpenApi", builder);
+        ApiHost.Step("SetupLogging", builder);
+        ApiHost.Step("ConfigureLogicProjectServices", builder.Services);
+        ApiHost.Step("ConfigureElasticSearch", builder, builder.Services);
+        ApiHost.Step("SetupDatabaseAccess", builder);
+        ApiHost.Step("ConfigureSwaggerOpenApi", builder);
         builder.ConfigureAuthentication();
         builder.ConfigureServices();
-        Step("SetupFileStorage", builder);
-        Step("ConfigureSeqForAccess", builder);
+        ApiHost.Step("SetupFileStorage", builder);
+        ApiHost.Step("ConfigureSeqForAccess", builder);
         builder.Services.AddApplicationHealthChecks();
 
         _app = StartupHelper.BuildApp(builder);
@@ -272,28 +269,5 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
                 await Task.Delay(100);
             }
         }
-    }
-
-    private static void Step(string name, params object[] arguments)
-    {
-        var method = typeof(StartupHelper).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)
-                     ?? throw new MissingMethodException(nameof(StartupHelper), name);
-        try
-        {
-            method.Invoke(null, arguments);
-        }
-        catch (TargetInvocationException exception) when (exception.InnerException != null)
-        {
-            throw exception.InnerException;
-        }
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 }

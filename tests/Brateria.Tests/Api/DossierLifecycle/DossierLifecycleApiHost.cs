@@ -1,9 +1,6 @@
 using System.Diagnostics;
-using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -40,8 +37,8 @@ public sealed class DossierLifecycleApiHost : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var seqUrl = $"http://127.0.0.1:{FreePort()}";
-        var url = $"http://127.0.0.1:{FreePort()}";
+        var seqUrl = $"http://127.0.0.1:{ApiHost.FreePort()}";
+        var url = $"http://127.0.0.1:{ApiHost.FreePort()}";
         var builder = ApiHost.CreateBuilder(url, _filesFolder);
         _seq = await StartStandInAsync("SeqServer.dll", seqUrl, builder.Configuration["SeqSettings:ApiKeyToken"]!);
         builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
@@ -54,15 +51,15 @@ public sealed class DossierLifecycleApiHost : IAsyncLifetime
 
         // StartupHelper.SetupBuilder, step by step, without the two Aspose licence lines.
         builder.Services.AddDossiersServices();
-        Step("SetupLogging", builder);
-        Step("ConfigureLogicProjectServices", builder.Services);
-        Step("ConfigureElasticSearch", builder, builder.Services);
-        Step("SetupDatabaseAccess", builder);
-        Step("ConfigureSwaggerOpenApi", builder);
+        ApiHost.Step("SetupLogging", builder);
+        ApiHost.Step("ConfigureLogicProjectServices", builder.Services);
+        ApiHost.Step("ConfigureElasticSearch", builder, builder.Services);
+        ApiHost.Step("SetupDatabaseAccess", builder);
+        ApiHost.Step("ConfigureSwaggerOpenApi", builder);
         builder.ConfigureAuthentication();
         builder.ConfigureServices();
-        Step("SetupFileStorage", builder);
-        Step("ConfigureSeqForAccess", builder);
+        ApiHost.Step("SetupFileStorage", builder);
+        ApiHost.Step("ConfigureSeqForAccess", builder);
         builder.Services.AddApplicationHealthChecks();
 
         _app = StartupHelper.BuildApp(builder);
@@ -216,28 +213,5 @@ public sealed class DossierLifecycleApiHost : IAsyncLifetime
                 await Task.Delay(100);
             }
         }
-    }
-
-    private static void Step(string name, params object[] arguments)
-    {
-        var method = typeof(StartupHelper).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)
-                     ?? throw new MissingMethodException(nameof(StartupHelper), name);
-        try
-        {
-            method.Invoke(null, arguments);
-        }
-        catch (TargetInvocationException exception) when (exception.InnerException != null)
-        {
-            throw exception.InnerException;
-        }
-    }
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 }
