@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -36,24 +37,7 @@ public sealed class ApiHost : IAsyncLifetime
         var builder = CreateBuilder(url, _filesFolder);
         builder.WebHost.UseUrls(url);
 
-        StartupHelper.ConfigureSecrets(builder);
-
-        // StartupHelper.SetupBuilder, step by step, without the two Aspose licence lines.
-        builder.Services.AddDossiersServices();
-        Step("SetupLogging", builder);
-        Step("ConfigureLogicProjectServices", builder.Services);
-        Step("ConfigureElasticSearch", builder, builder.Services);
-        Step("SetupDatabaseAccess", builder);
-        Step("ConfigureSwaggerOpenApi", builder);
-        builder.ConfigureAuthentication();
-        builder.ConfigureServices();
-        Step("SetupFileStorage", builder);
-        Step("ConfigureSeqForAccess", builder);
-        builder.Services.AddApplicationHealthChecks();
-
-        _app = StartupHelper.BuildApp(builder);
-        StartupHelper.SeedTenants(_app, builder);
-        await _app.StartAsync();
+        _app = await StartAsync(builder);
 
         Client = new HttpClient { BaseAddress = new Uri(url) };
     }
@@ -71,6 +55,32 @@ public sealed class ApiHost : IAsyncLifetime
         {
             Directory.Delete(_filesFolder, recursive: true);
         }
+    }
+
+    /// <summary>
+    /// StartupHelper.SetupBuilder, step by step, without the two Aspose licence lines (which always
+    /// refuse), then StartupHelper.BuildApp and SeedTenants; the started application.
+    /// </summary>
+    internal static async Task<WebApplication> StartAsync(WebApplicationBuilder builder)
+    {
+        StartupHelper.ConfigureSecrets(builder);
+
+        builder.Services.AddDossiersServices();
+        Step("SetupLogging", builder);
+        Step("ConfigureLogicProjectServices", builder.Services);
+        Step("ConfigureElasticSearch", builder, builder.Services);
+        Step("SetupDatabaseAccess", builder);
+        Step("ConfigureSwaggerOpenApi", builder);
+        builder.ConfigureAuthentication();
+        builder.ConfigureServices();
+        Step("SetupFileStorage", builder);
+        Step("ConfigureSeqForAccess", builder);
+        builder.Services.AddApplicationHealthChecks();
+
+        var app = StartupHelper.BuildApp(builder);
+        StartupHelper.SeedTenants(app, builder);
+        await app.StartAsync();
+        return app;
     }
 
     /// <summary>
@@ -130,6 +140,44 @@ public sealed class ApiHost : IAsyncLifetime
         }
 
         throw new DirectoryNotFoundException("010_BrateriaDossierManagerApi not found above the test output.");
+    }
+
+    /// <summary>
+    /// Starts a stand-in from the test output (its assembly beside the tests) on the given loopback
+    /// address, with further arguments, and waits until it answers.
+    /// </summary>
+    internal static async Task<Process> StartStandInAsync(string assembly, string url, params string[] arguments)
+    {
+        var start = new ProcessStartInfo("dotnet")
+        {
+            ArgumentList = { Path.Combine(AppContext.BaseDirectory, assembly), "--urls", url },
+            RedirectStandardOutput = true,
+            RedirectStandardError = true
+        };
+        foreach (var argument in arguments)
+        {
+            start.ArgumentList.Add(argument);
+        }
+
+        var process = Process.Start(start)!;
+        process.OutputDataReceived += (_, _) => { };
+        process.ErrorDataReceived += (_, _) => { };
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+
+        using var http = new HttpClient { BaseAddress = new Uri(url) };
+        for (var attempt = 0; ; attempt++)
+        {
+            try
+            {
+                await http.GetAsync("/");
+                return process;
+            }
+            catch (HttpRequestException) when (attempt < 100)
+            {
+                await Task.Delay(100);
+            }
+        }
     }
 
     internal static int FreePort()

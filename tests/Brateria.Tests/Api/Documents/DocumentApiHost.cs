@@ -7,9 +7,6 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
-using Brateria.Dossiers.Extensions;
-using Brateria.DossierManager.Api.Extensions;
-using Brateria.DossierManager.Api.HealthChecks;
 using Brateria.Stubs.ProcessingServer;
 
 namespace Brateria.Tests.Api.Documents;
@@ -44,24 +41,7 @@ public sealed class DocumentApiHost : IAsyncLifetime
         var builder = ApiHost.CreateBuilder(url, _filesFolder);
         builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?> { ["Enterprise:ProcessReprocessing:BaseUrl"] = _processing.Urls.First() });
         builder.WebHost.UseUrls(url);
-        StartupHelper.ConfigureSecrets(builder);
-
-        // StartupHelper.SetupBuilder, step by step, without the two Aspose licence lines.
-        builder.Services.AddDossiersServices();
-        ApiHost.Step("SetupLogging", builder);
-        ApiHost.Step("ConfigureLogicProjectServices", builder.Services);
-        ApiHost.Step("ConfigureElasticSearch", builder, builder.Services);
-        ApiHost.Step("SetupDatabaseAccess", builder);
-        ApiHost.Step("ConfigureSwaggerOpenApi", builder);
-        builder.ConfigureAuthentication();
-        builder.ConfigureServices();
-        ApiHost.Step("SetupFileStorage", builder);
-        ApiHost.Step("ConfigureSeqForAccess", builder);
-        builder.Services.AddApplicationHealthChecks();
-
-        _app = StartupHelper.BuildApp(builder);
-        StartupHelper.SeedTenants(_app, builder);
-        await _app.StartAsync();
+        _app = await ApiHost.StartAsync(builder);
         Client = new HttpClient { BaseAddress = new Uri(url) };
 
         await SignInWithTenantAndDossierAsync();

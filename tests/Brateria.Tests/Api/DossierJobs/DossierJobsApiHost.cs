@@ -7,9 +7,6 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using Npgsql;
-using Brateria.Dossiers.Extensions;
-using Brateria.DossierManager.Api.Extensions;
-using Brateria.DossierManager.Api.HealthChecks;
 
 namespace Brateria.Tests.Api.DossierJobs;
 
@@ -38,32 +35,15 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
     {
         var elasticUrl = $"http://127.0.0.1:{ApiHost.FreePort()}";
         var processingUrl = $"http://127.0.0.1:{ApiHost.FreePort()}";
-        _elastic = await StartStandInAsync("ElasticServer.dll", elasticUrl);
-        _processing = await StartStandInAsync("ProcessingServer.dll", processingUrl);
+        _elastic = await ApiHost.StartStandInAsync("ElasticServer.dll", elasticUrl);
+        _processing = await ApiHost.StartStandInAsync("ProcessingServer.dll", processingUrl);
         Elastic = new HttpClient { BaseAddress = new Uri(elasticUrl) };
 
         var url = $"http://127.0.0.1:{ApiHost.FreePort()}";
         var builder = ApiHost.CreateBuilder(url, _filesFolder);
         builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?> { ["ElasticSearchSettings:Uris"] = elasticUrl, ["Enterprise:ProcessReprocessing:BaseUrl"] = processingUrl });
         builder.WebHost.UseUrls(url);
-        StartupHelper.ConfigureSecrets(builder);
-
-        // StartupHelper.SetupBuilder, step by step, without the two Aspose licence lines.
-        builder.Services.AddDossiersServices();
-        ApiHost.Step("SetupLogging", builder);
-        ApiHost.Step("ConfigureLogicProjectServices", builder.Services);
-        ApiHost.Step("ConfigureElasticSearch", builder, builder.Services);
-        ApiHost.Step("SetupDatabaseAccess", builder);
-        ApiHost.Step("ConfigureSwaggerOpenApi", builder);
-        builder.ConfigureAuthentication();
-        builder.ConfigureServices();
-        ApiHost.Step("SetupFileStorage", builder);
-        ApiHost.Step("ConfigureSeqForAccess", builder);
-        builder.Services.AddApplicationHealthChecks();
-
-        _app = StartupHelper.BuildApp(builder);
-        StartupHelper.SeedTenants(_app, builder);
-        await _app.StartAsync();
+        _app = await ApiHost.StartAsync(builder);
         Client = new HttpClient { BaseAddress = new Uri(url) };
 
         await SignInWithTenantAndDossierAsync();
@@ -240,34 +220,6 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
         if (Directory.Exists(_filesFolder))
         {
             Directory.Delete(_filesFolder, recursive: true);
-        }
-    }
-
-    private static async Task<Process> StartStandInAsync(string assembly, string url)
-    {
-        var process = Process.Start(new ProcessStartInfo("dotnet")
-        {
-            ArgumentList = { Path.Combine(AppContext.BaseDirectory, assembly), "--urls", url },
-            RedirectStandardOutput = true,
-            RedirectStandardError = true
-        })!;
-        process.OutputDataReceived += (_, _) => { };
-        process.ErrorDataReceived += (_, _) => { };
-        process.BeginOutputReadLine();
-        process.BeginErrorReadLine();
-
-        using var http = new HttpClient { BaseAddress = new Uri(url) };
-        for (var attempt = 0; ; attempt++)
-        {
-            try
-            {
-                await http.GetAsync("/");
-                return process;
-            }
-            catch (HttpRequestException) when (attempt < 100)
-            {
-                await Task.Delay(100);
-            }
         }
     }
 }

@@ -6,9 +6,6 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using Npgsql;
-using Brateria.Dossiers.Extensions;
-using Brateria.DossierManager.Api.Extensions;
-using Brateria.DossierManager.Api.HealthChecks;
 
 namespace Brateria.Tests.Api.DossierLifecycle;
 
@@ -40,31 +37,14 @@ public sealed class DossierLifecycleApiHost : IAsyncLifetime
         var seqUrl = $"http://127.0.0.1:{ApiHost.FreePort()}";
         var url = $"http://127.0.0.1:{ApiHost.FreePort()}";
         var builder = ApiHost.CreateBuilder(url, _filesFolder);
-        _seq = await StartStandInAsync("SeqServer.dll", seqUrl, builder.Configuration["SeqSettings:ApiKeyToken"]!);
+        _seq = await ApiHost.StartStandInAsync("SeqServer.dll", seqUrl, "--ApiKey", builder.Configuration["SeqSettings:ApiKeyToken"]!);
         builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["SeqSettings:Uri"] = seqUrl,
             ["Serilog:WriteTo:1:Args:serverUrl"] = seqUrl
         });
         builder.WebHost.UseUrls(url);
-        StartupHelper.ConfigureSecrets(builder);
-
-        // StartupHelper.SetupBuilder, step by step, without the two Aspose licence lines.
-        builder.Services.AddDossiersServices();
-        ApiHost.Step("SetupLogging", builder);
-        ApiHost.Step("ConfigureLogicProjectServices", builder.Services);
-        ApiHost.Step("ConfigureElasticSearch", builder, builder.Services);
-        ApiHost.Step("SetupDatabaseAccess", builder);
-        ApiHost.Step("ConfigureSwaggerOpenApi", builder);
-        builder.ConfigureAuthentication();
-        builder.ConfigureServices();
-        ApiHost.Step("SetupFileStorage", builder);
-        ApiHost.Step("ConfigureSeqForAccess", builder);
-        builder.Services.AddApplicationHealthChecks();
-
-        _app = StartupHelper.BuildApp(builder);
-        StartupHelper.SeedTenants(_app, builder);
-        await _app.StartAsync();
+        _app = await ApiHost.StartAsync(builder);
         Client = new HttpClient { BaseAddress = new Uri(url) };
 
         var (adminToken, adminName, adminIdPUser) = await SignInAsync("lifecycle-admin-");
@@ -184,34 +164,6 @@ public sealed class DossierLifecycleApiHost : IAsyncLifetime
         if (Directory.Exists(_filesFolder))
         {
             Directory.Delete(_filesFolder, recursive: true);
-        }
-    }
-
-    private static async Task<Process> StartStandInAsync(string assembly, string url, string apiKey)
-    {
-        var process = Process.Start(new ProcessStartInfo("dotnet")
-        {
-            ArgumentList = { Path.Combine(AppContext.BaseDirectory, assembly), "--urls", url, "--ApiKey", apiKey },
-            RedirectStandardOutput = true,
-            RedirectStandardError = true
-        })!;
-        process.OutputDataReceived += (_, _) => { };
-        process.ErrorDataReceived += (_, _) => { };
-        process.BeginOutputReadLine();
-        process.BeginErrorReadLine();
-
-        using var http = new HttpClient { BaseAddress = new Uri(url) };
-        for (var attempt = 0; ; attempt++)
-        {
-            try
-            {
-                await http.GetAsync("/");
-                return process;
-            }
-            catch (HttpRequestException) when (attempt < 100)
-            {
-                await Task.Delay(100);
-            }
         }
     }
 }
