@@ -34,6 +34,14 @@ namespace Brateria.AskReply.Application.V1.SearchQuery.Creators
 					ValueTask.FromResult(
 						TargetType.Call
 					),
+				SourceType.CreateSubset =>
+					ValueTask.FromResult(
+						TargetType.CreateSubset
+					),
+				SourceType.AddToSubset =>
+					ValueTask.FromResult(
+						TargetType.AddToSubset
+					),
 				_ =>
 					throw new System.NotSupportedException(
 						$"ActionPayloadTypeDto {source} is unknown"

@@ -1,4 +1,6 @@
 using System.Text.Json;
+using Brateria.AskReply.Contracts.V1.SearchQuery.Dto;
+using Brateria.AskReply.Contracts.V1.SearchQuery.Enums;
 using Brateria.AskReply.Contracts.V1.SearchQuery.Request;
 using Brateria.AskReply.Contracts.V1.SearchQuery.Response;
 using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
@@ -522,7 +524,8 @@ internal sealed class DossierService : IDossierService
 
     public async Task AskReply(string query, int dossierId, string subsetName, Guid UserId)
     {
-        // The subset name travels in the query's JSON data, where the query's actions read it.
+        // The subset name travels in the query's JSON data, where the query's actions read it: the
+        // subset is created when the run starts and each batch of hits is added to it.
         var request = new CreateSearchQueryRequestDto
         {
             Query = query,
@@ -530,7 +533,9 @@ internal sealed class DossierService : IDossierService
             UserId = UserId,
             JsonData = string.IsNullOrWhiteSpace(subsetName)
                 ? null
-                : JsonSerializer.Serialize(new Dictionary<string, string> { ["SubsetName"] = subsetName })
+                : JsonSerializer.Serialize(new Dictionary<string, string> { ["SubsetName"] = subsetName }),
+            OnStartActions = [new ActionPayloadDto { Type = ActionPayloadType.CreateSubset }],
+            OnBatchCompletedActions = [new ActionPayloadDto { Type = ActionPayloadType.AddToSubset }]
         };
 
         await _downstreamApi.PostAsync(request, SearchQueryPath);

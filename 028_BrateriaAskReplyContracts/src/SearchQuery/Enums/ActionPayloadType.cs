@@ -4,5 +4,7 @@ public enum ActionPayloadType
 {
     SetMetaData = 1,
     RemoveMetaData = 2,
-    Call = 3
+    Call = 3,
+    CreateSubset = 4,
+    AddToSubset = 5
 }

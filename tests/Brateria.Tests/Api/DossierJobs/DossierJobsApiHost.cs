@@ -27,6 +27,7 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
     public HttpClient Elastic { get; private set; } = null!;
     public IConfiguration Configuration => _app!.Configuration;
     public Guid VirtualTenantId { get; private set; }
+    public Guid UserExternalId { get; private set; }
     public int DossierId { get; private set; }
     public IReadOnlyList<Guid> DocumentIds { get; private set; } = [];
     public string FilesRoot => Path.Combine(_filesFolder, "files");
@@ -68,7 +69,7 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
         var idPTenantId = idPTenants.EnumerateArray().Single(t => t.GetProperty("idPTenantName").GetString() == seededTenantName).GetProperty("id").GetGuid();
         var tenant = await SendAsync(HttpMethod.Post, "api/dossiermanager/v1/tenant", new { tenant = new { idPTenantId, tenantName = "Jobs " + userId[..8] } });
         VirtualTenantId = tenant.GetProperty("externalTenantId").GetGuid();
-        await SendAsync(HttpMethod.Post, "api/dossiermanager/v1/user", new
+        var user = await SendAsync(HttpMethod.Post, "api/dossiermanager/v1/user", new
         {
             user = new
             {
@@ -80,6 +81,7 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
                 isReadOnly = false
             }
         });
+        UserExternalId = user.GetProperty("externalUserId").GetGuid();
 
         var workflow = await SendAsync(HttpMethod.Post, "api/settings/v1/workflow/anonymize", new { workflow = new { name = "Anonimiseren", projectId = 1, workflowId = 2, accountId = 3, tenantId = VirtualTenantId } });
         var dossier = await SendAsync(HttpMethod.Post, "api/dossiermanager/v1/dossier", new

@@ -96,18 +96,25 @@ public sealed class DossierJobsApiTests(DossierJobsApiHost host) : IClassFixture
     }
 
     [Fact]
-    public async Task An_ask_reply_query_is_run_and_stores_the_matching_documents()
+    public async Task An_ask_reply_query_is_run_and_puts_the_matching_documents_into_the_subset_it_names()
     {
+        await IndexAsync(host.DocumentIds[0], "Besluit over het onderhoud van de wegen in de gemeente Noord.");
+        await IndexAsync(host.DocumentIds[1], "Advies over de begroting voor het onderhoud van de wegen.");
         await IndexAsync(host.DocumentIds[2], "Notulen van de raadsvergadering over de begroting en de belastingen.");
 
         // Another API host on the same database may claim a waiting query and search its own index,
-        // which leaves it in progress; a new query is then asked until one is run here.
+        // which leaves it in progress; a new query is then asked until one is run here. As the portal
+        // asks it: the subset name in the JSON data, created at the start and filled per batch.
         var asked = DateTime.MinValue;
         var queries = await WaitForAsync(async () =>
             {
                 if (DateTime.UtcNow - asked > TimeSpan.FromSeconds(4))
                 {
-                    await host.SendAsync(HttpMethod.Post, "api/askreply/v1/searchquery", new { query = "begroting", dossierId = host.DossierId, userId = Guid.NewGuid() });
+                    await host.SendAsync(HttpMethod.Post, "api/askreply/v1/searchquery", new
+                    {
+                        query = "begroting", dossierId = host.DossierId, userId = host.UserExternalId, jsonData = "{\"SubsetName\":\"Zoek begroting\"}",
+                        onStartActions = new[] { new { type = 4 } }, onBatchCompletedActions = new[] { new { type = 5 } }
+                    });
                     asked = DateTime.UtcNow;
                 }
 
@@ -122,7 +129,24 @@ public sealed class DossierJobsApiTests(DossierJobsApiHost host) : IClassFixture
         await connection.OpenAsync();
         await using var command = new NpgsqlCommand("SELECT \"DossierDocumentId\" FROM \"AskReply\".\"SearchResult\" WHERE \"SearchQueryId\" = @id", connection);
         command.Parameters.AddWithValue("id", query.GetProperty("id").GetGuid());
-        Assert.Equal(host.DocumentIds[2], (Guid)(await command.ExecuteScalarAsync())!);
+        var found = new List<Guid>();
+        await using (var reader = await command.ExecuteReaderAsync())
+        {
+            while (await reader.ReadAsync())
+            {
+                found.Add(reader.GetGuid(0));
+            }
+        }
+
+        Assert.Equal(new[] { host.DocumentIds[1], host.DocumentIds[2] }.Order(), found.Order());
+        var subsets = await host.SendAsync(HttpMethod.Get, $"api/dossiers/v1/subset/GetByDossierId?dossierId={host.DossierId}");
+        var made = subsets.EnumerateArray().Where(s => s.GetProperty("subsetName").GetString() == "Zoek begroting").ToList();
+        Assert.NotEmpty(made);
+        foreach (var subset in made)
+        {
+            var members = await host.SendAsync(HttpMethod.Get, $"api/dossiers/v1/document/GetBySubsetId?dossierId={host.DossierId}&subsetId={subset.GetProperty("id").GetGuid()}&page=0&pageSize=10");
+            Assert.Equal(found.Order(), Subsets.SubsetApiTests.DocumentIds(members).Order());
+        }
     }
 
     // As the processing system would: the document's text goes into the index over HTTP.

@@ -66,7 +66,7 @@ public sealed class SubsetApiTests(DocumentApiHost host) : IClassFixture<Documen
     private async Task<Guid> CreateAsync(string name) =>
         (await host.SendAsync(HttpMethod.Post, Subsets, new { subset = new { dossierId = host.DossierId, subsetName = name } })).GetProperty("subsetId").GetGuid();
 
-    private static IEnumerable<Guid> DocumentIds(JsonElement page)
+    internal static IEnumerable<Guid> DocumentIds(JsonElement page)
     {
         var list = page.ValueKind == JsonValueKind.Array ? page : page.EnumerateObject().First(p => p.Value.ValueKind == JsonValueKind.Array).Value;
         return list.EnumerateArray().Select(d => d.GetProperty("documentId").GetGuid());
