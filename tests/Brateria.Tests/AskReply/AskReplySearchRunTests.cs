@@ -18,6 +18,8 @@ using Brateria.AskReply.Persistence.Context;
 using Brateria.AskReply.Persistence.Repositories;
 using Brateria.AskReply.Presentation.Extensions;
 using Brateria.AskReply.Presentation.Interfaces;
+using Brateria.DossierManager.Api.Extensions;
+using Brateria.Dossiers.Extensions;
 using Brateria.Core.Settings;
 
 namespace Brateria.Tests.AskReply;
@@ -68,6 +70,9 @@ public sealed class AskReplySearchRunTests : IAsyncLifetime
         services.AddLogging();
         var databaseName = Guid.NewGuid().ToString();
         services.AddDbContext<AskReplyDbContext>(o => o.UseInMemoryDatabase(databaseName));
+        // The Dossiers data access the subset actions work through, as the API registers it.
+        services.AddDataAccessInMemoryDossiers(databaseName);
+        services.AddClassesWithLifetimeAttribute(typeof(DossiersServiceCollectionExtensions).Assembly);
         services.AddScoped<ISearchQueryRepository, SearchQueryRepository>();
         services.AddScoped<ISearchResultRepository, SearchResultRepository>();
         services.AddSingleton(new ElasticSearchSettings { EnableElastic = true, ScrollDuration = "1m" });

@@ -1,4 +1,5 @@
 using System.Text.Json;
+using Brateria.AskReply.Contracts.V1.SearchQuery.Enums;
 using Brateria.AskReply.Contracts.V1.SearchQuery.Request;
 using Brateria.DossierManager.Contracts.V1.Dossier.Command;
 using Brateria.DossierManager.Contracts.V1.Dossier.Dto;
@@ -158,7 +159,7 @@ public sealed class DossierServiceTests
     }
 
     [Fact]
-    public async Task Ask_reply_sends_the_subset_name_in_the_query_data()
+    public async Task Ask_reply_sends_the_subset_name_in_the_query_data_and_the_subset_actions_for_their_phases()
     {
         var userId = Guid.NewGuid();
 
@@ -169,6 +170,8 @@ public sealed class DossierServiceTests
         var request = Assert.IsType<CreateSearchQueryRequestDto>(data);
         Assert.Equal(("welke besluiten", 12, userId), (request.Query, request.DossierId, request.UserId));
         Assert.Equal("Besluiten", JsonDocument.Parse(request.JsonData!).RootElement.GetProperty("SubsetName").GetString());
+        Assert.Equal(ActionPayloadType.CreateSubset, Assert.Single(request.OnStartActions!).Type);
+        Assert.Equal(ActionPayloadType.AddToSubset, Assert.Single(request.OnBatchCompletedActions!).Type);
     }
 
     [Fact]
