@@ -286,12 +286,16 @@ namespace Brateria.DossierManager.Portal.Documents.Components
         }
 
         /// <summary>
-        /// The documents are assigned back from the current subset before they are restored.
-        /// SubsetId must have a value here.
+        /// On a subset page the documents are assigned back to the current subset before they are
+        /// restored.
         /// </summary>
         private async Task RestoreDocument(IReadOnlyCollection<Guid> documentIds)
         {
-            await SubsetService.AddDocumentsToSubset(SubsetId!.Value, documentIds);
+            if (SubsetId.HasValue)
+            {
+                await SubsetService.AddDocumentsToSubset(SubsetId.Value, documentIds);
+            }
+
             await DocumentService.RestoreDocuments(documentIds, DossierId);
 
             await RefreshDocuments(false);

@@ -322,6 +322,25 @@ public sealed class DocumentApiTests(DocumentApiHost host) : IClassFixture<Docum
     }
 
     [Fact]
+    public async Task A_finished_document_is_locked_and_unlocked_back_to_finished_and_unlocking_it_again_is_refused()
+    {
+        var documentId = await host.UploadAsync("afgerond.txt", Encoding.UTF8.GetBytes("afgerond"));
+        foreach (var state in new[] { 2, 3, 4, 6, 7 }) // Processing, ValidationReady, Validating, Finalizing, Anonymized ("Afgerond")
+        {
+            await DocumentApiHost.ReadAsync(await host.SendAsProcessingSystemAsync(HttpMethod.Patch, "api/dossiers/v1/document/State", new { document = new { documentId, state } }));
+        }
+
+        await host.SendAsync(HttpMethod.Patch, "api/dossiers/v1/document/Lock", new { document = new { documentId, dossierId = host.DossierId, ToLocked = true } });
+        var locked = await host.DocumentColumnAsync(documentId, "State");
+        await host.SendAsync(HttpMethod.Patch, "api/dossiers/v1/document/Lock", new { document = new { documentId, dossierId = host.DossierId, ToLocked = false } });
+        using var again = await host.SendRawAsync(HttpMethod.Patch, "api/dossiers/v1/document/Lock", new { document = new { documentId, dossierId = host.DossierId, ToLocked = false } });
+
+        Assert.Equal(12, locked); // Locked
+        Assert.Equal(7, await host.DocumentColumnAsync(documentId, "State")); // Anonymized
+        Assert.Equal(HttpStatusCode.Conflict, again.StatusCode);
+    }
+
+    [Fact]
     public async Task A_removed_document_is_restored_a_faulty_one_recovered_and_a_deleted_one_gone()
     {
         var removedId = await host.UploadAsync("weg-en-terug.txt", Encoding.UTF8.GetBytes("weg en terug"));

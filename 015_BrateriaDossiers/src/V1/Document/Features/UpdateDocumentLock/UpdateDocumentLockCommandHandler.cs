@@ -61,9 +61,9 @@ internal sealed class UpdateDocumentLockCommandHandler : IRequestHandler<UpdateD
             throw new RequiredPropertyIsNullException(nameof(document));
         }
 
-        // Only Locked or Unlocked is requested. Whether that transition is allowed from the
-        // current state is left to the state service.
-        var targetState = request.Document.ToLocked ? DocumentState.Locked : DocumentState.Unlocked;
+        // Only Locked or, on unlock, back to Anonymized ("Afgerond") is requested. Whether that
+        // transition is allowed from the current state is left to the state service.
+        var targetState = request.Document.ToLocked ? DocumentState.Locked : DocumentState.Anonymized;
         await _documentStateService.TransitionToState(document, targetState);
             
         await _documentRepository.UpdateDocumentAsync(document);

@@ -696,9 +696,9 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                             var isContainer = IsContainer(item.OriginalFileExtension);
                             if (!isContainer) {
                                 // A removed document is judged by OriginalState, the state it had
-                                // before removal, and can still be validated if it had reached a
-                                // split or processed state.
-                                if (false) {
+                                // before removal, and can still be validated if it was in a state
+                                // validation accepts (ready for validation, saved or finished).
+                                if (item.OriginalState == DocumentState.ValidationReady || item.OriginalState == DocumentState.Saved || item.OriginalState == DocumentState.Anonymized) {
                                     __builder3.OpenElement(360, "li");
                                     __builder3.AddAttribute(361, "b-llpnwasrrm");
                                     __builder3.OpenElement(362, "button");
@@ -863,8 +863,8 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                             __builder3.AddAttribute(468, "b-llpnwasrrm");
                             __builder3.OpenElement(469, "button");
                             // The anonymised file can be downloaded only once the document is
-                            // Processed or Locked.
-                            __builder3.AddAttribute(470, "class", "dropdown-item d-flex justify-content-between " + (item.State == DocumentState.Locked ? string.Empty : "disabled"));
+                            // finished (Anonymized) or Locked.
+                            __builder3.AddAttribute(470, "class", "dropdown-item d-flex justify-content-between " + (item.State == DocumentState.Anonymized || item.State == DocumentState.Locked ? string.Empty : "disabled"));
                             __builder3.AddAttribute(471, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DownloadFile(item.DocumentId, FileType.Anonymized)));
                             __builder3.AddAttribute(472, "b-llpnwasrrm");
                             __builder3.AddMarkupContent(473, "\r\n                                            Geanonimiseerd <i class=\"bi-eye-slash ms-2\" b-llpnwasrrm></i>");
@@ -881,9 +881,9 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                                 __builder4.OpenElement(479, "li");
                                 __builder4.AddAttribute(480, "b-llpnwasrrm");
                                 __builder4.OpenElement(481, "button");
-                                // Anonymising is enabled only for a non-container document still
-                                // in the Original state.
-                                __builder4.AddAttribute(482, "class", "dropdown-item d-flex justify-content-between " + "disabled");
+                                // Anonymising is enabled only for a non-container document that may
+                                // still be queued: New, or Queued.
+                                __builder4.AddAttribute(482, "class", "dropdown-item d-flex justify-content-between " + (!IsContainer(item.OriginalFileExtension) && (item.State == DocumentState.New || item.State == DocumentState.Queued) ? string.Empty : "disabled"));
                                 // DossierId is passed along with the document id.
                                 __builder4.AddAttribute(483, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await AnonymizeDocument(item.DocumentId, DossierId)));
                                 __builder4.AddAttribute(484, "b-llpnwasrrm");
@@ -896,10 +896,10 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                             __builder3.OpenElement(487, "li");
                             __builder3.AddAttribute(488, "b-llpnwasrrm");
                             __builder3.OpenElement(489, "button");
-                            // Validate is enabled for non-container documents that have been split
-                            // or processed, which is the same rule the removed branch applies to
-                            // OriginalState.
-                            __builder3.AddAttribute(490, "class", "dropdown-item d-flex justify-content-between " + "disabled");
+                            // Validate is enabled for non-container documents ready for validation,
+                            // saved or finished, which is the same rule the removed branch applies
+                            // to OriginalState.
+                            __builder3.AddAttribute(490, "class", "dropdown-item d-flex justify-content-between " + (!IsContainer(item.OriginalFileExtension) && (item.State == DocumentState.ValidationReady || item.State == DocumentState.Saved || item.State == DocumentState.Anonymized) ? string.Empty : "disabled"));
                             __builder3.AddAttribute(491, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => GoToManualValidation(item.DocumentId)));
                             __builder3.AddAttribute(492, "b-llpnwasrrm");
                             __builder3.AddMarkupContent(493, "\r\n                                            Valideer<i class=\"bi-list-check\" b-llpnwasrrm></i>");
@@ -912,8 +912,8 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                             // show together.
                             __builder3.AddComponentParameter(496, "Roles", "IsTenantAdministrator, IsTenantCoordinator");
                             __builder3.AddAttribute(497, "ChildContent", (RenderFragment<AuthenticationState>)((context) => (__builder4) => {
-                                // Locking is offered only for Processed documents.
-                                if (false) {
+                                // Locking is offered only for finished (Anonymized) documents.
+                                if (item.State == DocumentState.Anonymized) {
                                     __builder4.OpenElement(498, "li");
                                     __builder4.AddAttribute(499, "b-llpnwasrrm");
                                     __builder4.OpenElement(500, "button");
@@ -1095,7 +1095,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                             __builder3.AddAttribute(612, "b-llpnwasrrm");
                             __builder3.OpenElement(613, "button");
                             // Same validation rule as for staff users.
-                            __builder3.AddAttribute(614, "class", "dropdown-item d-flex justify-content-between " + "disabled");
+                            __builder3.AddAttribute(614, "class", "dropdown-item d-flex justify-content-between " + (!IsContainer(item.OriginalFileExtension) && (item.State == DocumentState.ValidationReady || item.State == DocumentState.Saved || item.State == DocumentState.Anonymized) ? string.Empty : "disabled"));
                             __builder3.AddAttribute(615, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => GoToManualValidation(item.DocumentId)));
                             __builder3.AddAttribute(616, "b-llpnwasrrm");
                             __builder3.AddMarkupContent(617, "\r\n\t\t\t\t\t\t\t\t\t\t\t\t\tValideer<i class=\"bi-list-check\" b-llpnwasrrm></i>");
