@@ -106,6 +106,17 @@ public interface IDossierRepository
         List<Guid>? statusIds,
         List<DeadlineStatus>? selectedDeadlines);
 
+    Task<IReadOnlyCollection<Dossier>> GetDossiersAsync(Guid externalTenantId, string? searchTerm, List<Guid>? statusIds,
+        List<DeadlineStatus>? selectedDeadlines, int? pageNumber, int? pageSize);
+
+    Task<int> GetTotalDossierCountAsync(Guid externalTenantId, string? searchTerm, List<Guid>? statusIds,
+        List<DeadlineStatus>? selectedDeadlines);
+
+    Task<(IReadOnlyCollection<DossierThroughputDetails> items, int totalCount)> GetAllDossiersAsync(Guid externalTenantId,
+        Guid? externalUserId, IReadOnlyCollection<Guid>? groupExternalIds, string? searchTerm, List<Guid>? statusIds,
+        List<DeadlineStatus>? selectedDeadlines, DateOnly? startDate, DateOnly? endDate, bool includeRemovedDossiers,
+        int? pageSize, int? pageNumber, CancellationToken cancellationToken = default);
+
     Task SaveInventoryConfigAsync(int dossierId, IReadOnlyList<InventoryListColumnDefDto> columnDefs);
     Task<Dictionary<string, InventoryListColumnDefDto>> GetInventoryConfigAsync(int dossierId);
     Task<int> CountNumberOfDossiersForUserStatus(Guid userStatusKey);

@@ -28,6 +28,9 @@ namespace Brateria.Dossiers.Persistence.Repositories
             int? pageNumber,
             CancellationToken cancellationToken = default)
         {
+            // The query contracts leave the deadlines null when none is chosen; the removed and
+            // metric-only lookups read the list as given.
+            selectedDeadlines ??= [];
             var today = DateOnly.FromDateTime(DateTime.Today);
             // This threshold is shared with the removed and metric-only lookups so that all
             // sources bucket deadlines the same way.

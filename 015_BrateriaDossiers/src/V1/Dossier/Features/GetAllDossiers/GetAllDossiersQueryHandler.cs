@@ -119,7 +119,7 @@ internal sealed class GetAllDossiersQueryHandler :
         int? pageNumber, 
 		int? pageSize)
 	{
-		var dossiers = await _dossierRepository.GetAllFilteredDossiersAsync(
+		var dossiers = await _dossierRepository.GetDossiersAsync(
 			externalTenantId, 
             searchTerm, 
             statusIds, 
@@ -129,7 +129,7 @@ internal sealed class GetAllDossiersQueryHandler :
 
 		var result = await dossiers.SelectAsync(_dossierCreator.CreateAsync);
 		
-		var total = await _dossierRepository.CountAllFilteredDossiersAsync(
+		var total = await _dossierRepository.GetTotalDossierCountAsync(
 			externalTenantId, 
             searchTerm,
             statusIds,

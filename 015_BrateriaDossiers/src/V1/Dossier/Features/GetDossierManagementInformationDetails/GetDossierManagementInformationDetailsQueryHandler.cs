@@ -71,7 +71,7 @@ internal sealed class GetDossierManagementInformationDetailsQueryHandler(
             ? Array.Empty<Guid>()
             : await GetDossierGroupExternalIdsAsync(userClaims.Groups, userClaims.VirtualTenantId.Value, cancellationToken);
 
-        var (dossiers, total) = await _dossierRepository.GetFilteredDossierThroughputDetailsAsync(
+        var (dossiers, total) = await _dossierRepository.GetAllDossiersAsync(
             userClaims.VirtualTenantId.Value,
             isAdmin ? null : userClaims.UserExternalId.Value,
             dossierGroupExternalIds,
@@ -81,8 +81,9 @@ internal sealed class GetDossierManagementInformationDetailsQueryHandler(
             request.StartDate,
             request.EndDate,
             request.IncludeRemovedDossiers,
+            pageSize,
             request.PageNumber,
-            pageSize
+            cancellationToken
         );
 
         var dossiersList = dossiers.ToList();

@@ -64,7 +64,7 @@ internal sealed class GetDossierThroughputDetailsQueryHandler : IRequestHandler<
             dossierGroupExternalIds = await GetDossierGroupExternalIdsAsync(userClaims.Groups, userClaims.VirtualTenantId.Value, cancellationToken);
         }
 
-        var dossierResults = await _dossierRepository.GetFilteredDossierThroughputDetailsAsync(
+        var dossierResults = await _dossierRepository.GetAllDossiersAsync(
             userClaims.VirtualTenantId.Value,
             isAdmin ? null : userClaims.UserExternalId.Value,
             dossierGroupExternalIds,
@@ -74,14 +74,15 @@ internal sealed class GetDossierThroughputDetailsQueryHandler : IRequestHandler<
             request.StartDate,
             request.EndDate,
             request.IncludeRemovedDossiers,
+            pageSize,
             request.PageNumber,
-            pageSize);
+            cancellationToken);
 
-        var dossiers = dossierResults.Dossiers
+        var dossiers = dossierResults.items
             .Select(MapDossier)
             .ToList();
 
-        var total = dossierResults.TotalCount;
+        var total = dossierResults.totalCount;
         // This is the highest zero-based page index, not a count: 25 items at 10 per page gives
         // (24 / 10) = 2; 0 items gives 0.
         var pageAmount = Math.Max((total - 1) / pageSize, 0);
