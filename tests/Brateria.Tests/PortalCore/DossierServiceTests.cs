@@ -76,7 +76,7 @@ public sealed class DossierServiceTests
     [Fact]
     public async Task Throughput_page_sends_the_filters_and_metrics_date_and_counts_what_is_loaded()
     {
-        _api.Answer("api/dossiers/v1/dossier/ThroughputDetails", new PortalThroughputDetailsResult
+        _api.Answer("api/dossiers/v1/dossier/ManagementInformationDetails", new PortalThroughputDetailsResult
         {
             Total = 5,
             Dossiers =
@@ -105,7 +105,7 @@ public sealed class DossierServiceTests
     [Fact]
     public async Task Throughput_page_without_rows_has_no_more_items()
     {
-        _api.Answer("api/dossiers/v1/dossier/ThroughputDetails", new PortalThroughputDetailsResult { Total = 9 });
+        _api.Answer("api/dossiers/v1/dossier/ManagementInformationDetails", new PortalThroughputDetailsResult { Total = 9 });
 
         var result = await CreateService().GetDossiersForThroughputSelectionPage(
             "", [], [], null, null, false, pageNumber: 4, pageSize: 2);

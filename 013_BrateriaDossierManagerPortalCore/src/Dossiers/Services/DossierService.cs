@@ -171,7 +171,7 @@ internal sealed class DossierService : IDossierService
             PageSize = pageSize
         };
 
-        var response = await _downstreamApi.GetAsync<PortalThroughputDetailsQuery, PortalThroughputDetailsResult>(query, $"{DossiersPath}/ThroughputDetails");
+        var response = await _downstreamApi.GetAsync<PortalThroughputDetailsQuery, PortalThroughputDetailsResult>(query, $"{DossiersPath}/ManagementInformationDetails");
 
         var dossiers = new List<DossierThroughputViewModel>();
         if (response is not null)
