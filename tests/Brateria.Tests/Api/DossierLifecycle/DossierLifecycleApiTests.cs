@@ -5,7 +5,12 @@ using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using Brateria.Dossiers.Abstractions;
 using Brateria.Dossiers.BackgroundJobs;
+using Brateria.Dossiers.Contracts.V1.Dossier.Enums;
+using Brateria.Dossiers.Contracts.V1.Dossier.Query;
 using Brateria.DossierManager.BackgroundJobs;
+using Brateria.DossierManager.Portal.Core.Serialization;
+using PortalReportQuery = Brateria.DossierManager.Portal.Core.Dossiers.Dto.GetDossierThroughputDetailsQuery;
+using PortalReportResult = Brateria.DossierManager.Portal.Core.Dossiers.Dto.GetDossierThroughputDetailsResult;
 
 namespace Brateria.Tests.Api.DossierLifecycle;
 
@@ -140,6 +145,55 @@ public sealed class DossierLifecycleApiTests(DossierLifecycleApiHost host) : ICl
     }
 
     [Fact]
+    public async Task The_deadline_filter_lists_only_the_dossiers_of_each_chosen_bucket()
+    {
+        var tag = Guid.NewGuid().ToString("N")[..6];
+        var expired = await CreateAsync("Verlopen " + tag);
+        await host.ExecuteAsync("UPDATE \"Dossiers\".\"Dossier\" SET \"Deadline\" = current_date - 3 WHERE \"Id\" = @id", ("id", expired));
+        await CreateAsync("Bijna " + tag, DateTime.Today.AddDays(5));
+        await CreateAsync("Ruim " + tag);
+
+        foreach (var (bucket, expected) in new[] { (DeadlineStatus.Expired, "Verlopen"), (DeadlineStatus.NearExpiry, "Bijna"), (DeadlineStatus.WithinTerm, "Ruim") })
+        {
+            var query = QueryParameterSerializer.SerializeFromEntityWithAttribute(new GetAllDossiersQuery { SelectedDeadlines = [bucket], PageNumber = 0, PageSize = 100 });
+            var list = await host.SendAsync(host.Administrator, HttpMethod.Get, "api/dossiers/v1/dossier/GetAll?" + query);
+            var dossiers = list.GetProperty("dossiers").EnumerateArray().Select(d => d.GetProperty("dossierName").GetString()!).ToList();
+            Assert.Equal([expected + " " + tag], dossiers.Where(name => name.EndsWith(tag, StringComparison.Ordinal)));
+            Assert.Equal(dossiers.Count, list.GetProperty("total").GetInt32());
+        }
+    }
+
+    [Fact]
+    public async Task The_report_carries_the_daily_metric_and_with_history_the_removed_dossiers()
+    {
+        var admin = host.Administrator;
+        var tag = Guid.NewGuid().ToString("N")[..6];
+        var measured = await CreateAsync("Rapport " + tag);
+        await host.ExecuteAsync("UPDATE \"Dossiers\".\"Dossier\" SET \"CreatedAt\" = \"CreatedAt\" - interval '1 day' WHERE \"Id\" = @id", ("id", measured));
+        await host.Services.GetRequiredService<DailyMetricsJob>().DoWork();
+        var removed = await CreateAsync("Opgeruimd " + tag);
+        await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/MarkRemoved", new { dossier = new { dossierId = removed, virtualTenantId = host.VirtualTenantId, isRemoved = true } });
+        await host.ExecuteAsync("UPDATE \"Dossiers\".\"Dossier\" SET \"PlannedRemovalDate\" = current_date - 1 WHERE \"Id\" = @id", ("id", removed));
+        await host.Services.GetRequiredService<DailyDossierDeletionJob>().DoWork();
+
+        var report = await Report(includeRemovedDossiers: false);
+        Assert.Empty((await Report(includeRemovedDossiers: false, [DeadlineStatus.Expired])).Dossiers);
+        var dossier = Assert.Single(report.Dossiers);
+        Assert.Equal(measured, dossier.DossierNumber);
+        var yesterday = DateOnly.FromDateTime(DateTime.UtcNow.AddDays(-1));
+        Assert.Equal((yesterday, 1), (dossier.Metric!.MetricDate, dossier.Metric.TotalInvolvedUsers));
+        Assert.Equal(yesterday, Assert.Single(dossier.Snapshots).Date);
+
+        // "Toon historie" sends no deadline either.
+        Assert.Equal([measured, removed], (await Report(includeRemovedDossiers: true)).Dossiers.Select(d => d.DossierNumber).Order());
+
+        async Task<PortalReportResult> Report(bool includeRemovedDossiers, List<DeadlineStatus>? deadlines = null) =>
+            (await host.SendAsync(admin, HttpMethod.Get, "api/dossiers/v1/dossier/ManagementInformationDetails?" + QueryParameterSerializer.SerializeFromEntityWithAttribute(
+                new PortalReportQuery { SearchTerm = tag, SelectedDeadlines = deadlines, IncludeRemovedDossiers = includeRemovedDossiers, PageNumber = 0, PageSize = 100 })))
+            .Deserialize<PortalReportResult>(new JsonSerializerOptions { PropertyNameCaseInsensitive = true })!;
+    }
+
+    [Fact]
     public async Task A_removed_dossier_is_gone_from_the_list_and_the_daily_deletion_job_deletes_it_once_its_date_has_passed()
     {
         var admin = host.Administrator;
@@ -174,6 +228,6 @@ public sealed class DossierLifecycleApiTests(DossierLifecycleApiHost host) : ICl
         dossier = new { dossierName = name, applicantName = "Verzoeker", deadline = DateOnly.FromDateTime(deadline), workflowId = host.WorkflowId }
     };
 
-    private async Task<int> CreateAsync(string name) =>
-        (await host.SendAsync(host.Administrator, HttpMethod.Post, "api/dossiermanager/v1/dossier", Create(name, DateTime.Today.AddMonths(1)))).GetProperty("dossierId").GetInt32();
+    private async Task<int> CreateAsync(string name, DateTime? deadline = null) =>
+        (await host.SendAsync(host.Administrator, HttpMethod.Post, "api/dossiermanager/v1/dossier", Create(name, deadline ?? DateTime.Today.AddMonths(1)))).GetProperty("dossierId").GetInt32();
 }
