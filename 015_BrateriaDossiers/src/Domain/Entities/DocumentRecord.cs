@@ -14,7 +14,7 @@ namespace Brateria.Dossiers.Domain.Entities
 
         public int DossierId { get; set; }
         public int DocumentId { get; set; }
-        public string OriginalFileCreatedBy { get; set; }
+        public string? OriginalFileCreatedBy { get; set; }
         public string DocumentHash { get; set; }
         public DateTime? OriginalFileCreationDate { get; set; }
         public DateTime? OriginalFileLastModifiedDate { get; set; }

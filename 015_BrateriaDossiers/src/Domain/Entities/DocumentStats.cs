@@ -52,7 +52,7 @@ namespace Brateria.Dossiers.Domain.Entities
         public DocumentState State { get; set; }
         public DocumentState? ProcessState { get; set; }
         public DocumentState? ErrorState { get; set; }
-        public string SystemNote { get; set; }
+        public string? SystemNote { get; set; }
         public bool? IsDeduplicated { get; set; }
         public bool? IsRemovedWithDeduplication { get; set; }
         public bool? IsRefused { get; set; }

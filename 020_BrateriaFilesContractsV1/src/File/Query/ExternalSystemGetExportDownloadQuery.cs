@@ -26,7 +26,7 @@ public record ExternalSystemGetExportDownloadQuery
     /// Part identifier
     /// </summary>
     [FromQuery(Name = "partId")]
-    public string PartId { get; set; } = null!;
+    public string? PartId { get; set; }
     
     /// <summary>
     /// Virtual tenant id

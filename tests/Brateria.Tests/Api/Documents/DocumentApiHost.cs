@@ -25,9 +25,11 @@ public sealed class DocumentApiHost : IAsyncLifetime
 
     public HttpClient Client { get; private set; } = null!;
     public IConfiguration Configuration => _app!.Configuration;
+    public IServiceProvider Services => _app!.Services;
     public ProcessStore Processes => _processing!.Services.GetRequiredService<ProcessStore>();
     public Guid VirtualTenantId { get; private set; }
     public int DossierId { get; private set; }
+    public Guid WorkflowId { get; private set; }
     public string UserName { get; private set; } = null!;
     public string IdentityProviderTenantId { get; private set; } = null!;
     public string FilesRoot => Path.Combine(_filesFolder, "files");
@@ -96,19 +98,20 @@ public sealed class DocumentApiHost : IAsyncLifetime
         }
 
         var workflow = await SendAsync(HttpMethod.Post, "api/settings/v1/workflow/anonymize", new { workflow = new { name = "Anonimiseren", projectId = 1, workflowId = 2, accountId = 3, tenantId = VirtualTenantId } });
+        WorkflowId = workflow.GetProperty("id").GetGuid();
         var dossier = await SendAsync(HttpMethod.Post, "api/dossiermanager/v1/dossier", new
         {
-            dossier = new { dossierName = "Documenten", applicantName = "Verzoeker", deadline = DateOnly.FromDateTime(DateTime.Today.AddMonths(3)), workflowId = workflow.GetProperty("id").GetGuid() }
+            dossier = new { dossierName = "Documenten", applicantName = "Verzoeker", deadline = DateOnly.FromDateTime(DateTime.Today.AddMonths(3)), workflowId = WorkflowId }
         });
         DossierId = dossier.GetProperty("dossierId").GetInt32();
     }
 
-    /// <summary>Uploads a file to the dossier as the portal does and returns the new document's id.</summary>
-    public async Task<Guid> UploadAsync(string fileName, byte[] content)
+    /// <summary>Uploads a file to the dossier (the host's unless named) as the portal does and returns the new document's id.</summary>
+    public async Task<Guid> UploadAsync(string fileName, byte[] content, int? dossierId = null)
     {
         using var form = new MultipartFormDataContent
         {
-            { new StringContent(DossierId.ToString(CultureInfo.InvariantCulture)), "Document.DossierId" },
+            { new StringContent((dossierId ?? DossierId).ToString(CultureInfo.InvariantCulture)), "Document.DossierId" },
             { new ByteArrayContent(content) { Headers = { ContentType = new MediaTypeHeaderValue("application/octet-stream") } }, "Document.FormFile", fileName }
         };
         return (await SendAsync(HttpMethod.Post, "api/dossiermanager/v1/document", form)).GetProperty("documentId").GetGuid();

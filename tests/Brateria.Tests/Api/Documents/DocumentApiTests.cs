@@ -3,6 +3,8 @@ using System.IO.Compression;
 using System.Net;
 using System.Text;
 using System.Text.Json;
+using Microsoft.Extensions.DependencyInjection;
+using Brateria.DossierManager.BackgroundJobs;
 
 namespace Brateria.Tests.Api.Documents;
 
@@ -81,9 +83,10 @@ public sealed class DocumentApiTests(DocumentApiHost host) : IClassFixture<Docum
             children.Add(child.GetProperty("id").GetGuid());
         }
 
+        // The metadata without the optional originalFileCreatedBy.
         await DocumentApiHost.ReadAsync(await host.SendAsProcessingSystemAsync(HttpMethod.Patch, "api/dossiers/v1/document/Metadata", new
         {
-            documentMetadata = new { documentId = archiveId, dossierId = host.DossierId, externalTenantId = host.VirtualTenantId, originalFileCreatedBy = "Verwerker", calleeAction = 2, documentState = 1 }
+            documentMetadata = new { documentId = archiveId, dossierId = host.DossierId, externalTenantId = host.VirtualTenantId, calleeAction = 2, documentState = 1 }
         }));
         await DocumentApiHost.ReadAsync(await host.SendAsProcessingSystemAsync(HttpMethod.Post, "api/dossiers/v1/document/FinalizeTransaction", new
         {
@@ -341,6 +344,34 @@ public sealed class DocumentApiTests(DocumentApiHost host) : IClassFixture<Docum
         Assert.Null(await host.DocumentColumnAsync(faultyId, "ErrorState"));
         Assert.DoesNotContain(documents, d => d.GetProperty("documentId").GetGuid() == deletedId);
         Assert.Equal(true, await host.DocumentColumnAsync(deletedId, "IsDeleted"));
+    }
+
+    [Fact]
+    public async Task The_daily_deletion_job_deletes_a_removed_dossier_with_its_uploaded_documents()
+    {
+        var dossierId = (await host.SendAsync(HttpMethod.Post, "api/dossiermanager/v1/dossier", new
+        {
+            dossier = new { dossierName = "Opruimen", applicantName = "Verzoeker", deadline = DateOnly.FromDateTime(DateTime.Today.AddMonths(1)), workflowId = host.WorkflowId }
+        })).GetProperty("dossierId").GetInt32();
+        var documentId = await host.UploadAsync("opruimen.txt", Encoding.UTF8.GetBytes("opruimen"), dossierId);
+        await host.SendAsync(HttpMethod.Patch, "api/dossiers/v1/dossier/MarkRemoved", new { dossier = new { dossierId, virtualTenantId = host.VirtualTenantId, isRemoved = true } });
+        await ScalarAsync("UPDATE \"Dossiers\".\"Dossier\" SET \"PlannedRemovalDate\" = current_date - 1 WHERE \"Id\" = @id", dossierId); // its date has passed
+        Assert.Null(await host.DocumentColumnAsync(documentId, "SystemNote")); // an upload sets none
+
+        await host.Services.GetRequiredService<DailyDossierDeletionJob>().DoWork();
+
+        Assert.Equal(0L, await ScalarAsync("SELECT count(*) FROM \"Dossiers\".\"Dossier\" WHERE \"Id\" = @id", dossierId));
+        Assert.Equal(0L, await ScalarAsync("SELECT count(*) FROM \"Dossiers\".\"Document\" WHERE \"Id\" = @id", documentId));
+        Assert.Equal(1L, await ScalarAsync("SELECT count(*) FROM \"Dossiers\".\"DocumentStats\" WHERE \"Id\" = @id", documentId));
+
+        async Task<object?> ScalarAsync(string sql, object id)
+        {
+            await using var connection = new Npgsql.NpgsqlConnection(host.Configuration["ConnectionStrings:DossierManager"]);
+            await connection.OpenAsync();
+            await using var command = new Npgsql.NpgsqlCommand(sql, connection);
+            command.Parameters.AddWithValue("id", id);
+            return await command.ExecuteScalarAsync();
+        }
     }
 
     private static byte[] Zip(params (string Name, string Text)[] entries)

@@ -51,6 +51,15 @@ public sealed class DossierJobsApiTests(DossierJobsApiHost host) : IClassFixture
         }
 
         var fileName = export.GetProperty("fileName").GetString()!;
+        // An outside system takes the whole export by file name with the API key (no partId).
+        var external = new HttpRequestMessage(HttpMethod.Get, $"api/files/v1/file/export/download/external?dossierId={host.DossierId}&fileName={Uri.EscapeDataString(fileName)}&virtualTenantId={host.VirtualTenantId}");
+        external.Headers.Add("X-API-key", host.Configuration["ApiKey"]);
+        using (var outside = await host.Client.SendAsync(external))
+        {
+            Assert.True(outside.IsSuccessStatusCode, await outside.Content.ReadAsStringAsync());
+            Assert.Equal(fileName + ".zip", outside.Content.Headers.ContentDisposition?.FileName?.Trim('"'));
+        }
+
         await host.SendAsync(HttpMethod.Post, "api/files/v1/file/export/download/cleanup", new { cleanupCommand = new { dossierId = host.DossierId, fileName } });
 
         var exports = Path.Combine(host.FilesRoot, host.VirtualTenantId.ToString(), host.DossierId.ToString(CultureInfo.InvariantCulture), "Exports");
