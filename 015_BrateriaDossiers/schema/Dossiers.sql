@@ -261,7 +261,7 @@ CREATE TABLE "Dossiers"."DossierExport" (
     "OrderByFieldName" character varying(255),
     "SortAscending" boolean NOT NULL,
     "AnnotationPosition" integer NOT NULL,
-    "ColumnMapJson" text NOT NULL,
+    "ColumnMapJson" text,
     "FromWorkflow" boolean NOT NULL,
     "DownloadPath" character varying(1024),
     "FileName" character varying(255),

@@ -46,7 +46,7 @@ public record CreateExportRequestDto
     public int DossierId { get; set; }
     
     [JsonPropertyName("orderByFieldName")]
-    public string OrderByFieldName { get; set; }
+    public string? OrderByFieldName { get; set; }
     
     /// <summary>
     /// Omitting the field keeps the initializer's true, so sorting defaults to ascending.

@@ -34,14 +34,13 @@ public class DossierExport
     public bool IncludePageNumbers { get; set; }
     public bool IncludeFilename { get; set; }
     /// <summary>
-    /// Selected documents and the column map are stored as JSON text; ColumnMapJson is
-    /// non-nullable.
+    /// Selected documents and the column map are stored as JSON text.
     /// </summary>
     public string? SelectedDocumentsJson { get; set; }
     public string? OrderByFieldName { get; set; }
     public bool SortAscending { get; set; }
     public int AnnotationPosition { get; set; }
-    public string ColumnMapJson { get; set; }
+    public string? ColumnMapJson { get; set; }
     public bool FromWorkflow { get; set; }
     /// <summary>
     /// DownloadPath allows up to 1024 characters, longer than the 255 allowed for FileName.

@@ -21,6 +21,11 @@ public interface IProcessService
     Task<CreateProcessResponseDto?> CreateProcess(UnpackDocumentRequestDto request);
 
     /// <summary>
+    /// Hands a processed dossier export to the export workflow; null when the service answers without a body.
+    /// </summary>
+    Task<CreateProcessExportResponseDto?> CreateProcessExport(CreateProcessExportRequestDto request);
+
+    /// <summary>
     /// Deletes every process of the group and returns the ids the service deleted.
     /// </summary>
     Task<DeleteProcessesByGroupIdResponseDto> DeleteProcessesForDocuments(DeleteProcessesByGroupIdCommand command,

@@ -70,6 +70,17 @@ public class ProcessService : IProcessService
         return PostProcess(process);
     }
 
+    public async Task<CreateProcessExportResponseDto?> CreateProcessExport(CreateProcessExportRequestDto request)
+    {
+        var client = CreateClient();
+
+        var response = await client.PostAsJsonAsync($"{EnterpriseRouteConstants.Processes}/{EnterpriseRouteConstants.ProcessExporting}",
+            new CreateProcessExportCommand { Process = request });
+        response.EnsureSuccessStatusCode();
+
+        return await EnterpriseHttpClient.ReadOptional<CreateProcessExportResponseDto>(response);
+    }
+
     public async Task<DeleteProcessesByGroupIdResponseDto> DeleteProcessesForDocuments(
         DeleteProcessesByGroupIdCommand command, CancellationToken cancellationToken)
     {

@@ -13,7 +13,7 @@ namespace Brateria.Tests.Api.DossierJobs;
 /// <summary>
 /// The API host behind its licence check (as ApiHost builds it) with the Elasticsearch stand-in on a
 /// free loopback port, and a signed-in user who made, over the API, a virtual tenant with an anonymize
-/// workflow and a dossier holding three uploaded PDF documents.
+/// and an export workflow and a dossier exporting to it, holding three uploaded PDF documents.
 /// </summary>
 public sealed class DossierJobsApiHost : IAsyncLifetime
 {
@@ -25,9 +25,11 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
 
     public HttpClient Client { get; private set; } = null!;
     public HttpClient Elastic { get; private set; } = null!;
+    public HttpClient Processing { get; private set; } = null!;
     public IConfiguration Configuration => _app!.Configuration;
     public Guid VirtualTenantId { get; private set; }
     public int DossierId { get; private set; }
+    public Guid WorkflowId { get; private set; }
     public IReadOnlyList<Guid> DocumentIds { get; private set; } = [];
     public string FilesRoot => Path.Combine(_filesFolder, "files");
 
@@ -38,6 +40,7 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
         _elastic = await ApiHost.StartStandInAsync("ElasticServer.dll", elasticUrl);
         _processing = await ApiHost.StartStandInAsync("ProcessingServer.dll", processingUrl);
         Elastic = new HttpClient { BaseAddress = new Uri(elasticUrl) };
+        Processing = new HttpClient { BaseAddress = new Uri(processingUrl) };
 
         var url = $"http://127.0.0.1:{ApiHost.FreePort()}";
         var builder = ApiHost.CreateBuilder(url, _filesFolder);
@@ -82,9 +85,15 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
         });
 
         var workflow = await SendAsync(HttpMethod.Post, "api/settings/v1/workflow/anonymize", new { workflow = new { name = "Anonimiseren", projectId = 1, workflowId = 2, accountId = 3, tenantId = VirtualTenantId } });
+        WorkflowId = workflow.GetProperty("id").GetGuid();
+        var exportWorkflow = await SendAsync(HttpMethod.Post, "api/settings/v1/workflow/exportdossier", new { workflow = new { name = "Archiveren", projectId = 11, workflowId = 12, accountId = 13, tenantId = VirtualTenantId } });
         var dossier = await SendAsync(HttpMethod.Post, "api/dossiermanager/v1/dossier", new
         {
-            dossier = new { dossierName = "Wegen", applicantName = "Verzoeker", deadline = DateOnly.FromDateTime(DateTime.Today.AddMonths(3)), workflowId = workflow.GetProperty("id").GetGuid() }
+            dossier = new
+            {
+                dossierName = "Wegen", applicantName = "Verzoeker", deadline = DateOnly.FromDateTime(DateTime.Today.AddMonths(3)), workflowId = WorkflowId,
+                exportWorkflowId = exportWorkflow.GetProperty("id").GetGuid()
+            }
         });
         DossierId = dossier.GetProperty("dossierId").GetInt32();
 
@@ -200,6 +209,7 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
     {
         Client?.Dispose();
         Elastic?.Dispose();
+        Processing?.Dispose();
         if (_app != null)
         {
             await _app.StopAsync();

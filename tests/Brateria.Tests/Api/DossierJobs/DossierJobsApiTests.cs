@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.IO.Compression;
 using System.Net;
+using System.Net.Http.Json;
 using System.Text.Json;
 using Npgsql;
 
@@ -51,10 +52,7 @@ public sealed class DossierJobsApiTests(DossierJobsApiHost host) : IClassFixture
         }
 
         var fileName = export.GetProperty("fileName").GetString()!;
-        // An outside system takes the whole export by file name with the API key (no partId).
-        var external = new HttpRequestMessage(HttpMethod.Get, $"api/files/v1/file/export/download/external?dossierId={host.DossierId}&fileName={Uri.EscapeDataString(fileName)}&virtualTenantId={host.VirtualTenantId}");
-        external.Headers.Add("X-API-key", host.Configuration["ApiKey"]);
-        using (var outside = await host.Client.SendAsync(external))
+        using (var outside = await DownloadAsOutsideSystemAsync(fileName))
         {
             Assert.True(outside.IsSuccessStatusCode, await outside.Content.ReadAsStringAsync());
             Assert.Equal(fileName + ".zip", outside.Content.Headers.ContentDisposition?.FileName?.Trim('"'));
@@ -66,6 +64,42 @@ public sealed class DossierJobsApiTests(DossierJobsApiHost host) : IClassFixture
         Assert.Empty(Directory.GetFileSystemEntries(exports).Where(e => e.Contains(fileName, StringComparison.Ordinal)));
         using var gone = await host.SendRawAsync(HttpMethod.Get, $"api/files/v1/file/export/{exportId}/download");
         Assert.False(gone.IsSuccessStatusCode);
+    }
+
+    [Fact]
+    public async Task An_export_to_the_workflow_reaches_the_processing_system_which_downloads_it_and_one_without_export_settings_is_refused()
+    {
+        // As the portal sends it before the user sorts (no orderByFieldName); without an inventory list
+        // and its column map.
+        object Export(int dossierId) => new
+        {
+            export = new
+            {
+                dossierId, includeInventoryList = false, includeOriginalFiles = true, includeIntermediateFiles = false, includeAnonymizedFiles = false,
+                includeAnnotation = false, includePageNumbers = false, selectedDocuments = Array.Empty<Guid>(), orderByFieldName = (string?)null
+            }
+        };
+
+        await host.SendAsync(HttpMethod.Post, "api/dossiermanager/v1/dossier/export/external", Export(host.DossierId));
+
+        var process = (await host.Processing.GetFromJsonAsync<JsonElement>("api/enterprise/v1/process/GetAll")).EnumerateArray().Last(p => p.GetProperty("activityName").GetString() == "exporting");
+        var kept = await host.Processing.GetFromJsonAsync<JsonElement>($"manualvalidation/{host.DossierId}/process/{process.GetProperty("id").GetInt32()}");
+        var sent = kept[0].GetProperty("request");
+        Assert.Equal([11, 13, 12], new[] { "projectId", "accountId", "workflowId" }.Select(n => sent.GetProperty(n).GetInt32()));
+        Assert.Equal(("Wegen", host.VirtualTenantId, 0), (sent.GetProperty("dossierName").GetString(), sent.GetProperty("virtualTenantId").GetGuid(), sent.GetProperty("partCount").GetInt32()));
+        using (var download = await DownloadAsOutsideSystemAsync(sent.GetProperty("fileName").GetString()!))
+        {
+            Assert.True(download.IsSuccessStatusCode, await download.Content.ReadAsStringAsync());
+            Assert.Equal(sent.GetProperty("fileSize").GetInt64(), (await download.Content.ReadAsByteArrayAsync()).LongLength);
+        }
+
+        var withoutSettings = await host.SendAsync(HttpMethod.Post, "api/dossiermanager/v1/dossier", new
+        {
+            dossier = new { dossierName = "Zonder export", applicantName = "Verzoeker", deadline = DateOnly.FromDateTime(DateTime.Today.AddMonths(1)), workflowId = host.WorkflowId }
+        });
+        using var refused = await host.SendRawAsync(HttpMethod.Post, "api/dossiermanager/v1/dossier/export/external", Export(withoutSettings.GetProperty("dossierId").GetInt32()));
+        Assert.False(refused.IsSuccessStatusCode);
+        Assert.Contains("Export settings not set on dossier", await refused.Content.ReadAsStringAsync());
     }
 
     [Fact]
@@ -169,6 +203,14 @@ public sealed class DossierJobsApiTests(DossierJobsApiHost host) : IClassFixture
         request.Headers.Add("X-API-key", host.Configuration["ApiKey"]);
         using var response = await host.Client.SendAsync(request);
         Assert.True(response.StatusCode == HttpStatusCode.OK, await response.Content.ReadAsStringAsync());
+    }
+
+    // As an outside system: the whole export by its file name (no partId), with the API key.
+    private Task<HttpResponseMessage> DownloadAsOutsideSystemAsync(string fileName)
+    {
+        var request = new HttpRequestMessage(HttpMethod.Get, $"api/files/v1/file/export/download/external?dossierId={host.DossierId}&fileName={Uri.EscapeDataString(fileName)}&virtualTenantId={host.VirtualTenantId}");
+        request.Headers.Add("X-API-key", host.Configuration["ApiKey"]);
+        return host.Client.SendAsync(request);
     }
 
     private static async Task<JsonElement> WaitForAsync(Func<Task<JsonElement>> read, Func<JsonElement, bool> done)
