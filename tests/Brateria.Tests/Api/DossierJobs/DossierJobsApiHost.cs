@@ -86,6 +86,15 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
         });
         UserExternalId = user.GetProperty("externalUserId").GetGuid();
 
+        // The unpack workflow is global: made only when none exists (the uploads below need it).
+        using (var unpack = await SendRawAsync(HttpMethod.Get, "api/settings/v1/workflow/unpackdocuments"))
+        {
+            if (!unpack.IsSuccessStatusCode)
+            {
+                await SendAsync(HttpMethod.Post, "api/settings/v1/workflow/unpackdocuments", new { workflow = new { name = "Uitpakken", projectId = 7, workflowId = 8, accountId = 9 } });
+            }
+        }
+
         var workflow = await SendAsync(HttpMethod.Post, "api/settings/v1/workflow/anonymize", new { workflow = new { name = "Anonimiseren", projectId = 1, workflowId = 2, accountId = 3, tenantId = VirtualTenantId } });
         WorkflowId = workflow.GetProperty("id").GetGuid();
         var exportWorkflow = await SendAsync(HttpMethod.Post, "api/settings/v1/workflow/exportdossier", new { workflow = new { name = "Archiveren", projectId = 11, workflowId = 12, accountId = 13, tenantId = VirtualTenantId } });
