@@ -5,6 +5,7 @@ using System.Reflection;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
+using Npgsql;
 using Brateria.Dossiers.Extensions;
 using Brateria.DossierManager.Api.Extensions;
 using Brateria.DossierManager.Api.HealthChecks;
@@ -178,6 +179,35 @@ public sealed class ApiHost : IAsyncLifetime
                 await Task.Delay(100);
             }
         }
+    }
+
+    /// <summary>
+    /// Marks the login account of the identity provider's user as global administrator, as an
+    /// operator would: no endpoint makes one.
+    /// </summary>
+    internal static async Task MarkGlobalAdminAsync(IConfiguration configuration, string userUniqueIdentifier)
+    {
+        await using var connection = new NpgsqlConnection(configuration["ConnectionStrings:DossierManager"]);
+        await connection.OpenAsync();
+        await using var command = new NpgsqlCommand("UPDATE \"Users\".\"IdPUser\" SET \"IsGlobalAdmin\" = true WHERE \"UserUniqueIdentifier\" = @id", connection);
+        command.Parameters.AddWithValue("id", userUniqueIdentifier);
+        Assert.Equal(1, await command.ExecuteNonQueryAsync());
+    }
+
+    /// <summary>
+    /// The unpack workflow is global, and uploads need it: made (through the host's authorised
+    /// send) only when none exists.
+    /// </summary>
+    internal static async Task EnsureUnpackWorkflowAsync(Func<HttpMethod, string, object?, Task<HttpResponseMessage>> send)
+    {
+        using var existing = await send(HttpMethod.Get, "api/settings/v1/workflow/unpackdocuments", null);
+        if (existing.IsSuccessStatusCode)
+        {
+            return;
+        }
+
+        using var created = await send(HttpMethod.Post, "api/settings/v1/workflow/unpackdocuments", new { workflow = new { name = "Uitpakken", projectId = 7, workflowId = 8, accountId = 9 } });
+        Assert.True(created.IsSuccessStatusCode, await created.Content.ReadAsStringAsync());
     }
 
     internal static int FreePort()

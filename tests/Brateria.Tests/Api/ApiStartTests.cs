@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
-using Npgsql;
 using Brateria.DossierManager.Api.Extensions;
 
 namespace Brateria.Tests.Api;
@@ -34,7 +33,7 @@ public sealed class ApiStartTests(ApiHost host) : IClassFixture<ApiHost>
 
         // The tenant list is for global administrators only; there is no endpoint that makes one,
         // so the account is marked in the database as an operator would.
-        await MarkGlobalAdmin(userId);
+        await ApiHost.MarkGlobalAdminAsync(host.Configuration, userId);
 
         var read = new HttpRequestMessage(HttpMethod.Get, "api/users/v1/idPTenant/GetAll");
         read.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
@@ -124,13 +123,4 @@ public sealed class ApiStartTests(ApiHost host) : IClassFixture<ApiHost>
             Groups = Array.Empty<string>()
         }
     };
-
-    private async Task MarkGlobalAdmin(string userId)
-    {
-        await using var connection = new NpgsqlConnection(host.Configuration["ConnectionStrings:DossierManager"]);
-        await connection.OpenAsync();
-        await using var command = new NpgsqlCommand("UPDATE \"Users\".\"IdPUser\" SET \"IsGlobalAdmin\" = true WHERE \"UserUniqueIdentifier\" = @id", connection);
-        command.Parameters.AddWithValue("id", userId);
-        Assert.Equal(1, await command.ExecuteNonQueryAsync());
-    }
 }

@@ -64,13 +64,7 @@ public sealed class DocumentApiHost : IAsyncLifetime
         _token = (await ReadAsync(await Client.SendAsync(tokenRequest))).GetProperty("bearerToken").GetString()!;
 
         var loginAccount = await SendAsync(HttpMethod.Post, "api/users/v1/user/CreateSignedInUserLoginAccount", new { });
-        await using (var connection = new NpgsqlConnection(Configuration["ConnectionStrings:DossierManager"]))
-        {
-            await connection.OpenAsync();
-            await using var command = new NpgsqlCommand("UPDATE \"Users\".\"IdPUser\" SET \"IsGlobalAdmin\" = true WHERE \"UserUniqueIdentifier\" = @id", connection);
-            command.Parameters.AddWithValue("id", userId);
-            Assert.Equal(1, await command.ExecuteNonQueryAsync());
-        }
+        await ApiHost.MarkGlobalAdminAsync(Configuration, userId);
 
         var idPTenants = await SendAsync(HttpMethod.Get, "api/users/v1/idPTenant/GetAll");
         var idPTenantId = idPTenants.EnumerateArray().Single(t => t.GetProperty("idPTenantName").GetString() == seededTenantName).GetProperty("id").GetGuid();
@@ -89,13 +83,7 @@ public sealed class DocumentApiHost : IAsyncLifetime
             }
         });
 
-        using (var unpack = await SendRawAsync(HttpMethod.Get, "api/settings/v1/workflow/unpackdocuments"))
-        {
-            if (!unpack.IsSuccessStatusCode)
-            {
-                await SendAsync(HttpMethod.Post, "api/settings/v1/workflow/unpackdocuments", new { workflow = new { name = "Uitpakken", projectId = 7, workflowId = 8, accountId = 9 } });
-            }
-        }
+        await ApiHost.EnsureUnpackWorkflowAsync(SendRawAsync);
 
         var workflow = await SendAsync(HttpMethod.Post, "api/settings/v1/workflow/anonymize", new { workflow = new { name = "Anonimiseren", projectId = 1, workflowId = 2, accountId = 3, tenantId = VirtualTenantId } });
         WorkflowId = workflow.GetProperty("id").GetGuid();

@@ -66,7 +66,7 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
         _token = (await ReadAsync(await Client.SendAsync(tokenRequest))).GetProperty("bearerToken").GetString()!;
 
         var loginAccount = await SendAsync(HttpMethod.Post, "api/users/v1/user/CreateSignedInUserLoginAccount", new { });
-        await MarkGlobalAdminAsync(userId);
+        await ApiHost.MarkGlobalAdminAsync(Configuration, userId);
 
         var idPTenants = await SendAsync(HttpMethod.Get, "api/users/v1/idPTenant/GetAll");
         var idPTenantId = idPTenants.EnumerateArray().Single(t => t.GetProperty("idPTenantName").GetString() == seededTenantName).GetProperty("id").GetGuid();
@@ -86,14 +86,7 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
         });
         UserExternalId = user.GetProperty("externalUserId").GetGuid();
 
-        // The unpack workflow is global: made only when none exists (the uploads below need it).
-        using (var unpack = await SendRawAsync(HttpMethod.Get, "api/settings/v1/workflow/unpackdocuments"))
-        {
-            if (!unpack.IsSuccessStatusCode)
-            {
-                await SendAsync(HttpMethod.Post, "api/settings/v1/workflow/unpackdocuments", new { workflow = new { name = "Uitpakken", projectId = 7, workflowId = 8, accountId = 9 } });
-            }
-        }
+        await ApiHost.EnsureUnpackWorkflowAsync(SendRawAsync);
 
         var workflow = await SendAsync(HttpMethod.Post, "api/settings/v1/workflow/anonymize", new { workflow = new { name = "Anonimiseren", projectId = 1, workflowId = 2, accountId = 3, tenantId = VirtualTenantId } });
         WorkflowId = workflow.GetProperty("id").GetGuid();
@@ -178,15 +171,6 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
         var text = await response.Content.ReadAsStringAsync();
         Assert.True(response.IsSuccessStatusCode, $"{response.RequestMessage!.Method} {response.RequestMessage.RequestUri}: {(int)response.StatusCode} {text}");
         return string.IsNullOrWhiteSpace(text) ? default : JsonDocument.Parse(text).RootElement.Clone();
-    }
-
-    private async Task MarkGlobalAdminAsync(string userId)
-    {
-        await using var connection = new NpgsqlConnection(Configuration["ConnectionStrings:DossierManager"]);
-        await connection.OpenAsync();
-        await using var command = new NpgsqlCommand("UPDATE \"Users\".\"IdPUser\" SET \"IsGlobalAdmin\" = true WHERE \"UserUniqueIdentifier\" = @id", connection);
-        command.Parameters.AddWithValue("id", userId);
-        Assert.Equal(1, await command.ExecuteNonQueryAsync());
     }
 
     /// <summary>A one-page PDF showing the text.</summary>
