@@ -110,19 +110,37 @@ public sealed class DossierLifecycleApiTests(DossierLifecycleApiHost host) : ICl
         var dossierId = await CreateAsync(name);
         await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/Name", new { dossier = new { dossierId, dossierName = name + " B" } });
 
+        var logs = await FunctionalLogAsync(dossierId, 2);
+        Assert.Contains($"{{{admin.UserName}}} heeft het dossier aangemaakt.", logs);
+        Assert.Contains($"{{{admin.UserName}}} heeft de naam van het dossier aangepast van {{\"{name}\"}} naar {{\"{name} B\"}}.", logs);
+    }
+
+    [Fact]
+    public async Task The_functional_log_names_the_users_assigned_to_and_removed_from_the_dossier()
+    {
+        var admin = host.Administrator;
+        var dossierId = await CreateAsync("Toegewezen " + Guid.NewGuid().ToString("N")[..6]);
+        await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/AssignTo", new { dossier = new { dossierId, userExternalId = new[] { host.Handler.UserId } } });
+        await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/AssignTo", new { dossier = new { dossierId, userExternalId = Array.Empty<Guid>() } });
+
+        var logs = await FunctionalLogAsync(dossierId, 3);
+        Assert.Contains($"{{{admin.UserName}}} heeft de gebruikers {{\"{host.Handler.UserName}\"}} aan het dossier toegevoegd.", logs);
+        Assert.Contains($"{{{admin.UserName}}} heeft de gebruikers {{\"{host.Handler.UserName}\"}} uit het dossier verwijderd.", logs);
+    }
+
+    private async Task<List<string?>> FunctionalLogAsync(int dossierId, int expected)
+    {
         // The log events reach the Seq stand-in in batches; the compose job is run here as Hangfire would.
         using var scope = host.Services.CreateScope();
         var logging = scope.ServiceProvider.GetRequiredService<IFunctionalLoggingService>();
-        for (var attempt = 0; attempt < 40 && (await logging.ComposeLogs(dossierId)).Count < 2; attempt++)
+        for (var attempt = 0; attempt < 40 && (await logging.ComposeLogs(dossierId)).Count < expected; attempt++)
         {
             await Task.Delay(500);
         }
 
         await logging.ComposeAndInsert(dossierId);
-        var logs = (await host.SendAsync(admin, HttpMethod.Get, $"api/dossiers/v1/logging/getLogs?dossierId={dossierId}")).GetProperty("logs")
+        return (await host.SendAsync(host.Administrator, HttpMethod.Get, $"api/dossiers/v1/logging/getLogs?dossierId={dossierId}")).GetProperty("logs")
             .EnumerateArray().Select(l => l.GetProperty("message").GetString()).ToList();
-        Assert.Contains($"{{{admin.UserName}}} heeft het dossier aangemaakt.", logs);
-        Assert.Contains($"{{{admin.UserName}}} heeft de naam van het dossier aangepast van {{\"{name}\"}} naar {{\"{name} B\"}}.", logs);
     }
 
     [Fact]

@@ -83,15 +83,13 @@ public class AssignUserToDossierCommandHandler : IRequestHandler<AssignUsersToDo
         if (addedUserIds.Count > 0)
         {
             await CreatePendingNotifications(addedUserIds, request.Dossier.DossierId, userCustomClaims.VirtualTenantId.Value);
-            // This call is not awaited, so the name lookup and the log can still be running after
-            // the response has been returned.
-            CreateAddUsersLogs(addedUserIds, request.Dossier.DossierId, cancellationToken);
+            await CreateAddUsersLogs(addedUserIds, request.Dossier.DossierId, cancellationToken);
         }
 
         if (removedUserIds.Count > 0)
         {
-            // This call is also not awaited. Removed users get a log line but no notification.
-            CreateRemoveUsersLogs(removedUserIds, request.Dossier.DossierId, cancellationToken);
+            // Removed users get a log line but no notification.
+            await CreateRemoveUsersLogs(removedUserIds, request.Dossier.DossierId, cancellationToken);
         }
 
         return new AssignUserToDossierResponseDto();
