@@ -154,20 +154,38 @@
     };
 
     // Menus of the markup's data-bs-toggle="dropdown" buttons: a toggle opens or closes its menu,
-    // any other click closes the open ones.
-    document.addEventListener("click", function (event) {
-        const toggle = event.target.closest ? event.target.closest('[data-bs-toggle="dropdown"]') : null;
-        const menu = toggle ? toggle.parentElement.querySelector(":scope > .dropdown-menu") : null;
+    // any other click or a scroll closes the open ones.
+    function closeMenus(except) {
         document.querySelectorAll(".dropdown-menu.show").forEach(function (open) {
-            if (open !== menu) {
+            if (open !== except) {
                 open.classList.remove("show");
             }
         });
+    }
+
+    // An open menu is placed beside its toggle within the window, so a scrolling table doesn't cut it off.
+    function placeMenu(toggle, menu) {
+        const rect = toggle.getBoundingClientRect();
+        menu.style.position = "fixed";
+        const left = rect.left + menu.offsetWidth > window.innerWidth ? rect.right - menu.offsetWidth : rect.left;
+        const top = rect.bottom + menu.offsetHeight > window.innerHeight ? rect.top - menu.offsetHeight : rect.bottom;
+        menu.style.left = Math.max(0, left) + "px";
+        menu.style.top = Math.max(0, top) + "px";
+    }
+
+    document.addEventListener("click", function (event) {
+        const toggle = event.target.closest ? event.target.closest('[data-bs-toggle="dropdown"]') : null;
+        const menu = toggle ? toggle.parentElement.querySelector(":scope > .dropdown-menu") : null;
+        closeMenus(menu);
         if (menu) {
             menu.classList.toggle("show");
             toggle.setAttribute("aria-expanded", menu.classList.contains("show") ? "true" : "false");
+            if (menu.classList.contains("show")) {
+                placeMenu(toggle, menu);
+            }
         }
     });
+    document.addEventListener("scroll", function () { closeMenus(null); }, true);
 
     // While a dropdown in the document table is open the table pauses its refresh.
     window.setupDropdownListeners = function (dotNetRef) {
