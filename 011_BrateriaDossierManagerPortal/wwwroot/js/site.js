@@ -178,9 +178,9 @@
         const menu = toggle ? toggle.parentElement.querySelector(":scope > .dropdown-menu") : null;
         closeMenus(menu);
         if (menu) {
-            menu.classList.toggle("show");
-            toggle.setAttribute("aria-expanded", menu.classList.contains("show") ? "true" : "false");
-            if (menu.classList.contains("show")) {
+            const opened = menu.classList.toggle("show");
+            toggle.setAttribute("aria-expanded", opened ? "true" : "false");
+            if (opened) {
                 placeMenu(toggle, menu);
             }
         }
