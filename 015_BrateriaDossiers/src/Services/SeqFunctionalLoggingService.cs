@@ -109,6 +109,7 @@ public class SeqFunctionalLoggingService: IFunctionalLoggingService, IDisposable
                         Type = messageTemplate,
                         Username = userName,
                         SubsetId = subsetId,
+                        MinTimeStamp = timestamp,
                         LastTimestamp = timestamp
                     };
                     groups.Add(group);
@@ -116,8 +117,6 @@ public class SeqFunctionalLoggingService: IFunctionalLoggingService, IDisposable
 
                 group.Logs.Add(template);
                 group.LastTimestamp = timestamp;
-                // MinTimeStamp is initially default(DateTime), so this comparison only keeps the
-                // earliest timestamp if the group initialises it to the first event.
                 group.MinTimeStamp = group.MinTimeStamp < timestamp
                     ? group.MinTimeStamp
                     : timestamp;

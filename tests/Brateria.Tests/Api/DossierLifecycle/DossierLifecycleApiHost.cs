@@ -11,14 +11,16 @@ namespace Brateria.Tests.Api.DossierLifecycle;
 
 /// <summary>
 /// The API host behind its licence check (as ApiHost builds it) whose log events go to the Seq
-/// stand-in on a free loopback port, with a virtual tenant made over the API: an administrator (all
-/// tenant roles, global administrator) with an anonymize workflow, and a handler.
+/// stand-in and whose uploads go to the processing-system stand-in, each on a free loopback port, with a
+/// virtual tenant made over the API: an administrator (all tenant roles, global administrator) with an
+/// anonymize workflow (and the global unpack workflow when none exists), and a handler.
 /// </summary>
 public sealed class DossierLifecycleApiHost : IAsyncLifetime
 {
     private readonly string _filesFolder = Path.Combine(Path.GetTempPath(), "api-lifecycle-" + Guid.NewGuid().ToString("N"));
     private WebApplication? _app;
     private Process? _seq;
+    private Process? _processing;
 
     public HttpClient Client { get; private set; } = null!;
     public IServiceProvider Services => _app!.Services;
@@ -35,13 +37,16 @@ public sealed class DossierLifecycleApiHost : IAsyncLifetime
     public async Task InitializeAsync()
     {
         var seqUrl = $"http://127.0.0.1:{ApiHost.FreePort()}";
+        var processingUrl = $"http://127.0.0.1:{ApiHost.FreePort()}";
         var url = $"http://127.0.0.1:{ApiHost.FreePort()}";
         var builder = ApiHost.CreateBuilder(url, _filesFolder);
         _seq = await ApiHost.StartStandInAsync("SeqServer.dll", seqUrl, "--ApiKey", builder.Configuration["SeqSettings:ApiKeyToken"]!);
+        _processing = await ApiHost.StartStandInAsync("ProcessingServer.dll", processingUrl);
         builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["SeqSettings:Uri"] = seqUrl,
-            ["Serilog:WriteTo:1:Args:serverUrl"] = seqUrl
+            ["Serilog:WriteTo:1:Args:serverUrl"] = seqUrl,
+            ["Enterprise:ProcessReprocessing:BaseUrl"] = processingUrl
         });
         builder.WebHost.UseUrls(url);
         _app = await ApiHost.StartAsync(builder);
@@ -54,6 +59,7 @@ public sealed class DossierLifecycleApiHost : IAsyncLifetime
         var tenant = await SendAsync(adminToken, HttpMethod.Post, "api/dossiermanager/v1/tenant", new { tenant = new { idPTenantId, tenantName = "Lifecycle " + adminName[^8..] } });
         VirtualTenantId = tenant.GetProperty("externalTenantId").GetGuid();
         Administrator = new Caller(adminToken, adminName, await AddToTenantAsync(adminToken, adminIdPUser, administrator: true));
+        await ApiHost.EnsureUnpackWorkflowAsync((method, path, body) => SendRawAsync(Administrator, method, path, body));
 
         var (handlerToken, handlerName, handlerIdPUser) = await SignInAsync("lifecycle-handler-");
         Handler = new Caller(handlerToken, handlerName, await AddToTenantAsync(adminToken, handlerIdPUser, administrator: false));
@@ -90,7 +96,7 @@ public sealed class DossierLifecycleApiHost : IAsyncLifetime
 
     public async Task<HttpResponseMessage> SendRawAsync(Caller caller, HttpMethod method, string path, object? body = null)
     {
-        var request = new HttpRequestMessage(method, path) { Content = body == null ? null : JsonContent.Create(body) };
+        var request = new HttpRequestMessage(method, path) { Content = body as HttpContent ?? (body == null ? null : JsonContent.Create(body)) };
         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", caller.Token);
         return await Client.SendAsync(request);
     }
@@ -155,10 +161,13 @@ public sealed class DossierLifecycleApiHost : IAsyncLifetime
             await _app.DisposeAsync();
         }
 
-        if (_seq is { HasExited: false })
+        foreach (var standIn in new[] { _seq, _processing })
         {
-            _seq.Kill(entireProcessTree: true);
-            await _seq.WaitForExitAsync();
+            if (standIn is { HasExited: false })
+            {
+                standIn.Kill(entireProcessTree: true);
+                await standIn.WaitForExitAsync();
+            }
         }
 
         if (Directory.Exists(_filesFolder))

@@ -1,6 +1,8 @@
 using System.Globalization;
 using System.Net;
+using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Text;
 using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using Brateria.Dossiers.Abstractions;
@@ -110,9 +112,9 @@ public sealed class DossierLifecycleApiTests(DossierLifecycleApiHost host) : ICl
         var dossierId = await CreateAsync(name);
         await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/Name", new { dossier = new { dossierId, dossierName = name + " B" } });
 
-        var logs = await FunctionalLogAsync(dossierId, 2);
-        Assert.Contains($"{{{admin.UserName}}} heeft het dossier aangemaakt.", logs);
-        Assert.Contains($"{{{admin.UserName}}} heeft de naam van het dossier aangepast van {{\"{name}\"}} naar {{\"{name} B\"}}.", logs);
+        await FunctionalLogAsync(dossierId,
+            $"{{{admin.UserName}}} heeft het dossier aangemaakt.",
+            $"{{{admin.UserName}}} heeft de naam van het dossier aangepast van {{\"{name}\"}} naar {{\"{name} B\"}}.");
     }
 
     [Fact]
@@ -123,24 +125,52 @@ public sealed class DossierLifecycleApiTests(DossierLifecycleApiHost host) : ICl
         await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/AssignTo", new { dossier = new { dossierId, userExternalId = new[] { host.Handler.UserId } } });
         await host.SendAsync(admin, HttpMethod.Patch, "api/dossiers/v1/dossier/AssignTo", new { dossier = new { dossierId, userExternalId = Array.Empty<Guid>() } });
 
-        var logs = await FunctionalLogAsync(dossierId, 3);
-        Assert.Contains($"{{{admin.UserName}}} heeft de gebruikers {{\"{host.Handler.UserName}\"}} aan het dossier toegevoegd.", logs);
-        Assert.Contains($"{{{admin.UserName}}} heeft de gebruikers {{\"{host.Handler.UserName}\"}} uit het dossier verwijderd.", logs);
+        await FunctionalLogAsync(dossierId,
+            $"{{{admin.UserName}}} heeft de gebruikers {{\"{host.Handler.UserName}\"}} aan het dossier toegevoegd.",
+            $"{{{admin.UserName}}} heeft de gebruikers {{\"{host.Handler.UserName}\"}} uit het dossier verwijderd.");
     }
 
-    private async Task<List<string?>> FunctionalLogAsync(int dossierId, int expected)
+    [Fact]
+    public async Task The_functional_log_groups_uploaded_documents_in_one_entry_at_the_time_of_the_upload()
+    {
+        var admin = host.Administrator;
+        var dossierId = await CreateAsync("Uploads " + Guid.NewGuid().ToString("N")[..6]);
+        var before = DateTime.UtcNow.AddSeconds(-5);
+        foreach (var fileName in new[] { "een.txt", "twee.txt" })
+        {
+            using var form = new MultipartFormDataContent
+            {
+                { new StringContent(dossierId.ToString(CultureInfo.InvariantCulture)), "Document.DossierId" },
+                { new ByteArrayContent(Encoding.UTF8.GetBytes(fileName)) { Headers = { ContentType = new MediaTypeHeaderValue("text/plain") } }, "Document.FormFile", fileName }
+            };
+            var upload = await host.SendRawAsync(admin, HttpMethod.Post, "api/dossiermanager/v1/document", form);
+            Assert.True(upload.IsSuccessStatusCode, await upload.Content.ReadAsStringAsync());
+        }
+
+        var created = $"{{{admin.UserName}}} heeft het dossier aangemaakt.";
+        var uploaded = $"{{{admin.UserName}}} heeft {{2}} Documenten aangemaakt.";
+        var logs = await FunctionalLogAsync(dossierId, created, uploaded);
+        var uploadedAt = logs[uploaded];
+        Assert.InRange(uploadedAt, before, DateTime.UtcNow.AddSeconds(5));
+        Assert.True(uploadedAt >= logs[created], $"{uploadedAt:o} before {logs[created]:o}");
+    }
+
+    /// <summary>Runs the compose job until the expected entries are composed, then reads the log back as the portal does (message → time).</summary>
+    private async Task<Dictionary<string, DateTime>> FunctionalLogAsync(int dossierId, params string[] expected)
     {
         // The log events reach the Seq stand-in in batches; the compose job is run here as Hangfire would.
         using var scope = host.Services.CreateScope();
         var logging = scope.ServiceProvider.GetRequiredService<IFunctionalLoggingService>();
-        for (var attempt = 0; attempt < 40 && (await logging.ComposeLogs(dossierId)).Count < expected; attempt++)
+        for (var attempt = 0; attempt < 40 && expected.Except((await logging.ComposeLogs(dossierId)).Select(l => l.Message)).Any(); attempt++)
         {
             await Task.Delay(500);
         }
 
         await logging.ComposeAndInsert(dossierId);
-        return (await host.SendAsync(host.Administrator, HttpMethod.Get, $"api/dossiers/v1/logging/getLogs?dossierId={dossierId}")).GetProperty("logs")
-            .EnumerateArray().Select(l => l.GetProperty("message").GetString()).ToList();
+        var logs = (await host.SendAsync(host.Administrator, HttpMethod.Get, $"api/dossiers/v1/logging/getLogs?dossierId={dossierId}")).GetProperty("logs")
+            .EnumerateArray().ToDictionary(l => l.GetProperty("message").GetString()!, l => l.GetProperty("timeStamp").GetDateTime());
+        Assert.All(expected, message => Assert.Contains(message, logs.Keys));
+        return logs;
     }
 
     [Fact]
