@@ -1,5 +1,7 @@
 using System.Diagnostics;
+using System.Globalization;
 using System.Net;
+using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.Reflection;
 using Microsoft.AspNetCore.Builder;
@@ -193,6 +195,13 @@ public sealed class ApiHost : IAsyncLifetime
         command.Parameters.AddWithValue("id", userUniqueIdentifier);
         Assert.Equal(1, await command.ExecuteNonQueryAsync());
     }
+
+    /// <summary>The upload form as the portal sends it to api/dossiermanager/v1/document.</summary>
+    internal static MultipartFormDataContent UploadForm(int dossierId, string fileName, byte[] content, string contentType) => new()
+    {
+        { new StringContent(dossierId.ToString(CultureInfo.InvariantCulture)), "Document.DossierId" },
+        { new ByteArrayContent(content) { Headers = { ContentType = new MediaTypeHeaderValue(contentType) } }, "Document.FormFile", fileName }
+    };
 
     /// <summary>
     /// The unpack workflow is global, and uploads need it: made (through the host's authorised

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
@@ -97,11 +96,7 @@ public sealed class DocumentApiHost : IAsyncLifetime
     /// <summary>Uploads a file to the dossier (the host's unless named) as the portal does and returns the new document's id.</summary>
     public async Task<Guid> UploadAsync(string fileName, byte[] content, int? dossierId = null)
     {
-        using var form = new MultipartFormDataContent
-        {
-            { new StringContent((dossierId ?? DossierId).ToString(CultureInfo.InvariantCulture)), "Document.DossierId" },
-            { new ByteArrayContent(content) { Headers = { ContentType = new MediaTypeHeaderValue("application/octet-stream") } }, "Document.FormFile", fileName }
-        };
+        using var form = ApiHost.UploadForm(dossierId ?? DossierId, fileName, content, "application/octet-stream");
         return (await SendAsync(HttpMethod.Post, "api/dossiermanager/v1/document", form)).GetProperty("documentId").GetGuid();
     }
 

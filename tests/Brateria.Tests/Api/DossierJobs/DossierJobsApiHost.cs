@@ -104,11 +104,7 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
         var documents = new List<Guid>();
         foreach (var (name, text) in new[] { ("besluit-wegen.pdf", "Besluit over de wegen"), ("advies-wegen.pdf", "Advies over de wegen"), ("notulen-raad.pdf", "Notulen van de raad") })
         {
-            using var form = new MultipartFormDataContent
-            {
-                { new StringContent(DossierId.ToString(System.Globalization.CultureInfo.InvariantCulture)), "Document.DossierId" },
-                { new ByteArrayContent(Pdf(text)) { Headers = { ContentType = new MediaTypeHeaderValue("application/pdf") } }, "Document.FormFile", name }
-            };
+            using var form = ApiHost.UploadForm(DossierId, name, Pdf(text), "application/pdf");
             var created = await SendAsync(HttpMethod.Post, "api/dossiermanager/v1/document", form);
             documents.Add(created.GetProperty("documentId").GetGuid());
         }

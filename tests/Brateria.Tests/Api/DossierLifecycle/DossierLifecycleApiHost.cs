@@ -52,8 +52,8 @@ public sealed class DossierLifecycleApiHost : IAsyncLifetime
         _app = await ApiHost.StartAsync(builder);
         Client = new HttpClient { BaseAddress = new Uri(url) };
 
-        var (adminToken, adminName, adminIdPUser) = await SignInAsync("lifecycle-admin-");
-        await MarkGlobalAdminAsync(adminName);
+        var (adminToken, adminName, adminIdPUser, adminIdentifier) = await SignInAsync("lifecycle-admin-");
+        await ApiHost.MarkGlobalAdminAsync(Configuration, adminIdentifier);
         var idPTenants = await SendAsync(adminToken, HttpMethod.Get, "api/users/v1/idPTenant/GetAll");
         var idPTenantId = idPTenants.EnumerateArray().Single(t => t.GetProperty("idPTenantName").GetString() == Configuration["Authentication:Configuration:AllowedTenantNames"]!.Split(';')[0]).GetProperty("id").GetGuid();
         var tenant = await SendAsync(adminToken, HttpMethod.Post, "api/dossiermanager/v1/tenant", new { tenant = new { idPTenantId, tenantName = "Lifecycle " + adminName[^8..] } });
@@ -61,14 +61,14 @@ public sealed class DossierLifecycleApiHost : IAsyncLifetime
         Administrator = new Caller(adminToken, adminName, await AddToTenantAsync(adminToken, adminIdPUser, administrator: true));
         await ApiHost.EnsureUnpackWorkflowAsync((method, path, body) => SendRawAsync(Administrator, method, path, body));
 
-        var (handlerToken, handlerName, handlerIdPUser) = await SignInAsync("lifecycle-handler-");
+        var (handlerToken, handlerName, handlerIdPUser, _) = await SignInAsync("lifecycle-handler-");
         Handler = new Caller(handlerToken, handlerName, await AddToTenantAsync(adminToken, handlerIdPUser, administrator: false));
 
         var workflow = await SendAsync(adminToken, HttpMethod.Post, "api/settings/v1/workflow/anonymize", new { workflow = new { name = "Anonimiseren", projectId = 1, workflowId = 2, accountId = 3, tenantId = VirtualTenantId } });
         WorkflowId = workflow.GetProperty("id").GetGuid();
     }
 
-    private async Task<(string Token, string UserName, Guid IdPUserId)> SignInAsync(string prefix)
+    private async Task<(string Token, string UserName, Guid IdPUserId, string UserUniqueIdentifier)> SignInAsync(string prefix)
     {
         var userId = Guid.NewGuid().ToString();
         var userName = prefix + userId[..8];
@@ -79,7 +79,7 @@ public sealed class DossierLifecycleApiHost : IAsyncLifetime
         request.Headers.Add("X-API-key", Configuration["ApiKey"]);
         var token = (await ReadAsync(await Client.SendAsync(request))).GetProperty("bearerToken").GetString()!;
         var account = await SendAsync(token, HttpMethod.Post, "api/users/v1/user/CreateSignedInUserLoginAccount", new { });
-        return (token, userName, account.GetProperty("idPUserId").GetGuid());
+        return (token, userName, account.GetProperty("idPUserId").GetGuid(), userId);
     }
 
     private async Task<Guid> AddToTenantAsync(string adminToken, Guid idPUserId, bool administrator)
@@ -113,15 +113,6 @@ public sealed class DossierLifecycleApiHost : IAsyncLifetime
         var text = await response.Content.ReadAsStringAsync();
         Assert.True(response.IsSuccessStatusCode, $"{response.RequestMessage!.Method} {response.RequestMessage.RequestUri}: {(int)response.StatusCode} {text}");
         return string.IsNullOrWhiteSpace(text) ? default : JsonDocument.Parse(text).RootElement.Clone();
-    }
-
-    private async Task MarkGlobalAdminAsync(string userName)
-    {
-        await using var connection = new NpgsqlConnection(Configuration["ConnectionStrings:DossierManager"]);
-        await connection.OpenAsync();
-        await using var command = new NpgsqlCommand("UPDATE \"Users\".\"IdPUser\" SET \"IsGlobalAdmin\" = true WHERE \"UserName\" = @name", connection);
-        command.Parameters.AddWithValue("name", userName);
-        Assert.Equal(1, await command.ExecuteNonQueryAsync());
     }
 
     /// <summary>Runs SQL with parameters on the shared database (operator steps such as letting a date pass).</summary>

@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Net;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
@@ -138,11 +137,7 @@ public sealed class DossierLifecycleApiTests(DossierLifecycleApiHost host) : ICl
         var before = DateTime.UtcNow.AddSeconds(-5);
         foreach (var fileName in new[] { "een.txt", "twee.txt" })
         {
-            using var form = new MultipartFormDataContent
-            {
-                { new StringContent(dossierId.ToString(CultureInfo.InvariantCulture)), "Document.DossierId" },
-                { new ByteArrayContent(Encoding.UTF8.GetBytes(fileName)) { Headers = { ContentType = new MediaTypeHeaderValue("text/plain") } }, "Document.FormFile", fileName }
-            };
+            using var form = ApiHost.UploadForm(dossierId, fileName, Encoding.UTF8.GetBytes(fileName), "text/plain");
             var upload = await host.SendRawAsync(admin, HttpMethod.Post, "api/dossiermanager/v1/document", form);
             Assert.True(upload.IsSuccessStatusCode, await upload.Content.ReadAsStringAsync());
         }
