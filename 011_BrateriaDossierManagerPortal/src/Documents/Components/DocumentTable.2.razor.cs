@@ -229,6 +229,14 @@ namespace Brateria.DossierManager.Portal.Documents.Components
             return FileExtensionConstants.ArchiveFileTypes.Contains(fileExtension?.ToLowerInvariant());
         }
 
+        /// <summary>
+        /// The states manual validation accepts: ready for validation, saved or finished (Anonymized).
+        /// </summary>
+        private static bool CanBeValidated(DocumentState state)
+        {
+            return state is DocumentState.ValidationReady or DocumentState.Saved or DocumentState.Anonymized;
+        }
+
         #region event-handlers
         /// <summary>
         /// Select-all also pauses auto refresh, so a reload does not undo the selection. It clears

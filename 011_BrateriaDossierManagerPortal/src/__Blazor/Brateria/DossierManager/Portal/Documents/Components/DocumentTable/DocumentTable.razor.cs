@@ -698,7 +698,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                                 // A removed document is judged by OriginalState, the state it had
                                 // before removal, and can still be validated if it was in a state
                                 // validation accepts (ready for validation, saved or finished).
-                                if (item.OriginalState == DocumentState.ValidationReady || item.OriginalState == DocumentState.Saved || item.OriginalState == DocumentState.Anonymized) {
+                                if (CanBeValidated(item.OriginalState)) {
                                     __builder3.OpenElement(360, "li");
                                     __builder3.AddAttribute(361, "b-llpnwasrrm");
                                     __builder3.OpenElement(362, "button");
@@ -899,7 +899,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                             // Validate is enabled for non-container documents ready for validation,
                             // saved or finished, which is the same rule the removed branch applies
                             // to OriginalState.
-                            __builder3.AddAttribute(490, "class", "dropdown-item d-flex justify-content-between " + (!IsContainer(item.OriginalFileExtension) && (item.State == DocumentState.ValidationReady || item.State == DocumentState.Saved || item.State == DocumentState.Anonymized) ? string.Empty : "disabled"));
+                            __builder3.AddAttribute(490, "class", "dropdown-item d-flex justify-content-between " + (!IsContainer(item.OriginalFileExtension) && CanBeValidated(item.State) ? string.Empty : "disabled"));
                             __builder3.AddAttribute(491, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => GoToManualValidation(item.DocumentId)));
                             __builder3.AddAttribute(492, "b-llpnwasrrm");
                             __builder3.AddMarkupContent(493, "\r\n                                            Valideer<i class=\"bi-list-check\" b-llpnwasrrm></i>");
@@ -1095,7 +1095,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
                             __builder3.AddAttribute(612, "b-llpnwasrrm");
                             __builder3.OpenElement(613, "button");
                             // Same validation rule as for staff users.
-                            __builder3.AddAttribute(614, "class", "dropdown-item d-flex justify-content-between " + (!IsContainer(item.OriginalFileExtension) && (item.State == DocumentState.ValidationReady || item.State == DocumentState.Saved || item.State == DocumentState.Anonymized) ? string.Empty : "disabled"));
+                            __builder3.AddAttribute(614, "class", "dropdown-item d-flex justify-content-between " + (!IsContainer(item.OriginalFileExtension) && CanBeValidated(item.State) ? string.Empty : "disabled"));
                             __builder3.AddAttribute(615, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => GoToManualValidation(item.DocumentId)));
                             __builder3.AddAttribute(616, "b-llpnwasrrm");
                             __builder3.AddMarkupContent(617, "\r\n\t\t\t\t\t\t\t\t\t\t\t\t\tValideer<i class=\"bi-list-check\" b-llpnwasrrm></i>");
