@@ -196,6 +196,24 @@ public sealed class ApiHost : IAsyncLifetime
         Assert.Equal(1, await command.ExecuteNonQueryAsync());
     }
 
+    /// <summary>
+    /// Runs SQL taking parameters on the shared database and returns the first column of the first row
+    /// (null for none or a database null).
+    /// </summary>
+    internal static async Task<object?> ScalarAsync(IConfiguration configuration, string sql, params (string Name, object Value)[] parameters)
+    {
+        await using var connection = new NpgsqlConnection(configuration["ConnectionStrings:DossierManager"]);
+        await connection.OpenAsync();
+        await using var command = new NpgsqlCommand(sql, connection);
+        foreach (var (name, value) in parameters)
+        {
+            command.Parameters.AddWithValue(name, value);
+        }
+
+        var result = await command.ExecuteScalarAsync();
+        return result is DBNull ? null : result;
+    }
+
     /// <summary>The upload form as the portal sends it to api/dossiermanager/v1/document.</summary>
     internal static MultipartFormDataContent UploadForm(int dossierId, string fileName, byte[] content, string contentType) => new()
     {

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Npgsql;
 using Brateria.Stubs.ProcessingServer;
 
 namespace Brateria.Tests.Api.Documents;
@@ -108,15 +107,8 @@ public sealed class DocumentApiHost : IAsyncLifetime
     }
 
     /// <summary>A database value of one document row.</summary>
-    public async Task<object?> DocumentColumnAsync(Guid documentId, string column)
-    {
-        await using var connection = new NpgsqlConnection(Configuration["ConnectionStrings:DossierManager"]);
-        await connection.OpenAsync();
-        await using var command = new NpgsqlCommand($"SELECT \"{column}\" FROM \"Dossiers\".\"Document\" WHERE \"Id\" = @id", connection);
-        command.Parameters.AddWithValue("id", documentId);
-        var value = await command.ExecuteScalarAsync();
-        return value is DBNull ? null : value;
-    }
+    public Task<object?> DocumentColumnAsync(Guid documentId, string column) =>
+        ApiHost.ScalarAsync(Configuration, $"SELECT \"{column}\" FROM \"Dossiers\".\"Document\" WHERE \"Id\" = @id", ("id", documentId));
 
     /// <summary>Sends a request as the signed-in user and returns the JSON answer (or an empty object).</summary>
     public async Task<JsonElement> SendAsync(HttpMethod method, string path, object? body = null)

@@ -147,12 +147,7 @@ public sealed class DocumentApiTests(DocumentApiHost host) : IClassFixture<Docum
         }));
 
         Assert.Equal(messageId, await host.DocumentColumnAsync(mailId, "DocumentHash"));
-        await using var connection = new Npgsql.NpgsqlConnection(host.Configuration["ConnectionStrings:DossierManager"]);
-        await connection.OpenAsync();
-        await using var command = new Npgsql.NpgsqlCommand("SELECT \"Subject\" FROM \"Dossiers\".\"Email\" WHERE \"DocumentId\" = @id AND \"MessageId\" = @messageId", connection);
-        command.Parameters.AddWithValue("id", mailId);
-        command.Parameters.AddWithValue("messageId", messageId);
-        Assert.Equal("Wob-verzoek", await command.ExecuteScalarAsync());
+        Assert.Equal("Wob-verzoek", await ApiHost.ScalarAsync(host.Configuration, "SELECT \"Subject\" FROM \"Dossiers\".\"Email\" WHERE \"DocumentId\" = @id AND \"MessageId\" = @messageId", ("id", mailId), ("messageId", messageId)));
     }
 
     [Fact]
@@ -383,14 +378,7 @@ public sealed class DocumentApiTests(DocumentApiHost host) : IClassFixture<Docum
         Assert.Equal(0L, await ScalarAsync("SELECT count(*) FROM \"Dossiers\".\"Document\" WHERE \"Id\" = @id", documentId));
         Assert.Equal(1L, await ScalarAsync("SELECT count(*) FROM \"Dossiers\".\"DocumentStats\" WHERE \"Id\" = @id", documentId));
 
-        async Task<object?> ScalarAsync(string sql, object id)
-        {
-            await using var connection = new Npgsql.NpgsqlConnection(host.Configuration["ConnectionStrings:DossierManager"]);
-            await connection.OpenAsync();
-            await using var command = new Npgsql.NpgsqlCommand(sql, connection);
-            command.Parameters.AddWithValue("id", id);
-            return await command.ExecuteScalarAsync();
-        }
+        Task<object?> ScalarAsync(string sql, object id) => ApiHost.ScalarAsync(host.Configuration, sql, ("id", id));
     }
 
     private static byte[] Zip(params (string Name, string Text)[] entries)

@@ -6,7 +6,6 @@ using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
-using Npgsql;
 
 namespace Brateria.Tests.Api.DossierJobs;
 
@@ -120,13 +119,9 @@ public sealed class DossierJobsApiHost : IAsyncLifetime
     /// </summary>
     private async Task FinishProcessingAsync()
     {
-        await using var connection = new NpgsqlConnection(Configuration["ConnectionStrings:DossierManager"]);
-        await connection.OpenAsync();
         foreach (var documentId in DocumentIds)
         {
-            await using var command = new NpgsqlCommand("SELECT \"TransactionId\" FROM \"Dossiers\".\"Document\" WHERE \"Id\" = @documentId", connection);
-            command.Parameters.AddWithValue("documentId", documentId);
-            var transactionId = (Guid)(await command.ExecuteScalarAsync())!;
+            var transactionId = (Guid)(await ApiHost.ScalarAsync(Configuration, "SELECT \"TransactionId\" FROM \"Dossiers\".\"Document\" WHERE \"Id\" = @documentId", ("documentId", documentId)))!;
             await ReadAsync(await SendAsProcessingSystemAsync(HttpMethod.Patch, "api/dossiers/v1/document/Metadata", new
             {
                 documentMetadata = new { documentId, dossierId = DossierId, externalTenantId = VirtualTenantId, originalFileCreatedBy = "Verwerker", calleeAction = 2, documentState = 1 }

@@ -5,7 +5,6 @@ using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
-using Npgsql;
 
 namespace Brateria.Tests.Api.DossierLifecycle;
 
@@ -116,32 +115,10 @@ public sealed class DossierLifecycleApiHost : IAsyncLifetime
     }
 
     /// <summary>Runs SQL with parameters on the shared database (operator steps such as letting a date pass).</summary>
-    public async Task ExecuteAsync(string sql, params (string Name, object Value)[] parameters)
-    {
-        await using var connection = new NpgsqlConnection(Configuration["ConnectionStrings:DossierManager"]);
-        await connection.OpenAsync();
-        await using var command = new NpgsqlCommand(sql, connection);
-        foreach (var (name, value) in parameters)
-        {
-            command.Parameters.AddWithValue(name, value);
-        }
-
-        await command.ExecuteNonQueryAsync();
-    }
+    public Task ExecuteAsync(string sql, params (string Name, object Value)[] parameters) => ApiHost.ScalarAsync(Configuration, sql, parameters);
 
     /// <summary>Counts rows with SQL taking parameters on the shared database.</summary>
-    public async Task<long> CountAsync(string sql, params (string Name, object Value)[] parameters)
-    {
-        await using var connection = new NpgsqlConnection(Configuration["ConnectionStrings:DossierManager"]);
-        await connection.OpenAsync();
-        await using var command = new NpgsqlCommand(sql, connection);
-        foreach (var (name, value) in parameters)
-        {
-            command.Parameters.AddWithValue(name, value);
-        }
-
-        return (long)(await command.ExecuteScalarAsync())!;
-    }
+    public async Task<long> CountAsync(string sql, params (string Name, object Value)[] parameters) => (long)(await ApiHost.ScalarAsync(Configuration, sql, parameters))!;
 
     public async Task DisposeAsync()
     {
