@@ -7,7 +7,6 @@ namespace Brateria.Settings.Contracts.V1.Masterdata.Dto;
 public record UpdateMasterdataRequestDto
 {
     [Required]
-    [MinLength(1)]
     [JsonPropertyName("key")]
     public Guid? Key { get; init; }
 
