@@ -14,8 +14,8 @@ namespace Brateria.AskReply.Application.V1.Actions
 		public int DossierId { get; set; }
 		public Guid UserId { get; set; }
 		/// <summary>
-		/// The constructor overwrites this default with the argument, so a null argument leaves it
-		/// null.
+		/// The constructor overwrites this default with the argument, or with an empty sequence when
+		/// the argument is null.
 		/// </summary>
 		public IEnumerable<Guid> DocumentIds { get; set; } = [];
 		/// <summary>
@@ -33,7 +33,7 @@ namespace Brateria.AskReply.Application.V1.Actions
 			SearchQueryId = searchQueryId;
 			DossierId = dossierId;
 			UserId = userId;
-			DocumentIds = documentIds;
+			DocumentIds = documentIds ?? Array.Empty<Guid>();
 			PayloadJson = payloadJson;
 		}
 	}
