@@ -89,9 +89,13 @@ namespace Brateria.AskReply.Application.V1.SearchQuery.Services
 				// use the latest id.
 				searchQuery.UpdateScrollId(result.ScrollId);
 
-				// Only a non-empty first page runs actions and reaches Completed; otherwise the
-				// state set above is what gets saved.
-				if (result.Documents.Count != 0)
+				// Only a non-empty first page runs actions; an empty first page is marked
+				// Completed straight away.
+				if (result.Documents.Count == 0)
+				{
+					searchQuery.UpdateState(SearchQueryState.Completed);
+				}
+				else
 				{
 
 					// The JSON is threaded through every action stage, so each stage sees the
