@@ -81,9 +81,12 @@ public class CreateSearchQueryCommandHandler : ICommandHandler<CreateSearchQuery
     private async Task<Result> SetupActionPayloads(IEnumerable<ActionPayloadDto>? actionDtos, ActionPhase phase, Domain.Entities.SearchQuery searchQuery)
     {
         var actions = await CreateActionPayloads(actionDtos, phase);
+        if (!actions.IsSuccess)
+        {
+            return Result.Failure(actions.Error);
+        }
         
-        // Reads Value without checking IsSuccess; this holds only because CreateActionPayloads
-        // returns its failures before this line.
+        // Reads Value only after a failed CreateActionPayloads result has been returned above.
         var searchQueryAdded = searchQuery.AddActions(actions.Value);
 
         return !searchQueryAdded.IsSuccess
