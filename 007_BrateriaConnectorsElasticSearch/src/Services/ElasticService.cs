@@ -17,11 +17,11 @@ public class ElasticService : IElasticService
     private readonly ILogger<ElasticService> _logger;
 
     /// <summary>
-    /// Holds every document id this instance has already scored, so a pair is compared once: after
-    /// A is scored against B, scoring B later skips A. The set lives as long as the scoped instance
-    /// and is never cleared.
+    /// Holds every unordered pair of document ids this instance has already scored, so a pair is
+    /// compared once: after A is scored against B, scoring B later skips A. The set lives as long
+    /// as the scoped instance and is never cleared.
     /// </summary>
-    private readonly HashSet<Guid> _ratcliffCheckedDocIds = [];
+    private readonly HashSet<(Guid, Guid)> _ratcliffComparedPairs = [];
 
     public ElasticService(ElasticsearchClient elasticClient, ILogger<ElasticService> logger)
     {
@@ -141,15 +141,14 @@ public class ElasticService : IElasticService
 
         var results = new List<DocumentSimilarityResult>();
 
-        // The current document is added before the loop, so it is also skipped as a candidate when
-        // its own hit comes back, and later calls skip it in turn.
-        _ratcliffCheckedDocIds.Add(document.DocumentId);
         foreach (var otherDocument in candidates)
         {
-            // The search can return the source document itself; it is excluded by id as well as
-            // through the set.
+            // The search can return the source document itself; it is excluded by id. Pairs
+            // already scored are skipped through the pair set.
             if (otherDocument!.DocumentId == document.DocumentId ||
-                _ratcliffCheckedDocIds.Contains(otherDocument.DocumentId))
+                !_ratcliffComparedPairs.Add(document.DocumentId.CompareTo(otherDocument.DocumentId) < 0
+                    ? (document.DocumentId, otherDocument.DocumentId)
+                    : (otherDocument.DocumentId, document.DocumentId)))
             {
                 continue;
             }
