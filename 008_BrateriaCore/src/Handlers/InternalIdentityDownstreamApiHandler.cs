@@ -79,7 +79,7 @@ public sealed class InternalIdentityDownstreamApiHandler : IDownstreamApiHandler
         var response = await client.SendAsync(request);
         response.EnsureSuccessStatusCode();
 
-        return JsonSerializer.Deserialize<TResponse>(await response.Content.ReadAsStringAsync())!;
+        return JsonSerializer.Deserialize<TResponse>(await response.Content.ReadAsStringAsync(), new JsonSerializerOptions { PropertyNameCaseInsensitive = true })!;
     }
 
     public async Task<TResponse> DeleteAsync<TRequest, TResponse>(TRequest data, string endpoint) where TRequest : class where TResponse : class
@@ -105,6 +105,6 @@ public sealed class InternalIdentityDownstreamApiHandler : IDownstreamApiHandler
         var response = await client.SendAsync(request);
         response.EnsureSuccessStatusCode();
 
-        return JsonSerializer.Deserialize<TResponse>(await response.Content.ReadAsStringAsync())!;
+        return JsonSerializer.Deserialize<TResponse>(await response.Content.ReadAsStringAsync(), new JsonSerializerOptions { PropertyNameCaseInsensitive = true })!;
     }
 }
