@@ -10,13 +10,13 @@ namespace Brateria.Core.Logging.SeqLogEvents
     {
         public static string MessageSingleDocument => "User {User} heeft een export aangemaakt voor document.";
         /// <summary>
-        /// The {count} placeholder is never replaced, so it shows up literally.
+        /// The {count} placeholder is replaced with the document count.
         /// </summary>
         public static string MessageMultipleDocuments => "User {User} heeft een export aangemaakt voor {count} documenten.";
 
         public string GetMessageTemplate(int count, string userName)
         {
-            return (count == 1 ? MessageSingleDocument : MessageMultipleDocuments).Replace("{User}", "{" + userName + "}");
+            return (count == 1 ? MessageSingleDocument : MessageMultipleDocuments).Replace("{User}", "{" + userName + "}").Replace("{count}", count.ToString());
         }
 
         public int Count() => DocumentIds.Count;
