@@ -8,7 +8,7 @@ public class UpdateDossierApplicantNameLogEvent : ILogEvent<EventEntity>
     public string? OldApplicantName { get; set; }
     public string? NewApplicantName { get; set; }
 
-    public static string Message => "{User} heeft de naam van de behandelaar van het dossier aangepast van {OldApplicantName} naar {NewApplicantName}.";
+    public static string Message => "{User} heeft de naam van de aanvrager van het dossier aangepast van {OldApplicantName} naar {NewApplicantName}.";
 
     public string GetMessageTemplate(int count, string userName)
     {
@@ -20,7 +20,7 @@ public class UpdateDossierApplicantNameLogEvent : ILogEvent<EventEntity>
 
     public void Map(EventEntity evt)
     {
-        // The message text speaks of the case handler, while the values come from the properties
+        // The message text speaks of the applicant, and the values come from the properties
         // named ApplicantName.
         OldApplicantName = evt.Properties.FirstOrDefault(p => p.Name == "OldApplicantName")?.Value?.ToString();
         NewApplicantName = evt.Properties.FirstOrDefault(p => p.Name == "NewApplicantName")?.Value?.ToString();
