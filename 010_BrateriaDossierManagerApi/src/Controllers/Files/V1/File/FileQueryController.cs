@@ -141,11 +141,13 @@ public class FileQueryController : ControllerBase
                 VirtualTenantId = query.VirtualTenantId
             };
 
-            // Unlike the other download actions, neither branch here resets Position before
-            // returning, so the stream is sent from wherever the handler left it.
+            // Like the other download actions, both branches here reset Position before
+            // returning, so the stream is sent from its start.
             var singleResponse = await _sender.Send(singleQuery);
             if (singleResponse.FileContent is null || !singleResponse.FileContent.CanRead)
                 return NotFound();
+
+            singleResponse.FileContent.Position = 0;
 
             return File(
                 singleResponse.FileContent,
@@ -167,6 +169,8 @@ public class FileQueryController : ControllerBase
         var partResponse = await _sender.Send(partQuery);
         if (partResponse.FileContent is null || !partResponse.FileContent.CanRead)
             return NotFound();
+
+        partResponse.FileContent.Position = 0;
 
         return File(
             partResponse.FileContent,
