@@ -65,7 +65,7 @@ public class VirtualTenantQueryController : ControllerBase
             throw new RequiredPropertyIsNullException(nameof(idPTenant));
         }
         
-        if (!User.IsInRole("IsGlobalAdmin") && result != null && User.IsInRole("IsIdpTenantAdmin") && idPTenant.Id != result.IdpTenantId)
+        if (!User.IsInRole("IsGlobalAdmin") && result != null && idPTenant.Id != result.IdpTenantId)
         {
             return Forbid();
         }
