@@ -62,6 +62,7 @@ namespace Brateria.DossierManager.Portal.App
 		private DateOnly? _throughputEndDate;
 		private bool _throughputIncludeRemovedDossiers;
 		private CancellationTokenSource? _throughputSearchDebounceCancellationTokenSource;
+		private int _throughputLoadGeneration;
 		private readonly HashSet<Guid> _throughputSelectedStateKeys = new();
 
 		private readonly Debouncer _debouncer = new Debouncer(300);
@@ -304,10 +305,6 @@ namespace Brateria.DossierManager.Portal.App
 				_selectedThroughputDossierIds = [];
 				_throughputLoadErrorMessage = "Het laden van de dossiers is mislukt. Probeer het opnieuw.";
 			}
-			finally
-			{
-				_isLoadingThroughputDossiers = false;
-			}
 		}
 
 		private Task CloseThroughputDialog()
@@ -348,13 +345,17 @@ namespace Brateria.DossierManager.Portal.App
 		{
 			if (isInitialLoad)
 			{
+				_throughputLoadGeneration++;
 				_isLoadingThroughputDossiers = true;
+				_isLoadingMoreThroughputDossiers = false;
 			}
 			else
 			{
 				_isLoadingMoreThroughputDossiers = true;
 				_throughputLoadMoreErrorMessage = null;
 			}
+
+			var loadGeneration = _throughputLoadGeneration;
 
 			try
 			{
@@ -367,6 +368,9 @@ namespace Brateria.DossierManager.Portal.App
 					includeRemovedDossiers: _throughputIncludeRemovedDossiers,
 					pageNumber: pageNumber,
 					pageSize: _throughputPageSize);
+
+				if (loadGeneration != _throughputLoadGeneration)
+					return;
 
 				var items = result.Dossiers.Select(MapThroughputSelectionItem).ToList();
 				if (isInitialLoad)
@@ -395,6 +399,9 @@ namespace Brateria.DossierManager.Portal.App
 				// An initial load rethrows so the caller can clear the list and show the blocking
 				// error. A failed load-more keeps the rows already loaded and only sets the
 				// warning.
+				if (loadGeneration != _throughputLoadGeneration)
+					return;
+
 				if (isInitialLoad)
 					throw;
 
@@ -402,7 +409,11 @@ namespace Brateria.DossierManager.Portal.App
 			}
 			finally
 			{
-				if (isInitialLoad)
+				if (loadGeneration != _throughputLoadGeneration)
+				{
+					// A newer load owns the loading flags.
+				}
+				else if (isInitialLoad)
 				{
 					_isLoadingThroughputDossiers = false;
 				}
