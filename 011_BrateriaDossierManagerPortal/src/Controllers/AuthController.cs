@@ -143,8 +143,9 @@ namespace Brateria.DossierManager.Portal.Controllers
             {
                 var userId = User.Identity?.Name ?? "unknown-user";
                 var binding = new Saml2PostBinding();
-                // DeleteSession ends the local session. Any exception is logged and the user still
-                // lands on the site root.
+                // DeleteSession ends the local session. The logout request then goes to the
+                // identity provider when its metadata names a logout address; without one, or on
+                // any exception (logged), the user lands on the site root.
                 var saml2LogoutRequest = await new Saml2LogoutRequest(_config, User)
                     .DeleteSession(HttpContext);
 
@@ -153,7 +154,9 @@ namespace Brateria.DossierManager.Portal.Controllers
                     _logger.LogInformation("User logout initiated for user: {UserId}", userId);
                 }
             
-                return Redirect("~/");
+                return _config.SingleLogoutDestination == null
+                    ? Redirect("~/")
+                    : binding.Bind(saml2LogoutRequest).ToActionResult();
             }
             catch (Exception ex)
             {

@@ -116,6 +116,7 @@ public static class AuthenticationConfigurationExtensions
                             saml2Configuration.AllowedIssuer = entityDescriptor.EntityId;
                             // First() throws if the metadata lists no single sign-on service.
                             saml2Configuration.SingleSignOnDestination = entityDescriptor.IdPSsoDescriptor.SingleSignOnServices.First().Location;
+                            saml2Configuration.SingleLogoutDestination = entityDescriptor.IdPSsoDescriptor.SingleLogoutServices?.FirstOrDefault()?.Location;
                             saml2Configuration.SignatureValidationCertificates.AddRange(entityDescriptor.IdPSsoDescriptor.SigningCertificates);
 
                             // Authentication requests are signed only when a signing certificate
