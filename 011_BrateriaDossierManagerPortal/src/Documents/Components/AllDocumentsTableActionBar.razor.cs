@@ -380,7 +380,15 @@ public sealed partial class AllDocumentsTableActionBar : DocumentTableActionBarB
 				Toast?.ShowWarning("Er zijn mogelijk meerdere omgevingen actief. Sluit deze eerst en probeer het daarna opnieuw.", "Je kunt dit dossier nu niet openen. ");
 
 				NavigationManager.NavigateTo(NavigationManager.BaseUri, false);
+				LoadingDocuments = false;
+				SetProcess(null, total);
+				return;
 			}
+			Toast?.ShowError("Er is een fout opgetreden tijdens het plaatsen van documenten in de wachtrij.", "Er is een fout opgetreden.");
+			LoadingDocuments = false;
+			SetProcess(null, total);
+			await RefreshDocumentsCallBack();
+			return;
 		}
 		catch (Exception)
 		{
@@ -439,10 +447,12 @@ public sealed partial class AllDocumentsTableActionBar : DocumentTableActionBarB
 		await CutModeChanged.InvokeAsync(_cutModeEnabled);
 
 		// In cut mode the moved set comes from Documents filtered by CanMove, not from the
-		// selection callback.
+		// selection callback; with all documents selected Documents holds the excluded ones, so
+		// the stored cut list is used then.
 		var selectedDocuments = (cut)
-			? (Documents ?? Array.Empty<DocumentListItemViewModel>()).Where(doc => doc.CanMove).ToList()
+			? (AllDocumentsSelected ? _cutDocuments : (Documents ?? Array.Empty<DocumentListItemViewModel>())).Where(doc => doc.CanMove).ToList()
 			: (await GetSelectedDocumentsCallBack()).ToList();
+		_cutDocuments = new();
 
 		if (selectedDocuments.Count == 0)
 			return;
@@ -505,7 +515,7 @@ public sealed partial class AllDocumentsTableActionBar : DocumentTableActionBarB
 		var list = selectedDocuments.Select(doc => new Brateria.Dossiers.Contracts.V1.Document.Command.DocumentMoveDetail
 		{
 			DocumentId = doc.DocumentId,
-			NewParentDocumentId = doc.ParentDocumentId,
+			NewParentDocumentId = selectedDocuments.Any(d => d.DocumentId == doc.ParentDocumentId) ? doc.ParentDocumentId : null,
 			NewOrderIndex = NewOrderIndex ?? 0
 		}).ToList();
 
