@@ -120,6 +120,10 @@ public partial class AskReplyDialog : ComponentBase
 
             await DossierService.AskReply(SearchTerm, DossierId, SubsetName, userId);
         }
+        catch (Exception e) when (e is HttpRequestException or RequiredPropertyIsNullException)
+        {
+            Console.WriteLine(e.Message);
+        }
         finally
         {
             _isLoading = false;
