@@ -202,14 +202,27 @@ public class DocumentActivitiesDialog : ComponentBase
         if (_documentId is not null && _dossierId is not null)
         {
             _loadingActivities = true;
+            _errorOccurred = false;
+            _errorMessage = null;
             StateHasChanged();
 
             var fromTimeStampString = GetFromTimeStampForApi();
             var untilTimeStampString = GetUntilTimeStampForApi();
             
-            Activities = await DocumentService.GetDocumentActivities(_dossierId.Value, _documentId.Value, fromTimeStampString, untilTimeStampString, _sortOrder);
-            _loadingActivities = false;
-            StateHasChanged();
+            try
+            {
+                Activities = await DocumentService.GetDocumentActivities(_dossierId.Value, _documentId.Value, fromTimeStampString, untilTimeStampString, _sortOrder);
+            }
+            catch (Exception ex)
+            {
+                _errorOccurred = true;
+                _errorMessage = "Laden mislukt: " + ex.Message;
+            }
+            finally
+            {
+                _loadingActivities = false;
+                StateHasChanged();
+            }
         }
     }
     
@@ -219,7 +232,7 @@ public class DocumentActivitiesDialog : ComponentBase
     {
         // This switches between the two values. Any value other than "asc" becomes "asc".
         _sortOrder = _sortOrder == "asc" ? "desc" : "asc";
-        ReloadActivities();
+        _ = ReloadActivities();
     }
     
     private static string Escape(string? value)
