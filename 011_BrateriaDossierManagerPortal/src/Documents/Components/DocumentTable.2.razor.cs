@@ -354,6 +354,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
         private Task PasteDocuments(int targetIndex)
         {
             var documentsToMove = _selectedDocuments;
+            if (documentsToMove.Count == 0) return Task.CompletedTask;
             var docsToInsert = new List<DocumentListItemViewModel>();
 
             var originalIndices = new Dictionary<Guid, (int Page, int IndexOnPage)>();
