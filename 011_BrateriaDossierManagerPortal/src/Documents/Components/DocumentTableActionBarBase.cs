@@ -328,7 +328,20 @@ public abstract class DocumentTableActionBarBase : ComponentBase
         SetProcess(total, total);
 
         var documentIds = validDocuments.Select(d => d.DocumentId).ToList();
-        var response = await ProcessDocuments(documentIds, groupId, orderAscending, orderByFieldName);
+        ValidateDocumentsResponseDto response;
+        try
+        {
+            response = await ProcessDocuments(documentIds, groupId, orderAscending, orderByFieldName);
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError(ex, "Requesting the validation URL failed for documents with ids: {DocumentIds}", documentIds);
+            Toast?.ShowWarning($"Er is iets fout gegaan tijdens het valideren van de documenten: {string.Join(",", validDocuments.Select(d => d.DocumentId))}.", "Er is een fout opgetreden");
+            LoadingDocuments = false;
+            SetProcess(null, total);
+            await RefreshDocumentsCallBack();
+            return;
+        }
         
         if(response.DocumentProcessIds is null)
         {
@@ -460,7 +473,7 @@ public abstract class DocumentTableActionBarBase : ComponentBase
         }
 
         // Removed documents are excluded even when their state is Validating.
-        if (validDocuments.Any(d => invalidDocumentStates.Contains(d.State) || d.IsRemoved))
+        if (validDocuments.Any(d => invalidDocumentStates.Contains(d.State) || !allowedDocumentStates.Contains(d.State) || d.IsRemoved))
         {
             Toast?.ShowWarning("LET OP! U kunt alleen de toverstaf gebruiken bij documenten met de status 'In Gebruik'. Hierdoor worden niet alle door u geselecteerde documenten naar het validatiescherm gestuurd.", "Foutieve documentselectie");
             validDocuments = validDocuments.Where(d => !d.IsRemoved).Where(x => allowedDocumentStates.Contains(x.State)).ToList();
