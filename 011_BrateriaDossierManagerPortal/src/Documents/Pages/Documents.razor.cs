@@ -215,6 +215,13 @@ namespace Brateria.DossierManager.Portal.Documents.Pages
                 // Reset on success so the next failure shows a toast again.
                 _lastLoadFailed = false;
 
+                // Compare readiness is recomputed for every loaded page, so start from not ready.
+                if (_compareReady)
+                {
+                    _compareReady = false;
+                    await JSRuntime.InvokeVoidAsync("refreshTooltips");
+                }
+
                 // A null or empty result still loads an empty list so rows from the previous page
                 // are cleared.
                 if (filteredDocuments == null || filteredDocuments.Count == 0)
