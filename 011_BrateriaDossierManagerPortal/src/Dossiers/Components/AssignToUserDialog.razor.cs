@@ -58,6 +58,7 @@ namespace Brateria.DossierManager.Portal.Dossiers.Components
 		private Dictionary<Guid, string> _groupOptions = new Dictionary<Guid, string>();
 		private List<Guid> _selectedGroupOptions = new List<Guid>();
 		private List<string> _currentGroups = new List<string>();
+		private bool _groupsLoaded = false;
 
 		private void OnGroupValuesChanged(List<Guid> values)
 		{
@@ -81,7 +82,8 @@ namespace Brateria.DossierManager.Portal.Dossiers.Components
 				// stays saved, the error toast is shown and the dialog stays open, so a retry
 				// sends both lists again.
 				await _dossierService.AssignToUsers(_dossierId.Value, _selectedOptions);
-				await _dossierService.AssignToGroups(_dossierId.Value, _selectedGroupOptions);
+				if (_groupsLoaded)
+					await _dossierService.AssignToGroups(_dossierId.Value, _selectedGroupOptions);
 				await _dialog.Close();
 				_toast?.ShowSuccess("De gebruiker(s) van dit dossier zijn successvol aangepast!", "Gebruiker(s) aangepast");
 				if (Logger.IsEnabled(LogLevel.Information))
@@ -106,6 +108,7 @@ namespace Brateria.DossierManager.Portal.Dossiers.Components
 			try
 			{
 				_dossierId = dossierId;
+				_groupsLoaded = false;
 				var dossier = await _dossierService.GetDossierById(_dossierId.Value);
 
 				if (dossier == null)
@@ -197,6 +200,7 @@ namespace Brateria.DossierManager.Portal.Dossiers.Components
 			// The selection comes from the dossier's groups, so it can hold ids that are not in
 			// _groupOptions.
 			_selectedGroupOptions = dossierGroups.Select(u => u.ExternalGroupId).ToList();
+			_groupsLoaded = true;
 		}
 
 		private void RemoveUser(Guid userId)
