@@ -187,11 +187,11 @@ public class CreateDossierDialog : ComponentBase
 
         // Starts as invalid. Only a date strictly after today passes, so today itself is rejected.
         _inputIsValidDeadline = false;
-        // The date picker can report null through BoundDateChanged. That case throws rather than
-        // showing a field error.
+        // The date picker can report null through BoundDateChanged. That case stops the submit and
+        // shows the field error.
         if (_newDeadline is null)
         {
-            throw new InvalidOperationException("Ref to _deadline is required!");
+            return;
         }
         if (_newDeadline > DateOnly.FromDateTime(DateTime.Today))
         {
@@ -207,9 +207,9 @@ public class CreateDossierDialog : ComponentBase
         {
             try
             {
-                if (_selectedExportWorkflow.Key.HasValue)
+                if (_exportToWorkflow && _selectedExportWorkflow.Key.HasValue)
                 {
-                    // Passes the export workflow only when one was picked. Otherwise null is sent.
+                    // Passes the export workflow only when export is on and one was picked. Otherwise null is sent.
                     await _dossierService.CreateDossier(_newDossierName!, _newApplicantName, _newDeadline!.Value, _selectedWorkflow.Key!.Value, _selectedExportWorkflow.Key!.Value);
                 }
                 else
@@ -424,8 +424,8 @@ public class CreateDossierDialog : ComponentBase
         builder.CloseElement();
         builder.CloseElement();
 
-        // Hiding the picker does not clear _selectedExportWorkflow, so an earlier choice is still
-        // sent on submit.
+        // Hiding the picker does not clear _selectedExportWorkflow, but an earlier choice is only
+        // sent on submit while the switch is on.
         if (_exportToWorkflow)
         {
             builder.AddMarkupContent(76, "<label for=\"UserStatusKey\">Selecteer workflow:</label>");
