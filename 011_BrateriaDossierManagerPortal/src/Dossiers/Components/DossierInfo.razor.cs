@@ -56,6 +56,16 @@ namespace Brateria.DossierManager.Portal.Dossiers.Components
 		}
 
         /// <summary>
+        /// The navigation stays alive from one dossier to the next, so a new DossierId loads that
+        /// dossier once the first one is shown.
+        /// </summary>
+        protected override async Task OnParametersSetAsync()
+        {
+            if (_dossier is not null && _dossier.Id != DossierId)
+                await RefreshDossier();
+        }
+
+        /// <summary>
         /// When DossierId is 0, nothing is fetched and _dossier keeps its current value. The
         /// component still re-renders.
         /// </summary>

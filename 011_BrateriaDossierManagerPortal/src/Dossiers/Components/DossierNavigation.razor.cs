@@ -10,7 +10,7 @@ using Brateria.DossierManager.Portal.Core.Dossiers.Services;
 namespace Brateria.DossierManager.Portal.Dossiers.Components;
 
 [Authorize(Roles = "IsTenantAdministrator, IsTenantCoordinator, IsTenantHandler, IsReadOnly")]
-public partial class DossierNavigation : ComponentBase
+public partial class DossierNavigation : ComponentBase, IDisposable
 {
     [Inject]
     protected NavigationManager NavigationManager { get; set; } = default!;
@@ -50,13 +50,25 @@ public partial class DossierNavigation : ComponentBase
     }
     
     /// <summary>
-    /// The id is read once, at initialization. Later renders reuse the stored value, and every link
-    /// below is built from it, with 0 when the route is not a dossier route.
+    /// The id is read at initialization and again on every location change. Renders reuse the stored
+    /// value, and every link below is built from it, with 0 when the route is not a dossier route.
     /// </summary>
     protected override Task OnInitializedAsync()
     {
         _dossierId = GetDossierIdFromNavigationManager();
+        NavigationManager.LocationChanged += OnLocationChanged;
         return Task.CompletedTask;
+    }
+
+    private void OnLocationChanged(object? sender, LocationChangedEventArgs e)
+    {
+        _dossierId = GetDossierIdFromNavigationManager();
+        _ = InvokeAsync(StateHasChanged);
+    }
+
+    public void Dispose()
+    {
+        NavigationManager.LocationChanged -= OnLocationChanged;
     }
 
     /// <summary>
