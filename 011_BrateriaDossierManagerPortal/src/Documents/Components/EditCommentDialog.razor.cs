@@ -27,8 +27,8 @@ public partial class EditCommentDialog : ComponentBase
 
     /// <summary>
     /// The service update, the parent callback and the close run in this order. If any of them
-    /// throws, the dialog stays open and shows the error banner. The typed note is cleared in every
-    /// case, including after a failure.
+    /// throws, the dialog stays open and shows the error banner. The typed note is cleared only
+    /// when no error occurred, so a retry sends it again.
     /// </summary>
     private async Task UpdateComment()
     {
@@ -54,7 +54,10 @@ public partial class EditCommentDialog : ComponentBase
         }
         finally
         {
-            _currentComment = string.Empty;
+            if (!_errorOccurred)
+            {
+                _currentComment = string.Empty;
+            }
         }
     }
 

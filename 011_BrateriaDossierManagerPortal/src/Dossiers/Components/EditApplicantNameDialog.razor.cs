@@ -108,9 +108,12 @@ public partial class EditApplicantNameDialog : ComponentBase
         }
         finally
         {
-            // The name is cleared whatever the outcome, so after a failed save the input renders
-            // empty.
-            _currentApplicantName = string.Empty;
+            // The name is cleared only when no error occurred, so after a failed save the input
+            // keeps the typed text.
+            if (!_errorOccurred)
+            {
+                _currentApplicantName = string.Empty;
+            }
         }
     }
 

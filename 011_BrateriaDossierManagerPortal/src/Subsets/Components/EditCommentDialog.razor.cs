@@ -45,9 +45,12 @@ public partial class EditCommentDialog
         }
         finally
         {
-            // Cleared on success and on failure, so after an error the field no longer shows the
-            // loaded note.
-            _currentComment = string.Empty;
+            // Cleared only when no error occurred, so after an error the field keeps the typed
+            // note.
+            if (!_errorOccurred)
+            {
+                _currentComment = string.Empty;
+            }
         }
     }
 

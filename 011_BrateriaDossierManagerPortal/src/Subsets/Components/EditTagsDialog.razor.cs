@@ -67,10 +67,13 @@ public partial class EditTagsDialog
         }
         finally
         {
-            // Both lists are cleared even after a failed save, so a retry sends an empty tag array
-            // unless LoadSubset runs again.
-            _displayTags = [];
-            _newTags = [];
+            // Both lists are cleared only when no error occurred, so a retry after a failed save
+            // sends the chosen tags again.
+            if (!_errorOccurred)
+            {
+                _displayTags = [];
+                _newTags = [];
+            }
         }
     }
 
