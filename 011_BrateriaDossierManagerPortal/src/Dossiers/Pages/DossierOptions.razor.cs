@@ -392,7 +392,8 @@ public partial class DossierOptions : ComponentBase
         {
             // In Selected, an empty HeaderName means "use the default". Save and the page both
             // fill it from DefaultHeaderMap.
-            DraggingItem.HeaderName = string.Empty;
+            if (!sameList)
+                DraggingItem.HeaderName = string.Empty;
             SelectedItems.Insert(insertIndex, DraggingItem);
         }
 
