@@ -260,8 +260,7 @@ public sealed partial class EmailTableActionBar
 
         if (result == true)
         {
-            // This flag is not cleared on this path, so the bar keeps its spinner until the
-            // component is rebuilt.
+            // The flag is cleared again on the empty selection and after the delete and refresh.
             _loadingEmails = true;
 
             if (GetSelectedEmailsCallBack == null)
@@ -271,6 +270,7 @@ public sealed partial class EmailTableActionBar
             var documents = GetSelectedEmailsCallBack();
             if (documents.Count == 0)
             {
+                _loadingEmails = false;
                 return;
             }
 
@@ -279,6 +279,7 @@ public sealed partial class EmailTableActionBar
             await RemoveDocumentsCallback.InvokeAsync((documents.Select(d => d.DocumentId), false));
 
             await RefreshEmails();
+            _loadingEmails = false;
         }
     }
 
@@ -395,7 +396,7 @@ public sealed partial class EmailTableActionBar
             return;
         }
 
-        if (selectedEmails.Any(d => invalidDocumentStates.Contains(d.State) || d.IsRemoved))
+        if (selectedEmails.Any(d => !allowedDocumentStates.Contains(d.State) || d.IsRemoved))
         {
             Toast?.ShowWarning("LET OP! U kunt alleen de toverstaf gebruiken bij documenten met de status 'In Gebruik'. Hierdoor worden niet alle door u geselecteerde documenten naar het validatiescherm gestuurd.", "Foutieve documentselectie");
 
@@ -546,7 +547,7 @@ public sealed partial class EmailTableActionBar
 
             _loadingEmails = false;
             // When every validatable e-mail failed, firstDone stays false and this block is
-            // skipped, so this error toast cannot show in that case.
+            // skipped; the branch below shows the error in that case.
             if (_failedDocumentIds.Count == selectedEmails.Count)
             {
                 Toast?.ShowError("Er is iets fout gegaan tijdens het openen van sommige van de documenten, geen documenten kunnen worden gevalideerd.", "Er is een fout opgetreden.");
@@ -560,6 +561,11 @@ public sealed partial class EmailTableActionBar
             // Waits one second before navigating away so the toast just shown can still be seen.
             await Task.Delay(1000);
             NavigationManager.NavigateTo(manualValidationUri, false);
+        }
+        else if (_failedDocumentIds.Count > 0)
+        {
+            Logger.LogError("An exception occurred while trying to validate documents, with Ids: {Ids}", string.Join(",", _failedDocumentIds.Select(x => x.Item1)));
+            Toast?.ShowError("Er is iets fout gegaan tijdens het openen van sommige van de documenten, geen documenten kunnen worden gevalideerd.", "Er is een fout opgetreden.");
         }
 
         SetProcess(null, total);
