@@ -226,6 +226,11 @@ public class SharedExportDialogHost : ComponentBase, IDisposable
             return;
         }
 
+        if (disposing)
+        {
+            CancelPolling();
+        }
+
         _disposed = true;
     }
 
