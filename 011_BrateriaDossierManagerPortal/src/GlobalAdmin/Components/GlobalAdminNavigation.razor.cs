@@ -11,7 +11,7 @@ namespace Brateria.DossierManager.Portal.GlobalAdmin.Components;
 /// <summary>
 /// Side navigation for global and IdP tenant admins, driven by ids read from the current URL.
 /// </summary>
-public class GlobalAdminNavigation : ComponentBase
+public class GlobalAdminNavigation : ComponentBase, IDisposable
 {
     [Inject]
     protected NavigationManager NavigationManager { get; set; } = null!;
@@ -70,14 +70,26 @@ public class GlobalAdminNavigation : ComponentBase
     }
 
     /// <summary>
-    /// Read only once at initialisation, so navigating to another IdP tenant while this component
-    /// stays mounted keeps the old id.
+    /// Read at initialisation and again on every location change, so navigating to another IdP
+    /// tenant while this component stays mounted picks up the new id.
     /// </summary>
     protected override Task OnInitializedAsync()
     {
         _idPTenantId = GetIdPTenantIdFromNavigationManager();
+        NavigationManager.LocationChanged += OnLocationChanged;
 
         return Task.CompletedTask;
+    }
+
+    private void OnLocationChanged(object? sender, LocationChangedEventArgs e)
+    {
+        _idPTenantId = GetIdPTenantIdFromNavigationManager();
+        _ = InvokeAsync(StateHasChanged);
+    }
+
+    public void Dispose()
+    {
+        NavigationManager.LocationChanged -= OnLocationChanged;
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -13,6 +13,7 @@ public partial class TenantAccountInfo
     public Guid IdPTenantId { get; set; }
 
     private IdPTenantViewModel _tenantAccount;
+    private Guid _loadedIdPTenantId;
     private RenviRo _toast;
 
     [Inject]
@@ -23,12 +24,13 @@ public partial class TenantAccountInfo
 
     /// <summary>
     /// Loading waits until after the first render so the RenviRo reference exists before a
-    /// warning may be shown.
+    /// warning may be shown. A new IdPTenantId while mounted loads that tenant's account.
     /// </summary>
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        if (firstRender)
+        if (firstRender || _loadedIdPTenantId != IdPTenantId)
         {
+            _loadedIdPTenantId = IdPTenantId;
             // Any HTTP failure sends the user back to the start page, but only 401 and 403 raise
             // the access-rights toast first.
             if (!await RefreshTenantAccount())
