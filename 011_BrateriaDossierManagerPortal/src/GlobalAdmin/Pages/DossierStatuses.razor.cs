@@ -125,6 +125,10 @@ public partial class DossierStatuses : ComponentBase
         {
             // The tenant loads first because RefreshStatuses throws while _tenant is null.
             await RefreshTenant();
+            if (TenantId != Guid.Empty && _tenant == null!)
+            {
+                return;
+            }
             await RefreshStatuses();
 
             // Handlers are subscribed once, after the initial load. Every later raise of
