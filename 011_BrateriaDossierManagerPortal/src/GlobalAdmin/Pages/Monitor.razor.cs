@@ -146,7 +146,14 @@ namespace Brateria.DossierManager.Portal.GlobalAdmin.Pages
                 TotalPages = Math.Max(TotalPages, 1);
                 // PageNumber is zero-based and is kept within 0 to TotalPages - 1 once the total
                 // is known. This matters when filters shrink the result set.
+                var requestedPage = PageNumber;
                 PageNumber = Math.Clamp(PageNumber, 0, TotalPages - 1);
+                if (PageNumber != requestedPage)
+                {
+                    // The requested page no longer exists, so load the clamped page instead.
+                    await LoadDocumentsAsync();
+                    return;
+                }
 
                 // The table reference is null until the table has rendered, so the first load
                 // skips this call.
