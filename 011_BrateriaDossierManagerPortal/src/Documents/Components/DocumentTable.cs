@@ -282,6 +282,7 @@ namespace Brateria.DossierManager.Portal.Documents.Components
 			_refreshTimer?.Dispose();
 			_cts?.Dispose();
 			_dotNetRef?.Dispose();
+			_dialogService.RefreshDossierAsync -= _refreshDossierHandler;
 			GC.SuppressFinalize(this);
 		}
 

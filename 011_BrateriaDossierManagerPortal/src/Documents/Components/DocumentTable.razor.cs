@@ -108,6 +108,7 @@ public partial class DocumentTable<TActionBar>: ComponentBase, IDisposable where
     private bool _isDisposed = false;
     private PeriodicTimer? _refreshTimer;
     private CancellationTokenSource _cts;
+    private Func<Task>? _refreshDossierHandler;
     private DotNetObjectReference<DocumentTable<TActionBar>>? _dotNetRef;
     private bool _pauseRefresh;
     private bool _isManuallyPaused = false;
@@ -182,7 +183,8 @@ public partial class DocumentTable<TActionBar>: ComponentBase, IDisposable where
         if (firstRender)
         {
             // Hooked up only on the first render so the handler is added once per component.
-            _dialogService.RefreshDossierAsync += () => RefreshDocuments();
+            _refreshDossierHandler = () => RefreshDocuments();
+            _dialogService.RefreshDossierAsync += _refreshDossierHandler;
             
             _dotNetRef = DotNetObjectReference.Create(this);
             var authState = await AuthenticationStateTask;

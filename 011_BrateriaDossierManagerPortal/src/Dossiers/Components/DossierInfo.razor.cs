@@ -13,7 +13,7 @@ using Brateria.DossierManager.Portal.Extensions;
 
 namespace Brateria.DossierManager.Portal.Dossiers.Components
 {
-    public partial class DossierInfo: ComponentBase
+    public partial class DossierInfo: ComponentBase, IDisposable
     {
         [Parameter, EditorRequired] public int DossierId { get; set; }
         [Inject] protected IJSRuntime JSRuntime { get; set; } = default!;
@@ -53,6 +53,11 @@ namespace Brateria.DossierManager.Portal.Dossiers.Components
 				// later renders do not trigger this call from here.
 				await JSRuntime.InvokeVoidAsync("refreshTooltips");
 			}
+		}
+
+		public void Dispose()
+		{
+			_dialogService.RefreshDossierAsync -= RefreshDossier;
 		}
 
         /// <summary>

@@ -23,7 +23,7 @@ using Brateria.DossierManager.Portal.Common.Components.Loader;
 
 namespace Brateria.DossierManager.Portal.EmailCluster.Components;
 
-public class EmailTable : ComponentBase
+public class EmailTable : ComponentBase, IDisposable
 {
 	private const string MenuItemClass = "dropdown-item d-flex justify-content-between";
 	/// <summary>
@@ -126,6 +126,11 @@ public class EmailTable : ComponentBase
 		{
 			await JSRuntime.InvokeVoidAsync("refreshTooltips");
 		}
+	}
+
+	public void Dispose()
+	{
+		_dialogService.RefreshDossierAsync -= RefreshEmails;
 	}
 
 	private async Task RefreshEmails()

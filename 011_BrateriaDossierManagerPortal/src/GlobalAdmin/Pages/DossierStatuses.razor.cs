@@ -20,7 +20,7 @@ using System.Threading.Tasks;
 
 namespace Brateria.DossierManager.Portal.GlobalAdmin.Pages;
 
-public partial class DossierStatuses : ComponentBase
+public partial class DossierStatuses : ComponentBase, IDisposable
 {
     [Parameter]
     public Guid TenantId { get; set; }
@@ -141,5 +141,11 @@ public partial class DossierStatuses : ComponentBase
         }
 
         await base.OnAfterRenderAsync(firstRender);
+    }
+
+    public void Dispose()
+    {
+        _dialogService.RefreshTenantAsync -= RefreshTenant;
+        _dialogService.RefreshTenantAsync -= RefreshStatuses;
     }
 }

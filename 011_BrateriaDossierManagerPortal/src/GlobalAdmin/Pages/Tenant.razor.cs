@@ -15,7 +15,7 @@ namespace Brateria.DossierManager.Portal.GlobalAdmin.Pages
 
     [Microsoft.AspNetCore.Authorization.AuthorizeAttribute(Roles = "IsGlobalAdmin, IsIdpTenantAdmin")]
     [Microsoft.AspNetCore.Components.RouteAttribute("/admin/idptenant/{IdPTenantId:guid}/tenant/{TenantId:guid}")]
-    public class Tenant : Microsoft.AspNetCore.Components.ComponentBase
+    public class Tenant : Microsoft.AspNetCore.Components.ComponentBase, IDisposable
     {
     private TenantViewModel? _tenant;
     private UserLoginAccountViewModel? _signedInUser;
@@ -152,9 +152,8 @@ namespace Brateria.DossierManager.Portal.GlobalAdmin.Pages
             await RefreshTenantUsers();
 
             _signedInUser = await _userService.GetSignedInUser();
-            // Both handlers are added on every first render and never removed here, so the dialog
-            // service keeps a reference to this page after it is left. On refresh the tenant is
-            // fetched again before its user list is reloaded.
+            // Both handlers are added on every first render and removed in Dispose when the page
+            // is left. On refresh the tenant is fetched again before its user list is reloaded.
             _dialogService.RefreshTenantAsync += RefreshTenant;
             _dialogService.RefreshTenantAsync += RefreshTenantUsers;
 
@@ -164,6 +163,12 @@ namespace Brateria.DossierManager.Portal.GlobalAdmin.Pages
         }
 
         await base.OnAfterRenderAsync(firstRender);
+    }
+
+    public void Dispose()
+    {
+        _dialogService.RefreshTenantAsync -= RefreshTenant;
+        _dialogService.RefreshTenantAsync -= RefreshTenantUsers;
     }
 
 

@@ -11,7 +11,7 @@ using Brateria.Common.Crosscutting.Exceptions;
 using System.Net;
 
 namespace Brateria.DossierManager.Portal.GlobalAdmin.Pages;
-public partial class Workflows : ComponentBase
+public partial class Workflows : ComponentBase, IDisposable
 {
 	private List<AnonymizeWorkflowViewModel> _anonWorkflows = new();
 	private List<ExportWorkflowViewModel> _exportWorkflows = new();
@@ -91,6 +91,11 @@ public partial class Workflows : ComponentBase
 			StateHasChanged();
 		}
 		await base.OnAfterRenderAsync(firstRender);
+	}
+
+	public void Dispose()
+	{
+		_dialogService.RefreshWorkflowsAsync -= RefreshWorkflows;
 	}
 
 	public void ShowAddNewWorkflowToTenantDialog(string workflowType)
