@@ -18,7 +18,7 @@ namespace Brateria.DossierManager.Portal.TenantAdmin.Pages
   /// </summary>
   [Route("/admin/idptenant/{IdPTenantId:guid}/tenant/{TenantId:guid}/groepen")]
   [Authorize(Roles = "IsGlobalAdmin, IsIdpTenantAdmin")]
-  public class Groups : ComponentBase
+  public class Groups : ComponentBase, IDisposable
   {
     [Parameter]
     public Guid TenantId { get; set; }
@@ -170,6 +170,10 @@ namespace Brateria.DossierManager.Portal.TenantAdmin.Pages
       if (firstRender)
       {
         await RefreshTenant();
+        if (_tenant is null)
+        {
+          return;
+        }
         await RefreshTenantGroups();
         // Subscribed only once, on the first render. The order here makes a dialog-triggered
         // refresh reload the tenant before its groups.
@@ -180,6 +184,12 @@ namespace Brateria.DossierManager.Portal.TenantAdmin.Pages
       }
 
       await base.OnAfterRenderAsync(firstRender);
+    }
+
+    public void Dispose()
+    {
+      _dialogService.RefreshTenantAsync -= RefreshTenant;
+      _dialogService.RefreshTenantAsync -= RefreshTenantGroups;
     }
 
     protected override void BuildRenderTree(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
