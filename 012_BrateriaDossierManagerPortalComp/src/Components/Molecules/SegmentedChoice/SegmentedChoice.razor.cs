@@ -59,7 +59,7 @@ public class SegmentedChoice : ComponentBase
             // When false, Blazor leaves out the disabled attribute instead of rendering
             // disabled="false".
             builder.AddAttribute(9, "disabled", Disabled);
-            builder.AddAttribute(10, "aria-pressed", option.Value == SelectedValue);
+            builder.AddAttribute(10, "aria-pressed", option.Value == SelectedValue ? "true" : "false");
             builder.AddAttribute(11, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectedValueChanged.InvokeAsync(option.Value)));
             builder.AddContent(13, option.Label);
             builder.CloseElement();
