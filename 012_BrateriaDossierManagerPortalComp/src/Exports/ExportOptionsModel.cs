@@ -38,6 +38,7 @@ public sealed class ExportOptionsModel
             ExportToWorkflow = ExportToWorkflow,
             CanExportToWorkflow = CanExportToWorkflow,
             HasAnonymizedFiles = HasAnonymizedFiles,
+            IncludeFileName = IncludeFileName,
             SupportsAnnotationOptions = SupportsAnnotationOptions,
             SelectedDocumentCount = SelectedDocumentCount
         };
