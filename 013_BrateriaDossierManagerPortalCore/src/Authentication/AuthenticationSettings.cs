@@ -100,9 +100,8 @@ public class AuthenticationSettings
                 // If the claim is a group, map each separate group, else map the single claim we've got for that type
                 if (mapping.Key == "Groups")
                 {
-                    // Groups match on the whole mapping value, so a ';' list is not split for
-                    // groups the way it is for other claims.
-                    foreach (var value in principal.Claims.Where(c => c.Type == mapping.Value))
+                    // Groups match on any of the ';' separated types, the same as other claims.
+                    foreach (var value in principal.Claims.Where(c => potentialKeys.Contains(c.Type)))
                     {
                         if (singleStringGroups)
                         {
