@@ -142,7 +142,7 @@ public sealed class MicrosoftIdentityDownstreamApiHandler(IDownstreamApi api) : 
     {
         string queryString = QueryParameterSerializer.SerializeFromEntityWithAttribute(query);
 
-        HttpResponseMessage? response = await _api.CallApiForUserAsync<HttpResponseMessage>(
+        HttpResponseMessage? response = await _api.CallApiForUserAsync(
             _downstreamApiService,
             options =>
             {
