@@ -58,7 +58,7 @@ internal static class QueryParameterSerializer
                         return new[] { $"{key}={HttpUtility.UrlEncode(single)}" };
 
                     if (value is IEnumerable enumerable)
-                        return enumerable.Cast<object>().Select(v => $"{key}={HttpUtility.UrlEncode(v.ToString())}");
+                        return enumerable.Cast<object>().Select(v => $"{key}={HttpUtility.UrlEncode(v is Enum ? Convert.ToInt32(v, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture) : v.ToString())}");
 
                     if (type.IsEnum)
                         return new[] { $"{key}={HttpUtility.UrlEncode(Convert.ToInt32(value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture))}" };
