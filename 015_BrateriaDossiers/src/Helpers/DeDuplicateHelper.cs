@@ -89,7 +89,7 @@ public sealed class DeDuplicateHelper
             return;
         }
 
-        if (isSurvivor)
+        if (isSurvivor || document.DuplicateCount == 0)
         {
             return;
         }
@@ -124,7 +124,9 @@ public sealed class DeDuplicateHelper
         // other documents share gets removed.
         if (IsRootCanonical)
         {
-            DocumentsByHash.TryGetValue(RootDocument.DocumentHash, out var nodes);
+            List<Document>? nodes = null;
+            if (RootDocument.DocumentHash is not null)
+                DocumentsByHash.TryGetValue(RootDocument.DocumentHash, out nodes);
             if (canonical.RootDocumentId == RootDocument.Id && canonical.Id == document.Id)
             {
                 return true;
