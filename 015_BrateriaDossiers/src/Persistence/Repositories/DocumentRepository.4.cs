@@ -327,6 +327,11 @@ internal sealed partial class DocumentRepository : IDocumentRepository
                     List<DocumentState> processStates = null, List<DocumentState> errorStates = null, List<Guid>? virtualTenantIds = null,
                     List<Guid>? idpTenantIds = null)
     {
+        states ??= [];
+        processStates ??= [];
+        errorStates ??= [];
+        virtualTenantIds ??= [];
+        idpTenantIds ??= [];
         // Each empty filter list matches everything. Documents with no error state always pass the
         // error filter, and documents with no original owner always pass the identity-provider
         // tenant filter. File names and comments are searched with the german configuration after
