@@ -11,7 +11,7 @@ internal sealed partial class DocumentRepository : IDocumentRepository
     {
         // Returned documents are not tracked, so changes made to them are not saved by SaveChanges
         // on this context.
-        return await _dossierDbContext.Documents.Where(d => d.DossierId == dossierId).Skip(skip).Take(take).AsNoTracking().ToListAsync();
+        return await _dossierDbContext.Documents.Where(d => d.DossierId == dossierId).OrderBy(d => d.Id).Skip(skip).Take(take).AsNoTracking().ToListAsync();
     }
 
     /// <summary>
