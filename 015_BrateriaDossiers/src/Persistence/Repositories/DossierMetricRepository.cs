@@ -213,10 +213,10 @@ internal sealed class DossierMetricRepository : IDossierMetricRepository
         // The last stored date is the newest across all dossiers, so one dossier's row for
         // yesterday makes the whole run count as caught up.
         var lastStatisticDate = await GetLastStatistic();
-        // GetDateRange is lazy; ToList materialises it here so Count and First below see the same
+        // GetDateRange is lazy; ToList materialises it here so Count and Last below see the same
         // dates.
         var missingDates = GetMissingMetricDates(lastStatisticDate, yesterday).ToList();
-        var firstDossierDate = missingDates.Count > 0 ? missingDates.First() : yesterday;
+        var firstDossierDate = missingDates.Count > 0 ? missingDates.Last() : yesterday;
         var dossiers = _dossierDbContext.Dossiers
                 .Where(d => DateOnly.FromDateTime(d.CreatedAt) <= firstDossierDate)
                 .Select(d => new { d.Id, d.CreatedAt })
