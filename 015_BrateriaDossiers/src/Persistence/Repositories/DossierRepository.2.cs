@@ -27,13 +27,30 @@ internal sealed partial class DossierRepository : IDossierRepository
         var today = DateOnly.FromDateTime(DateTime.UtcNow);
         var nearExpiryThreshold = today.AddDays(10);
 
+        var liveDossiersQuery = _dossierDbContext.Dossiers.AsNoTracking()
+            .Where(dossiersDossier => externalUserId == null || dossiersDossier.CreatedByUser.ExternalId == externalUserId
+                || dossiersDossier.AssignedUsers.Any(applicationUser => applicationUser.ExternalId == externalUserId));
+
+        if (groupExternalIds.Count > 0)
+        {
+            liveDossiersQuery = liveDossiersQuery.Where(dossiersDossier => dossiersDossier.Groups!.Any(group => groupExternalIds.Contains(group.ExternalId)));
+        }
+
+        liveDossiersQuery = selectedDeadlines.Contains(DeadlineStatus.WithinTerm)
+                        ? liveDossiersQuery.Where(dossiersDossier => dossiersDossier.Deadline > today)
+                        : selectedDeadlines.Contains(DeadlineStatus.NearExpiry)
+                            ? liveDossiersQuery.Where(dossiersDossier => dossiersDossier.Deadline > today && dossiersDossier.Deadline <= nearExpiryThreshold)
+                            : selectedDeadlines.Contains(DeadlineStatus.Expired)
+                                ? liveDossiersQuery.Where(dossiersDossier => dossiersDossier.Deadline < today)
+                                : liveDossiersQuery;
+
         var exactMatches = await GetDossierDetailsByExactNumberAsync(
-            _dossierDbContext.Dossiers.AsNoTracking(),
+            liveDossiersQuery,
             externalTenantId,
             searchTerm);
 
         var fullTextMatches = await GetDossierDetailsByFullTextQueryAsync(
-            _dossierDbContext.Dossiers.AsNoTracking(),
+            liveDossiersQuery,
             externalTenantId,
             statusIds,
             startDate,
