@@ -135,13 +135,13 @@ internal sealed partial class DossierRepository : IDossierRepository
 			dateOnly = DateOnly.FromDateTime(dateTime.Value);
 		}
 
-		var startDate = string.IsNullOrWhiteSpace("") ? (DateOnly?)null : DateOnly.Parse("");
+		var startDate = dateOnly;
 
-		var endDate = string.IsNullOrWhiteSpace("") ? (DateOnly?)null : DateOnly.Parse("");
+		var endDate = dateOnly;
 
-		var startDateTime = startDate is not null ? startDate.Value.ToDateTime(TimeOnly.MinValue) : (DateTime?)null;
+		var startDateTime = startDate is not null ? DateTime.SpecifyKind(startDate.Value.ToDateTime(TimeOnly.MinValue), DateTimeKind.Utc) : (DateTime?)null;
 
-		var endDateTime = endDate is not null ? endDate.Value.ToDateTime(TimeOnly.MaxValue) : (DateTime?)null;
+		var endDateTime = endDate is not null ? DateTime.SpecifyKind(endDate.Value.ToDateTime(TimeOnly.MaxValue), DateTimeKind.Utc) : (DateTime?)null;
 
 		var isNumeric = int.TryParse(searchWithoutPrefix, out var dossierId);
 
