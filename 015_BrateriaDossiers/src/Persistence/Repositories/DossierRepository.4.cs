@@ -64,7 +64,7 @@ internal sealed partial class DossierRepository: IDossierRepository {
       .Where(d => d.Tenant.ExternalId == externalTenantId)
       .Include(d => d.CreatedByUser);
 
-    if (searchTerm != null) {
+    if (!string.IsNullOrWhiteSpace(searchTerm)) {
       DateOnly? dateOnly = null;
       var dateTime = ParseDate(searchTerm);
       if (dateTime != null) {
