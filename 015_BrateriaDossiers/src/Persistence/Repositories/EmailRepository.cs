@@ -172,7 +172,7 @@ internal sealed class EmailRepository(IDossiersDbContext context) : IEmailReposi
             var _maxRetries     = 2;
             Email? childWithThreadIndex = null;
 
-            if (email.InReplyTo == null)
+            if (email.MessageId == null)
                 return;
 
             for (var i = 0; i < _maxRetries; i++)
@@ -543,7 +543,8 @@ internal sealed class EmailRepository(IDossiersDbContext context) : IEmailReposi
         foreach (var emailToChange in emailsWithRemoveParents)
         {
             var hasResponse =
-                await context.Emails.AnyAsync(e => e.DossierId == dossierId && e.InReplyTo == emailToChange.MessageId);
+                await context.Emails.AnyAsync(e => e.DossierId == dossierId && e.InReplyTo == emailToChange.MessageId
+                                                   && !documentIds.Contains(e.DocumentId));
             emailToChange.HasResponse = hasResponse;
         }
 
