@@ -28,7 +28,7 @@ internal sealed class PageCommentRepository(IDossiersDbContext context) : IPageC
         }
         else
         {
-            _context.PageComments.Update(documentComment);
+            _context.PageComments.Entry(pageComment).CurrentValues.SetValues(documentComment);
         }
         await _context.SaveChangesAsync();
         return documentComment.Id;
