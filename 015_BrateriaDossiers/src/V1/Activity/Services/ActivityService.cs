@@ -257,10 +257,10 @@ public class ActivityService : IActivityService
                             var type = MapSeqMessageToActivityType(evt.Properties?
                                 .FirstOrDefault(p => p.Name == "SourceContext")?.Value?.ToString());
 
-                            // Parsing a trailing Z with default styles yields local server time,
-                            // while database timestamps are Western European local time; the
-                            // duplicate check compares both in UTC.
-                            var timeStamp = DateTime.Parse(evt.Timestamp, CultureInfo.InvariantCulture); // timestamp is of type string; example "2025-11-25T17:45:22.1377340Z"
+                            // The Seq timestamp is read as UTC and converted to Western European
+                            // local time, the zone database timestamps are stored in; the
+                            // duplicate check compares both in that zone.
+                            var timeStamp = TimeZoneInfo.ConvertTimeFromUtc(DateTime.Parse(evt.Timestamp, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal), TimeZoneInfo.FindSystemTimeZoneById("W. Europe Standard Time")); // timestamp is of type string; example "2025-11-25T17:45:22.1377340Z"
 
                             // Events without a UserName property are attributed to "System",
                             // capitalized unlike the "system" fallback in GetUserName, though the
@@ -269,8 +269,8 @@ public class ActivityService : IActivityService
                                            .FirstOrDefault(p => p.Name == "UserName")?.Value?.ToString()
                                        ?? "System";
 
-                            // IpAddress is set to the literal text "null", which the duplicate
-                            // check compares case-insensitively with the stored value.
+                            // IpAddress is set to the same text the publish methods store, which
+                            // the duplicate check compares case-insensitively with the stored value.
                             var seqAct = new DocumentActivity
                             {
                                 DossierId = parsedDossierId,
@@ -278,20 +278,20 @@ public class ActivityService : IActivityService
                                 TimeStamp = timeStamp,
                                 UserName = user,
                                 Type = type ?? DocumentActivityType.Anonymized,
-                                IpAddress = "null"
+                                IpAddress = "placeholder"
                             };
 
                             // query may have overlaps, due to time based approach of extracting Seq events. Therefore we need to check whether an activity already exists in the list of db activities.
                             var alreadyExists = dbActivities.Any(dbAct =>
                                 dbAct.DossierId == seqAct.DossierId
                                 && dbAct.DocumentId == seqAct.DocumentId
-                                && dbAct.TimeStamp.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) == seqAct.TimeStamp.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture)
+                                && dbAct.TimeStamp.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) == seqAct.TimeStamp.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture)
                                 && string.Equals(dbAct.UserName, seqAct.UserName, StringComparison.OrdinalIgnoreCase)
                                 && dbAct.Type == seqAct.Type
                                 && string.Equals(dbAct.IpAddress ?? "", seqAct.IpAddress ?? "", StringComparison.OrdinalIgnoreCase)
                             );
 
-                            // Duplicates are matched on ids, UTC time truncated to whole seconds
+                            // Duplicates are matched on ids, Western European time truncated to whole seconds
                             // (e.g. 17:45:22.1377 and 17:45:22.9 match), user, type and IP
                             // address.
                             if (!alreadyExists)
