@@ -87,8 +87,8 @@ namespace Brateria.Dossiers.V1.Document.Features.DeleteDocuments
             }
 
             // From here on documentIds is the expanded set including children, while
-            // request.Documents.DocumentIds is only what the caller sent. Each step below uses one
-            // or the other.
+            // request.Documents.DocumentIds is only what the caller sent. The steps below use the
+            // expanded set.
             var documentIds = await _documentDeletionService.GetDocumentIdsToDelete(request.Documents.DocumentIds, request.Documents.DossierId.Value);
 
             _logger.LogInformation(
@@ -98,14 +98,14 @@ namespace Brateria.Dossiers.V1.Document.Features.DeleteDocuments
 
             // Emails are removed for the expanded set of ids.
             await _emailRepository.DeleteEmails(documentIds, request.Documents.DossierId.Value);
-            // Comments are removed only for the requested ids, not for the children found above.
-            await _documentCommentRepository.DeleteDocumentCommentsByDocumentIds(request.Documents.DocumentIds,
+            // Comments are removed for the expanded set of ids too.
+            await _documentCommentRepository.DeleteDocumentCommentsByDocumentIds(documentIds,
                 request.Documents.DossierId.Value);
-            // The search index is keyed by the dossier id as an invariant-culture string, and only
-            // the requested ids are removed from it.
+            // The search index is keyed by the dossier id as an invariant-culture string, and the
+            // expanded set of ids is removed from it.
             await _elasticService.RemoveDocumentFromElastic(
                 request.Documents.DossierId.Value.ToString(CultureInfo.InvariantCulture),
-                request.Documents.DocumentIds);
+                documentIds);
 
             // The ids of the removed files are kept so they can be announced after the documents
             // are marked deleted.
