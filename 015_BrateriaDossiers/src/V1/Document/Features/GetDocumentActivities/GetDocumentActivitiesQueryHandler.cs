@@ -21,32 +21,32 @@ public class GetDocumentActivitiesQueryHandler(
         DateTime? fromTimestamp = null;
         DateTime? untilTimestamp = null;
 
-        // Each bound is parsed first as a round-trip or current-culture date, then as "dd/MM/yyyy
-        // HH:mm:ss", for example "31/12/2023 23:59:00". Text that matches neither leaves the bound
+        // Each bound is parsed first as "dd/MM/yyyy HH:mm:ss", for example "31/12/2023 23:59:00",
+        // then as a round-trip or current-culture date. Text that matches neither leaves the bound
         // null, which drops that filter without an error.
         if (!string.IsNullOrEmpty(request.FromTimestamp))
         {
-            // RoundtripKind keeps the Kind from the text: a "Z" suffix gives Utc, no offset gives
-            // Unspecified.
-            if (DateTime.TryParse(request.FromTimestamp, null, DateTimeStyles.RoundtripKind, out DateTime fromDate))
-            {
-                fromTimestamp = fromDate;
-            }
-            else if (DateTime.TryParseExact(request.FromTimestamp, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime fromDateEuro))
+            if (DateTime.TryParseExact(request.FromTimestamp, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime fromDateEuro))
             {
                 fromTimestamp = fromDateEuro;
+            }
+            // RoundtripKind keeps the Kind from the text: a "Z" suffix gives Utc, no offset gives
+            // Unspecified.
+            else if (DateTime.TryParse(request.FromTimestamp, null, DateTimeStyles.RoundtripKind, out DateTime fromDate))
+            {
+                fromTimestamp = fromDate;
             }
         }
 
         if (!string.IsNullOrEmpty(request.UntilTimestamp))
         {
-            if (DateTime.TryParse(request.UntilTimestamp, null, DateTimeStyles.RoundtripKind, out DateTime untilDate))
-            {
-                untilTimestamp = untilDate;
-            }
-            else if (DateTime.TryParseExact(request.UntilTimestamp, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime untilDateEuro))
+            if (DateTime.TryParseExact(request.UntilTimestamp, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime untilDateEuro))
             {
                 untilTimestamp = untilDateEuro;
+            }
+            else if (DateTime.TryParse(request.UntilTimestamp, null, DateTimeStyles.RoundtripKind, out DateTime untilDate))
+            {
+                untilTimestamp = untilDate;
             }
         }
 
