@@ -83,14 +83,14 @@ public class GetMonitorDocumentsQueryHandler(IDocumentRepository documentReposit
             Guid? dossierIdpTenantId = null;
             string? dossierIdpTenantName = null;
             
-            if (dossierVirtualTenantId.HasValue && virtualTenantLookup.TryGetValue(dossierVirtualTenantId.Value, out var virtualTenant))
+            if (dossierVirtualTenantId.HasValue && virtualTenantLookup.TryGetValue(dossierVirtualTenantId.Value, out var virtualTenant) && virtualTenant != null)
             {
                 dossierVirtualTenantName = virtualTenant.TenantName;
                 dossierIdpTenantId = virtualTenant.IdpTenantId;
                 
                 // The IdP tenant id is still reported when its name lookup misses. The name then
                 // stays null.
-                if (dossierIdpTenantId.HasValue && idpTenantLookup.TryGetValue(dossierIdpTenantId.Value, out var idpTenant))
+                if (dossierIdpTenantId.HasValue && idpTenantLookup.TryGetValue(dossierIdpTenantId.Value, out var idpTenant) && idpTenant != null)
                 {
                     dossierIdpTenantName = idpTenant.IdPTenantName;
                 }
