@@ -234,9 +234,9 @@ internal sealed class MoveDocumentsCommandHandler : IRequestHandler<MoveDocument
         int childIndex = 1;
         foreach (var childDocument in parentDocument.ChildDocuments.OrderBy(d => d.OrderIndex))
         {
-            // Direct children are numbered 1, 2, 3 here, while their own descendants are given the
-            // parent's OrderIndex.
-            childDocument.OrderIndex = childIndex;
+            // Direct children are numbered 1, 2, 3 in their hierarchy strings, and they and their
+            // own descendants are given the parent's OrderIndex.
+            childDocument.OrderIndex = parentDocument.OrderIndex;
             childDocument.HierarchyString = $"{parentDocument.HierarchyString}.{childIndex}";
 
             await _documentRepository.UpdateDocumentAsync(childDocument);
