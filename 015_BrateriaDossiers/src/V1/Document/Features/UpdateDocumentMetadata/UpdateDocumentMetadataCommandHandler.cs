@@ -92,8 +92,8 @@ public partial class UpdateDocumentMetadataCommandHandler : IRequestHandler<Upda
                 throw new NotSupportedException($"ActionType {request.DocumentMetadata.CalleeAction} is not supported.");
         }
 
-        // Runs after the action handler has already saved the document. A missing DossierId throws
-        // here, after those writes.
+        // Runs after the action handler has already saved the document. A missing DossierId falls
+        // back to the dossier stored on the document.
         await SyncRemovedState(request.DocumentMetadata, document);
 
         return new UpdateDocumentMetadataResponseDto();
@@ -106,18 +106,15 @@ public partial class UpdateDocumentMetadataCommandHandler : IRequestHandler<Upda
     /// </summary>
     private async Task SyncRemovedState(UpdateDocumentMetadataRequestDto documentMetadata, Domain.Entities.Document document)
     {
-        if (!documentMetadata.DossierId.HasValue)
-        {
-            throw new RequiredPropertyIsNullException(nameof(documentMetadata.DossierId));
-        }
+        int dossierId = documentMetadata.DossierId ?? document.DossierId;
 
         if (documentMetadata.IsRemoved && document.IsRemoved != true)
         {
-            await _markDocumentRemovedService.MarkRemovedAsSystem([document.Id], documentMetadata.DossierId.Value, documentMetadata.RefusalGroundsFromRemoving, documentMetadata.CommentFromRemoving, documentMetadata.DetachChildren);
+            await _markDocumentRemovedService.MarkRemovedAsSystem([document.Id], dossierId, documentMetadata.RefusalGroundsFromRemoving, documentMetadata.CommentFromRemoving, documentMetadata.DetachChildren);
         }
         else if (!documentMetadata.IsRemoved && document.IsRemoved == true)
         {
-            await _documentRestoreService.Restore([document.Id], documentMetadata.DossierId.Value);
+            await _documentRestoreService.Restore([document.Id], dossierId);
         }
         else if (documentMetadata.IsRemoved && document.IsRemoved == true)
         {
