@@ -30,9 +30,9 @@ public class DetachService : IDetachService
     {
         var fetchedDocuments = await _documentRepository.GetDocumentsByIdsIncludingChildren(documentIds, dossierId);
 
-        // Ordering by HierarchyString sets the order in which the detached documents get
-        // consecutive shifts.
-        var documents = fetchedDocuments.OrderBy(x => x.HierarchyString).ToList();
+        // Ordering by the last hierarchy segment as a number sets the order in which the detached
+        // documents get consecutive shifts.
+        var documents = fetchedDocuments.OrderBy(x => LastHierarchySegment(x.HierarchyString)).ThenBy(x => x.HierarchyString).ToList();
 
         var shift = 0;
 
@@ -120,7 +120,8 @@ public class DetachService : IDetachService
     {
         var childDocuments = potentialChildren
             .Where(d => d.ParentDocumentId == parent.Id && d.DossierId == parent.DossierId)
-            .OrderBy(d => d.HierarchyString)
+            .OrderBy(d => LastHierarchySegment(d.HierarchyString))
+            .ThenBy(d => d.HierarchyString)
             .ToList();
 
         var childHierarchySuffix = 1;
@@ -133,5 +134,11 @@ public class DetachService : IDetachService
 
             UpdateChildren(childDocument, potentialChildren);
         }
+    }
+
+    private static int LastHierarchySegment(string hierarchyString)
+    {
+        var lastSegment = hierarchyString?.Split('.').Last();
+        return int.TryParse(lastSegment, NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : 0;
     }
 }
