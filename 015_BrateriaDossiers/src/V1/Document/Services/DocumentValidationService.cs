@@ -84,6 +84,7 @@ internal sealed class DocumentValidationService(
         
         // Pre-compute set of document IDs in the request for batch correction
         var documentIdsInRequest = documents.Select(document => document.Id).ToHashSet();
+        var skippedDocumentCount = 0;
         
         foreach (var document in documents)
         {
@@ -123,6 +124,7 @@ internal sealed class DocumentValidationService(
                 logger.LogWarning(
                     "Failed to retrieve file paths for document with ID:{DocumentId}. ActiveProcessFilePath: {ActiveProcessFilePath}, MetadataFilePath: {MetadataFilePath}",
                     document.Id, activeProcessFilePath, metadataFilePath);
+                skippedDocumentCount++;
                 continue;
             }
 
@@ -136,10 +138,8 @@ internal sealed class DocumentValidationService(
                 rootParentId));
         }
 
-        // Each skipped document adds one or two entries, so this count matches the document count
-        // only in some cases: three documents each missing one path give 3 and throw, while two
-        // documents of three missing both paths give 4 and do not.
-        if (requiredPropertyNullExceptions.Count.Equals(documents.Count))
+        // The batch fails only when every document was skipped for missing file paths.
+        if (skippedDocumentCount.Equals(documents.Count))
         {
             throw new RequiredPropertyIsNullException(
                 $"Failed to retrieve necessary file paths for all documents. {string.Join(", ", requiredPropertyNullExceptions.Select(e => e.Message))}");
