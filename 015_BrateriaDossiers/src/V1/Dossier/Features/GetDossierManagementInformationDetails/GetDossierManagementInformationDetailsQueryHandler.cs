@@ -128,7 +128,7 @@ internal sealed class GetDossierManagementInformationDetailsQueryHandler(
             // Add some metric snapshots when creating export, because they might be newer than the ones in the metrics table.
             foreach (var snapshot in GetDossierMetricSnapshots(dossier))
             {
-                if (!IsMetricAvailable(snapshot, metricsAvailableFrom))
+                if (!IsMetricAvailable(snapshot, metricsAvailableFrom) || (endDate is not null && snapshot.Date > endDate.Value))
                 {
                     continue;
                 }
