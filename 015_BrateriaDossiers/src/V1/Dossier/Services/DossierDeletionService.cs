@@ -61,7 +61,7 @@ public sealed class DossierDeletionService : IDossierDeletionService
     /// <summary>
     /// Deletes a dossier for good. The history, metric and stats steps run first because they read
     /// the dossier and its documents, which the later steps remove. The first failure stops the
-    /// rest, is logged and is not rethrown, so callers never see it.
+    /// rest, is logged and is rethrown to the caller.
     /// </summary>
     public async Task Delete(int dossierId)
     {
@@ -92,9 +92,10 @@ public sealed class DossierDeletionService : IDossierDeletionService
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error deleting dossier {DossierId}: {Message}", dossierId, ex.Message);
+            throw;
         }
 
-        // The notification is published even when deletion failed above, and a publish failure is
+        // The notification is published only when deletion succeeded above, and a publish failure is
         // only logged.
         try
         {
@@ -105,8 +106,8 @@ public sealed class DossierDeletionService : IDossierDeletionService
             _logger.LogError(ex, "Error publishing DossierDeletedNotification for dossier {DossierId}: {Message}", dossierId, ex.Message);
         }
 
-        // This message is written in every case, including after a logged failure, so it does not
-        // prove the deletion succeeded.
+        // This message is written after a successful deletion, even when publishing the
+        // notification failed.
         _logger.LogInformation("[DossierId={DossierId}] Successfully deleted dossier in {ElapsedTimeMs}.", dossierId, System.Diagnostics.Stopwatch.GetElapsedTime(startTime));
     }
 
