@@ -41,7 +41,7 @@ public class CreateExportBatchItemsCreator : ICreator<CreateInventoryResponseDto
                         item, file
                     })
                 .Where(t => t.file.FileType == fileType)
-                .Where(t => t.item.InventoryListItem.DocumentState.HasValue)
+                .Where(t => t.item.InventoryListItem != null && t.item.InventoryListItem.DocumentState.HasValue)
                 .Where(t => !t.item.InventoryListItem.IsRemovedWithDeduplication)
                 .DistinctBy(t => t.file.FileId!.Value)
                 .ToList();
