@@ -40,6 +40,10 @@ public class GetEmailsQueryHandler : IRequestHandler<GetEmailsQuery, IEnumerable
             throw new UnauthorizedAccessException(nameof(UserCustomClaims));
         }
         var dossier = await _dossierRepository.GetDossierByIdAsync(userClaims.VirtualTenantId!.Value, request.DossierId);
+        if (dossier == null)
+        {
+            throw new UnauthorizedAccessException(nameof(request.DossierId));
+        }
 
         List<Email> emails;
         if (request.DocumentId != null)
