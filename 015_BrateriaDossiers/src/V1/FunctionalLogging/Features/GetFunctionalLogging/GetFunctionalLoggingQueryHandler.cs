@@ -107,9 +107,9 @@ public class GetFunctionalLoggingQueryHandler(
         {
             var expireAt = conn.GetJobParameter(job.Key, "ExpireAt");
             var jobDossierId = conn.GetJobParameter(job.Key, "ComposeLogsDossierId");
-            // Any scheduled job that lacks either parameter is deleted, including scheduled jobs
-            // that have nothing to do with log composition.
-            if (expireAt == null || jobDossierId == null)
+            // Only scheduled compose jobs that lack the expiry parameter are deleted. Scheduled jobs
+            // that have nothing to do with log composition are left alone.
+            if (jobDossierId != null && expireAt == null)
             {
                 BackgroundJob.Delete(job.Key);
             }
