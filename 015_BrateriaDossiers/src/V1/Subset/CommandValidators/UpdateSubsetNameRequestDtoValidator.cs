@@ -41,9 +41,10 @@ internal sealed class UpdateSubsetNameRequestDtoValidator : AbstractValidator<Up
 
                     // Case-insensitive name uniqueness within the subset's dossier.
                     var subsetsInDossier = subsetRepository.GetSubsetsByDossierIdAsync(existingSubset.DossierId).Result;
-                    // This list includes the subset being renamed, so sending its current name, in
-                    // any casing, also fails.
+                    // The subset being renamed is left out, so sending its current name, in any
+                    // casing, passes.
                     var otherNames = subsetsInDossier
+                        .Where(s => s.Id != existingSubset.Id)
                         .Select(s => s.Name)
                         .ToArray();
 
