@@ -13,6 +13,6 @@ public record DeletePageCommentRequestDto
     public Guid? DocumentId { get; set; }
 
     [Required]
-    [JsonPropertyName("dossierId")]
+    [JsonPropertyName("id")]
     public Guid? Id { get; set; }
 }
