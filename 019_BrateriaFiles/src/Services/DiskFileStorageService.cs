@@ -61,7 +61,18 @@ public class DiskFileStorageService : IFileStorageService
         var newFile = await _createFileCreator.CreateAsync(command.File);
 
         if (dbFile != null)
+        {
+            if (dbFile.Extension != newFile.Extension)
+            {
+                if (System.IO.File.Exists(dbFile.FullName))
+                {
+                    System.IO.File.Delete(dbFile.FullName);
+                }
+
+                await _repository.UpdateFileAsync(newFile);
+            }
             return;
+        }
 
         await _repository.CreateFileAsync(newFile);
     }
