@@ -222,9 +222,9 @@ public class FileAnnotationService : IFileAnnotationService
         var matrix = rotation switch
         {
             Rotation.e_Rotation0 => new Matrix2D(1, 0, 0, 1, x, y),
-            Rotation.e_Rotation90 => new Matrix2D(0, 1, -1, 0, pageWidth - 1, x),
-            Rotation.e_Rotation180 => new Matrix2D(-1, 0, 0, -1, pageWidth - x, 1 - y),
-            Rotation.e_Rotation270 => new Matrix2D(0, -1, 1, 0, 1 - x, pageHeight - y),
+            Rotation.e_Rotation90 => new Matrix2D(0, 1, -1, 0, pageWidth - y, x),
+            Rotation.e_Rotation180 => new Matrix2D(-1, 0, 0, -1, pageWidth - x, pageHeight - y),
+            Rotation.e_Rotation270 => new Matrix2D(0, -1, 1, 0, y, pageHeight - x),
             _ => new Matrix2D(1, 0, 0, 1, x, y),
         };
 
