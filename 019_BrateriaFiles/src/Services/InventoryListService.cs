@@ -31,10 +31,10 @@ public class InventoryListService : IInventoryListService, IDisposable
     GetSystemFileResponseDto image,
     Dictionary<string, InventoryListColumnDefDto> columnMap)
     {
-        // Columns are ordered by their key with ordinal-like string ordering, so "AA" sorts before
-        // "B".
+        // Columns are ordered by key length first and then by key, so "B" sorts before "AA".
         var defs = columnMap
-            .OrderBy(kv => kv.Key)
+            .OrderBy(kv => kv.Key.Length)
+            .ThenBy(kv => kv.Key, StringComparer.Ordinal)
             .Select(kv => (ExcelCol: kv.Key, Dto: kv.Value))
             .Select(x => BuildColDef(x.ExcelCol, x.Dto))
             .ToList();
@@ -146,7 +146,7 @@ public class InventoryListService : IInventoryListService, IDisposable
         titleStyle.Font.IsBold = true;
         titleStyle.Font.Size = 22;
         foreach (var def in defs)
-            ws.Cells[def.ExcelColumn + "1"].SetStyle(titleStyle);
+            ws.Cells[ColumnName(defs.IndexOf(def)) + "1"].SetStyle(titleStyle);
         ws.Cells["A1"].PutValue("Inventarislijst");
 
         // Heading rij 2 normale text size
@@ -169,7 +169,7 @@ public class InventoryListService : IInventoryListService, IDisposable
         // Headers op rij 2
         foreach (var def in defs)
         {
-            var cell = def.ExcelColumn + headingRow;
+            var cell = ColumnName(defs.IndexOf(def)) + headingRow;
             ws.Cells[cell].PutValue(def.HeaderText);
             ws.Cells[cell].SetStyle(headingStyle);
         }
@@ -193,6 +193,12 @@ public class InventoryListService : IInventoryListService, IDisposable
 
         dataSorter.Sort(ws.Cells, area);
     }
+
+    /// <summary>
+    /// Turns a zero-based column index into its letters: 0 gives "A", 26 gives "AA".
+    /// </summary>
+    private static string ColumnName(int index)
+        => (index < 26 ? string.Empty : ColumnName(index / 26 - 1)) + (char)('A' + index % 26);
 
     private static Workbook CreateWorkbook()
     {
