@@ -60,16 +60,25 @@ public class CleanupExportCommandHandler : IRequestHandler<CleanupExportCommand>
 
         var filesInDirectory = Directory.GetFiles(destinationFolder, "*", SearchOption.AllDirectories);
 
-        foreach (var file in filesInDirectory.Where(file => file.Contains(request.CleanupCommand.FileName)))
+        foreach (var file in filesInDirectory.Where(file => BelongsToExport(file, destinationFolder, request.CleanupCommand.FileName)))
         {
             System.IO.File.Delete(file);
         }
 
         var directoriesInDirectory = Directory.GetDirectories(destinationFolder, "*", SearchOption.AllDirectories);
 
-        foreach (var dir in directoriesInDirectory.Where(dir => dir.Contains(request.CleanupCommand.FileName)))
+        foreach (var dir in directoriesInDirectory.Where(dir => BelongsToExport(dir, destinationFolder, request.CleanupCommand.FileName)))
         {
-            Directory.Delete(dir, true);
+            if (Directory.Exists(dir))
+            {
+                Directory.Delete(dir, true);
+            }
         }
+    }
+
+    private static bool BelongsToExport(string path, string root, string name)
+    {
+        var top = Path.GetRelativePath(root, path).Split(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar })[0];
+        return top == name || top == name + ".zip" || top.StartsWith(name + ".zip.", StringComparison.Ordinal);
     }
 }
