@@ -58,7 +58,7 @@ public sealed class GetExportDownloadPartQueryHandler : IRequestHandler<GetExpor
             throw new RequiredPropertyIsNullException(nameof(request.PartId));
         }
 
-        if (request.FileName.Contains("..") || request.PartId.Contains(".."))
+        if (request.FileName.Contains("..") || request.PartId.Contains("..") || Path.IsPathRooted(request.FileName))
         {
             _logger.LogWarning("Suspicious file access attempt detected. FileName: {FileName}, PartId: {PartId}", request.FileName, request.PartId);
             throw new ArgumentException("Invalid file name provided", nameof(request));
