@@ -15,13 +15,6 @@ namespace Brateria.Users.Migrations
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // The link table is dropped first, which throws away the current group-to-tenant
-            // links. The new VirtualTenantId column does not get its values from this table, so no
-            // existing pair is copied across.
-            migrationBuilder.DropTable(
-                name: "X_Group_VirtualTenant",
-                schema: "Users");
-
             // Nothing replaces this index, so once Up has run, two groups in the same IdP tenant
             // can have the same Name.
             migrationBuilder.DropIndex(
@@ -29,9 +22,9 @@ namespace Brateria.Users.Migrations
                 table: "Group",
                 schema: "Users");
 
-            // Existing rows are filled with the all-zero GUID because the column is NOT NULL. If a
-            // tenant already has more than one group, those groups then share the pair
-            // (VirtualTenantId, ExternalId) and the unique index created below will fail.
+            // Existing rows are filled with the all-zero GUID because the column is NOT NULL. The
+            // data copy below gives existing groups distinct (VirtualTenantId, ExternalId) pairs
+            // before the unique index is created.
             migrationBuilder.AddColumn<Guid>(
                 name: "ExternalId",
                 table: "Group",
@@ -50,6 +43,35 @@ namespace Brateria.Users.Migrations
                 nullable: false,
                 schema: "Users",
                 defaultValue: new Guid("00000000-0000-0000-0000-000000000000"));
+
+            // Each group-to-tenant link becomes a group row: the first link fills the existing row,
+            // further links get a copy. ExternalId is the original group Id. Groups without any
+            // tenant cannot satisfy the foreign key and are removed.
+            migrationBuilder.Sql(@"
+WITH Links AS (
+    SELECT [GroupsId], [VirtualTenantsId],
+        ROW_NUMBER() OVER (PARTITION BY [GroupsId] ORDER BY [VirtualTenantsId]) AS [Rn]
+    FROM [Users].[X_Group_VirtualTenant])
+INSERT INTO [Users].[Group] ([Id], [ExternalId], [IdpTenantId], [IsTenantAdministrator], [IsTenantCoordinator], [IsTenantHandler], [Name], [VirtualTenantId])
+SELECT NEWID(), g.[Id], g.[IdpTenantId], g.[IsTenantAdministrator], g.[IsTenantCoordinator], g.[IsTenantHandler], g.[Name], l.[VirtualTenantsId]
+FROM [Users].[Group] g INNER JOIN Links l ON l.[GroupsId] = g.[Id]
+WHERE l.[Rn] > 1;
+
+WITH Links AS (
+    SELECT [GroupsId], [VirtualTenantsId],
+        ROW_NUMBER() OVER (PARTITION BY [GroupsId] ORDER BY [VirtualTenantsId]) AS [Rn]
+    FROM [Users].[X_Group_VirtualTenant])
+UPDATE g SET g.[VirtualTenantId] = l.[VirtualTenantsId], g.[ExternalId] = g.[Id]
+FROM [Users].[Group] g INNER JOIN Links l ON l.[GroupsId] = g.[Id]
+WHERE l.[Rn] = 1;
+
+DELETE FROM [Users].[Group]
+WHERE [VirtualTenantId] NOT IN (SELECT [Id] FROM [Users].[VirtualTenant]);");
+
+            // The link table is dropped once its pairs have been copied into VirtualTenantId.
+            migrationBuilder.DropTable(
+                name: "X_Group_VirtualTenant",
+                schema: "Users");
 
             // ExternalId has to be unique only within a single virtual tenant. The same ExternalId
             // is allowed under different tenants.
