@@ -215,7 +215,7 @@ internal sealed class UserRepository(IUsersDbContext context) : IUserRepository
         if (user.IsCurrentUserForLoginAccount)
         {
             newCurrentUserForLoginAccounts = await _context.Users
-                .FirstOrDefaultAsync(u => u.IdPUserId == user.IdPUserId && u.Id != user.Id);
+                .FirstOrDefaultAsync(u => u.IdPUserId == user.IdPUserId && u.Id != user.Id && u.IsActive);
         }
         if (newCurrentUserForLoginAccounts is not null)
         {
