@@ -137,4 +137,29 @@ public sealed class AskReplySearchRunTests : IAsyncLifetime
             .GetSearchResultsForSearchQuery(new GetSearchResultsForSearchQueryRequestDto { SearchQueryId = query.Id })))!;
         Assert.Equal(expected.Order(), results.Select(r => r.DossierDocumentId).Order());
     }
+
+    [Fact]
+    public async Task A_run_whose_search_finds_nothing_completes()
+    {
+        using var http = new HttpClient { BaseAddress = _elasticUrl };
+        var id = Guid.NewGuid();
+        (await http.PutAsJsonAsync($"default-documents-1/_doc/{id}?routing=7",
+            new { id, documentId = Guid.NewGuid(), dossierId = 7, content = "een brief over iets anders" })).EnsureSuccessStatusCode();
+        await InScope(sp => sp.GetRequiredService<SearchQueryInterface>().CreateSearchQuery(new CreateSearchQueryRequestDto
+        {
+            Query = "vergunning", DossierId = 7, UserId = Guid.NewGuid()
+        }));
+        var query = Assert.Single((await InScope(sp => sp.GetRequiredService<SearchQueryInterface>()
+            .GetSearchQueriesForDossier(new GetSearchQueriesForDossierRequestDto { DossierId = 7 })))!);
+
+        await InScope(async sp =>
+        {
+            await sp.GetRequiredService<ISearchQueryService>().ProcessSearchQueryInBatches(await sp.GetRequiredService<ISearchQueryRepository>().GetById(query.Id));
+            return 0;
+        });
+
+        var after = Assert.Single((await InScope(sp => sp.GetRequiredService<SearchQueryInterface>()
+            .GetSearchQueriesForDossier(new GetSearchQueriesForDossierRequestDto { DossierId = 7 })))!);
+        Assert.Equal(SearchQueryState.Completed, after.State);
+    }
 }
