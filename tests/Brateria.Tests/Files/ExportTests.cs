@@ -184,6 +184,33 @@ public sealed class ExportTests
     }
 
     [Fact]
+    public async Task The_inventory_list_keeps_each_value_under_its_heading_past_column_Z()
+    {
+        var (host, tenant) = await HostWithTenant();
+        using var _ = host;
+        var letters = Enumerable.Range(0, 26).Select(i => ((char)('A' + i)).ToString()).Append("AA");
+
+        await host.Send(new CreateInventoryListCommand
+        {
+            Request = new CreateInventoryListRequestDto
+            {
+                DossierId = DossierId, FolderRoot = "Export 7", VirtualTenantId = tenant,
+                Inventory = [new() { Index = 1, InventoryListItem = new InventoryListItemDto { FileName = "a.pdf" } }],
+                ColumnMap = letters.ToDictionary(l => l, l => new InventoryListColumnDefDto
+                {
+                    PropertyName = l == "B" ? InventoryListField.FileName : InventoryListField.Index, HeaderName = "Kolom " + l
+                })
+            }
+        });
+
+        var path = Assert.Single(Directory.GetFiles(Path.Combine(ExportsFolder(host, tenant), "Export 7"), "Inventarislijst - *.xlsx"));
+        using var workbook = new XLWorkbook(path);
+        var sheet = workbook.Worksheet("Inventarislijst");
+        Assert.Equal(("Kolom B", "a.pdf"), (sheet.Cell("B2").GetString(), sheet.Cell("B3").GetString()));
+        Assert.Equal(("Kolom AA", "1"), (sheet.Cell("AA2").GetString(), sheet.Cell("AA3").GetString()));
+    }
+
+    [Fact]
     public async Task Syncing_titles_sets_the_pdf_title_and_reports_a_missing_file()
     {
         var (host, tenant) = await HostWithTenant();
@@ -225,6 +252,26 @@ public sealed class ExportTests
         Assert.False(Directory.Exists(Path.GetDirectoryName(folder)));
         using var archive = System.IO.Compression.ZipFile.OpenRead(zip);
         Assert.Equal(["Origineel/a.txt"], archive.Entries.Select(e => e.FullName));
+    }
+
+    [Fact]
+    public async Task Cleaning_up_an_export_removes_its_folder_zip_and_parts_and_leaves_other_exports()
+    {
+        var (host, tenant) = await HostWithTenant();
+        using var _ = host;
+        var exports = ExportsFolder(host, tenant);
+        Directory.CreateDirectory(Path.Combine(exports, "Export 1", "Origineel"));
+        Directory.CreateDirectory(Path.Combine(exports, "Export 11"));
+        foreach (var file in new[] { "Export 1/Origineel/a.pdf", "Export 1.zip", "Export 1.zip.001", "Export 11/b.pdf", "Export 11.zip" })
+            await File.WriteAllTextAsync(Path.Combine(exports, file), "inhoud");
+
+        await host.Send(new CleanupExportCommand
+        {
+            CleanupCommand = new CleanupExportRequestDto { DossierId = DossierId, FileName = "Export 1", VirtualTenantId = tenant }
+        });
+
+        Assert.Equal(["Export 11", "Export 11.zip"], Directory.GetFileSystemEntries(exports).Select(Path.GetFileName).Order());
+        Assert.True(File.Exists(Path.Combine(exports, "Export 11", "b.pdf")));
     }
 
     [Fact]
