@@ -119,6 +119,22 @@ public class SignInTests
     }
 
     [Fact]
+    public async Task Removing_the_current_account_makes_no_deactivated_account_of_the_login_current()
+    {
+        using var host = new UsersHost();
+        var (idp, alpha, beta) = await SeedTenants(host);
+        var login = new IdPUser { Id = Guid.NewGuid(), IdPTenantId = idp.Id, UserName = "anna", UserUniqueIdentifier = "uid-anna" };
+        var inAlpha = new User { Id = Guid.NewGuid(), IdPUserId = login.Id, VirtualTenantId = alpha.Id, IsActive = true, IsCurrentUserForLoginAccount = true, IsTenantHandler = true };
+        var removedFromBeta = new User { Id = Guid.NewGuid(), IdPUserId = login.Id, VirtualTenantId = beta.Id, IsActive = false, IsTenantHandler = true };
+        await host.Seed(c => { c.IdPUsers.Add(login); c.Users.AddRange(inAlpha, removedFromBeta); });
+        host.SignIn(UsersHost.Principal(IdPTenantId, "uid-admin", "admin", alpha.Id, Guid.NewGuid()));
+
+        await host.Send(new RemoveUserFromTenantCommand { User = new RemoveUserFromTenantRequestDto { UserId = inAlpha.Id } });
+
+        Assert.Empty(await host.Read(c => c.Users.Where(u => u.IsCurrentUserForLoginAccount).ToList()));
+    }
+
+    [Fact]
     public async Task A_token_carries_the_stored_name_of_a_known_login_and_the_requested_name_otherwise()
     {
         using var host = new UsersHost();
