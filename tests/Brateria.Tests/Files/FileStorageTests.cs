@@ -108,6 +108,29 @@ public sealed class FileStorageTests
     }
 
     [Fact]
+    public async Task A_signed_in_reupload_with_another_extension_replaces_the_stored_file()
+    {
+        var tenantId = Guid.NewGuid();
+        var userId = Guid.NewGuid();
+        using var host = new FilesHost(FilesHost.SignedIn(tenantId, userId));
+        await host.Send(new CreateTenantCommand { Tenant = new CreateTenantRequestDto { ExternalTenantId = tenantId } });
+        await host.Send(new CreateUserCommand { User = new CreateUserRequestDto { ExternalTenantId = tenantId, ExternalUserId = userId } });
+        var fileId = Guid.NewGuid();
+
+        foreach (var name in new[] { "brief.docx", "brief.pdf" })
+        {
+            await host.Send(new CreateOrUpdateFileCommand
+            {
+                File = new CreateOrUpdateFileRequestDto { DossierId = 3, FileExternalId = fileId, FormFile = FilesHost.Upload(name, [1]) }
+            });
+        }
+
+        var folder = Path.Combine(host.Settings.FilesRoot, tenantId.ToString(), "3");
+        Assert.Equal([$"{fileId}.pdf"], Directory.GetFiles(folder).Select(Path.GetFileName));
+        Assert.EndsWith(".pdf", await host.Send(new GetFilePathByExternalIdQuery { ExternalId = fileId }));
+    }
+
+    [Fact]
     public async Task Deleting_documents_removes_their_file_rows_and_the_files_on_disk()
     {
         using var host = new FilesHost();
