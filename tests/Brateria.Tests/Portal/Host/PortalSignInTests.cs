@@ -27,6 +27,7 @@ public sealed class PortalSignInTests : IAsyncLifetime
     private const string IdPIssuer = "urn:test:idp";
     private const string PortalIssuer = "urn:brateria:dossiermanager:portal";
     private static readonly Uri SingleSignOn = new("http://127.0.0.1:5999/saml/login");
+    private static readonly Uri SingleLogout = new("http://127.0.0.1:5999/saml/logout");
 
     private readonly X509Certificate2 _idpCertificate = CreateCertificate();
     private readonly string _metadataFile = Path.Combine(Path.GetTempPath(), $"idp-metadata-{Guid.NewGuid():N}.xml");
@@ -35,16 +36,7 @@ public sealed class PortalSignInTests : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var descriptor = new EntityDescriptor(new Saml2Configuration { Issuer = IdPIssuer }, signMetadata: false)
-        {
-            ValidUntil = 1,
-            IdPSsoDescriptor = new IdPSsoDescriptor
-            {
-                SigningCertificates = [_idpCertificate],
-                SingleSignOnServices = [new SingleSignOnService { Binding = ProtocolBindings.HttpRedirect, Location = SingleSignOn }]
-            }
-        };
-        await File.WriteAllTextAsync(_metadataFile, new Saml2Metadata(descriptor).CreateMetadata().ToXml());
+        await WriteIdPMetadataAsync();
 
         var builder = PortalProgram.CreateBuilder(
         [
@@ -125,6 +117,43 @@ public sealed class PortalSignInTests : IAsyncLifetime
         Assert.Equal(HttpStatusCode.Redirect, signedOut.StatusCode);
         Assert.Equal("/", signedOut.Headers.Location!.OriginalString.TrimStart('~'));
         Assert.Contains(signedOut.Headers.GetValues("Set-Cookie"), cookie => cookie.StartsWith(session.Split('=')[0] + "=;", StringComparison.Ordinal));
+    }
+
+    [Fact]
+    public async Task Logout_sends_the_logout_request_to_the_identity_providers_logout_address()
+    {
+        // The portal reads the metadata on its first request, so this identity provider names a
+        // logout address.
+        await WriteIdPMetadataAsync(SingleLogout);
+        using var client = Client();
+        var relayState = HttpUtility.ParseQueryString((await client.GetAsync("/Auth/Login")).Headers.Location!.Query)["RelayState"]!;
+        var answer = await client.PostAsync("/Auth/AssertionConsumerService", SignedResponse(relayState));
+        var session = answer.Headers.GetValues("Set-Cookie").First(cookie => cookie.StartsWith(CookieAuthenticationDefaults.CookiePrefix + ITfoxtec.Identity.Saml2.Schemas.Saml2Constants.AuthenticationScheme + "=", StringComparison.Ordinal)).Split(';')[0];
+
+        var request = new HttpRequestMessage(HttpMethod.Get, "/Auth/Logout");
+        request.Headers.Add("Cookie", session);
+        var signedOut = await client.SendAsync(request);
+
+        Assert.Equal(HttpStatusCode.OK, signedOut.StatusCode);
+        var form = await signedOut.Content.ReadAsStringAsync();
+        Assert.Contains($"action=\"{SingleLogout}\"", form);
+        Assert.Contains("name=\"SAMLRequest\"", form);
+    }
+
+    private async Task WriteIdPMetadataAsync(Uri? singleLogout = null)
+    {
+        var descriptor = new EntityDescriptor(new Saml2Configuration { Issuer = IdPIssuer }, signMetadata: false)
+        {
+            ValidUntil = 1,
+            IdPSsoDescriptor = new IdPSsoDescriptor
+            {
+                SigningCertificates = [_idpCertificate],
+                SingleSignOnServices = [new SingleSignOnService { Binding = ProtocolBindings.HttpRedirect, Location = SingleSignOn }]
+            }
+        };
+        if (singleLogout is not null)
+            descriptor.IdPSsoDescriptor.SingleLogoutServices = [new SingleLogoutService { Binding = ProtocolBindings.HttpPost, Location = singleLogout }];
+        await File.WriteAllTextAsync(_metadataFile, new Saml2Metadata(descriptor).CreateMetadata().ToXml());
     }
 
     private HttpClient Client() => new(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false }) { BaseAddress = _baseAddress };
