@@ -1,3 +1,5 @@
+using System.Security.Claims;
+using Brateria.DossierManager.Portal.Core.Authentication;
 using Brateria.DossierManager.Portal.Core.Common;
 using Brateria.DossierManager.Portal.Core.Documents.Creators;
 using Brateria.DossierManager.Portal.Core.Dossiers.ViewModels;
@@ -61,6 +63,18 @@ public sealed class PortalCoreRuleTests
         Assert.Equal([2, 1, 1], emails.Select(e => e.DuplicateCount));
         Assert.Equal([1, 2, 1], emails.Select(e => e.Level));
         Assert.Equal((PortalDocumentState.Removed, PortalDocumentState.New), (emails[1].State, emails[1].OriginalState));
+    }
+
+    [Fact]
+    public void Groups_are_copied_from_each_of_several_mapped_claim_types()
+    {
+        var settings = new AuthenticationSettings
+        {
+            ClaimsMapping = new Dictionary<string, string> { ["Groups"] = "groups;roles" }
+        };
+        var principal = new ClaimsPrincipal(new ClaimsIdentity([new Claim("groups", "g1"), new Claim("roles", "g2")]));
+
+        Assert.Equal(["g1", "g2"], settings.TryMapClaims(principal).Select(c => c.Value));
     }
 
     [Fact]
