@@ -142,6 +142,27 @@ public sealed class DocumentJobTests
     }
 
     [Fact]
+    public async Task A_page_comment_saved_again_under_its_id_is_updated()
+    {
+        var (host, dossierId) = await DocumentHost.StartAsync();
+        using var _ = host;
+        var document = await host.AddDocumentAsync(dossierId, "besluit.pdf");
+        var id = await AddCommentAsync(host, document, 1, "Naam lakken");
+
+        await host.Use<IPageCommentRepository, Guid>(r => r.CreateOrUpdateDocumentCommentAsync(new PageComment
+        {
+            Id = id, DocumentId = document.Id, DossierId = dossierId, PageNumber = 1,
+            CommentText = "Naam en adres lakken", Creator = "behandelaar", TimeStamp = DateTime.UtcNow
+        }));
+        var comments = await host.Send(new GetPageCommentsQuery
+        {
+            DossierId = dossierId, DocumentId = document.Id, SortByField = "PageNumber", PageNumber = 0, PageSize = 10
+        });
+
+        Assert.Equal("Naam en adres lakken", Assert.Single(comments.DocumentComments).CommentText);
+    }
+
+    [Fact]
     public async Task Removing_takes_the_children_along_and_only_a_restore_from_the_top_brings_them_back_as_saved()
     {
         var (host, dossierId) = await DocumentHost.StartAsync("IsTenantHandler");

@@ -73,4 +73,39 @@ public sealed class DocumentUploadTests(PostgresServer server) : IClassFixture<P
         Assert.Equal(DocumentState.Failure, tooLong.ErrorState);
         Assert.Equal("The file name is longer than 150 characters.", tooLong.SystemNote);
     }
+
+    [Fact]
+    public async Task Finalizing_a_mail_uploaded_again_removes_it_but_keeps_an_attachment_not_seen_before()
+    {
+        var (host, dossierId) = await DocumentHost.StartOnAsync(server.ConnectionString, "IsTenantHandler");
+        using var _ = host;
+        var transactionId = Guid.NewGuid();
+        await host.AddDocumentAsync(dossierId, "vraag.msg", change: d =>
+        {
+            d.DocumentHash = "vraag";
+            d.UploadedAt = DateTime.UtcNow.AddHours(-1);
+        });
+        var again = await host.AddDocumentAsync(dossierId, "vraag.msg", state: DocumentState.New, change: d =>
+        {
+            d.DocumentHash = "vraag";
+            d.ProcessState = DocumentState.Processing;
+            d.TransactionId = transactionId;
+        });
+        var attachment = await host.AddDocumentAsync(dossierId, "bijlage.pdf", state: DocumentState.New, change: d =>
+        {
+            d.ProcessState = DocumentState.ImportPending;
+            d.TransactionId = transactionId;
+            d.IsUnpacked = true;
+            d.ParentDocumentId = again.Id;
+            d.RootDocumentId = again.Id;
+        });
+
+        await host.Send(new FinalizeTransactionCommand
+        {
+            Transaction = new FinalizeTransactionRequestDto { DocumentId = again.Id, TransactionId = transactionId }
+        });
+
+        Assert.Equal(true, (await host.GetDocumentAsync(again.Id))!.IsRemovedWithDeduplication);
+        Assert.False((await host.GetDocumentAsync(attachment.Id))!.IsRemoved);
+    }
 }

@@ -1,6 +1,7 @@
 using Brateria.Dossiers.Contracts.V1.Emails.Command;
 using Brateria.Dossiers.Contracts.V1.Emails.Dto;
 using Brateria.Dossiers.Contracts.V1.Emails.Query;
+using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Tests.Dossiers.Document;
 
 namespace Brateria.Tests.Dossiers.EmailClusters;
@@ -34,6 +35,25 @@ public sealed class EmailJobTests
         Assert.Equal(["jan@gemeente.nl", "piet@gemeente.nl"], cluster[0].CC);
         Assert.Equal(answer.Id, Assert.Single(endPoints).DocumentId);
         Assert.True((await host.GetDocumentAsync(question.Id))!.HasEmailCluster);
+    }
+
+    [Fact]
+    public async Task Deleting_the_only_reply_leaves_the_mail_without_a_response()
+    {
+        var (host, dossierId) = await DocumentHost.StartAsync();
+        using var _ = host;
+        var question = await host.AddDocumentAsync(dossierId, "vraag.msg");
+        var answer = await host.AddDocumentAsync(dossierId, "antwoord.msg");
+        await host.Send(new CreateEmailCommand { Email = Mail(question.Id, dossierId, "<vraag@gemeente.nl>", null, null) });
+        await host.Send(new CreateEmailCommand { Email = Mail(answer.Id, dossierId, "<antwoord@gemeente.nl>", "<vraag@gemeente.nl>", null) });
+
+        await host.Use<IEmailRepository, bool>(async r =>
+        {
+            await r.DeleteEmails([answer.Id], dossierId);
+            return true;
+        });
+
+        Assert.False(Assert.Single(await host.Send(new GetEmailsQuery { DossierId = dossierId })).HasResponse);
     }
 
     [Fact]

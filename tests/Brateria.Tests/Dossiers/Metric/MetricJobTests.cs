@@ -46,6 +46,34 @@ public sealed class MetricJobTests
     }
 
     [Fact]
+    public async Task A_dossier_created_while_the_daily_command_did_not_run_gets_rows_for_its_days()
+    {
+        var (host, dossierId) = await DocumentHost.StartAsync();
+        using var _ = host;
+        await host.Use<IDossierRepository, bool>(async r =>
+        {
+            var dossier = await r.GetByDossierId(dossierId);
+            dossier.CreatedAt = DateTime.UtcNow.AddDays(-2);
+            await r.UpdateDossier();
+            return true;
+        });
+        // The last run stored its rows four days ago.
+        await host.Use<IDossierMetricRepository, bool>(async r =>
+        {
+            await r.UpsertCurrentMetricByDossierId(dossierId, DateOnly.FromDateTime(DateTime.UtcNow.AddDays(-4)));
+            return true;
+        });
+
+        await host.Send(new SetMetricCommand());
+        var stored = await host.Send(new GetMetricQuery
+        {
+            DossierId = dossierId, StartDate = DateTime.UtcNow.AddDays(-3).ToString("dd-MM-yyyy"), EndDate = DateTime.UtcNow.AddDays(-1).ToString("dd-MM-yyyy")
+        });
+
+        Assert.Equal(2, stored.Count());
+    }
+
+    [Fact]
     public async Task A_start_date_in_another_format_is_refused()
     {
         var (host, dossierId) = await DocumentHost.StartAsync();

@@ -2,6 +2,7 @@ using System.Reflection;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Brateria.Common.Crosscutting.Attributes.ServiceLifetime;
+using Brateria.Dossiers.Contracts.V1.Dossier.Enums;
 using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Dossiers.Domain.Entities;
 using Brateria.Dossiers.Domain.Enums;
@@ -97,6 +98,34 @@ public sealed class DossiersPersistenceTests(PostgresServer server) : IClassFixt
         var dossier = Assert.Single(dossiers);
         Assert.Equal(dossierId, dossier.DossierNumber);
         Assert.Equal(statusKey, Assert.Single(dossier.StatusRows).StatusKey);
+    }
+
+    [Fact]
+    public async Task ThroughputLeavesOutLiveDossiersOfAnotherUserOrDeadlineState()
+    {
+        var userExternalId = Guid.NewGuid();
+        var (dossierId, _, tenantExternalId) = await CreateDossierInTenantAsync("Harbour permits", userExternalId);
+
+        Task<(IReadOnlyCollection<DossierThroughputDetails> Dossiers, int)> Find(Guid? user, DeadlineStatus deadline) =>
+            Use<IDossierRepository, (IReadOnlyCollection<DossierThroughputDetails>, int)>(r =>
+                r.GetFilteredDossierThroughputDetailsAsync(tenantExternalId, user, Array.Empty<Guid>(), "harbour", null, [deadline], null, null, false, null, null));
+
+        Assert.Equal(dossierId, Assert.Single((await Find(userExternalId, DeadlineStatus.WithinTerm)).Dossiers).DossierNumber);
+        Assert.Empty((await Find(Guid.NewGuid(), DeadlineStatus.WithinTerm)).Dossiers);
+        Assert.Empty((await Find(userExternalId, DeadlineStatus.Expired)).Dossiers);
+    }
+
+    [Fact]
+    public async Task DossiersAreCountedByTheirCreationDate()
+    {
+        var (_, _, tenantExternalId) = await CreateDossierInTenantAsync("Dossier");
+        var today = DateTime.UtcNow.ToString("yyyy-MM-dd");
+        var yesterday = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd");
+
+        var found = await Use<IDossierRepository, int>(r => r.CountAllFilteredDossiersAsync(tenantExternalId, today, null, null));
+        var notFound = await Use<IDossierRepository, int>(r => r.CountAllFilteredDossiersAsync(tenantExternalId, yesterday, null, null));
+
+        Assert.Equal((1, 0), (found, notFound));
     }
 
     [Fact]
