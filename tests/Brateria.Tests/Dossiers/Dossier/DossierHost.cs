@@ -57,12 +57,15 @@ internal sealed class DossierHost : IDisposable
     /// <summary>The members of each group, as the Users module answers them.</summary>
     public Dictionary<Guid, List<Guid>> GroupMembers { get; } = [];
 
-    private DossierHost()
+    private DossierHost(string? connectionString)
     {
         IServiceCollection services = new ServiceCollection();
         var assembly = typeof(DossiersServiceCollectionExtensions).Assembly;
         services.AddLogging();
-        services.AddDataAccessInMemoryDossiers(Guid.NewGuid().ToString());
+        if (connectionString is null)
+            services.AddDataAccessInMemoryDossiers(Guid.NewGuid().ToString());
+        else
+            services.AddDataAccessDossiers(connectionString);
         services.AddMediatR(c => c.RegisterServicesFromAssembly(assembly));
         foreach (var type in assembly.GetTypes().Where(t => t is { IsClass: true, IsAbstract: false }))
         {
@@ -94,9 +97,14 @@ internal sealed class DossierHost : IDisposable
     /// <summary>
     /// A host with one tenant and one user in it, signed in with the given roles.
     /// </summary>
-    public static async Task<DossierHost> StartAsync(params string[] roles)
+    public static Task<DossierHost> StartAsync(params string[] roles) => StartOnAsync(null, roles);
+
+    /// <summary>
+    /// The same on the PostgreSQL database given (the relational store the API runs on).
+    /// </summary>
+    public static async Task<DossierHost> StartOnAsync(string? connectionString, params string[] roles)
     {
-        var host = new DossierHost();
+        var host = new DossierHost(connectionString);
         var tenantId = await host.Use<ITenantRepository, int>(r => r.CreateTenantAsync(new Tenant { ExternalId = host.TenantExternalId }));
         host.UserId = await host.AddUserAsync(host.UserExternalId, tenantId);
         host.SignIn(host.UserExternalId, roles);

@@ -8,6 +8,7 @@ using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Dossiers.Domain.Entities;
 using Brateria.Dossiers.Domain.Enums;
 using Brateria.Settings.Contracts.V1.Constants;
+using Brateria.Tests.Dossiers.Persistence;
 
 namespace Brateria.Tests.Dossiers.Dossier;
 
@@ -15,7 +16,7 @@ namespace Brateria.Tests.Dossiers.Dossier;
 /// The dossier jobs through their handlers: create, list and view, edit, assign, remove and delete,
 /// throughput and management information, and the pending notifications they leave.
 /// </summary>
-public sealed class DossierJobTests
+public sealed class DossierJobTests(PostgresServer database) : IClassFixture<PostgresServer>
 {
     private const string Administrator = "IsTenantAdministrator";
     private static DateOnly Today => DateOnly.FromDateTime(DateTime.UtcNow);
@@ -200,7 +201,8 @@ public sealed class DossierJobTests
     [Fact]
     public async Task Mark_removed_sets_the_retention_date_and_the_deletion_removes_the_dossier_and_keeps_its_stats()
     {
-        using var host = await DossierHost.StartAsync(Administrator);
+        // The deletion's bulk deletes need the relational store.
+        using var host = await DossierHost.StartOnAsync(database.ConnectionString, Administrator);
         var dossierId = await host.CreateDossierAsync("Weg ermee");
 
         await host.Send(new MarkAsRemovedCommand { Dossier = new MarkAsRemovedRequestDto { DossierId = dossierId, VirtualTenantId = host.TenantExternalId, IsRemoved = true } });
@@ -215,6 +217,19 @@ public sealed class DossierJobTests
 
         Assert.False(await host.Use<IDossierRepository, bool>(r => r.DossierExistsAsync(host.TenantExternalId, dossierId)));
         Assert.True(await host.Use<IDossierStatsRepository, bool>(r => r.Exists(dossierId)));
+    }
+
+    [Fact]
+    public async Task A_deletion_that_fails_on_the_way_is_reported_and_the_dossier_stays()
+    {
+        using var host = await DossierHost.StartAsync(Administrator);
+        var dossierId = await host.CreateDossierAsync("Blijft staan");
+        // The settings no longer know the dossier's status, so the removed status cannot be recorded.
+        host.Statuses.Clear();
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => host.Use<IDossierDeletionService>(s => s.Delete(dossierId)));
+
+        Assert.True(await host.Use<IDossierRepository, bool>(r => r.DossierExistsAsync(host.TenantExternalId, dossierId)));
     }
 
     [Fact]
