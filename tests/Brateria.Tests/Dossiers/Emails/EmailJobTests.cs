@@ -2,6 +2,7 @@ using Brateria.Dossiers.Contracts.V1.Emails.Command;
 using Brateria.Dossiers.Contracts.V1.Emails.Dto;
 using Brateria.Dossiers.Contracts.V1.Emails.Query;
 using Brateria.Dossiers.Domain.Abstractions;
+using Brateria.Dossiers.Domain.Entities;
 using Brateria.Tests.Dossiers.Document;
 
 namespace Brateria.Tests.Dossiers.EmailClusters;
@@ -67,6 +68,24 @@ public sealed class EmailJobTests
 
         Assert.Empty(await host.Send(new GetEmailsQuery { DossierId = dossierId }));
         Assert.False((await host.GetDocumentAsync(duplicate.Id))!.HasEmailCluster);
+    }
+
+    [Fact]
+    public async Task The_mails_of_another_tenants_dossier_are_refused()
+    {
+        var (host, _) = await DocumentHost.StartAsync();
+        using var __ = host;
+        var otherTenant = await host.Use<ITenantRepository, int>(r => r.CreateTenantAsync(new Tenant { ExternalId = Guid.NewGuid() }));
+        var foreign = await host.Use<IDossierRepository, int>(r => r.CreateDossierAsync(new Brateria.Dossiers.Domain.Entities.Dossier
+        {
+            Id = 0, Name = "Ander dossier", ApplicantName = "Aanvrager", TenantId = otherTenant, CreatedByUserId = host.UserId,
+            CreatedAt = DateTime.UtcNow, Deadline = DateOnly.FromDateTime(DateTime.UtcNow).AddDays(30), UserStatusKey = Guid.NewGuid(),
+            IsRemoved = false, ProjectId = 2, WorkflowId = 1, AccountId = 3
+        }));
+        var mail = await host.AddDocumentAsync(foreign, "vraag.msg");
+        await host.Send(new CreateEmailCommand { Email = Mail(mail.Id, foreign, "<vraag@gemeente.nl>", null, null) });
+
+        await Assert.ThrowsAsync<UnauthorizedAccessException>(() => host.Send(new GetEmailsQuery { DossierId = foreign }));
     }
 
     private static CreateEmailRequestDto Mail(Guid documentId, int dossierId, string messageId, string? inReplyTo, string? cc) => new()
