@@ -81,6 +81,21 @@ public sealed class SubsetJobTests
     }
 
     [Fact]
+    public async Task A_subset_may_keep_its_own_name_in_other_letters()
+    {
+        var (host, dossierId) = await DocumentHost.StartAsync();
+        using var _ = host;
+        var subset = await host.Send(new InternalCreateSubsetCommand { DossierId = dossierId, SubsetName = "Deelbesluit 1", UserId = host.UserId, TenantId = host.TenantId });
+
+        var recased = await Validate(host, new UpdateSubsetNameCommand
+        {
+            Subset = new UpdateSubsetNameRequestDto { SubsetId = subset.SubsetId, SubsetName = "DEELBESLUIT 1" }
+        });
+
+        Assert.True(recased.IsValid);
+    }
+
+    [Fact]
     public async Task Repeated_tags_or_document_ids_and_unknown_subsets_are_refused()
     {
         var (host, dossierId) = await DocumentHost.StartAsync();
