@@ -114,6 +114,22 @@ public sealed class DossierExportJobTests
         Assert.Empty(batches[FileType.Completion]);
     }
 
+    [Fact]
+    public async Task An_inventory_entry_without_its_list_item_is_left_out_of_the_batches()
+    {
+        var (host, _) = await DocumentHost.StartAsync();
+        using var __ = host;
+        var bare = Item(2, DossierState.Anonymized, item => item.InventoryListItem = null!);
+
+        var batches = await host.Use<ICreator<CreateInventoryResponseDto, Dictionary<FileType, Dictionary<Guid, BatchItemDto>>>,
+            Dictionary<FileType, Dictionary<Guid, BatchItemDto>>>(c => c.CreateAsync(new CreateInventoryResponseDto
+        {
+            Inventory = [Item(1, DossierState.Anonymized), bare], TenantId = host.TenantExternalId
+        }).AsTask());
+
+        Assert.Equal([1], batches[FileType.OriginalDocument].Values.Select(b => b.Index!.Value));
+    }
+
     // The portal always sends the dossier's inventory columns.
     private static readonly Dictionary<string, DossierExportColumnDefinitionDto> Columns = new()
     {
