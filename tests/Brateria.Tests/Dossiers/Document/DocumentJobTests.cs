@@ -260,6 +260,28 @@ public sealed class DocumentJobTests
         Assert.Equal(DocumentState.Finalizing, stillFinalizing!.ProcessState);
     }
 
+    [Fact]
+    public async Task The_activity_log_reads_the_portals_day_first_dates()
+    {
+        var (host, dossierId) = await DocumentHost.StartAsync();
+        using var _ = host;
+        var document = await host.AddDocumentAsync(dossierId, "besluit.pdf", change: d => d.SeqSynced = true);
+        await host.Use<IActivityRepository, bool>(async r =>
+        {
+            await r.SaveAsync(new DocumentActivity
+            {
+                DossierId = dossierId, DocumentId = document.Id, TimeStamp = new DateTime(2026, 1, 10, 12, 0, 0),
+                UserName = "behandelaar", Type = DocumentActivityType.StateUpdated
+            });
+            return true;
+        });
+
+        // 2 January, as the portal sends it.
+        var since = await host.Send(new GetDocumentActivitiesQuery { DossierId = dossierId, DocumentId = document.Id, FromTimestamp = "02/01/2026 00:00:00" });
+
+        Assert.Single(since.Activities);
+    }
+
     private static Task<ValidationResult> Validate<T>(DocumentHost host, T dto) =>
         host.Use<IValidator<T>, ValidationResult>(v => v.ValidateAsync(dto));
 
