@@ -98,7 +98,7 @@ public class CreateChildDocumentCommandHandler : IRequestHandler<CreateChildDocu
                 parentDocumentIncludingDossier.OriginalFileExtension?.ToLowerInvariant())
                 || parentDocumentIncludingDossier.IsZipRelatedToDoc);
 
-        //The child is a zip file and it's parent isn't
+        //The child is a zip file inside a top-level zip (the only zip child that is not related to a doc)
         if(!childDocument.IsZipRelatedToDoc && FileExtensionConstants.ZipFileTypes.Contains(childDocument.OriginalFileExtension.ToLowerInvariant()))
         {
             //Zip related docs are prepended before any other child or root documents, this means all documents
