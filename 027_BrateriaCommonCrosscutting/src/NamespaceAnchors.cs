@@ -4,7 +4,7 @@
 
 namespace Brateria.Common.Crosscutting.BusinessDays
 {
-    /// <summary>Namespace marker; imported by 015 DossierRepository.10.cs.</summary>
+    /// <summary>Namespace marker; imported by 015 DossierRepository.StatusHistoryRows.cs.</summary>
     public static class BusinessDaysNamespace { }
 }
 
