@@ -413,8 +413,7 @@ public partial class MainLayout : LayoutComponentBase
     {
         get
         {
-            var temp = NavigationManager.Uri.EndsWith(NavigationManager.BaseUri);
-            return temp;
+            return NavigationManager.Uri.EndsWith(NavigationManager.BaseUri);
         }
     }
 
@@ -425,8 +424,7 @@ public partial class MainLayout : LayoutComponentBase
     {
         get
         {
-            var temp = NavigationManager.Uri.EndsWith(NavigationManager.BaseUri + "admin");
-            return temp;
+            return NavigationManager.Uri.EndsWith(NavigationManager.BaseUri + "admin");
         }
     }
 
@@ -438,8 +436,7 @@ public partial class MainLayout : LayoutComponentBase
         get
         {
             // Same exact suffix rule as the admin check, for the "beheer" path.
-            var temp = NavigationManager.Uri.EndsWith(NavigationManager.BaseUri + "beheer");
-            return temp;
+            return NavigationManager.Uri.EndsWith(NavigationManager.BaseUri + "beheer");
         }
     }
 
@@ -452,8 +449,7 @@ public partial class MainLayout : LayoutComponentBase
         {
             // Same exact suffix rule, so a trailing slash or query string on "whatsnew" keeps the
             // side menu visible.
-            var temp = NavigationManager.Uri.EndsWith(NavigationManager.BaseUri + "whatsnew");
-            return temp;
+            return NavigationManager.Uri.EndsWith(NavigationManager.BaseUri + "whatsnew");
         }
     }
 
