@@ -5,6 +5,7 @@ using Brateria.DossierManager.Portal.Common.Toast;
 using Brateria.DossierManager.Portal.ComponentLibrary.Components.EvviviaButton;
 using Brateria.DossierManager.Portal.ComponentLibrary.Components.RenviRo;
 using Brateria.DossierManager.Portal.ComponentLibrary.Styles;
+using Brateria.DossierManager.Portal.Core.Constants;
 using Brateria.DossierManager.Portal.Core.Users.Services;
 using Brateria.DossierManager.Portal.Core.Users.ViewModels;
 using Brateria.DossierManager.Portal.Dossiers.Components;
@@ -465,7 +466,7 @@ public partial class MainLayout : LayoutComponentBase
             // because the query stays in the relative path.
             return string.Equals(
                 NavigationManager.ToBaseRelativePath(NavigationManager.Uri).TrimEnd('/'),
-                "/monitor".TrimStart('/'),
+                PageRouteConstants.GlobalAdminMonitorRoute.TrimStart('/'),
                 StringComparison.OrdinalIgnoreCase);
         }
     }
