@@ -33,7 +33,7 @@ public partial class Notifications : ComponentBase, IDisposable
 
     private int _pageNumber;
     private int _totalCount;
-    private int TotalPages => (int)Math.Max((_totalCount - 1) / _pageSize, 0);
+    private int TotalPages => Math.Max((_totalCount - 1) / _pageSize, 0);
     private int _pageSize = 10;
     private bool _isEditingPage;
     private int _inputPage = 1;

@@ -30,7 +30,7 @@ namespace Brateria.DossierManager.Api.Controllers.DossierManager.V1.Document
             var response = await _sender.Send(query);
             // When the handler returns nothing, the caller gets a 200 with an empty body instead
             // of 404, so clients must check for an empty body.
-            return response == null ? (IActionResult)Ok() : File(response.FileContent, response.ContentType, response.FileName);
+            return response == null ? Ok() : File(response.FileContent, response.ContentType, response.FileName);
         }
 
         /// <summary>
