@@ -63,14 +63,14 @@ public class CreateNotificationForGroupCommandHandler : IRequestHandler<CreateNo
 
             // Only the message, type and time stamp are copied; the recipient is always the
             // member.
-            var request1 = new CreateNotificationRequestDto()
+            var notificationRequest = new CreateNotificationRequestDto()
             {
                 UserId = user.Id,
                 Message = request.Notification.Message,
                 Type = request.Notification.Type,
                 TimeStamp = request.Notification.TimeStamp,
             };
-            var notification = await _creator.CreateAsync(request1);
+            var notification = await _creator.CreateAsync(notificationRequest);
             await _notificationRepository.CreateNotification(notification);
         }
     }
