@@ -93,10 +93,9 @@ namespace Brateria.DossierManager.Portal.Dossiers.Components
 			}
             catch(HttpRequestException exc)
             {
-				// This compares the numeric value of the status code. A 500 is treated as a
-				// missing or forbidden file. Any other HTTP status sends the user to the base URI
+				// A 500 is treated as a missing or forbidden file. Any other HTTP status sends the user to the base URI
 				// without a toast. Exceptions other than HttpRequestException are not caught here.
-				if (exc.StatusCode?.GetHashCode() == 500)
+				if (exc.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                 {
 					_toastService?.OpenWarningToast("Het dossier wat u probeert te bezoeken bestaat niet of u heeft niet de juiste rechten om deze te bezoeken.", "Dossier niet beschikbaar.");
 					// The one-second wait keeps the warning toast on screen before the page

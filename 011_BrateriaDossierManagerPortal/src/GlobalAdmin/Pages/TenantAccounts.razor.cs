@@ -187,7 +187,7 @@ namespace Brateria.DossierManager.Portal.GlobalAdmin.Pages
                 }
                 catch (HttpRequestException e)
                 {
-                    if ((int?)e.StatusCode is 401 or 403)
+                    if (e.StatusCode is System.Net.HttpStatusCode.Unauthorized or System.Net.HttpStatusCode.Forbidden)
                     {
                         // _toast is captured during rendering and may still be null, in which case
                         // no warning appears. Other failing status codes are ignored and the user

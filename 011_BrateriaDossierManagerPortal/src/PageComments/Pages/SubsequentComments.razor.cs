@@ -249,7 +249,7 @@ public class CommentsDocuments : ComponentBase, IAsyncDisposable
         {
             // A 403 shows a warning and sends the user to the base URI. Other request failures end
             // here without a message, and the table keeps its previous rows.
-            if ((int?)ex.StatusCode == 403)
+            if (ex.StatusCode == System.Net.HttpStatusCode.Forbidden)
             {
                 _toastService?.OpenWarningToast("Er zijn mogelijk meerdere omgevingen actief. Sluit deze eerst en probeer het daarna opnieuw.",
                     "Je kunt dit dossier nu niet openen. ");
