@@ -216,9 +216,9 @@ internal sealed class DossierMetricRepository : IDossierMetricRepository
         // GetDateRange is lazy; ToList materialises it here so Count and Last below see the same
         // dates.
         var missingDates = GetMissingMetricDates(lastStatisticDate, yesterday).ToList();
-        var firstDossierDate = missingDates.Count > 0 ? missingDates.Last() : yesterday;
+        var lastMissingDate = missingDates.Count > 0 ? missingDates.Last() : yesterday;
         var dossiers = _dossierDbContext.Dossiers
-                .Where(d => DateOnly.FromDateTime(d.CreatedAt) <= firstDossierDate)
+                .Where(d => DateOnly.FromDateTime(d.CreatedAt) <= lastMissingDate)
                 .Select(d => new { d.Id, d.CreatedAt })
                 .ToList();
 
