@@ -53,7 +53,7 @@ namespace Brateria.DossierManager.Portal.App
 		private bool _isLoadingMoreThroughputDossiers;
 		private bool _hasMoreThroughputDossiers;
 		private int _throughputPageNumber;
-		private int _throughputPageSize = 100;
+		private int _throughputPageSize = DossierThroughputSelectionSettings.DefaultPageSize;
 		private int _throughputTotalAvailable;
 		private string? _throughputSearchTerm;
 		private List<Guid>? _throughputStatusIds;
