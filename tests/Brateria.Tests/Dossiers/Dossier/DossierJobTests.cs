@@ -4,6 +4,10 @@ using Brateria.Dossiers.Abstractions;
 using Brateria.Dossiers.Contracts.V1.Dossier.Command;
 using Brateria.Dossiers.Contracts.V1.Dossier.Dto;
 using Brateria.Dossiers.Contracts.V1.Dossier.Query;
+using Brateria.Dossiers.Contracts.V1.Inventory.Command;
+using Brateria.Dossiers.Contracts.V1.Inventory.Dto;
+using Brateria.Dossiers.Contracts.V1.Inventory.Enums;
+using Brateria.Dossiers.Contracts.V1.Inventory.Query;
 using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Dossiers.Domain.Entities;
 using Brateria.Dossiers.Domain.Enums;
@@ -135,6 +139,26 @@ public sealed class DossierJobTests(PostgresServer database) : IClassFixture<Pos
         Assert.Equal("Nieuwe naam", dossier.Name);
         Assert.Equal("Andere aanvrager", dossier.ApplicantName);
         Assert.Equal(Today.AddDays(60), dossier.Deadline);
+    }
+
+    [Fact]
+    public async Task The_inventory_columns_are_saved_and_read_back_and_another_tenants_dossier_is_refused()
+    {
+        using var host = await DossierHost.StartAsync();
+        var dossierId = await host.CreateDossierAsync();
+        var otherTenant = await host.Use<ITenantRepository, int>(r => r.CreateTenantAsync(new Tenant { ExternalId = Guid.NewGuid() }));
+        var foreign = await host.Use<IDossierRepository, int>(r => r.CreateDossierAsync(new Brateria.Dossiers.Domain.Entities.Dossier
+        {
+            Id = 0, Name = "Ander dossier", ApplicantName = "Aanvrager", TenantId = otherTenant, CreatedByUserId = host.UserId,
+            CreatedAt = DateTime.UtcNow, Deadline = Today.AddDays(30), UserStatusKey = Guid.NewGuid(), IsRemoved = false, ProjectId = 2, WorkflowId = 1, AccountId = 3
+        }));
+        var columns = new Dictionary<string, InventoryListColumnDefDto> { ["A"] = new() { PropertyName = InventoryListField.OriginalFileName, HeaderName = "Bestand" } };
+
+        await host.Send(new SaveInventoryConfigCommand { DossierId = dossierId, ColumnMap = columns });
+
+        Assert.Equal("Bestand", (await host.Send(new GetInventoryConfigQuery { DossierId = dossierId })).ColumnMap["A"].HeaderName);
+        await Assert.ThrowsAsync<UnauthorizedAccessException>(() => host.Send(new SaveInventoryConfigCommand { DossierId = foreign, ColumnMap = columns }));
+        await Assert.ThrowsAsync<UnauthorizedAccessException>(() => host.Send(new GetInventoryConfigQuery { DossierId = foreign }));
     }
 
     [Fact]
