@@ -97,13 +97,13 @@ public static class StartupHelper
         app.UseMiddleware<ExceptionHandlingMiddleware>();
         app.UseHangfireRecurringJobs();
         app.UseSwagger();
-        // The Swagger UI OAuth client id and secret come from the same
-        // Authentication:Configuration section used for sign-in.
+        // The Swagger UI OAuth client id comes from the same Authentication:Configuration section
+        // used for sign-in. Its implicit flow needs no client secret, and the page would show it
+        // to every visitor, so none is given.
         app.UseSwaggerUI(options =>
         {
             options.OAuthAppName("Swagger Client");
             options.OAuthClientId(authenticationConfiguration["ClientId"]);
-            options.OAuthClientSecret(authenticationConfiguration["ClientSecret"]);
         });
 
         app.UseHttpsRedirection();

@@ -112,7 +112,8 @@ public sealed class ApiHost : IAsyncLifetime
             ["SeqSettings:Uri"] = unused,
             ["Serilog:WriteTo:1:Args:serverUrl"] = unused,
             ["ElasticSearchSettings:Uris"] = unused,
-            ["Enterprise:ProcessReprocessing:BaseUrl"] = unused
+            ["Enterprise:ProcessReprocessing:BaseUrl"] = unused,
+            ["Authentication:Configuration:ClientSecret"] = "client-secret-" + Guid.NewGuid()
         });
         return builder;
     }

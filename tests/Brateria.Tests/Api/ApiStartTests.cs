@@ -57,6 +57,7 @@ public sealed class ApiStartTests(ApiHost host) : IClassFixture<ApiHost>
     {
         var ui = await host.Client.GetStringAsync("/swagger/index.js");
         Assert.Contains("\"url\":\"v1/swagger.json\"", ui);
+        Assert.DoesNotContain(host.Configuration["Authentication:Configuration:ClientSecret"]!, ui);
 
         // The dashboard's default authorization lets local requests in; UseHangfireRecurringJobs scheduled these.
         var recurring = await host.Client.GetAsync("/hangfire/recurring");
