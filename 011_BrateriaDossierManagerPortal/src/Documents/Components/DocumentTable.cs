@@ -148,9 +148,6 @@ namespace Brateria.DossierManager.Portal.Documents.Components
 			if (CutMode)
 				return;
 
-			// Pauses background refresh while the preview is open; CloseDocumentPreview resumes
-			// it.
-			_pauseRefresh = true;
 			// Only PDFs are shown as is; other types use the watermarked PDF preview.
 			bool isPdf = fileType?.Equals(".pdf", StringComparison.OrdinalIgnoreCase) == true;
 
@@ -166,6 +163,9 @@ namespace Brateria.DossierManager.Portal.Documents.Components
 			{
 				_pdfData = pdfBytes;
 				_showDocument = true;
+				// Pauses background refresh while the preview is open; CloseDocumentPreview resumes
+				// it.
+				_pauseRefresh = true;
 				if (Logger.IsEnabled(LogLevel.Information))
 				{
 					Logger.LogInformation("Document preview for document: {DocumentId} has been opened.", documentId);
