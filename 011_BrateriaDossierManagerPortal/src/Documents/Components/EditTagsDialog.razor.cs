@@ -101,10 +101,13 @@ public partial class EditTagsDialog : ComponentBase
         }
         finally
         {
-            // Both collections are emptied after success or failure, so no tags show until
-            // LoadDocument runs again.
-            _displayTags = new();
-            _newTags = new();
+            // Both collections are emptied only when no error occurred, so a retry after a failed
+            // save sends the chosen tags again.
+            if (!_errorOccurred)
+            {
+                _displayTags = new();
+                _newTags = new();
+            }
         }
     }
 
