@@ -101,11 +101,16 @@ public class SimilarDocuments : ComponentBase, IDisposable
 			// The hierarchy is shown only while the search box is blank or whitespace.
 			ShowHierarchy = string.IsNullOrWhiteSpace(SearchTerm);
 			var allDocuments = await DocumentService.GetSimilarDocumentsById(DocumentId, DossierId);
-			// Keeps matches scoring 70 or more, plus the chosen document whatever its score.
-			// Because false sorts before true, that document comes first, and the stable OrderBy
-			// leaves the rest in service order.
+			// Keeps matches scoring 70 or more, plus the chosen document whatever its score, and
+			// with a search term only those whose file name or comment holds it or whose number it
+			// is. Because false sorts before true, the chosen document comes first, and the stable
+			// OrderBy leaves the rest in service order.
+			var term = SearchTerm?.Trim() ?? string.Empty;
 			var visibleDocuments = allDocuments
 				.Where(x => (x.SimilarityScore >= 70) || x.DocumentId == DocumentId)
+				.Where(x => ShowHierarchy || x.FileName.Contains(term, StringComparison.OrdinalIgnoreCase)
+				            || x.Comment?.Contains(term, StringComparison.OrdinalIgnoreCase) == true
+				            || x.DossierDocumentId.ToString() == term)
 				.OrderBy(doc => doc.DocumentId != DocumentId)
 				.ToList();
 
