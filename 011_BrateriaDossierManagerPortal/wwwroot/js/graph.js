@@ -1,7 +1,7 @@
 // E-mail cluster graph (ES module, imported by the EmailCluster page): draws the e-mails as nodes
 // and their links as edges in an SVG inside #graph-container; a click selects a node (Ctrl/Shift
 // adds to the selection), a click on the background clears it. The selection is handed to the page
-// through its static [JSInvokable] SetSelectedNodeIds.
+// through the [JSInvokable] SetSelectedNodeIds of the page whose reference it was handed.
 
 const SVG_NS = "http://www.w3.org/2000/svg";
 const PALETTE = ["#2f6f9f", "#c0504d", "#9bbb59", "#8064a2", "#f79646", "#4bacc6", "#7f7f7f", "#d99694"];
@@ -62,7 +62,7 @@ function layout(nodes, edges, width, height) {
     return positions;
 }
 
-export function initializeGraph(nodes, edges, assemblyName) {
+export function initializeGraph(nodes, edges, page) {
     const container = document.getElementById("graph-container");
     if (!container) {
         return;
@@ -97,7 +97,7 @@ export function initializeGraph(nodes, edges, assemblyName) {
     });
 
     const circles = new Map();
-    const notify = () => DotNet.invokeMethodAsync(assemblyName, "SetSelectedNodeIds", Array.from(selected));
+    const notify = () => page.invokeMethodAsync("SetSelectedNodeIds", Array.from(selected));
 
     nodes.forEach(node => {
         const position = positions.get(node.id);

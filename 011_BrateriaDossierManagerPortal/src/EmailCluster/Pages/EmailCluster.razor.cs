@@ -60,7 +60,7 @@ public class EmailCluster : ComponentBase, IAsyncDisposable
     [Inject] ILogger<EmailCluster> _logger { get; set; } = null!;
     [Inject] IEmailService _emailService { get; set; } = null!;
 
-    static EmailCluster Instance { get; set; } = null!;
+    DotNetObjectReference<EmailCluster>? _selfReference;
     Dictionary<string, Guid>? _messageIdToDocumentId { get; set; }
     bool _graphInitialized = false;
     bool _tableInitialized = false;
@@ -159,39 +159,39 @@ public class EmailCluster : ComponentBase, IAsyncDisposable
     }
 
     /// <summary>
-    /// Called from graph.js, so it is static and reaches the page only through Instance. Instance
-    /// is set on first render, so the most recently rendered EmailCluster gets every selection. A
-    /// null list leaves the selection unchanged, and an empty list clears it.
+    /// Called from graph.js through the reference this page handed it, so each page gets only the
+    /// selections of its own graph. A null list leaves the selection unchanged, and an empty list
+    /// clears it.
     /// </summary>
     [JSInvokable]
-    public static Task SetSelectedNodeIds(List<Guid>? documentIds)
+    public Task SetSelectedNodeIds(List<Guid>? documentIds)
     {
         if (documentIds is null)
             return Task.CompletedTask;
 
-        Instance.SelectedDocumentIds = documentIds;
+        SelectedDocumentIds = documentIds;
 
         // The info panel shows mail details only when exactly one node is selected. Zero or
         // several nodes reset SelectedDocumentIdFromVis to null.
         if (documentIds?.Count == 1)
         {
-            Instance.SelectedDocumentIdFromVis = documentIds.First();
+            SelectedDocumentIdFromVis = documentIds.First();
         }
         else
         {
-            Instance.SelectedDocumentIdFromVis = null;
+            SelectedDocumentIdFromVis = null;
         }
 
         // Emails must already be loaded here. The IsSelected flags are kept in step with the graph
         // so the action bar sees the same selection.
-        foreach (var email in Instance.Emails)
+        foreach (var email in Emails)
         {
             email.IsSelected = documentIds!.Contains(email.DocumentId);
         }
 
-        // This is a static call from JavaScript, outside a component event handler, so the
-        // re-render has to be requested explicitly.
-        Instance.StateHasChanged();
+        // This is a call from JavaScript, outside a component event handler, so the re-render has
+        // to be requested explicitly.
+        StateHasChanged();
         return Task.CompletedTask;
     }
 
@@ -344,13 +344,13 @@ public class EmailCluster : ComponentBase, IAsyncDisposable
         {
             try
             {
-                // Instance must be set before the graph can raise selection callbacks into
+                // The reference must exist before the graph can raise selection callbacks into
                 // SetSelectedNodeIds.
-                Instance = this;
+                _selfReference = DotNetObjectReference.Create(this);
                 // The module is imported once per page instance. UpdateGraph depends on _module
                 // having been assigned here.
                 _module = await JSRuntime.InvokeAsync<IJSObjectReference>("import", "/js/graph.js");
-                await _module.InvokeVoidAsync("initializeGraph", Nodes, Edges, "Brateria.DossierManager.Portal");
+                await _module.InvokeVoidAsync("initializeGraph", Nodes, Edges, _selfReference);
             }
             catch (Exception e)
             {
@@ -513,7 +513,7 @@ public class EmailCluster : ComponentBase, IAsyncDisposable
     {
         if (_ViewGraph)
         {
-            await _module.InvokeVoidAsync("initializeGraph", Nodes, Edges, "Brateria.DossierManager.Portal");
+            await _module.InvokeVoidAsync("initializeGraph", Nodes, Edges, _selfReference);
             StateHasChanged();
         }
     }
@@ -569,6 +569,7 @@ public class EmailCluster : ComponentBase, IAsyncDisposable
     public async ValueTask DisposeAsync()
     {
         await JSRuntime.InvokeVoidSafeAsync("cleanupTooltips");
+        _selfReference?.Dispose();
         GC.SuppressFinalize(this);
     }
 
