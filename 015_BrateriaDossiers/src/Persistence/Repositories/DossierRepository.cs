@@ -12,6 +12,7 @@ using Brateria.Dossiers.Domain.Abstractions;
 using Brateria.Dossiers.Domain.Entities;
 using Brateria.Dossiers.Domain.Enums;
 using Brateria.Dossiers.Persistence.Context;
+using Brateria.Dossiers.Persistence.Extensions;
 using Brateria.Dossiers.Resources;
 
 namespace Brateria.Dossiers.Persistence.Repositories;
@@ -414,6 +415,10 @@ internal sealed partial class DossierRepository(IDossiersDbContext dossierDbCont
         {
             query = query.Where(d => statusIds.Contains(d.UserStatusKey));
         }
+
+        // Apply deadline filter, with the buckets CountAllFilteredDossiersAsync counts
+        var today = DateOnly.FromDateTime(DateTime.Now);
+        query = query.WhereDeadlineMatches(selectedDeadlines, today, AddWorkDays(today, DossierRepositoryExtensions.NearExpiryWorkDays));
 
         // Apply pagination if requested
         if (pageNumber.HasValue && pageSize.HasValue)

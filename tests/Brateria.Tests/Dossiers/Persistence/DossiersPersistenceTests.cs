@@ -129,6 +129,18 @@ public sealed class DossiersPersistenceTests(PostgresServer server) : IClassFixt
     }
 
     [Fact]
+    public async Task FilteredDossiersAreListedByTheirDeadlineState()
+    {
+        var (dossierId, _, tenantExternalId) = await CreateDossierInTenantAsync("Dossier");
+
+        Task<IReadOnlyCollection<DossierEntity>> List(DeadlineStatus deadline) =>
+            Use<IDossierRepository, IReadOnlyCollection<DossierEntity>>(r => r.GetAllFilteredDossiersAsync(tenantExternalId, selectedDeadlines: [deadline]));
+
+        Assert.Equal(dossierId, Assert.Single(await List(DeadlineStatus.WithinTerm)).Id);
+        Assert.Empty(await List(DeadlineStatus.Expired));
+    }
+
+    [Fact]
     public async Task AUsersDossiersAreFoundByTheirCreationDate()
     {
         var userExternalId = Guid.NewGuid();
