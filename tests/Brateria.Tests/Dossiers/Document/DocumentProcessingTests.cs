@@ -69,11 +69,17 @@ public sealed class DocumentProcessingTests(PostgresServer database) : IClassFix
     }
 
     [Fact]
-    public async Task A_document_without_a_processable_file_is_put_in_error_with_the_reason()
+    public async Task A_request_under_another_dossier_leaves_the_document_and_one_without_a_processable_file_is_put_in_error()
     {
         var (host, dossierId) = await DocumentHost.StartOnAsync(database.ConnectionString, Outside, "IsTenantHandler");
         using var _ = host;
         var document = await host.AddDocumentAsync(dossierId, "leeg.pdf", state: DocumentState.New);
+
+        await Assert.ThrowsAsync<ValidationException>(() => host.Send(new AnonymizeDocumentCommand
+        {
+            Document = new AnonymizeDocumentRequestDto { DocumentId = document.Id, DossierId = dossierId + 1 }
+        }));
+        Assert.Null((await host.GetDocumentAsync(document.Id))!.ProcessState);
 
         await Assert.ThrowsAsync<ValidationException>(() => host.Send(new AnonymizeDocumentCommand
         {

@@ -46,19 +46,17 @@ internal sealed class AnonymizeDocumentCommandHandler(
             throw new ValidationException("Document does not exist.");
         }
 
-        // The document is moved to Queued and saved before the dossier check below, so a request
-        // with a wrong dossier id still leaves the document queued.
-        await documentStateService.TransitionToState(document, DocumentState.Queued);
-
-        await documentRepository.UpdateDocumentAsync(document);
-
         // The dossier check compares the stored document with the request; a mismatch is logged
-        // and rejected outside the try block, so no error state is set for it.
+        // and rejected before the document is queued, so it leaves the document as it was.
         if (document.DossierId != request.Document.DossierId)
         {
             logger.LogWarning("DossierId of document is not the same as the dossierId in the request, DocumentDossierId: {DocumentDossierId}, DossierIdRequest: {RequestDossierId}", document.DossierId, request.Document.DossierId);
             throw new ValidationException("Dossier id is not correct");
         }
+
+        await documentStateService.TransitionToState(document, DocumentState.Queued);
+
+        await documentRepository.UpdateDocumentAsync(document);
 
         var idpTenantResponse = await sender.Send(new GetIdPIdQuery(), cancellationToken);
 
