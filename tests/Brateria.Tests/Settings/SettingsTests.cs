@@ -75,7 +75,7 @@ public sealed class SettingsTests : IDisposable
                 Name = "  Anonimiseren  ", ProjectId = 11, WorkflowId = 12, AccountId = 13, TenantId = tenantA
             }
         });
-        await Send(new CreateExportWorkflowCommand
+        var export = await Send(new CreateExportWorkflowCommand
         {
             Workflow = new CreateExportWorkflowRequestDto
             {
@@ -89,6 +89,8 @@ public sealed class SettingsTests : IDisposable
             (workflow.Id!.Value, workflow.Name, workflow.ProjectId!.Value, workflow.WorkflowId!.Value, workflow.AccountId!.Value));
         Assert.Empty(await Send(new GetAnonymizeWorkflowsQuery { TenantId = tenantB }));
         Assert.Equal("Exporteren", Assert.Single(await Send(new GetExportWorkflowsQuery { TenantId = tenantA })).Name);
+        // Another tenant's workflow is not found.
+        await Assert.ThrowsAsync<KeyNotFoundException>(() => Send(new GetExportWorkflowByIdQuery { Id = export.Id, ExternalTenantId = tenantB }));
 
         await Send(new DeleteAnonymizeWorkflowCommand { Workflow = new DeleteAnonymizeWorkflowRequestDto { WorkflowId = created.Id } });
 

@@ -32,7 +32,8 @@ internal sealed class GetAnonymizeWorkflowByIdQueryHandler : IRequestHandler<Get
             throw new RequiredPropertyIsNullException(nameof(request.ExternalTenantId));
         }
 
-        AnonymizeWorkflow workflow = await _anonymizeWorkflowRepository.FindByIdAndExternalTenantIdAsync(request.Id.Value, request.ExternalTenantId.Value, cancellationToken);
+        AnonymizeWorkflow workflow = await _anonymizeWorkflowRepository.FindByIdAndExternalTenantIdAsync(request.Id.Value, request.ExternalTenantId.Value, cancellationToken)
+            ?? throw new KeyNotFoundException($"Anonymize workflow with id {request.Id.Value} was not found.");
 
         return await _anonymizeWorkflowResponseDtoCreator.CreateAsync(workflow);
     }

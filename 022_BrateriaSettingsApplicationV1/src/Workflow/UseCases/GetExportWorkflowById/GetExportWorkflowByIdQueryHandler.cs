@@ -32,7 +32,8 @@ internal sealed class GetExportWorkflowByIdQueryHandler : IRequestHandler<GetExp
             throw new RequiredPropertyIsNullException(nameof(request.ExternalTenantId));
         }
 
-        ExportWorkflow workflow = await _exportWorkflowRepository.FindByIdAndExternalTenantIdAsync(request.Id.Value, request.ExternalTenantId.Value, cancellationToken);
+        ExportWorkflow workflow = await _exportWorkflowRepository.FindByIdAndExternalTenantIdAsync(request.Id.Value, request.ExternalTenantId.Value, cancellationToken)
+            ?? throw new KeyNotFoundException($"Export workflow with id {request.Id.Value} was not found.");
 
         return await _exportWorkflowResponseDtoCreator.CreateAsync(workflow);
     }
