@@ -594,9 +594,8 @@ public class EmailTable : ComponentBase, IDisposable
 		builder.CloseElement();
 
 		builder.OpenElement(180, "td");
-		// Because && binds tighter than ||, an Error row takes this branch even when it is
-		// removed, while a removed Failure row falls through to the removed menu.
-		if (!email.IsRemoved && email.State == DocumentState.Failure || email.State == DocumentState.Error)
+		// A removed Failure or Error row falls through to the removed menu.
+		if (!email.IsRemoved && (email.State == DocumentState.Failure || email.State == DocumentState.Error))
 		{
 			builder.OpenComponent<AuthorizeView>(181);
 			builder.AddComponentParameter(182, "Roles", DocumentRoles);
