@@ -45,5 +45,15 @@ public sealed class ExportFileNameSettingJobTests
         Assert.Equal(FileNameParts.Id, second.PartsMapping);
         Assert.Empty(second.TemplateMapping!);
         Assert.Null(second.Prefix);
+
+        // JSON of another shape is cleared like text that is no JSON, and the setting still reads.
+        await host.Send(new CreateExportFileNameSettingCommand
+        {
+            ExportFileNameSetting = new CreateExportFileNameSettingRequestDto
+            {
+                DossierId = dossierId, Separator = FileNameSeparator.Dash, PartsMapping = FileNameParts.Id, TemplateMapping = "{\"DocNumber\":1}"
+            }
+        });
+        Assert.Empty((await host.Send(new GetExportFileNameSettingByDossierIdQuery { DossierId = dossierId })).TemplateMapping!);
     }
 }

@@ -67,11 +67,12 @@ public class CreateExportFileNameSettingCommandHandler : IRequestHandler<CreateE
 
         var restorTypeDto = await _partsMappingCreator.CreateAsync(request.ExportFileNameSetting.PartsMapping);
 
-        // A template mapping that is not valid JSON is stored as an empty object instead of being
-        // rejected, so bad input silently clears the mapping.
+        // A template mapping that is not a JSON object of string values, the shape the setting is
+        // read back as, is stored as an empty object instead of being rejected, so bad input
+        // silently clears the mapping.
         string templateMapping = request.ExportFileNameSetting.TemplateMapping;
 
-        if (JsonUtils.IsValidJson(templateMapping) == false)
+        if (JsonUtils.IsValidJson<Dictionary<string, string>>(templateMapping) == false)
         {
             templateMapping = "{}";
         }

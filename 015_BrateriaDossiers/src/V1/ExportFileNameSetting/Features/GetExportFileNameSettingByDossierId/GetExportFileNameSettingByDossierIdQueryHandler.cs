@@ -48,8 +48,7 @@ public class GetExportFileNameSettingByDossierIdQueryHandler
         var mappedParts = await _partsMappingCreator.CreateAsync(result.PartsMapping);
 
         // A null or empty stored template mapping becomes a null dictionary rather than an empty
-        // one; otherwise the JSON must be a flat object of string to string, or deserialization
-        // throws.
+        // one; otherwise the JSON is a flat object of string to string, as create stores it.
         return new GetExportFileNameSettingResponseDto
         {
             Separator = mappedSeparator,
