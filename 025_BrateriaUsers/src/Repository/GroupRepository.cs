@@ -108,10 +108,10 @@ internal sealed class GroupRepository: IGroupRepository
     /// <returns>List of users of the IdPUser-group.</returns>
     public async Task<List<User>> GetUsersByGroup(string externalId,Guid virtualTenantId)
     {
-        // This compares externalId as given, without lowering, so only an argument already in
-        // lower case matches stored groups.
+        // Lowered the same way CreateGroup stores external ids.
+        var extId = externalId.ToLowerInvariant();
         return await _context.Groups
-                    .Where(x => x.ExternalId == externalId && x.VirtualTenantId == virtualTenantId)
+                    .Where(x => x.ExternalId == extId && x.VirtualTenantId == virtualTenantId)
                     .Include(x => x.IdPUsers)
                         .ThenInclude(x => x.Users
                             .Where(x => x.VirtualTenantId == virtualTenantId))
