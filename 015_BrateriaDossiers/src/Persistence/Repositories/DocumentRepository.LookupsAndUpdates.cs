@@ -128,6 +128,10 @@ internal sealed partial class DocumentRepository : IDocumentRepository
                                             .Where(x => x.TransactionId == null)
                                             .Include(d => d.Subsets)
                                             .Include(d => d.Dossier)
+                                            .Include(d => d.Files)
+                                            // Untracked, so the filtered file include below is not
+                                            // filled up with these files.
+                                            .AsNoTracking()
                                             .ToListAsync();
 
         // Keeps a document if it is not Saved, or is Locked, or has no file of an excluded type

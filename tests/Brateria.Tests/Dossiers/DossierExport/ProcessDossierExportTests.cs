@@ -15,20 +15,23 @@ namespace Brateria.Tests.Dossiers.DossierExports;
 public sealed class ProcessDossierExportTests
 {
     [Fact]
-    public async Task A_processed_export_is_a_zip_of_the_originals_and_of_the_finished_anonymized_files()
+    public async Task A_processed_export_is_a_zip_of_the_originals_and_of_the_finished_anonymized_files_and_leaves_out_a_saved_one()
     {
         using var host = await ExportHost.StartAsync();
         var finished = await host.AddDocumentAsync("besluit.pdf", DocumentState.Anonymized,
             (FileType.OriginalFile, "origineel besluit"u8.ToArray()), (FileType.FinalAnonymized, "gelakt besluit"u8.ToArray()));
         var validating = await host.AddDocumentAsync("mail.pdf", DocumentState.Validating,
             (FileType.OriginalFile, "originele mail"u8.ToArray()), (FileType.FinalAnonymized, "half gelakte mail"u8.ToArray()));
+        // A document saved halfway through its validation carries its process file.
+        var saved = await host.AddDocumentAsync("bijlage.pdf", DocumentState.Saved,
+            (FileType.OriginalFile, "originele bijlage"u8.ToArray()), (FileType.ActiveProcessFile, "deels gelakte bijlage"u8.ToArray()));
 
         var requested = await host.Send(new RequestDossierExportCommand
         {
             Export = new DossierExportRequestDto
             {
                 DossierId = host.DossierId, IncludeOriginalFiles = true, IncludeAnonymizedFiles = true, IncludeIntermediateFiles = false,
-                IncludeInventoryList = false, SelectedDocuments = [finished.Id, validating.Id],
+                IncludeInventoryList = false, SelectedDocuments = [finished.Id, validating.Id, saved.Id],
                 ColumnMap = new() { ["A"] = new DossierExportColumnDefinitionDto { HeaderName = "Bestandsnaam", PropertyName = DossierExportInventoryListField.FileName } }
             },
             PublishRequestedNotification = false
