@@ -131,14 +131,20 @@ public partial class Dossier : ComponentBase, IAsyncDisposable
     {
         if (firstRender)
         {
+            // Made before the initial loads, so a page disposed while they run has it cancelled
+            // and starts no timer.
+            _statsCts = new System.Threading.CancellationTokenSource();
             await JSRuntime.InvokeVoidAsync("refreshTooltips");
             await GetCurrentStatistics();
             await GetDossierLogs();
             await RefreshStatistics();
+            if (_statsCts.IsCancellationRequested)
+            {
+                return;
+            }
 
             // The timer is started only after the initial loads, so the first automatic refresh
             // comes 30 seconds after the first manual one.
-            _statsCts = new System.Threading.CancellationTokenSource();
             _statsTimer = new System.Threading.PeriodicTimer(TimeSpan.FromSeconds(30));
             // Fire-and-forget. The loop handles its own shutdown exceptions.
             _ = AutoRefreshStatisticsLoop(_statsCts.Token);
