@@ -120,7 +120,11 @@ public sealed class DossierJobsApiTests(DossierJobsApiHost host) : IClassFixture
         var similarIds = similars.EnumerateArray().Select(d => d.GetProperty("documentId").GetGuid()).ToList();
         Assert.Contains(host.DocumentIds[1], similarIds);
         Assert.DoesNotContain(host.DocumentIds[2], similarIds);
-        var unlike = await host.SendAsync(HttpMethod.Get, $"api/dossiers/v1/document/Similars?documentId={host.DocumentIds[2]}&dossierId={host.DossierId}");
+        // A run still going (asked above, here or on another host) flags documents before it groups
+        // them, so the answer for the ungrouped document settles when the run ends.
+        var unlike = await WaitForAsync(
+            () => host.SendAsync(HttpMethod.Get, $"api/dossiers/v1/document/Similars?documentId={host.DocumentIds[2]}&dossierId={host.DossierId}"),
+            u => u.EnumerateArray().All(d => d.GetProperty("documentId").GetGuid() == host.DocumentIds[2]));
         Assert.DoesNotContain(unlike.EnumerateArray(), d => d.GetProperty("documentId").GetGuid() != host.DocumentIds[2]);
     }
 
